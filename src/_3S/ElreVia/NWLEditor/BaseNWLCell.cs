@@ -1,7 +1,7 @@
-using _3S.ElreVia.Controls.Controls;
-using _3S.ElreVia.NWLObject;
+using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.NWLObject;
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
     /// <summary>
     /// Base for editor cells that carry command flags and links to the four neighboring cells. The

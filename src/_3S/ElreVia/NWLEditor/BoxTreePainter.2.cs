@@ -1,15 +1,15 @@
 using System;
 using System.Drawing;
 
-using _3S.ElreVia;
-using _3S.ElreVia.Core;
-using _3S.ElreVia.Controls;
-using _3S.ElreVia.IECTextEditor;
-using _3S.ElreVia.NWLObject;
-using _3S.ElreVia.Online;
-using _3S.ElreVia.STObject;
+using PELTELOR.ElreVia;
+using PELTELOR.ElreVia.Core;
+using PELTELOR.ElreVia.Controls;
+using PELTELOR.ElreVia.IECTextEditor;
+using PELTELOR.ElreVia.NWLObject;
+using PELTELOR.ElreVia.Online;
+using PELTELOR.ElreVia.STObject;
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	internal partial class BoxTreePainter : IBoxTreeVisitor4, IBoxTreeVisitor3, IBoxTreeVisitor2, IBoxTreeVisitor
 	{

@@ -1,14 +1,14 @@
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	using System;
 	using System.Linq;
 
-	using _3S.ElreVia.Core.LanguageModel;
-	using _3S.ElreVia.Core.Online;
-	using _3S.ElreVia.NWLObject;
-	using _3S.ElreVia.OnlineUI;
-	using _3S.ElreVia.Utilities;
-	using _3S.ElreVia.Core.Objects;
+	using PELTELOR.ElreVia.Core.LanguageModel;
+	using PELTELOR.ElreVia.Core.Online;
+	using PELTELOR.ElreVia.NWLObject;
+	using PELTELOR.ElreVia.OnlineUI;
+	using PELTELOR.ElreVia.Utilities;
+	using PELTELOR.ElreVia.Core.Objects;
 
 	/// <summary>
 	/// Can "paint" a formation tree for a box tree

@@ -1,18 +1,18 @@
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	using System.Drawing;
 	using System;
-	using _3S.ElreVia.Controls.Controls;
-	using _3S.ElreVia.NWLObject;
-	using _3S.ElreVia.Utilities;
-	using _3S.ElreVia.Help;
-	using _3S.ElreVia.Core.LanguageModel;
-	using _3S.ElreVia.OnlineUI;
-	using _3S.ElreVia.Engine;
-	using _3S.ElreVia.Controls.Interfaces;
-	using _3S.ElreVia.Core.Objects.Kernel;
-	using _3S.ElreVia.Core;
-	using _3S.ElreVia.Compiler;
+	using PELTELOR.ElreVia.Controls.Controls;
+	using PELTELOR.ElreVia.NWLObject;
+	using PELTELOR.ElreVia.Utilities;
+	using PELTELOR.ElreVia.Help;
+	using PELTELOR.ElreVia.Core.LanguageModel;
+	using PELTELOR.ElreVia.OnlineUI;
+	using PELTELOR.ElreVia.Engine;
+	using PELTELOR.ElreVia.Controls.Interfaces;
+	using PELTELOR.ElreVia.Core.Objects.Kernel;
+	using PELTELOR.ElreVia.Core;
+	using PELTELOR.ElreVia.Compiler;
 	using System.Linq;
 	
 	partial class BoxTreePainter: IBoxTreeVisitor4

@@ -1,8 +1,8 @@
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
     using System.Collections.Generic;
-    using _3S.ElreVia.NWLObject;
-    using _3S.ElreVia.Utilities;
+    using PELTELOR.ElreVia.NWLObject;
+    using PELTELOR.ElreVia.Utilities;
 
     /// <summary>
     /// Caches per box id whether the box is connected to a source demux, possibly through other

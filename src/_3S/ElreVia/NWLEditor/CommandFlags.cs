@@ -1,4 +1,4 @@
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
     /// <summary>
     /// Bit set of the editor operations a cell allows. As a struct it is copied on assignment and

@@ -3,28 +3,28 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 
-using _3S.ElreVia.Core.Profiling;
-using _3S.ElreVia.Utilities;
-using _3S.ElreVia.Controls;
-using _3S.ElreVia.Controls.Controls;
-using _3S.ElreVia.Core.Collections;
-using _3S.ElreVia.Core.LanguageModel;
-using _3S.ElreVia.NWLObject;
-using _3S.ElreVia.ComponentModel;
-using _3S.ElreVia.OnlineUI;
-using _3S.ElreVia.Core.Objects;
-using _3S.ElreVia.Core.Online;
-using _3S.ElreVia.Core.Undo;
-using _3S.ElreVia.ProjectCompare;
-using _3S.ElreVia.InputAssistant;
-using _3S.ElreVia.AutoDeclare;
-using _3S.ElreVia.Core.Engine;
-using _3S.ElreVia.Core.UndoManager;
-using _3S.ElreVia.ToolBox;
-using _3S.ElreVia.Core.Localization;
-using _3S.ElreVia.Core.Update;
+using PELTELOR.ElreVia.Core.Profiling;
+using PELTELOR.ElreVia.Utilities;
+using PELTELOR.ElreVia.Controls;
+using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.Core.Collections;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.NWLObject;
+using PELTELOR.ElreVia.ComponentModel;
+using PELTELOR.ElreVia.OnlineUI;
+using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.Core.Online;
+using PELTELOR.ElreVia.Core.Undo;
+using PELTELOR.ElreVia.ProjectCompare;
+using PELTELOR.ElreVia.InputAssistant;
+using PELTELOR.ElreVia.AutoDeclare;
+using PELTELOR.ElreVia.Core.Engine;
+using PELTELOR.ElreVia.Core.UndoManager;
+using PELTELOR.ElreVia.ToolBox;
+using PELTELOR.ElreVia.Core.Localization;
+using PELTELOR.ElreVia.Core.Update;
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	#region generic types
 

@@ -1,4 +1,4 @@
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	using System;
 	using System.Diagnostics;
@@ -20,7 +20,7 @@ namespace _3S.ElreVia.NWLEditor
 			{
 				NWLObject.IILStatement statement = inwil.GetILLine(cellOperand.LineNum);
 
-				foreach (_3S.ElreVia.Controls.Controls.GfxCell cell in cellOperand.Parent.Cells)
+				foreach (PELTELOR.ElreVia.Controls.Controls.GfxCell cell in cellOperand.Parent.Cells)
 				{
 					NWLILTextCell operatorCell = cell as NWLILTextCell; //cell is NWLILTextCell
 					if (operatorCell != null && cellOperand != operatorCell && cell.Tag != null && cell.Tag is long)
@@ -256,13 +256,13 @@ namespace _3S.ElreVia.NWLEditor
 	}
 }
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	using System;
 	using System.Diagnostics;
 	using System.Drawing;
 
-	using _3S.ElreVia.Controls.Controls;
+	using PELTELOR.ElreVia.Controls.Controls;
 
 	/// <summary>
 	/// A placeholder without content or size. It takes part in no bounds and ignores every change.
@@ -303,14 +303,14 @@ namespace _3S.ElreVia.NWLEditor
 	}
 }
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	using System;
 	using System.Diagnostics;
 	using System.Drawing;
 
-	using _3S.ElreVia.Controls.Controls;
-	using _3S.ElreVia.NWLObject;
+	using PELTELOR.ElreVia.Controls.Controls;
+	using PELTELOR.ElreVia.NWLObject;
 
 	class Particle : AbstractFormation
 	{
@@ -374,7 +374,7 @@ namespace _3S.ElreVia.NWLEditor
 	}
 }
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	using System;
 	using System.Diagnostics;
@@ -408,7 +408,7 @@ namespace _3S.ElreVia.NWLEditor
 	}
 }
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	using System;
 	using System.Diagnostics;
@@ -419,7 +419,7 @@ namespace _3S.ElreVia.NWLEditor
 	}
 }
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	using System;
 	using System.Diagnostics;
@@ -515,7 +515,7 @@ namespace _3S.ElreVia.NWLEditor
 	}
 }
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	using System;
 	using System.Diagnostics;
@@ -526,14 +526,14 @@ namespace _3S.ElreVia.NWLEditor
 	}
 }
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	using System;
 	using System.Diagnostics;
 	using System.Drawing;
 
-	using _3S.ElreVia.Controls.Controls;
-	using _3S.ElreVia.Utilities;
+	using PELTELOR.ElreVia.Controls.Controls;
+	using PELTELOR.ElreVia.Utilities;
 
 	class FormationOR : Formation
 	{
@@ -652,7 +652,7 @@ namespace _3S.ElreVia.NWLEditor
 	}
 }
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	using System;
 	using System.Drawing;
@@ -867,25 +867,25 @@ namespace _3S.ElreVia.NWLEditor
 	}//class Cluster
 }//namespace
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	using System;
 	using System.Diagnostics;
 	using System.Windows.Forms;
 
-	using _3S.ElreVia.Controls.Controls;
-	using _3S.ElreVia.Core;
-	using _3S.ElreVia.Core.Commands;
-	using _3S.ElreVia.Core.Components;
-	using _3S.ElreVia.Core.Globalization;
-	using _3S.ElreVia.Core.LanguageModel;
-	using _3S.ElreVia.Core.Objects;
-	using _3S.ElreVia.Core.Online;
-	using _3S.ElreVia.Core.OnlineHelp;
-	using _3S.ElreVia.InputAssistant;
-	using _3S.ElreVia.LanguageModelUtilities;
-	using _3S.ElreVia.NWLObject;
-	using _3S.ElreVia.Utilities;
+	using PELTELOR.ElreVia.Controls.Controls;
+	using PELTELOR.ElreVia.Core;
+	using PELTELOR.ElreVia.Core.Commands;
+	using PELTELOR.ElreVia.Core.Components;
+	using PELTELOR.ElreVia.Core.Globalization;
+	using PELTELOR.ElreVia.Core.LanguageModel;
+	using PELTELOR.ElreVia.Core.Objects;
+	using PELTELOR.ElreVia.Core.Online;
+	using PELTELOR.ElreVia.Core.OnlineHelp;
+	using PELTELOR.ElreVia.InputAssistant;
+	using PELTELOR.ElreVia.LanguageModelUtilities;
+	using PELTELOR.ElreVia.NWLObject;
+	using PELTELOR.ElreVia.Utilities;
 
 	#region ExtensionCommands
 	

@@ -1,15 +1,15 @@
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
     using System;
     using System.Windows.Forms;
     using System.Drawing;
     using System.Diagnostics;
 
-    using _3S.ElreVia.Controls;
-    using _3S.ElreVia.Controls.Controls;
-    using _3S.ElreVia.ToolBox;
-    using _3S.ElreVia.NWLObject;
-    using _3S.ElreVia.OnlineExpressionInterpreter;
+    using PELTELOR.ElreVia.Controls;
+    using PELTELOR.ElreVia.Controls.Controls;
+    using PELTELOR.ElreVia.ToolBox;
+    using PELTELOR.ElreVia.NWLObject;
+    using PELTELOR.ElreVia.OnlineExpressionInterpreter;
     
     /// <summary>
     /// Jump or return element of a network. With bReturn false it owns a child text cell and draws

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Windows.Forms;
 
-namespace _3S.ElreVia.NWLEditor 
+namespace PELTELOR.ElreVia.NWLEditor 
 {
     /// <summary>
     /// A pin group belongs to one box, identified by IdBox, and can be enumerated over its pins.

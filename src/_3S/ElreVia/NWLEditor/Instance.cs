@@ -1,4 +1,4 @@
-namespace _3S.ElreVia.NWLEditor 
+namespace PELTELOR.ElreVia.NWLEditor 
 {
     /// <summary>
     /// Indicates if a box requires a call-instance

@@ -1,8 +1,8 @@
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
     using System.Collections.Generic;
-    using _3S.ElreVia.Utilities;
-    using _3S.ElreVia.NWLObject;
+    using PELTELOR.ElreVia.Utilities;
+    using PELTELOR.ElreVia.NWLObject;
     using System.Diagnostics;
 
     /// <summary>

@@ -1,12 +1,12 @@
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
     using System;
     using System.Collections.Generic;
-    using _3S.ElreVia.Core;
+    using PELTELOR.ElreVia.Core;
 
-    using _3S.ElreVia.Core.Objects;
-    using _3S.ElreVia.LibManObject;
-    using _3S.ElreVia.Engine;
+    using PELTELOR.ElreVia.Core.Objects;
+    using PELTELOR.ElreVia.LibManObject;
+    using PELTELOR.ElreVia.Engine;
 
     internal abstract class LibManHelper
     {

@@ -1,12 +1,12 @@
 using System;
-using _3S.ElreVia.Controls.Controls;
-using _3S.ElreVia.Controls.SelectionFilters;
-using _3S.ElreVia.Controls.ChoiceFilters;
+using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.Controls.SelectionFilters;
+using PELTELOR.ElreVia.Controls.ChoiceFilters;
 using System.Windows.Forms;
 using System.Drawing;
-using _3S.ElreVia.Controls;
+using PELTELOR.ElreVia.Controls;
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	/// <summary>
 	/// Draws a monitored value between a fixed left and right label, with the value in a framed

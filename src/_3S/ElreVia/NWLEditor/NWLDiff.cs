@@ -1,11 +1,11 @@
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
     using System;
     using System.Collections.ObjectModel;
-    using _3S.ElreVia.Core.Objects;
-    using _3S.ElreVia.NWLObject;
-    using _3S.ElreVia.ProjectCompare;
-    using _3S.ElreVia.Utilities;
+    using PELTELOR.ElreVia.Core.Objects;
+    using PELTELOR.ElreVia.NWLObject;
+    using PELTELOR.ElreVia.ProjectCompare;
+    using PELTELOR.ElreVia.Utilities;
     using System.Diagnostics;
 
     /// <summary>

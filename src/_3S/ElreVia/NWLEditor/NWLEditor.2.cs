@@ -1,13 +1,13 @@
 using System;
 using System.Windows.Forms;
-using _3S.ElreVia.AutoDeclare;
-using _3S.ElreVia.Controls.Controls;
-using _3S.ElreVia.Core.LanguageModel;
-using _3S.ElreVia.NWLObject;
-using _3S.ElreVia.Utilities;
-using IOperand = _3S.ElreVia.NWLObject.IOperand;
+using PELTELOR.ElreVia.AutoDeclare;
+using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.NWLObject;
+using PELTELOR.ElreVia.Utilities;
+using IOperand = PELTELOR.ElreVia.NWLObject.IOperand;
 
-namespace _3S.ElreVia.NWLEditor {
+namespace PELTELOR.ElreVia.NWLEditor {
   public partial class NWLEditor : UserControl {
 
     /// <summary>

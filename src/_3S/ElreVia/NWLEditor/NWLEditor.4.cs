@@ -1,4 +1,4 @@
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	using System;
 	using System.Reflection;
@@ -10,32 +10,32 @@ namespace _3S.ElreVia.NWLEditor
 	using System.Diagnostics;
 	using System.Diagnostics.CodeAnalysis;
 
-	using _3S.ElreVia;
-	using _3S.ElreVia.Utilities;
-	using _3S.ElreVia.Controls;
-	using _3S.ElreVia.Controls.Controls;
-	using _3S.ElreVia.Core.OnlineHelp;
-	using _3S.ElreVia.Core.Views;
-	using _3S.ElreVia.Core.Objects;
-	using _3S.ElreVia.NWLObject;
-	using _3S.ElreVia.Device;
-	using _3S.ElreVia.Core.Undo;
-	using _3S.ElreVia.Engine;
-	using _3S.ElreVia.PouObject;
-	using _3S.ElreVia.ImplementationObject;
-	using _3S.ElreVia.Breakpoints;
-	using _3S.ElreVia.Bookmarks;
-	using _3S.ElreVia.ToolBox;
-	using _3S.ElreVia.ImageMgr;
-	using _3S.ElreVia.Compiler;
-	using _3S.ElreVia.Core.Online;
-	using _3S.ElreVia.Core.Printing;
-	using _3S.ElreVia.Core.ErrorReporting;
-	using _3S.ElreVia.ProjectLocalization;
-	using _3S.ElreVia.Refactoring;
-	using _3S.ElreVia.OnlineUI;
-	using _3S.ElreVia.Core.LanguageModel;
-	using _3S.ElreVia.ActionObject;
+	using PELTELOR.ElreVia;
+	using PELTELOR.ElreVia.Utilities;
+	using PELTELOR.ElreVia.Controls;
+	using PELTELOR.ElreVia.Controls.Controls;
+	using PELTELOR.ElreVia.Core.OnlineHelp;
+	using PELTELOR.ElreVia.Core.Views;
+	using PELTELOR.ElreVia.Core.Objects;
+	using PELTELOR.ElreVia.NWLObject;
+	using PELTELOR.ElreVia.Device;
+	using PELTELOR.ElreVia.Core.Undo;
+	using PELTELOR.ElreVia.Engine;
+	using PELTELOR.ElreVia.PouObject;
+	using PELTELOR.ElreVia.ImplementationObject;
+	using PELTELOR.ElreVia.Breakpoints;
+	using PELTELOR.ElreVia.Bookmarks;
+	using PELTELOR.ElreVia.ToolBox;
+	using PELTELOR.ElreVia.ImageMgr;
+	using PELTELOR.ElreVia.Compiler;
+	using PELTELOR.ElreVia.Core.Online;
+	using PELTELOR.ElreVia.Core.Printing;
+	using PELTELOR.ElreVia.Core.ErrorReporting;
+	using PELTELOR.ElreVia.ProjectLocalization;
+	using PELTELOR.ElreVia.Refactoring;
+	using PELTELOR.ElreVia.OnlineUI;
+	using PELTELOR.ElreVia.Core.LanguageModel;
+	using PELTELOR.ElreVia.ActionObject;
 
 	/// <summary>
 	/// Summary description for NWLEditor.
@@ -496,7 +496,7 @@ namespace _3S.ElreVia.NWLEditor
 
 	
 		// returns, for each network, which kind of change its symbol information caused
-		private SymbolInfoChange[] UpdateSymbols(INWLImplementationObject nwlImplObject, int iStart, int iEnd, _3S.ElreVia.NWLObject.NWLDisplayMode dm)
+		private SymbolInfoChange[] UpdateSymbols(INWLImplementationObject nwlImplObject, int iStart, int iEnd, PELTELOR.ElreVia.NWLObject.NWLDisplayMode dm)
 		{
 			Debug.Assert(nwlImplObject != null);
 

@@ -4,26 +4,26 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using _3S.ElreVia.BasicNWLEditor;
-using _3S.ElreVia.Bookmarks;
-using _3S.ElreVia.Breakpoints;
-using _3S.ElreVia.Controls.Controls;
-using _3S.ElreVia.Core;
-using _3S.ElreVia.Core.Components;
-using _3S.ElreVia.Core.LanguageModel;
-using _3S.ElreVia.Core.Objects;
-using _3S.ElreVia.Core.OnlineHelp;
-using _3S.ElreVia.Core.Options;
-using _3S.ElreVia.Core.Printing;
-using _3S.ElreVia.Core.Views;
-using _3S.ElreVia.NWLObject;
-using _3S.ElreVia.OnlineUI;
-using _3S.ElreVia.ProjectLocalization;
-using _3S.ElreVia.Refactoring;
-using _3S.ElreVia.ToolBox;
-using _3S.ElreVia.Utilities;
+using PELTELOR.ElreVia.BasicNWLEditor;
+using PELTELOR.ElreVia.Bookmarks;
+using PELTELOR.ElreVia.Breakpoints;
+using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.Core;
+using PELTELOR.ElreVia.Core.Components;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.Core.OnlineHelp;
+using PELTELOR.ElreVia.Core.Options;
+using PELTELOR.ElreVia.Core.Printing;
+using PELTELOR.ElreVia.Core.Views;
+using PELTELOR.ElreVia.NWLObject;
+using PELTELOR.ElreVia.OnlineUI;
+using PELTELOR.ElreVia.ProjectLocalization;
+using PELTELOR.ElreVia.Refactoring;
+using PELTELOR.ElreVia.ToolBox;
+using PELTELOR.ElreVia.Utilities;
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	/// <summary>
 	/// This class provides a view with a network editor.

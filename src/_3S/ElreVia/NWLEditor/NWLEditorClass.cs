@@ -1,18 +1,18 @@
 using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
-using _3S.ElreVia.Bookmarks;
-using _3S.ElreVia.Breakpoints;
-using _3S.ElreVia.Core.Objects;
-using _3S.ElreVia.Core.OnlineHelp;
-using _3S.ElreVia.Core.Printing;
-using _3S.ElreVia.Core.Views;
-using _3S.ElreVia.NWLObject;
-using _3S.ElreVia.Refactoring;
-using _3S.ElreVia.ToolBox;
-using _3S.ElreVia.Utilities;
+using PELTELOR.ElreVia.Bookmarks;
+using PELTELOR.ElreVia.Breakpoints;
+using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.Core.OnlineHelp;
+using PELTELOR.ElreVia.Core.Printing;
+using PELTELOR.ElreVia.Core.Views;
+using PELTELOR.ElreVia.NWLObject;
+using PELTELOR.ElreVia.Refactoring;
+using PELTELOR.ElreVia.ToolBox;
+using PELTELOR.ElreVia.Utilities;
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
     /// <summary>
     /// Editor for NWL

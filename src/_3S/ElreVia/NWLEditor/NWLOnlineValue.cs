@@ -1,9 +1,9 @@
-using _3S.ElreVia.Controls.Controls;
-using _3S.ElreVia.Core.LanguageModel;
-using _3S.ElreVia.Core.Online;
-using _3S.ElreVia.OnlineExpressionInterpreter;
+using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.Core.Online;
+using PELTELOR.ElreVia.OnlineExpressionInterpreter;
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
     /// <summary>
     /// Plain holder for an online value. Derived types either receive the value once (monitored) or

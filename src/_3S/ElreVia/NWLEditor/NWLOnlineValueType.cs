@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
     /// <summary>
     /// Type of online value

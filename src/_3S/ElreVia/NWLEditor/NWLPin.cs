@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 
-namespace _3S.ElreVia.NWLEditor 
+namespace PELTELOR.ElreVia.NWLEditor 
 {
     /// <summary>
     /// Bit-Flag-Enumeration: Determination of pin-position-flags, regarding a pin and a box.

@@ -1,5 +1,5 @@
-using _3S.ElreVia;
-namespace _3S.ElreVia.NWLEditor 
+using PELTELOR.ElreVia;
+namespace PELTELOR.ElreVia.NWLEditor 
 {
     // Public enums
 

@@ -1,12 +1,12 @@
 using System;
 using System.Drawing;
-using _3S.ElreVia.Core.LanguageModel;
-using _3S.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.Controls.Controls;
 using System.Windows.Forms;
-using _3S.ElreVia.Controls;
-using _3S.ElreVia.Controls.Actions;
+using PELTELOR.ElreVia.Controls;
+using PELTELOR.ElreVia.Controls.Actions;
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
 	/// <summary>
 	/// Fixed label cell that hands focus and selection to its parent cell.

@@ -1,4 +1,4 @@
-namespace _3S.ElreVia.NWLEditor 
+namespace PELTELOR.ElreVia.NWLEditor 
 {
     /// <summary>
     /// Used to identify a text element in a symbol

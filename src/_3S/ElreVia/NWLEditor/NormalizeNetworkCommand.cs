@@ -1,20 +1,20 @@
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
     using System;
     using System.Drawing;
 
-    using _3S.ElreVia;
-    using _3S.ElreVia.Core;
-    using _3S.ElreVia.Core.Commands;
-    using _3S.ElreVia.Core.OnlineHelp;
-    using _3S.ElreVia.Core.Components;
-    using _3S.ElreVia.Core.LanguageModel;
-    using _3S.ElreVia.Core.Online;
-    using _3S.ElreVia.NWLObject;
-    using _3S.ElreVia.Controls.Controls;
-    using _3S.ElreVia.Controls;
-    using _3S.ElreVia.ToolBox;
-    using _3S.ElreVia.OnlineExpressionInterpreter;
+    using PELTELOR.ElreVia;
+    using PELTELOR.ElreVia.Core;
+    using PELTELOR.ElreVia.Core.Commands;
+    using PELTELOR.ElreVia.Core.OnlineHelp;
+    using PELTELOR.ElreVia.Core.Components;
+    using PELTELOR.ElreVia.Core.LanguageModel;
+    using PELTELOR.ElreVia.Core.Online;
+    using PELTELOR.ElreVia.NWLObject;
+    using PELTELOR.ElreVia.Controls.Controls;
+    using PELTELOR.ElreVia.Controls;
+    using PELTELOR.ElreVia.ToolBox;
+    using PELTELOR.ElreVia.OnlineExpressionInterpreter;
 
     /// <summary>
     /// Command that normalizes the focused network; in batch mode it passes its arguments straight
@@ -60,7 +60,7 @@ namespace _3S.ElreVia.NWLEditor
 
         public override Icon SmallIcon
         {
-            get { return SystemInstances.Engine.ResourceManager.GetIcon(GetType(), "_3S.ElreVia.NWLEditor.Resources.NWLNormalizeNetworkSmall.ico"); }
+            get { return SystemInstances.Engine.ResourceManager.GetIcon(GetType(), "PELTELOR.ElreVia.NWLEditor.Resources.NWLNormalizeNetworkSmall.ico"); }
         }
 
         #endregion
@@ -160,7 +160,7 @@ namespace _3S.ElreVia.NWLEditor
 
         public override Icon SmallIcon
         {
-            get { return SystemInstances.Engine.ResourceManager.GetIcon(GetType(), "_3S.ElreVia.NWLEditor.Resources.NWLUpdateAllParamSmall.ico"); }
+            get { return SystemInstances.Engine.ResourceManager.GetIcon(GetType(), "PELTELOR.ElreVia.NWLEditor.Resources.NWLUpdateAllParamSmall.ico"); }
         }
 
         #endregion
@@ -248,7 +248,7 @@ namespace _3S.ElreVia.NWLEditor
 
         public override Icon SmallIcon
         {
-            get { return SystemInstances.Engine.ResourceManager.GetIcon(GetType(), "_3S.ElreVia.NWLEditor.Resources.NWLConnectSmall.ico"); }
+            get { return SystemInstances.Engine.ResourceManager.GetIcon(GetType(), "PELTELOR.ElreVia.NWLEditor.Resources.NWLConnectSmall.ico"); }
         }
 
         #endregion
@@ -329,7 +329,7 @@ namespace _3S.ElreVia.NWLEditor
 
         public override Icon SmallIcon
         {
-            get { return SystemInstances.Engine.ResourceManager.GetIcon(GetType(), "_3S.ElreVia.NWLEditor.Resources.NWLDisconnectSmall.ico"); }
+            get { return SystemInstances.Engine.ResourceManager.GetIcon(GetType(), "PELTELOR.ElreVia.NWLEditor.Resources.NWLDisconnectSmall.ico"); }
         }
 
         #endregion

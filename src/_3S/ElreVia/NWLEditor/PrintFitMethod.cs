@@ -2,7 +2,7 @@ using System.Drawing.Printing;
 using System.Windows.Forms;
 
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
     /// <summary>
     /// The Print-Fit-Method indicates how to Print large Networks that do not fit on a Printer-Page

@@ -1,4 +1,4 @@
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
     using System.Diagnostics.CodeAnalysis;
 

@@ -1,10 +1,10 @@
 using System;
 using System.Linq;
-using _3S.ElreVia.NWLObject;
-using _3S.ElreVia.Core.LanguageModel;
-using _3S.ElreVia.OnlineUI;
+using PELTELOR.ElreVia.NWLObject;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.OnlineUI;
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
     /// <summary>
     /// Visitor that works out the data type at the current selection; the result is left in Type,

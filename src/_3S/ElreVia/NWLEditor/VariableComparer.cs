@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
-    using _3S.ElreVia.Core.LanguageModel;
+    using PELTELOR.ElreVia.Core.LanguageModel;
 
     /// <summary>
     /// Two variables are equal when their names match ignoring case, so "Counter" and "COUNTER" end

@@ -1,9 +1,9 @@
-namespace _3S.ElreVia.NWLEditor
+namespace PELTELOR.ElreVia.NWLEditor
 {
     using System;
     using System.Collections.Generic;
     using System.Text;
-    using _3S.ElreVia.Utilities;
+    using PELTELOR.ElreVia.Utilities;
 
     /// <summary>
     /// Wraps text at the separator characters so long dotted or underscored names break at readable

@@ -1,7 +1,7 @@
 using System.Drawing;
-using _3S.ElreVia.NWLObject;
+using PELTELOR.ElreVia.NWLObject;
 
-namespace _3S.ElreVia.NWLEditor.EditorCommon {
+namespace PELTELOR.ElreVia.NWLEditor.EditorCommon {
     public static class Extensions {
         /// <summary>
         /// Location and size are scaled apart and each coordinate is truncated toward zero, e.g.
