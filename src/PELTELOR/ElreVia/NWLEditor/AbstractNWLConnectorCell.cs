@@ -431,12 +431,12 @@ namespace PELTELOR.ElreVia.NWLEditor
 				_cellValue = _online.Value;
 				if (_cellValue != null)
 				{
-					// Pin values get a 3 pixel line and all other online types 1 pixel, so a live
-					// pin stands out.
-					nBorder = (_online.Type == OnlineValueType.Pin) ? 3 : 1;
+					// BOOL values get a 3 pixel line and all other online types 1 pixel, so a live
+					// BOOL line stands out.
+					nBorder = (_online.Type == NWLOnlineValueType.typeBool) ? 3 : 1;
 					if (_online.FlowState == FlowControlState.FlowNotReached)
 						foreColor = Color.Gray; // if transition, FlowState is not set, because of theata function
-					else if (_online.FlowState == FlowControlState.Undefined ||
+					else if (_online.FlowState == FlowControlState.Monitored ||
 						  _online.FlowState == FlowControlState.FlowReached)
 						foreColor = (_cellValue == (uint)0) ? Color.Black : Color.Blue;
 				}

@@ -124,7 +124,7 @@ namespace PELTELOR.ElreVia.NWLEditor
         public bool En
         {
             // True when the EN flag is set in the pin attribute.
-            get { return (PinAttribute & PinAttribute.EN) > 0; }
+            get { return (PinAttribute & PinAttribute.En) > 0; }
         }
 
         public bool ConnectedToBranch
@@ -169,12 +169,12 @@ namespace PELTELOR.ElreVia.NWLEditor
         public bool MainOutputPin
         {
             // Marks the main output; a named group holding such a pin cannot be collapsed.
-            get { return (PinAttribute & PinAttribute.StandartOutput) > 0; }
+            get { return (PinAttribute & PinAttribute.MainOutput) > 0; }
         }
 
         public bool Eno
         {
-            get { return (PinAttribute & PinAttribute.ENO) > 0; }
+            get { return (PinAttribute & PinAttribute.Eno) > 0; }
         }
 
         IOperand _iopOutput;

@@ -298,6 +298,15 @@ namespace PELTELOR.ElreVia.NWLEditor
             get { return true; }
         }
 
+        /// <summary>
+        /// POU kinds offered by the function block category of the box input assistant, the same
+        /// kinds as the EN/ENO box command offers.
+        /// </summary>
+        public Operator[] InputAssistantTypes
+        {
+            get { return new Operator[] { Operator.FunctionBlock, Operator.ProgInstance }; }
+        }
+
         public bool InputAssistantShowAddressColumn { get { return true; } }
 
         public bool InputAssistantSeparateLocalAndGlobalVars
@@ -1211,7 +1220,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 inw.Title = stTitle;
                 foreach (GfxCell cell in cellNetwork.Cells)
                 {
-                    if (cell.Tag != null && cell.Tag is long && (NWLElementPosition.GetPositionType ((long) cell.Tag) != NWLElementPosition.COMMENT))
+                    if (cell.Tag != null && cell.Tag is long && (NWLElementPosition.GetPositionType ((long) cell.Tag) != NWLElementPosition.Comment))
                     {
                         if (cell is NWLILTextCell || !(cell is NWLTextCell) || !((NWLTextCell) cell).IsILLine)
                         {
@@ -1321,7 +1330,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                     // An output connection is marked with a fixed 18 by 18 square,
                                     // moved up 9 pixels so it sits centered on the connection
                                     // line.
-                                    if (cell is NWLConnectionCell && posType== NWLElementPosition.OUTPUT)
+                                    if (cell is NWLConnectionCell && posType== NWLElementPosition.OperandOut)
                                     {
                                         rect.Location = new Point(rect.X, rect.Y - 9);
                                         rect.Size = new Size(18, 18);
@@ -1362,7 +1371,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     {
                         if (cell is NWLILTextCell || !(cell is NWLTextCell) || !((NWLTextCell)cell).IsILLine)
                         {
-                            if (NWLElementPosition.GetPositionType((long)cell.Tag) != NWLElementPosition.COMMENT)
+                            if (NWLElementPosition.GetPositionType((long)cell.Tag) != NWLElementPosition.Comment)
                             {
                                 long idPosition = NWLElementPosition.GetItemId((long)cell.Tag);
                                 for (int i = 0; i < aIds.Length; i++)
@@ -1789,7 +1798,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     long nIdPart;
                     long nType;
                     NWLElementPosition.Split(nId, out nIdPart, out nType);
-                    if (nType == NWLElementPosition.OUTPUT && nIdPart == nIdToFind)
+                    if (nType == NWLElementPosition.OperandOut && nIdPart == nIdToFind)
                     {
                         return cell;
                     }

@@ -242,7 +242,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				{
 					return false;
 				}
-				if (editor.View == NWLObject.NWLDisplayMode.LD)
+				if (editor.View == NWLDisplayMode.LD)
 				{
 					AbstractNWLConnectorCell c = editor.FocusedCell as AbstractNWLConnectorCell;
 					if (c != null)
@@ -413,7 +413,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			{
 				NWLEditor editor = Common.FocusedNWLEditor;
 				if (editor != null && !editor.IsOnline 
-					&& Mode == NWLObject.NWLDisplayMode.LD)
+					&& Mode == NWLDisplayMode.LD)
 				{
 					GfxCell focusedCell = editor.FocusedCell;
 					if (focusedCell is NWLNavigationConnectorCell)
@@ -464,8 +464,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 			{
 				if (base.Enabled)
 				{
-					NWLObject.NWLDisplayMode mode = Mode;
-					if (mode == NWLObject.NWLDisplayMode.LD || mode == NWLObject.NWLDisplayMode.FBD)
+					NWLDisplayMode mode = Mode;
+					if (mode == NWLDisplayMode.LD || mode == NWLDisplayMode.FBD)
 					{	
 						if (((Cell is NWLNetworkCell) && (((NWLNetworkCell)Cell).HiddenInsertion & Pos.End) == 0)
 							|| ((Cell is NWLContactCell) && ((NWLContactCell)Cell).NoDropBoxes)

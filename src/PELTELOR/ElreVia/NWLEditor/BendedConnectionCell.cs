@@ -120,7 +120,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             bool bOnline = false;
             // Only a valid BOOL value changes the colour; other types keep the selection or normal
             // colour.
-            if (_online != null && _online.Valid == true && _online.Type == IECValueType.BOOL)
+            if (_online != null && _online.Valid == true && _online.Type == NWLOnlineValueType.typeBool)
             {
                 uint? value = _online.Value;
                 if (value != null)
@@ -130,7 +130,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     // other flow states leave the colour as set above.
                     if (_online.FlowState == FlowControlState.FlowNotReached)
                         fore = Color.Gray;
-                    else if (_online.FlowState == FlowControlState.Unknown ||
+                    else if (_online.FlowState == FlowControlState.Monitored ||
                         _online.FlowState == FlowControlState.FlowReached)
                     {
                         switch (value)
@@ -152,7 +152,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             }
             // A non-zero wired-or value overrides the colour above and makes the line blue and
             // thick even when the own value is zero, gray or missing.
-            if (_online != null && _online.WiredOr != null && _online.WiredOr.Valid == true && _online.WiredOr.Type == IECValueType.BOOL)
+            if (_online != null && _online.WiredOr != null && _online.WiredOr.Valid == true && _online.WiredOr.Type == NWLOnlineValueType.typeBool)
             {
                 uint? value = _online.WiredOr.Value;
                 if (value != null)
@@ -246,6 +246,11 @@ namespace PELTELOR.ElreVia.NWLEditor
     /// </summary>
     internal class NWLConnectionCell : AbstractNWLCell, IHasOnlineValue
     {
+        /// <summary>
+        /// Distance in pixels between the stacked legs of a wrapped cluster's input connections.
+        /// </summary>
+        internal const int LEG_LENGTH = 8;
+
         int _iVerticalPos;
         bool _bInterconnectionPointStart;
         bool _bInterconnectionPointEnd;
@@ -329,7 +334,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             bool bOnline = false;
             // Same colouring rules as the bent connection: a valid BOOL value gives black for zero
             // and blue otherwise, gray when flow was not reached or the value is missing.
-            if (_online != null && _online.Valid && _online.Type == IECValueType.BOOL)
+            if (_online != null && _online.Valid && _online.Type == NWLOnlineValueType.typeBool)
             {
                 uint? value = _online.Value;
                 if (value != null)
@@ -337,7 +342,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     bOnline = true;
                     if (_online.FlowState == FlowControlState.FlowNotReached)
                         fore = Color.Gray;
-                    else if (_online.FlowState == FlowControlState.Unknown ||
+                    else if (_online.FlowState == FlowControlState.Monitored ||
                         _online.FlowState == FlowControlState.FlowReached)
                     {
                         switch (value)
@@ -359,7 +364,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             }
             // A non-zero wired-or value turns the line blue and thick even when the own value says
             // otherwise.
-            if (_online != null && _online.WiredOr != null && _online.WiredOr.Valid == true && _online.WiredOr.Type == IECValueType.BOOL)
+            if (_online != null && _online.WiredOr != null && _online.WiredOr.Valid == true && _online.WiredOr.Type == NWLOnlineValueType.typeBool)
             {
                 uint? value = _online.WiredOr.Value;
                 if (value != null)

@@ -45,11 +45,11 @@ namespace PELTELOR.ElreVia.NWLEditor
                 bNegated = fl.Negation2;
             }
             bool bDisplayAsContact = false;
-            // Contacts exist only in ST display with straight connections. An empty boolean
+            // Contacts exist only in LD display with straight connections. An empty boolean
             // operand becomes a contact only when it is in ladder or in an OR brace, or when it is
             // the tree's own root or the assignment's right value. A named boolean operand becomes
             // a contact only when it is not a branch name.
-            if (_dm == T.NWLDisplayMode.ST && _bStraightConnections)
+            if (_dm == NWLDisplayMode.LD && _bStraightConnections)
             {
                 if (bIsEmpty && bDisplayAsAContact)
                 {
@@ -96,7 +96,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 if (_contexts != null)
                 {
                     bool bLV = false;
-                    IOperand2 op = ibto.Operand as IOperand2;
+                    T.IOperand2 op = ibto.Operand as T.IOperand2;
                     if (op != null)
                     {
                         bLV = op.IsLValue;
@@ -145,8 +145,8 @@ namespace PELTELOR.ElreVia.NWLEditor
                 if (monCell != null)
                 {
                     INWLOnlineValue onlineOperand;
-                    IVarRef vrOp = null;
-                    IOnlineVarRef ovrOp = null;
+                    Core.LanguageModel.IVarRef vrOp = null;
+                    Core.Online.IOnlineVarRef ovrOp = null;
 
                     string ftsim = null;
 
@@ -395,7 +395,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     if (_contexts != null)
                     {
                         bool bLV = false;
-                        IOperand2 op = ibto.Operand as IOperand2;
+                        T.IOperand2 op = ibto.Operand as T.IOperand2;
                         if (op != null)
                         {
                             bLV = op.IsLValue;
@@ -449,7 +449,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 // connector position relative to the formation origin.
                 if (!bIsEmpty)
                 {
-                    cnConnector = new NWLOperandConnectorCell(ibto.Id);
+                    cnConnector = new NWLOperandConnectorCell(ibto.Id, false, 0);
                     cnConnector.Location = new Point(_CurrentLocation.X - _hStd2, _CurrentLocation.Y);
                     cnConnector.Width = _iConnectorWidth;
                     cnConnector.Height = _iConnectorHeight;

@@ -52,7 +52,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             // In ladder mode the input connector is two connector widths plus one wide, which
             // leaves room for the rung. A deletion mark replaces this with a square of connector
             // height.
-            int iIntraBranchHeight = _dm == NWLDisplayMode.Ladder ? _iConnectorWidth + _iConnectorWidth + 1 : _iConnectorWidth;
+            int iIntraBranchHeight = _dm == NWLDisplayMode.LD ? _iConnectorWidth + _iConnectorWidth + 1 : _iConnectorWidth;
             // change height of leftmost cell if a deletion has taken place
             if ((ibta as IModification).DeletedBefore || (ibta.RValue as IModification).DeletedAfter) iIntraBranchHeight = _iConnectorHeight;
 
@@ -93,7 +93,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 item = FindByName(op.OperandExpr);
 
                  bool bOutputAsCoil =
-                    _dm == NWLDisplayMode.Ladder &&
+                    _dm == NWLDisplayMode.LD &&
                     (op.Type == "BOOL" || op.Type == "SAFEBOOL") &&
                     (item == null || branchCreatingOutput != i) &&
                     !op.Flags.Jump &&
@@ -117,7 +117,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 // Only the first output of a top-level ladder assignment records a right-aligned
                 // cell set. The range from iStartIndex to iEndIndex lists the cells added for this
                 // assignment.
-                if (_dm == NWLDisplayMode.Ladder && i == 0 && _bTopLevel)
+                if (_dm == NWLDisplayMode.LD && i == 0 && _bTopLevel)
                 {
                     if (bOutputAsCoil || op.Flags.Jump || op.Flags.Return)
                     {
@@ -369,7 +369,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                 iLastLowestPoint = a_mainOutput[i].Top + (_iConnectorHeight / 2);
                                 // An online value is only reported where a branch name matched in
                                 // ladder mode.
-                                if (item != null && _dm == NWLDisplayMode.Ladder)  // mark if online value can be accessed there
+                                if (item != null && _dm == NWLDisplayMode.LD)  // mark if online value can be accessed there
                                     a_mainOutput[i].Online = _onlinePredecessor;
 
                                 AddCell(a_mainOutput[i], _containerCell, modAtom, op);
@@ -485,7 +485,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 // This condition must match bOutputAsCoil from the first pass so that a_coil[i] is
                 // non-null here. The first pass also excludes a branch output when item was
                 // cleared; keep both conditions in sync.
-                if (_dm == NWLDisplayMode.Ladder &&
+                if (_dm == NWLDisplayMode.LD &&
                     (op.Type == "BOOL" || op.Type == "SAFEBOOL") &&
                     !(item != null && branchCreatingOutput == i) &&
                     !op.Flags.Jump &&
@@ -554,7 +554,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             else
             {
                 // simplified painting for the rest of the mode.
-                if (!(ibta.RValue is IBoxTreeOperand) || _dm != NWLDisplayMode.Ladder)
+                if (!(ibta.RValue is IBoxTreeOperand) || _dm != NWLDisplayMode.LD)
                 {
                     inConnection.Negation = flags3.Negation2;
                     inConnection.Rtrig = ibta.RValue.Flags.Rtrig;
@@ -632,7 +632,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             // height, measured from the starting row.
             int horizOutCorrection = iNextCellYOrigin - _CurrentLocation.Y + _hVarComment;
             NWLConnectionCell max_line = null;
-            if (_dm == NWLDisplayMode.Ladder)
+            if (_dm == NWLDisplayMode.LD)
             {
                 // In ladder mode this zero-height line stands for the right-aligned connection of
                 // the cell set.
@@ -672,7 +672,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
             // Single-assignment layout is used only for a plain operand outside ladder mode. It is
             // reset at once so it does not affect sibling visits.
-            _bSingleAssignment = ibta.RValue is IBoxTreeOperand && _dm != NWLDisplayMode.Ladder;
+            _bSingleAssignment = ibta.RValue is IBoxTreeOperand && _dm != NWLDisplayMode.LD;
             // The expression is laid out only after every output cell exists, because it draws to
             // the left of them. _CurrentLocation is shifted left by iMaxWidth plus
             // iIntraBranchHeight beforehand and restored afterwards. The visit may raise
@@ -689,7 +689,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             // negation.
             if (!_bNewSemantics)
             {
-                bool tl = ibta.RValue is IBoxTreeOperand && _typeProvider.IsPureLadder(ibta.RValue, _dm, TypeHandlingMode.Boolean, true, _stLegacyBranches);
+                bool tl = ibta.RValue is IBoxTreeOperand && _typeProvider.IsPureLadder(ibta.RValue, (NWLObject.NWLDisplayMode)_dm, TypeHandlingMode.Boolean, true, _stLegacyBranches);
                 if (flags3.Negation2 && _onlinePredecessor != null && !tl)
                 {
                     NWLNegatedOnlineValue negOnline = new NWLNegatedOnlineValue(_onlinePredecessor);
@@ -746,7 +746,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
             }
 
-            if (_dm == NWLDisplayMode.Ladder)
+            if (_dm == NWLDisplayMode.LD)
             {
                 for (int i = 0; i < iOutputCount; ++i)
                 {

@@ -166,7 +166,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				{
 					// Programming: Error display
 					NWLInformationCell errorCell = new NWLInformationCell();
-					errorCell.Icon = NWLEditor.Icons.InfoWarning;
+					errorCell.Icon = Icons.InfoWarning;
 					errorCell.Text = string.Format(Strings.NWLWarnCorruptedNetwork, Strings.NWLWarnStandaloneBranchConnector) + "\r\n\r\n" + Strings.NWLNetworkReadOnly;
 					errorCell.OfferAutoRepair = false;
 					((NWLNetworkCell)_containerCell).ReadOnly = true;
@@ -183,7 +183,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 		public void Visit(IBoxTreeTerminator ibtt)
 		{
-			if (_dm == NWLDisplayMode.Ladder)
+			if (_dm == NWLDisplayMode.LD)
 			{
 				Atom atom = new Atom();
 				NWLTerminatorConnectorCell connectorCell = new NWLTerminatorConnectorCell(ibtt.Id);

@@ -40,7 +40,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			// determine if paint pseudo input
 			bool bPseudoOutput = false;
 			if (_typeProvider != null)
-				bPseudoOutput = _typeProvider.Wired(ibtb, _dm, TypeHandlingMode.Standard, true, _stLegacyBranches);
+				bPseudoOutput = _typeProvider.Wired(ibtb, (NWLObject.NWLDisplayMode)_dm, TypeHandlingMode.Standard, true, _stLegacyBranches);
 
 			// Only the first demux input without a source is taken as the cross connection; -1
 			// means there is none.
@@ -311,9 +311,9 @@ namespace PELTELOR.ElreVia.NWLEditor
 						if (aibtInputs[i].IsOperand())
 						{
 							IOperand inOp = (aibtInputs[i] as IBoxTreeOperand).Operand;
-							// In single wire mode a BOOL or SAFEBOOL operand is the only kind of
+							// In LD a BOOL or SAFEBOOL operand is the only kind of
 							// OR input that may start a local power rail.
-							bIsFirstAndBool = _dm == NWLDisplayMode.SingleWire
+							bIsFirstAndBool = _dm == NWLDisplayMode.LD
 								&& (inOp.Type == "BOOL" || inOp.Type == "SAFEBOOL");
 						}
 
@@ -770,7 +770,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 						if (enMonitoringCell != null && enMonitoringCell.Online != null)
 						{
-							if (enMonitoringCell.Online.Type != OnlineValueType.None)
+							if (enMonitoringCell.Online.Type != NWLOnlineValueType.typeUnknown)
 							{
 								AddCell(enMonitoringCell, _containerCell, boxMain, null);
 								spaceForEn = enMonitoringCell.Width;

@@ -352,10 +352,10 @@ namespace PELTELOR.ElreVia.NWLEditor
                 // Input items are laid out to the left of the box, starting one box width plus one
                 // connector width back.
                 _CurrentLocation.X -= boxCell.Width + _iConnectorWidth;
-                // The box output value is shown from the main output only for integer online
+                // The box output value is shown from the main output only for signed integer online
                 // values, and only for an operator box or a jump call without ENO.
                 if (boxOutputMonitoringCell != null && boxOutputMonitoringCell.Online != null
-                    && boxOutputMonitoringCell.Online.Type == NWLOnlineValueType.typeInt
+                    && boxOutputMonitoringCell.Online.Type == NWLOnlineValueType.typeSigned
                     && newCellDin2 != null)
                 {
                     if (bIsOperatorBox)

@@ -291,7 +291,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 cellOperator.Text = stmt.Operator + stmt.PreFix;
                 // The tag carries the statement id, so edits in this cell can be mapped back to
                 // the statement.
-                cellOperator.Tag = NWLElementPosition.Combine((stmt as INWLItem).Id);
+                cellOperator.Tag = NWLElementPosition.Combine((stmt as INWLItem).Id, 0);
                 cellOperator.IsILLine = true;
                 cellOperator.LineNum = i;
                 // Assignment prefixes are right-aligned and drawn with operand attributes, unlike
@@ -348,7 +348,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     cellOperand.SetContext(ilOperandContext);
                 }
                 cellOperand.Text = stmt.Operand.OperandExpr + stmt.PostFix;
-                cellOperand.Tag = NWLElementPosition.Combine((stmt.Operand as INWLItem).Id);
+                cellOperand.Tag = NWLElementPosition.Combine((stmt.Operand as INWLItem).Id, 0);
                 cellOperand.IsILLine = true;
                 cellOperand.LineNum = i;
                 if ((stmt.Operand as INWLItem).Id == -1)
@@ -543,10 +543,10 @@ namespace PELTELOR.ElreVia.NWLEditor
             _bTopLevel = true;
             _font = Attr.FontNetwork;
             _ehHelper = ehHelper;
-            // The extended display mode always uses straight connections, whatever the option
+            // The LD display mode always uses straight connections, whatever the option
             // says.
             _bStraightConnections = Options.Singleton.DisplayStraightConnections ||
-                dm == NWLDisplayMode.extended;
+                dm == NWLDisplayMode.LD;
             _legacyBranchCellsInfo = legacyBranchCellsInfo;
             if (legacyBranchCellsInfo != null)
             {

@@ -15,6 +15,11 @@ namespace PELTELOR.ElreVia.NWLEditor
     {
         private readonly LList<int> _destinations = new LList<int>();
 
+        /// <summary>
+        /// Source value of a branch that has no input subnetwork.
+        /// </summary>
+        public const int NO_INPUT_BRANCH = -1;
+
         public BranchInformation()
         {
         }

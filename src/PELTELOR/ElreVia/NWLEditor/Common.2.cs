@@ -14,7 +14,7 @@ using System.Reflection;
 using PELTELOR.ElreVia.POUEditorAp;
 using PELTELOR.ElreVia.POUImage;
 using PELTELOR.ElreVia.Utilities.ScintillaLex;
-using PELTELOR.ElreVia.NWLEditor.PinGroup;
+using PELTELOR.ElreVia.NWLEditor;
 
 namespace PELTELOR.ElreVia.NWLEditor
 {
@@ -197,9 +197,9 @@ namespace PELTELOR.ElreVia.NWLEditor
                     stAddress = ms[0].Variable != null && ms[0].Variable.Address != null ? ms[0].Variable.Address.ToString() : String.Empty;
 
 
-                    // Only in Neutral display mode, a switch between BOOL and a non-BOOL type
+                    // Only in LD display mode, a switch between BOOL and a non-BOOL type
                     // counts as a size change, because the operand is drawn differently.
-                    if (iop.Type != stType && _dm == NWLDisplayMode.Neutral)
+                    if (iop.Type != stType && _dm == NWLDisplayMode.LD)
                     {
                         if ((iop.Type == "BOOL" && stType != "BOOL") || (iop.Type != "BOOL" && stType == "BOOL"))
                             iTypeChanged = true;
@@ -230,9 +230,9 @@ namespace PELTELOR.ElreVia.NWLEditor
                 }
                 else
                 {
-                    // With no declaration, ShowVarType mode clears the type so that no outdated
+                    // With no declaration, LD clears the type so that no outdated
                     // type is shown.
-                    if(_dm == NWLDisplayMode.ShowVarType)
+                    if(_dm == NWLDisplayMode.LD)
                     {
                         iop.Type = null;
                     }
@@ -525,7 +525,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             }
             bool wired = false;
             if (_typeProvider != null) {
-                wired = _typeProvider.Wired(ibtb, _dm, TypeHandlingMode.PropertyOnly, true, null);
+                wired = _typeProvider.Wired(ibtb, (NWLObject.NWLDisplayMode)_dm, TypeHandlingMode.PropertyOnly, true, null);
             }
 
             string stUpperBoxType = ibtb.BoxType.ToUpperInvariant().Trim();

@@ -87,6 +87,14 @@ namespace PELTELOR.ElreVia.NWLEditor
         private static readonly string ATTRIBUTE_PIN_PRESENTATION_ORDER_OUTPUTS = "pin_presentation_order_outputs";
         private static readonly char ATTRIBUTE_PIN_ORDER_SEPERATOR = '*';
 
+        // Drop-point captions of the older cells (GfxNWLBoxCell, NWLCell), read from the Strings resources.
+        internal static string s_stReplace => Strings.Replace;
+        internal static string s_stAppendInput => Strings.AppendInput;
+        internal static string s_stStartHere => Strings.StartHere;
+        internal static string s_stConvertToContact => Strings.ConvertToContact;
+        internal static string s_stAddOutput => Strings.AddOutput;
+        internal static string s_stConvertToCoil => Strings.ConvertToCoil;
+
         // Contains all available conversion operators of the language (IL and FBD).
         internal static LDictionary<string, LList<string>> s_ConversionOperators;
 
@@ -1026,6 +1034,15 @@ namespace PELTELOR.ElreVia.NWLEditor
             return stInitialization;
         }
 
+        /// <summary>
+        /// Text of the initial value of the variable found for an instance or component, empty
+        /// when it has none.
+        /// </summary>
+        private static string GetInitialization(IExpression initial, string stInstanceName, string stComponent)
+        {
+            return initial != null ? initial.ToString() : string.Empty;
+        }
+
         /// <summary>Gets the index position of the main output.</summary>
         /// <param name="ibtb">The <see cref="IBoxTreeBox">box tree</see> to search in.</param>
         /// <returns>The index position if a main output is found; otherwise null.</returns>
@@ -1163,7 +1180,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 IBoxTreeBox ibtb = ibt as IBoxTreeBox4;
                 INWLTypeProvider tp = APEnvironment.CreateTypeProvider();
                 tp.Initialize(nProjectHandle, guidObject);
-                bool bWired = tp.Wired(ibtb, dm, TypeHandlingMode.Visible, true, null);
+                bool bWired = tp.Wired(ibtb, (NWLObject.NWLDisplayMode)dm, TypeHandlingMode.Visible, true, null);
                 string stBoxType = ibtb.BoxType.ToUpperInvariant().Trim();
                 // A wired AND or OR box shows no separate input connectors. The element at the
                 // input index is then addressed as a box instead, in the branch below.

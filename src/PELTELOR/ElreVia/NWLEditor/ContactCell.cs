@@ -231,7 +231,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     wLine = 3;
                     if (_online.FlowState == FlowControlState.FlowNotReached)
                         clrFore = Color.Gray;
-                    else if (_online.FlowState == FlowControlState.FlowReached || _online.FlowState == FlowControlState.Unknown)
+                    else if (_online.FlowState == FlowControlState.FlowReached || _online.FlowState == FlowControlState.Monitored)
                         clrFore = (nVal == 0) ? Color.Black : Color.Blue;
                 }
                 else

@@ -22,10 +22,10 @@ namespace PELTELOR.ElreVia.NWLEditor
 	public abstract class BaseNetworkCommand
 	{
 		/// <summary>
-		/// Stays Unknown until Enabled has run with a focused editor. The Enabled switches of the
-		/// box commands treat Unknown the same as FlowChart.
+		/// Stays FBD until Enabled has run with a focused editor. The Enabled switches of the
+		/// box commands treat FBD the same as LD.
 		/// </summary>
-		protected NWLDisplayMode _displayMode = NWLDisplayMode.Unknown;
+		protected NWLDisplayMode _displayMode = NWLDisplayMode.FBD;
 		protected GfxCell _cell = null;
 
 		/// <summary>
@@ -190,7 +190,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			{
 				// A null cell is allowed so that a network can be inserted when no cell has focus.
 				// Inserting below requires a focused network.
-				return ( ( base.Enabled && ( ( _cell is NWLNetworkCell ) || ( _cell == null  ) || ( Mode == NWLDisplayMode.IntermediateCode)) ) );
+				return ( ( base.Enabled && ( ( _cell is NWLNetworkCell ) || ( _cell == null  ) || ( Mode == NWLDisplayMode.IL)) ) );
 			}
 		}
 
@@ -221,7 +221,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 		{
 			get
 			{
-				return ( ( base.Enabled && ( ( _cell is NWLNetworkCell ) || ( Mode == NWLDisplayMode.IntermediateCode)) ) );
+				return ( ( base.Enabled && ( ( _cell is NWLNetworkCell ) || ( Mode == NWLDisplayMode.IL)) ) );
 			}
 		}
 
@@ -294,7 +294,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 		}
 
 		/// <summary>
-		/// Reads Mode as cached by the last Enabled call. In FlowChart view, with a navigation
+		/// Reads Mode as cached by the last Enabled call. In LD view, with a navigation
 		/// connector focused, the box goes at that connector's side. In every other case it goes to
 		/// the left.
 		/// </summary>
@@ -303,7 +303,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			get
 			{
 				NWLEditor nwlEditor = Common.FocusedNWLEditor;
-				if (nwlEditor != null  &&  ! nwlEditor.IsOnline   &&  this.Mode == NWLDisplayMode.FlowChart)
+				if (nwlEditor != null  &&  ! nwlEditor.IsOnline   &&  this.Mode == NWLDisplayMode.LD)
 				{
 					GfxCell gfxCell = nwlEditor.FocusedCell;
 					if (gfxCell is NWLNavigationConnectorCell)
@@ -324,8 +324,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 				{
 				        switch (Mode)
 				        {
-				            case NWLDisplayMode.Unknown:
-				            case NWLDisplayMode.FlowChart:
+				            case NWLDisplayMode.FBD:
+				            case NWLDisplayMode.LD:
 				                // A network cell accepts a box only when End is not among its
 				                // hidden insertion positions. Contacts need NoDropBoxes false, and
 				                // connectors need AcceptsBox.
@@ -337,7 +337,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				                }
 				                break;
 				            // In IL view only an IL text line accepts a box.
-				            case NWLDisplayMode.IntermediateCode:
+				            case NWLDisplayMode.IL:
 				                if (_cell is NWLTextCell && (( (NWLTextCell) _cell ).IsILLine))
 				                {
 				                    return true;
@@ -393,7 +393,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			get
 			{
 				NWLEditor nwlEditor = Common.FocusedNWLEditor;
-				if (nwlEditor != null  &&  ! nwlEditor.IsOnline   &&  this.Mode == NWLDisplayMode.FlowChart)
+				if (nwlEditor != null  &&  ! nwlEditor.IsOnline   &&  this.Mode == NWLDisplayMode.LD)
 				{
 					GfxCell gfxCell = nwlEditor.FocusedCell;
 					if (gfxCell is NWLNavigationConnectorCell)
@@ -414,10 +414,10 @@ namespace PELTELOR.ElreVia.NWLEditor
 				{
 				    switch (Mode)
 				    {
-				        case NWLDisplayMode.Unknown:
-				        case NWLDisplayMode.FlowChart:
+				        case NWLDisplayMode.FBD:
+				        case NWLDisplayMode.LD:
 				            // Same rules as InsertFBDBoxCommand, except that there is no
-				            // IntermediateCode case, so the empty box is never enabled in IL view.
+				            // IL case, so the empty box is never enabled in IL view.
 				            if ((_cell is NWLNetworkCell && (! ( ( (NWLNetworkCell) _cell ).HiddenInsertion).HasFlag( Pos.End))) 
 				                || (_cell is NWLContactCell && (( (NWLContactCell) _cell ).NoDropBoxes == false))
 				                || (_cell is AbstractNWLConnectorCell && (( (AbstractNWLConnectorCell) _cell ).AcceptsBox)))
@@ -469,7 +469,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 		{
 			NWLEditor nwlEditor = Common.NWLEditorInFront;
 
-	        if (nwlEditor != null  &&  nwlEditor.View == NWLDisplayMode.IntermediateCode )
+	        if (nwlEditor != null  &&  nwlEditor.View == NWLDisplayMode.IL )
 				return false;
 
 	        return base.IsVisible(bContextMenu);
@@ -494,12 +494,12 @@ namespace PELTELOR.ElreVia.NWLEditor
 				    {
 				        return true;
 				    }
-				    else if (Mode == NWLDisplayMode.IntermediateCode && _cell is NWLTextCell
+				    else if (Mode == NWLDisplayMode.IL && _cell is NWLTextCell
 				                                                        && ((_cell as NWLTextCell).IsILLine))
 				    {
 				        return true;
 				    }
-				    else if (_cell is NWLNetworkCell && Mode != NWLDisplayMode.FlowChart
+				    else if (_cell is NWLNetworkCell && Mode != NWLDisplayMode.LD
 				             && (! ((_cell as NWLNetworkCell).HiddenInsertion).HasFlag(Pos.End)))
 				    {
 				        return true;
@@ -530,7 +530,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 		    // The checks on the focused editor and on Enabled apply only to context menus. The IL
 		    // view always hides the entry.
-		    return nwlEditor.View != NWLDisplayMode.IntermediateCode && ( !bContextMenu  || Common.FocusedNWLEditor != null)
+		    return nwlEditor.View != NWLDisplayMode.IL && ( !bContextMenu  || Common.FocusedNWLEditor != null)
 		                                                             && ( !bContextMenu || Enabled);
 		}
 
@@ -595,7 +595,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			if (nwlEditor == null)
 			    return base.IsVisible(bContextMenu);
 
-			return nwlEditor.View != NWLDisplayMode.IntermediateCode && (!bContextMenu || Common.FocusedNWLEditor != null)
+			return nwlEditor.View != NWLDisplayMode.IL && (!bContextMenu || Common.FocusedNWLEditor != null)
 			                                                         && (!bContextMenu || Enabled);
 		}
 
@@ -669,7 +669,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				    {
 				        return true;
 				    }
-				    if (Mode == NWLDisplayMode.IntermediateCode && _cell is NWLTextCell &&
+				    if (Mode == NWLDisplayMode.IL && _cell is NWLTextCell &&
 				             ((_cell as NWLTextCell).IsILLine))
 				    {
 				        return true;
@@ -736,7 +736,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				    {
 				        return true;
 				    }
-				    if (Mode == NWLDisplayMode.IntermediateCode && _cell is NWLTextCell &&
+				    if (Mode == NWLDisplayMode.IL && _cell is NWLTextCell &&
 				             ((_cell as NWLTextCell).IsILLine))
 				    {
 				        return true;
@@ -789,7 +789,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				    }
 				    // Labels belong to networks, so any focused network qualifies, and in IL view
 				    // any cell does.
-				    return (_cell is NWLNetworkCell || Mode == NWLDisplayMode.IntermediateCode);
+				    return (_cell is NWLNetworkCell || Mode == NWLDisplayMode.IL);
 				}
 			    return false;
 			}
@@ -819,7 +819,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 	    /// <summary>
 	    /// Enabled on a focused network, or on any cell in IL view.
 	    /// </summary>
-	    public override bool Enabled => (base.Enabled && (( _cell is NWLNetworkCell ) || ( Mode == NWLDisplayMode.IntermediateCode)));
+	    public override bool Enabled => (base.Enabled && (( _cell is NWLNetworkCell ) || ( Mode == NWLDisplayMode.IL)));
 
 	    public string[] BatchCommand => BATCH_COMMAND;
 

@@ -83,9 +83,9 @@ namespace PELTELOR.ElreVia.NWLEditor
             bool bOnline = false;
 
             // A valid bool value switches to the thick pen. FlowNotReached gives gray. FlowReached
-            // and FlowNotAvailable give black for 0 and blue otherwise. Any other flow state keeps
+            // and Monitored give black for 0 and blue otherwise. Any other flow state keeps
             // the selection or fore colour. A missing value gives gray with the thin pen.
-            if (_onlineValue != null && _onlineValue.Valid && _onlineValue.Type == eOnlineValueType.TYPE_BOOL)
+            if (_onlineValue != null && _onlineValue.Valid && _onlineValue.Type == NWLOnlineValueType.typeBool)
             {
                 uint? uiValue = _onlineValue.Value;
                 if (uiValue != null)
@@ -93,7 +93,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     bOnline = true;
                     if (_onlineValue.FlowState != FlowControlState.FlowNotReached)
                     {
-                        if (_onlineValue.FlowState == FlowControlState.FlowReached || _onlineValue.FlowState == FlowControlState.FlowNotAvailable)
+                        if (_onlineValue.FlowState == FlowControlState.FlowReached || _onlineValue.FlowState == FlowControlState.Monitored)
                         {
                             if (uiValue == 0)
                                 cColor = Color.Black;
@@ -113,7 +113,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             // A non-zero wired-OR value overrides the result above. It forces blue and the thick
             // pen even when the own value is missing or zero. A zero or missing wired-OR value
             // changes nothing.
-            if (_onlineValue != null && _onlineValue.WiredOr != null && _onlineValue.WiredOr.Valid && _onlineValue.WiredOr.Type == eOnlineValueType.TYPE_BOOL)
+            if (_onlineValue != null && _onlineValue.WiredOr != null && _onlineValue.WiredOr.Valid && _onlineValue.WiredOr.Type == NWLOnlineValueType.typeBool)
             {
                 uint? uiValue = _onlineValue.WiredOr.Value;
                 if (uiValue != null)
@@ -185,7 +185,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
         #region IOnlineValue Member
 
-        public PELTELOR.ElreVia.NWLObject.INWLOnlineValue OnlineValue
+        public INWLOnlineValue OnlineValue
         {
             get
             {

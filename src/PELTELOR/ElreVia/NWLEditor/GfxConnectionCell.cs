@@ -79,8 +79,8 @@ namespace PELTELOR.ElreVia.NWLEditor
             bool bOnline = false;
 
             // A valid bool value makes the line thick. FlowNotReached gives gray. FlowReached and
-            // FlowNotAvailable give black for 0 and blue otherwise. A missing value gives gray.
-            if (_onlineValue != null && _onlineValue.Valid && _onlineValue.Type == eOnlineValueType.TYPE_BOOL)
+            // Monitored give black for 0 and blue otherwise. A missing value gives gray.
+            if (_onlineValue != null && _onlineValue.Valid && _onlineValue.Type == NWLOnlineValueType.typeBool)
             {
                 uint? uiValue = _onlineValue.Value;
                 if (uiValue != null)
@@ -88,7 +88,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     bOnline = true;
                     if (_onlineValue.FlowState != FlowControlState.FlowNotReached)
                     {
-                        if (_onlineValue.FlowState == FlowControlState.FlowReached || _onlineValue.FlowState == FlowControlState.FlowNotAvailable)
+                        if (_onlineValue.FlowState == FlowControlState.FlowReached || _onlineValue.FlowState == FlowControlState.Monitored)
                         {
                             if (uiValue == 0)
                                 cColor = Color.Black;
@@ -106,7 +106,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 }
             }
             // A non-zero wired-OR value forces blue and the thick pen over the result above.
-            if (_onlineValue != null && _onlineValue.WiredOr != null && _onlineValue.WiredOr.Valid && _onlineValue.WiredOr.Type == eOnlineValueType.TYPE_BOOL)
+            if (_onlineValue != null && _onlineValue.WiredOr != null && _onlineValue.WiredOr.Valid && _onlineValue.WiredOr.Type == NWLOnlineValueType.typeBool)
             {
                 uint? uiValue = _onlineValue.WiredOr.Value;
                 if (uiValue != null)

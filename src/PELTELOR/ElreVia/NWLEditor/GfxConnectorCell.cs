@@ -55,7 +55,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			// Cells whose position id is 0x500000000000L get the left-connector drawing and drop
 			// rules below.
 			if(Tag is long)
-				leftConn = NWLElementPosition.GetPositionId((long)Tag) == 0x500000000000L;
+				leftConn = NWLElementPosition.GetPositionType((long)Tag) == 0x500000000000L;
 			Rectangle rc = AbsoluteBounds;
 			int yPos = rc.Top + AbsoluteBounds.Height / 2;
 			int offset = AbsoluteBounds.Height / 2;
@@ -73,7 +73,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 						fore = Color.Gray;
 						trolineColor = Color.Gray;
 					}
-					else if(_onlineValue.FlowState == FlowControlState.Undetermined || _onlineValue.FlowState == FlowControlState.FlowReached)
+					else if(_onlineValue.FlowState == FlowControlState.Monitored || _onlineValue.FlowState == FlowControlState.FlowReached)
 					{
 						// A zero value draws the node black and the line before it blue; any other
 						// value swaps the two colours.
@@ -410,7 +410,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 					if(Tag is long)
 					{
-						long cLCTag = NWLElementPosition.GetPositionId((long)Tag);
+						long cLCTag = NWLElementPosition.GetPositionType((long)Tag);
 
 						if(pos == Pos.Left && cLCTag == 0x500000000000L)
 						{ // check for boxes which are allowed at left position
@@ -512,7 +512,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 						IBoxTreeOperand obj = nwlObj as IBoxTreeOperand;
 						if(Tag is long)
 						{
-							long cLCTag = NWLElementPosition.GetPositionId((long)Tag);
+							long cLCTag = NWLElementPosition.GetPositionType((long)Tag);
 
 							// Operands at Left or Right must be of type BOOL, compared
 							// case-insensitively. Inside takes any operand type.
@@ -528,7 +528,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 					{
 						if(Tag is long)
 						{
-							long cLCTag = NWLElementPosition.GetPositionId((long)Tag);
+							long cLCTag = NWLElementPosition.GetPositionType((long)Tag);
 
 							if(pos == Pos.Left && cLCTag == 0x500000000000L)
 								return true;
@@ -542,7 +542,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 					if(Tag is long)
 					{
 						IOperand op = o as IOperand;
-						long cLCTag = NWLElementPosition.GetPositionId((long)Tag);
+						long cLCTag = NWLElementPosition.GetPositionType((long)Tag);
 
 						// Operands flagged as jump or return are refused at Left but accepted at
 						// Right.

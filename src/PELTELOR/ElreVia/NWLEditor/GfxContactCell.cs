@@ -304,7 +304,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 					{
 						cLeftLine = Color.Gray;
 					}
-					else if (m_onlineValue.FlowState == FlowControlState.FlowReached || m_onlineValue.FlowState == FlowControlState.ConditionalyReached)
+					else if (m_onlineValue.FlowState == FlowControlState.FlowReached || m_onlineValue.FlowState == FlowControlState.Monitored)
 					{
 						if (value != 0 || value == null)
 							cLeftLine = Color.Blue;

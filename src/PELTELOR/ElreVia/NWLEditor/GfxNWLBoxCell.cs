@@ -153,7 +153,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 						long lPosElement;
 						short sPosSubElement;
 						PositionHelper.SplitPosition((long)Tag, out lPosElement, out sPosSubElement);
-						if(NWLElementPosition.GetId(lPosElement) == ((INWLItem)boxtree).Id)
+						if(NWLElementPosition.GetItemId(lPosElement) == ((INWLItem)boxtree).Id)
 						{
 							return false;
 						}
@@ -296,6 +296,11 @@ namespace PELTELOR.ElreVia.NWLEditor
 			set { }
 		}
 		public bool DeletedBefore
+		{
+			get { return false; }
+			set { }
+		}
+		public bool Inserted
 		{
 			get { return false; }
 			set { }

@@ -76,7 +76,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
             // Unlike the connection cells, every flow state except FlowNotReached is coloured by
             // the value here.
-            if( _onlineValue != null && _onlineValue.Valid && _onlineValue.Type == eOnlineValueType.TYPE_BOOL)
+            if( _onlineValue != null && _onlineValue.Valid && _onlineValue.Type == NWLOnlineValueType.typeBool)
             {
                 uint? uiValue = _onlineValue.Value;
                 if (uiValue != null)
@@ -100,7 +100,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     cColor = Color.Gray;
                 }
             }
-            if (_onlineValue != null && _onlineValue.WiredOr != null && _onlineValue.WiredOr.Valid && _onlineValue.WiredOr.Type == eOnlineValueType.TYPE_BOOL)
+            if (_onlineValue != null && _onlineValue.WiredOr != null && _onlineValue.WiredOr.Valid && _onlineValue.WiredOr.Type == NWLOnlineValueType.typeBool)
             {
                 uint? uiValue = _onlineValue.WiredOr.Value;
                 if (uiValue != null)
@@ -194,7 +194,7 @@ namespace PELTELOR.ElreVia.NWLEditor
         {
             if (o != null)
             {
-                long lCellPos = NWLElementPosition.GetPositionId((long)Tag);
+                long lCellPos = NWLElementPosition.GetPositionType((long)Tag);
                 if (o is IToolBoxItem)
                 {
                     IToolBoxItem item = o as IToolBoxItem;

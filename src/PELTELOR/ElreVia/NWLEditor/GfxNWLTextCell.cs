@@ -223,7 +223,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 							{
 								// A label cell with an input assistant first has its editor saved
 								// before the inline editor opens.
-								nwlEditor.SaveItself(true);
+								nwlEditor.SaveItself(true, false);
 							}
 						}
 					}
@@ -778,8 +778,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 				iservice.Invoke(_context.InputAssistantCategories,
 					argFormatter,
 					argFormatter, argFormatter, argFormatter, argFormatter,
-					_context._ProjectHandle,
-					_context._ObjectGuid,
+					_context.ProjectHandle,
+					_context.ObjectGuid,
 					sender as IWin32Window);
 			// A null result leaves the text unchanged; otherwise the whole text is replaced.
 			if (textAdded != null)
@@ -814,8 +814,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 				isb.Categories = categories;
 
 				IInputAssistantItem[] ail = isb.GetItems("",
-					_context._ProjectHandle,
-					_context._ObjectGuid);
+					_context.ProjectHandle,
+					_context.ObjectGuid);
 
 				int iCount = ail.Length;
 				icons = new Icon[iCount];
@@ -844,7 +844,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			{	// struct
 				IPreCompileContext precompileContext = SystemInstances.LanguageModelMgr.GetPrecompileContext(Guid.Empty);
 				LateResolvingEvents levents;
-				IIdentifierInfo[] arIdentifierInfo = precompileContext.FindSubelements(_context._ObjectGuid,
+				IIdentifierInfo[] arIdentifierInfo = precompileContext.FindSubelements(_context.ObjectGuid,
 					stAccessPath, FindSubelementsFlags.ResolveAlias,
 					out levents);
 
@@ -985,6 +985,17 @@ namespace PELTELOR.ElreVia.NWLEditor
 			}
 		}
 
+		public bool Inserted
+		{
+			get
+			{
+				return false;
+			}
+			set
+			{
+			}
+		}
+
 		public Pos GetDropPosition(object objectToDrop, Point p)
 		{
 			if (objectToDrop == null)
@@ -1018,7 +1029,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 			// Tag must hold a boxed long, otherwise the cast throws. A drop is accepted only at
 			// Pos.Inside and only when the position id is none of the three listed.
-			long pid = NWLElementPosition.GetPositionId((long)Tag);
+			long pid = NWLElementPosition.GetPositionType((long)Tag);
 
 			if (  (pos == Pos.Inside && pid != 17592186044416L)
 				&& pid != 35184372088832L

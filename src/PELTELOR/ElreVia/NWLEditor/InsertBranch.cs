@@ -50,7 +50,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 // Uses the focused editor rather than the one in front. In online mode, or outside
                 // LD, the branch always goes to the left.
                 NWLEditor nwlEditor = Common.FocusedNWLEditor;
-                if(nwlEditor !=null && !nwlEditor.IsOnline && Mode == NWLObject.NWLDisplayMode.LD)
+                if(nwlEditor !=null && !nwlEditor.IsOnline && Mode == NWLDisplayMode.LD)
                 {
                     GfxCell c = nwlEditor.FocusedCell;
 
@@ -91,7 +91,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                         // The connector must accept a branch and be one of these kinds. Main
                         // connectors qualify only in LD mode.
                         if((c is NWLBoxConnectorCell && !c.Input)
-                            || (c is NWLMainConnectorCell && Mode == NWLObject.NWLDisplayMode.LD)
+                            || (c is NWLMainConnectorCell && Mode == NWLDisplayMode.LD)
                             || (c is NWLOperandConnectorCell && !c.Input)
                             || (c is NWLDropTargetConnectorCell) || (c is NWLTerminatorConnectorCell))
                                 return true;

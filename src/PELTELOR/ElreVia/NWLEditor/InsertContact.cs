@@ -32,7 +32,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
             // The command is shown only in LD view. In a context menu, it also needs a focused
             // editor and must be enabled.
-            return nwlEditor.View == NWLObject.NWLDisplayMode.LD
+            return nwlEditor.View == NWLDisplayMode.LD
                 && (!bContextMenu || Common.FocusedNWLEditor != null)
                 && (!bContextMenu || Enabled);
 		}
@@ -57,7 +57,7 @@ namespace PELTELOR.ElreVia.NWLEditor
         {
             get
             {
-                if (base.Enabled && Mode == NWLObject.NWLDisplayMode.LD)
+                if (base.Enabled && Mode == NWLDisplayMode.LD)
                 {
                     AbstractNWLConnectorCell c = _cell as AbstractNWLConnectorCell;
                     if (c != null)
@@ -108,7 +108,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 // The position comes from a focused navigation connector. Otherwise, and always
                 // when online or outside LD, the contact is inserted on the left.
                 NWLEditor nwlEditor = Common.FocusedNWLEditor;
-                if(nwlEditor != null && !nwlEditor.IsOnline && Mode == NWLObject.NWLDisplayMode.LD)
+                if(nwlEditor != null && !nwlEditor.IsOnline && Mode == NWLDisplayMode.LD)
                 {
                     GfxCell c = nwlEditor.FocusedCell;
 

@@ -90,7 +90,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             NWLEditor editor = Common.NWLEditorInFront;
             // With no editor in front, the base class decides. Any editor that is not in LD view
             // hides the command.
-            if (editor != null && editor.View != NWLObject.NWLDisplayMode.LD)
+            if (editor != null && editor.View != NWLDisplayMode.LD)
             {
                 return false;
             }

@@ -87,7 +87,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             NWLEditor editor = Common.NWLEditorInFront;
             // The command is hidden outside the LD view. Without an editor in front, the base
             // class decides.
-            if (editor != null && editor.View != NWLObject.NWLDisplayMode.LD)
+            if (editor != null && editor.View != NWLDisplayMode.LD)
             {
                 return false;
             }

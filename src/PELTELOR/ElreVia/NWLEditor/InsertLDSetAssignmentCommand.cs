@@ -91,7 +91,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             NWLEditor editor = Common.NWLEditorInFront;
             // The command is hidden in every view except LD. With no editor in front, the base
             // class decides.
-            if (editor != null && editor.View != NWLObject.NWLDisplayMode.LD)
+            if (editor != null && editor.View != NWLDisplayMode.LD)
             {
                 return false;
             }

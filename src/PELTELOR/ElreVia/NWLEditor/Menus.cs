@@ -506,7 +506,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
         /// <summary>
         /// When no network editor is in front, visibility falls back to the base rule. Otherwise
-        /// the command shows only in edit mode. In a context menu it also needs the command to be
+        /// the command shows only in LD view. In a context menu it also needs the command to be
         /// enabled and an editor to have focus. In the main menu it appears even when disabled, so
         /// it is greyed out rather than removed.
         /// </summary>
@@ -515,7 +515,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             if (Common.NWLEditorInFront == null)
                 return base.IsVisible(bContextMenu);
             if (!bContextMenu || Enabled)
-                if (Mode == NWLDisplayMode.Edit)
+                if (Mode == NWLDisplayMode.LD)
                     return !bContextMenu || Common.FocusedNWLEditor != null;
             return false;
         }
@@ -532,7 +532,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 // The command needs exactly one selected cell. It must be a box that allows a
                 // parallel branch, because the branch is attached below that single box. With zero
                 // cells or several cells selected, the command is disabled.
-                if (base.Enabled && Mode == NWLDisplayMode.Edit &&
+                if (base.Enabled && Mode == NWLDisplayMode.LD &&
                     _cell is NWLBoxCell && ((NWLBoxCell)_cell).AllowParallelBranch &&
                     Editor.GfxEdControl.SelectedCells.Count == 1)
                     return true;

@@ -71,7 +71,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             else
                 return null;
 
-            PELTELOR.ElreVia.NWLObject.INetwork network = editor.GetImplementationObject(false);
+            PELTELOR.ElreVia.NWLObject.INWLImplementationObject network = editor.GetImplementationObject(false);
             if (network == null)
                 return null;
 

@@ -167,7 +167,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             if (!enabled)
                 yield break;
 
-            PELTELOR.ElreVia.NWLObject.INetwork network = NWLEditor.GetImplementationObject(false);
+            PELTELOR.ElreVia.NWLObject.INWLImplementationObject network = NWLEditor.GetImplementationObject(false);
             if (network == null)
                 yield break;
 

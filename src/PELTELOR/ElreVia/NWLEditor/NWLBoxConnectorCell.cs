@@ -261,7 +261,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 						}
 						else if (type.Class == LanguageModel.TypeClass.Bool // boolean input
 							&& this.Input && pos == Pos.Inside
-							&& editor != null && editor.View == NWLObject.NWLDisplayMode.Graphical)
+							&& editor != null && editor.View == NWLDisplayMode.LD)
 							return true;
 					}
 				}

@@ -57,7 +57,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             bool framePainted = false;
             // Online BOOL value: unreached flow is gray, 0 black, nonzero blue; no value at all
             // also gives gray, with a thin line.
-            if (((null != _online) && _online.Valid) && (_online.Type == OnlineValueType.Bool))
+            if (((null != _online) && _online.Valid) && (_online.Type == NWLOnlineValueType.typeBool))
             {
                 if (_online.Value.HasValue)
                 {
@@ -83,7 +83,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             }
             // A set wired-OR value overrides the brace's own color with blue and a filled or thick
             // drawing.
-            if (((null != _online) && (null != _online.WiredOr)) && (_online.WiredOr.Valid && (_online.WiredOr.Type == OnlineValueType.Bool)))
+            if (((null != _online) && (null != _online.WiredOr)) && (_online.WiredOr.Valid && (_online.WiredOr.Type == NWLOnlineValueType.typeBool)))
             {
                 uint? m = _online.WiredOr.Value;
                 if (m.HasValue && (m.Value != 0))

@@ -24,7 +24,7 @@ namespace PELTELOR.ElreVia.NWLEditor
         /// </summary>
         private LList<string[]> multiparamList = new LList<string[]>();
         /// <summary>
-        /// Hidden when no network editor is in front only if the base says so; hidden in the FFD
+        /// Hidden when no network editor is in front only if the base says so; hidden in the IL
         /// view; in a context menu it is hidden rather than greyed when disabled.
         /// </summary>
         public override bool IsVisible(bool bContextMenu)
@@ -33,7 +33,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             if (editor == null)
                 return base.IsVisible(bContextMenu);
 
-            if (editor.View == NWLDisplayMode.FFD)
+            if (editor.View == NWLDisplayMode.IL)
                 return false;
 
             if (bContextMenu && !Enabled)
@@ -141,7 +141,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     modifierArguments.Add(OptionalModifierArgument);
                 if (null != OptionalNameArgument)
                     modifierArguments.Add(OptionalNameArgument);
-                if (OptionalPositionArgument != NetworkPosition.None)
+                if (OptionalPositionArgument != Pos.None)
                     modifierArguments.Add(OptionalPositionArgument.ToString());
                 // Cleared on every call so a previous selection never leaks into the next
                 // execution; when nothing updateable is selected the list stays empty and the
@@ -166,7 +166,7 @@ namespace PELTELOR.ElreVia.NWLEditor
     public class RemoveUnusedFBParams : BaseNetworkCommand, IStandardCommand, ICommand
     {
         /// <summary>
-        /// Same visibility rules as the update command: hidden in the FFD view, and hidden in a
+        /// Same visibility rules as the update command: hidden in the IL view, and hidden in a
         /// context menu when disabled.
         /// </summary>
         public override bool IsVisible(bool bContextMenu)
@@ -175,7 +175,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             if (editor == null)
                 return base.IsVisible(bContextMenu);
 
-            if (editor.View == NWLDisplayMode.FFD)
+            if (editor.View == NWLDisplayMode.IL)
                 return false;
 
             if (bContextMenu && !Enabled)

@@ -75,7 +75,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 }
 
                 IBoxTree focusedTree = sel2.WorkObject as IBoxTree;
-                INWLItem focusedItem = sel2.WorkObject;
+                INWLItem focusedItem = sel2.WorkObject as INWLItem;
                 IBoxTree parent = sel2.Parent;
                 IBoxTree parentParent = sel2.ParentParent;
 
@@ -534,7 +534,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             // the connection index, or appended when the index is past the end, to keep the later
             // SetInputTree index valid.
             if (rightTreeHead is IBoxTreeBox && tpr.Wired(rightTreeHead as IBoxTreeBox,
-                _dmView, TypeHandlingMode.LEGACY, true, null))
+                (NWLObject.NWLDisplayMode)_dmView, TypeHandlingMode.LEGACY, true, null))
             {
                 IBoxTreeBox bt = rightTreeHead as IBoxTreeBox;
                 if (cut.RightHeadConnectionIndex < bt.InputItemList.Length)

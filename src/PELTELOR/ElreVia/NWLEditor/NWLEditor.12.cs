@@ -536,7 +536,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
     internal void SortBranches(INetwork inw)
     {
-      if (View == NWLDisplayMode.EN)
+      if (View == NWLDisplayMode.LD)
       {
         // discover monitoring and assignment items that encapsulated by boxes as parameters
         // and move them to the next location in correct branch order
@@ -702,7 +702,7 @@ namespace PELTELOR.ElreVia.NWLEditor
           if (!bEN)
           {
             // EN
-            if (View == NWLDisplayMode.EN)
+            if (View == NWLDisplayMode.LD)
             {
               // additional reteval branch when FB calls are nested
               IBoxTreeBox ibbIn = null;

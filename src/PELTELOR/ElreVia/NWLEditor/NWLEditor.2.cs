@@ -278,7 +278,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
                         if (State.UpdateSymbols)
                         {
-                            UpdateEditorContent();
+                            UpdateEditorContent(-1, -1, NetworkOperation.Undefined);
                             State.UpdateSymbols = false;
                         }
                     }
@@ -631,12 +631,12 @@ namespace PELTELOR.ElreVia.NWLEditor
             GfxCell focusedCell = _gfxEdControl.FocusedCell;
             if (focusedCell != null)
             {
-                if (_dmView == NWLDisplayMode.Graphical)
+                if (_dmView == NWLDisplayMode.IL)
                 {
                     NWLNetworkCell nWLNetworkCell = focusedCell.Parent as NWLNetworkCell;
                     if (nWLNetworkCell != null)
                     {
-                        // In graphical view the move goes to the previous sibling. From the first
+                        // In IL view the move goes to the previous sibling. From the first
                         // one it goes up to the network cell itself.
                         int num = nWLNetworkCell.Cells.IndexOf(focusedCell);
                         if (num > 0)
@@ -660,11 +660,11 @@ namespace PELTELOR.ElreVia.NWLEditor
             GfxCell focusedCell = _gfxEdControl.FocusedCell;
             if (focusedCell != null)
             {
-                if (_dmView == NWLDisplayMode.Graphical && focusedCell.Parent is NWLNetworkCell)
+                if (_dmView == NWLDisplayMode.IL && focusedCell.Parent is NWLNetworkCell)
                 {
                     NWLNetworkCell nWLNetworkCell = focusedCell.Parent as NWLNetworkCell;
                     int num = nWLNetworkCell.Cells.IndexOf(focusedCell);
-                    // In graphical view the move goes to the next sibling. From the last one, or
+                    // In IL view the move goes to the next sibling. From the last one, or
                     // when the cell is not found, it goes to the network cell.
                     if (num != nWLNetworkCell.Cells.Count - 1 && num >= 0)
                     {

@@ -246,6 +246,88 @@ namespace PELTELOR.ElreVia.NWLEditor
             }
         }
         /// <summary>
+        /// Updates the parameters of every box shown in the editor, as UpdateFBParams does for one
+        /// box, in one compound undo action. The selection in the arguments is restored afterwards.
+        /// </summary>
+        internal void UpdateAllParams(string[] arguments)
+        {
+            // The selection arguments of all boxes are collected first, because every update
+            // rebuilds the cells.
+            LList<string[]> boxArguments = new LList<string[]>();
+            foreach (NWLBoxCell boxCell in Common.CollectCells<NWLBoxCell>(_gfxEdControl.Cells))
+            {
+                if (boxCell.Tag is long && boxCell.TopLevelParent.Tag is long)
+                {
+                    string stBox = ((long)boxCell.Tag).ToString() + "," + Pos.None.ToString();
+                    boxArguments.Add(new string[] { ((long)boxCell.TopLevelParent.Tag).ToString(), stBox, string.Empty, stBox });
+                }
+            }
+
+            bool succeeded = false;
+            try
+            {
+                if (_undoMgr != null) _undoMgr.BeginCompoundAction(String.Empty);
+                foreach (string[] boxArgument in boxArguments)
+                {
+                    UpdateFBParams(boxArgument);
+                }
+                succeeded = true;
+            }
+            finally
+            {
+                if (_undoMgr != null) _undoMgr.EndCompoundAction();
+                if (!succeeded)
+                    this._undoMgr?.Undo();
+            }
+
+            RestoreSelection(arguments);
+        }
+
+        /// <summary>
+        /// True if a network is shown expanded (its expand/collapse cell is open).
+        /// </summary>
+        internal bool HasNetworkExpanded
+        {
+            get
+            {
+                foreach (NWLNetworkExpandCollapsedCell cell in Common.CollectCells<NWLNetworkExpandCollapsedCell>(_gfxEdControl.Cells))
+                {
+                    if (cell.IsOpen)
+                        return true;
+                }
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// True if a network is shown collapsed (its expand/collapse cell is closed).
+        /// </summary>
+        internal bool HasNetworkCollapsed
+        {
+            get
+            {
+                foreach (NWLNetworkExpandCollapsedCell cell in Common.CollectCells<NWLNetworkExpandCollapsedCell>(_gfxEdControl.Cells))
+                {
+                    if (!cell.IsOpen)
+                        return true;
+                }
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Collapses (bCollapse true) or expands all networks by setting their expand/collapse cells.
+        /// </summary>
+        internal void ExpandCollapseAllNetworkCommand(bool bCollapse)
+        {
+            foreach (NWLNetworkExpandCollapsedCell cell in Common.CollectCells<NWLNetworkExpandCollapsedCell>(_gfxEdControl.Cells))
+            {
+                cell.IsOpen = !bCollapse;
+            }
+            _gfxEdControl.Invalidate();
+        }
+
+        /// <summary>
         /// Returns the first and last cell indices whose bounds touch the visible canvas area, or
         /// -1 for both when none do. The loop stops at the first invisible cell after a visible
         /// run, because the cells are stacked in order.

@@ -148,11 +148,11 @@ namespace PELTELOR.ElreVia.NWLEditor
                         // through NWLElementPosition.
                         if ((dropCell.Tag != null) && (dropCell.Tag is long))
                         {
-                            // Drops at the right end of a parallel branch, or next to a brace
+                            // Drops on a left or right brace of a box or parallel, or next to a brace
                             // connector, target the surrounding box or parallel. That element is
                             // kept in arrayBox so operand drops there become contacts.
-                            if ((NWLElementPosition.GetPositionType((long)dropCell.Tag) == (long)Pos.BelowRightParallelEnd)
-                                || (NWLElementPosition.GetPositionType((long)dropCell.Tag) == (long)Pos.AbovesRightParallelEnd)
+                            if ((NWLElementPosition.GetPositionType((long)dropCell.Tag) == NWLElementPosition.BarRight)
+                                || (NWLElementPosition.GetPositionType((long)dropCell.Tag) == NWLElementPosition.BarLeft)
                                 || ((dropNeighborCell != null) && ((dropNeighborCell.LeftCell is NWLBraceConnectorCell)
                                 || (dropNeighborCell.RightCell is NWLBraceConnectorCell))))
                             {
@@ -470,7 +470,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                     if (typeProvider != null)
                                     {
                                         typeProvider.Initialize(this.ProjectHandle, this.ObjectGuid);
-                                        if (typeProvider.IsPureLadder(firstInput, this._dmView, TypeHandlingMode.RValue, true, null))
+                                        if (typeProvider.IsPureLadder(firstInput, (NWLObject.NWLDisplayMode)this._dmView, TypeHandlingMode.RValue, true, null))
                                         {
                                             newOperand.Operand.Type = "BOOL";
                                             newOperand.Operand.OperandExpr = "TRUE";  // drop box in contact input: always TRUE, in LD not negated
@@ -1214,7 +1214,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                             // Without a toolbox item, a sequence statement is wrapped in a new
                             // network in front of the current one. Any other data rejects the
                             // drop.
-                            ISequenceStatement flowStm = this.GetDragInfo(e.Data) as ISequenceStatement;
+                            ISequenceStatement flowStm = GetDragInfo(e.Data) as ISequenceStatement;
                             if (flowStm != null)
                             {
                                 e.Effect = DragDropEffects.Copy;

@@ -577,10 +577,10 @@ namespace PELTELOR.ElreVia.NWLEditor
 					{
 						if (selection.WorkObject is IBoxTree)
 						{							
-							// A box grabbed at its upper connector is dragged as "DragNWLBox" and
+							// A box grabbed at its body is dragged as "DragNWLBox" and
 							// also carries editor selection data. Any other tree element is
 							// dragged as a plain tree.
-							if (selection.WorkObject is IBoxTreeBox && selection.TypeOfFocusedElement == (long)Pos.ConnectorUp)
+							if (selection.WorkObject is IBoxTreeBox && selection.TypeOfFocusedElement == NWLElementPosition.Box)
 							{
 								d = new DataObject("DragNWLBox", selection.WorkObject);
 								d.SetData("AP_EditorSelectionData", CreateEditorSelectionDataObjectString());
@@ -630,7 +630,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                     _gfxEdControl.DoDragDrop(d, DragDropEffects.All);
                                 }
                             }
-                            else if (selection.Parent is IBoxTreeAssign && selection.TypeOfFocusedElement == (long)Pos.ConnectorUp)
+                            else if (selection.Parent is IBoxTreeAssign && selection.TypeOfFocusedElement == NWLElementPosition.Box)
 							{
 								d = new DataObject("DragNWLOutput", selection.WorkObject);
 							}
@@ -978,9 +978,9 @@ namespace PELTELOR.ElreVia.NWLEditor
 		/// </summary>
 		private void OnPaintOverlay(object sender, PaintEventArgs e)
 		{
-			// When no display mode is set and not all libraries are loaded, the overlay covers the
+			// In LD view, when not all libraries are loaded, the overlay covers the
 			// control with an information text.
-			if (this.View == NWLDisplayMode.Undefined && !Adapter.AllLibrariesLoaded) // we do not have any IEC nwl variables to show
+			if (this.View == NWLDisplayMode.LD && !Adapter.AllLibrariesLoaded) // we do not have any IEC nwl variables to show
 			{
 				e.Graphics.FillRectangle(Brushes.White, this.Control.Bounds);
 				e.Graphics.DrawString(Strings.NWLNotAllTypesLoadedInfoText, this.Font, Brushes.Blue, new Point(10, 7));

@@ -245,7 +245,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             Operator eop;
             Operator eop2;
             Instance instree;
-            ISignature signature = Common.FindSignatureByBoxName(ProjectHandle, ObjectGuid, strName, out eop, out eop2, out instree);
+            ISignature signature = Common.FindSignatureByBoxName(ProjectHandle, ObjectGuid, strName, out eop, out eop2, out instree, false, false);
 
             if (signature == null)
                 return;
@@ -315,7 +315,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             if (objectStub == null)
                 return;
 
-            var libManEditor2 = ((IEngine)APEnvironment.Engine).Frame.OpenEditorView(objectStub) as ILibManEditor2;
+            var libManEditor2 = ((IEngine)APEnvironment.Engine).Frame.OpenEditorView(objectStub, Guid.Empty, null) as ILibManEditor2;
             if (libManEditor2 != null)
                 libManEditor2.SelectObject(mos.ProjectHandle, mos.ObjectGuid);
         }
@@ -594,7 +594,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     Operator eop1 = Operator.None;
                     Operator eop2 = Operator.None;
                     Instance instree;
-                    signature = Common.FindSignatureByBoxName(ProjectHandle, ObjectGuid, boxTreeBox.BoxType, out eop1, out eop2, out instree);
+                    signature = Common.FindSignatureByBoxName(ProjectHandle, ObjectGuid, boxTreeBox.BoxType, out eop1, out eop2, out instree, false, false);
 
                     // When the POU is excluded from build, a context box may not resolve normally;
                     // a second lookup with extra options is tried.

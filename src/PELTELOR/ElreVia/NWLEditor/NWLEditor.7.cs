@@ -53,7 +53,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     if (typeProvider != null)
                     {
                         typeProvider.Initialize(ProjectHandle, ObjectGuid);
-                        isPureLadder = typeProvider.IsPureLadder(ibt, _dmView);
+                        isPureLadder = typeProvider.IsPureLadder(ibt, (NWLObject.NWLDisplayMode)_dmView);
                     }
 
                     if (type == "AND" || type == "OR")
@@ -355,11 +355,11 @@ namespace PELTELOR.ElreVia.NWLEditor
                     if (pos == Pos.Left || pos == Pos.Up)
                     {
                         newbox.AppendInputItem(ibt);
-                        newbox.AppendInputItem(nwlcursel.WorkObject);
+                        newbox.AppendInputItem((IBoxTree)nwlcursel.WorkObject);
                     }
                     else
                     {
-                        newbox.AppendInputItem(nwlcursel.WorkObject);
+                        newbox.AppendInputItem((IBoxTree)nwlcursel.WorkObject);
                         newbox.AppendInputItem(ibt);
                     }
                     // An IndexInParent of -1 means the block's own input 0 is replaced rather than
@@ -405,11 +405,11 @@ namespace PELTELOR.ElreVia.NWLEditor
                         if (pos == Pos.Left || pos == Pos.Up)
                         {
                             newbox.AppendInputItem(ibt);
-                            newbox.AppendInputItem(nwlcursel.WorkObject);
+                            newbox.AppendInputItem((IBoxTree)nwlcursel.WorkObject);
                         }
                         else
                         {
-                            newbox.AppendInputItem(nwlcursel.WorkObject);
+                            newbox.AppendInputItem((IBoxTree)nwlcursel.WorkObject);
                             newbox.AppendInputItem(ibt);
                         }
 

@@ -53,7 +53,7 @@ using PELTELOR.ElreVia.Breakpoints;
 using PELTELOR.ElreVia.TextDocument;
 using PELTELOR.ElreVia.UndoManager;
 using PELTELOR.ElreVia.ObjectsWin;
-using global::NWLEditor;
+using PELTELOR.ElreVia.NWLEditor;
 
 using RT = PELTELOR.ElreVia.Core.ResourceTools;
 
@@ -95,7 +95,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 // BOOL or SAFEBOOL operand gets 0x600000000000 instead, the same code used
                 // elsewhere to focus a box sub-element.
                 long lSelectTarget = 0x100000000000L;
-                if (_dmView == NWLDisplayMode.Ld)
+                if (_dmView == NWLDisplayMode.LD)
                 {
                     IBoxTreeOperand ibto = ibt2Select as IBoxTreeOperand;
                     if (ibto != null)
@@ -142,7 +142,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     // Both the IL and FBD representations are marked valid, so the new network can
                     // be shown in either view.
                     wil.ILValid = wil.FBDValid = true;
-                    if (_dmView == NWLDisplayMode.Il)
+                    if (_dmView == NWLDisplayMode.IL)
                     {
                         wil.ILActive = true;
                         IILStatement ILStatement = null;
@@ -216,7 +216,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                         }
 
                     }
-                    else if (_dmView == NWLDisplayMode.Fbd)
+                    else if (_dmView == NWLDisplayMode.FBD)
                     {
                         switch (Options.Singleton.DefaultFBDNetworkContent)
                         {

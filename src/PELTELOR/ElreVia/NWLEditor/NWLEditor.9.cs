@@ -103,7 +103,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 // Otherwise the default is kept.
                 if (operandBoxTree.Operand is IOperand2)
                 {
-                    (operandBoxTree.Operand as IOperand2).Boolean = (this.View == NWLDisplayMode.Normal);
+                    (operandBoxTree.Operand as IOperand2).Boolean = (this.View == NWLDisplayMode.LD);
                 }
 
                 ((operandBoxTree.Flags as IFlags2).Negation2) = bNegated;

@@ -544,15 +544,15 @@ namespace PELTELOR.ElreVia.NWLEditor
                 INWLImplementationObject imp = GetImplementationObject(false);
                 if (imp.DefaultViewMode == "Ld")
                 {
-                    _dmView = NWLDisplayMode.Ld;
+                    _dmView = NWLDisplayMode.LD;
                 }
                 else if (imp.DefaultViewMode == "Il")
                 {
-                    _dmView = NWLDisplayMode.Il;
+                    _dmView = NWLDisplayMode.IL;
                 }
                 else
                 {
-                    _dmView = NWLDisplayMode.Fbd;
+                    _dmView = NWLDisplayMode.FBD;
                 }
 
                 return _dmView;
@@ -578,10 +578,10 @@ namespace PELTELOR.ElreVia.NWLEditor
                     {
                         switch (_dmView)
                         {
-                            case NWLDisplayMode.Ld:
+                            case NWLDisplayMode.LD:
                                 imp.DefaultViewMode = "Ld";
                                 break;
-                            case NWLDisplayMode.Il:
+                            case NWLDisplayMode.IL:
                                 imp.DefaultViewMode = "Il";
                                 break;
                             default: // default is FBD
@@ -594,7 +594,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     // Leaving IL: networks that stay in IL after ActivateFBD are listed by their
                     // 1-based number in the message. Only the converted ones are written back with
                     // ReplaceNetwork.
-                    if (oldView == NWLDisplayMode.Il && value != NWLDisplayMode.Il)
+                    if (oldView == NWLDisplayMode.IL && value != NWLDisplayMode.IL)
                     {
                         if (imp != null)
                         {
@@ -632,7 +632,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                             State.Update = true;
                         }
                     }
-                    else if (oldView != NWLDisplayMode.Il && value == NWLDisplayMode.Il)
+                    else if (oldView != NWLDisplayMode.IL && value == NWLDisplayMode.IL)
                     {
                         if (imp != null)
                         {

@@ -26,7 +26,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             Color backColor = base.Selected ? ControlPaint.Dark(selBackColor) : base.ForeColor;
             int posY = base.AbsoluteBounds.Top + (base.AbsoluteBounds.Height / 2);
             // The returned pen is discarded here; only the pens fetched below draw.
-            PaintObjects.GetAnyPen(foreColor);
+            PaintObjects.GetAnyPen(foreColor, 1);
             int penWidth = 1;
             // An online value makes the line three pixels wide so power flow stands out.
             if (_cellValue.HasValue)
@@ -38,7 +38,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     backColor = Color.Gray;
                     foreColor = Color.Gray;
                 }
-                else if ((_online.FlowState == FlowControlState.FlowStateUnknown) || (_online.FlowState == FlowControlState.FlowReached))
+                else if ((_online.FlowState == FlowControlState.Monitored) || (_online.FlowState == FlowControlState.FlowReached))
                 {
                     uint? nullable = _cellValue;
                     uint num2 = 0;
@@ -212,9 +212,9 @@ namespace PELTELOR.ElreVia.NWLEditor
                         {
                             if ((pos == Pos.Left) || (pos == Pos.Right))
                             {
-                                // BOOL names are only accepted while the editor shows the box
+                                // BOOL names are only accepted while the editor shows the LD
                                 // view.
-                                if (null != networkEditor && networkEditor.View == NWLDisplayMode.Box)
+                                if (null != networkEditor && networkEditor.View == NWLDisplayMode.LD)
                                 {
                                     return true;
                                 }
@@ -235,7 +235,7 @@ namespace PELTELOR.ElreVia.NWLEditor
         public override bool CanDelete
         {
             // Deletable only in the safety editor; the setter ignores any value.
-            get { return base.Ad.IsSafetyEditor; }  // for the LDBranchPoint, which cannot be shown, but deleted
+            get { return Ad.IsSafetyEditor; }  // for the LDBranchPoint, which cannot be shown, but deleted
             set
             {
             }

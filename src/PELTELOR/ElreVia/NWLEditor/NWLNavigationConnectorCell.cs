@@ -66,7 +66,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             int penWidth = 1;
             // Always one pixel wide; online values never change this line.
             Pen backPen = PaintObjects.GetAnyPen(foreColor, penWidth);
-            Pen pen2 = PaintObjects.GetAnyPen(foreColor);
+            Pen pen2 = PaintObjects.GetAnyPen(foreColor, 1);
             e.Graphics.DrawLine(backPen, base.AbsoluteBounds.Left, posY, base.AbsoluteBounds.Right, posY);
         }
 
@@ -75,7 +75,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             Color selBackColor = base.Selected ? Color.FromArgb(0xf7, 0xe2, 0xea) : base.BackColor;
             Color foreColor = base.Selected ? ControlPaint.Dark(selBackColor) : base.ForeColor;
             Color white = (base.BackColor == Color.Transparent) ? Color.White : base.ForeColor;
-            Pen pen2 = PaintObjects.GetAnyPen(foreColor);
+            Pen pen2 = PaintObjects.GetAnyPen(foreColor, 1);
             int posY = base.AbsoluteBounds.Top + (base.AbsoluteBounds.Height / 2);
             if (base.Focused)
             {

@@ -32,7 +32,7 @@ namespace PELTELOR.ElreVia.NWLEditor
         protected override void OnClick(EventArgs e)
         {
             base.OnClick(e);
-            Point pCell = this.Control.PointToClient(Control.MousePosition);
+            Point pCell = this.Control.PointToClient(System.Windows.Forms.Control.MousePosition);
             Point pCanvas = this.Control.PointToCanvas(pCell);
 
             // The plus area is only known after the first paint; before that it is empty and

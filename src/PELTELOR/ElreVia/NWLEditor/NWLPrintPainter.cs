@@ -29,10 +29,10 @@ namespace PELTELOR.ElreVia.NWLEditor
 			if (_control == null)
 			{
 				_control = new GfxEdControl();
-				_editor.UpdateEditorContent(_impl, _control, -1, NetworkOperation.None,
+				_editor.UpdateEditorContent(_impl, null, _control, -1, NetworkOperation.None,
 					ctx.ThisPageRect.Width,
 					ctx.ThisPageRect.Width,
-					ctx.Graphics, true);
+					ctx.Graphics, true, false);
 
 				_print = new GfxEdPrint(_control);
 

@@ -85,6 +85,20 @@ namespace PELTELOR.ElreVia.NWLEditor
                 _stSnippetControl.KeyDown += OnStSnippetControlKeyDown;
             }
         }
+
+        /// <summary>
+        /// Releases the snippet editor control; its handlers are detached first, as in InitSnippetControl.
+        /// </summary>
+        public void Dispose()
+        {
+            if (_stSnippetControl != null)
+            {
+                _stSnippetControl.TextChanged -= OnStSnippetControlTextChanged;
+                _stSnippetControl.KeyDown -= OnStSnippetControlKeyDown;
+                _stSnippetControl.Dispose();
+                _stSnippetControl = null;
+            }
+        }
         // location is sensitive, knows about cell lcoations, HostEditorGfx
         private Rectangle PlusMinusBounds
         {

@@ -10,7 +10,7 @@ using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.Controls;
 using PELTELOR.ElreVia.Core.LanguageModel;
 
-using Common = PELTELOR.ElreVia.NWLObject.CommonUtilities;
+using Common = PELTELOR.ElreVia.NWLEditor.Common;
 using System.Linq;
 using System.Globalization;
 using PELTELOR.ElreVia.Utilities;

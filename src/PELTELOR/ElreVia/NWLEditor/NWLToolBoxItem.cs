@@ -115,12 +115,12 @@ namespace PELTELOR.ElreVia.NWLEditor
 					return false;
 
 				// This shortcut applies only when Ad.IsSafetyEditor is false. It covers three
-				// cases: in the ladder view, every item outside the ladder category; in the SCL
-				// view, every item; in the network list view, only the Network item. Anything else
+				// cases: in the ladder view, every item outside the ladder category; in the FBD
+				// view, every item; in the IL view, only the Network item. Anything else
 				// falls through to the safety basic checks below and then to the stored flag.
 				if (!Ad.IsSafetyEditor)
-					if ((ed.View == NWLDisplayMode.LadderDiagram && Category != NWLToolBoxCategory.LadderElements) ||
-						(ed.View == NWLDisplayMode.SCL || (ed.View == NWLDisplayMode.NetworkList && this == Network)))
+					if ((ed.View == NWLDisplayMode.LD && Category != NWLToolBoxCategory.LadderElements) ||
+						(ed.View == NWLDisplayMode.FBD || (ed.View == NWLDisplayMode.IL && this == Network)))
 						return _bEnabled;
 
 				// If any lookup in this block throws, the exception is swallowed and the stored

@@ -12,7 +12,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 	#region Class NegateCommand
 
 	/// <summary>
-	/// Toggles negation on the focused element. It appears in every view except BDGD.
+	/// Toggles negation on the focused element. It appears in every view except IL.
 	/// </summary>
 	[TypeGuidAttribute("{F749F995-845E-440c-985B-D5D96480AEC2}")]
     [Core.OnlineHelp.AssociatedOnlineHelpTopic("elrevia.chm::/_cds_cmd_fbd_ld_il_negation.htm")]
@@ -34,7 +34,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
             // In a context menu, the command also needs a focused editor and must be enabled, so
             // disabled entries are hidden rather than greyed out.
-            return nwlEditor.View != NWLObject.NWLDisplayMode.BDGD
+            return nwlEditor.View != NWLDisplayMode.IL
                 && (!bContextMenu || Common.FocusedNWLEditor != null)
                 && (!bContextMenu || Enabled);
 		}
@@ -66,7 +66,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             {
                 // The LD icon is used only when an editor is in front and the mode is LD.
                 // Otherwise the generic icon is shown.
-                if(Common.NWLEditorInFront == null || Mode != NWLObject.NWLDisplayMode.LD )
+                if(Common.NWLEditorInFront == null || Mode != NWLDisplayMode.LD )
                     return Icons.NWLNegateSmall;
                 else
                     return Icons.NWLLDNegateSmall;

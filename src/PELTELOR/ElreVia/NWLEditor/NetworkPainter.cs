@@ -677,7 +677,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 					cell.Text = ""; 
 				}
 
-				cell.Tag       = NWLElementPosition.Combine(_inw.Id, NWLElementPosition.NW_TITLE);
+				cell.Tag       = NWLElementPosition.Combine(_inw.Id, NWLElementPosition.NetworkTitle);
 				cell.Attrs     = Attr.Title;
 				cell.Editable  = !_bInOnlineMode && !_bReadOnly;
         cell.TextChanged += _ehHelper.TextChangedHandler;
@@ -743,7 +743,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 					cell.Text = ""; 
 				}
 
-				cell.Tag       = NWLElementPosition.Combine(_inw.Id, NWLElementPosition.NW_COMMENT);
+				cell.Tag       = NWLElementPosition.Combine(_inw.Id, NWLElementPosition.Comment);
 				cell.Attrs     = Attr.Comment;
 				cell.Editable  = !_bInOnlineMode && !_bReadOnly; 
         cell.TextChanged += _ehHelper.TextChangedHandler;
@@ -815,7 +815,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 					cell.Text  = _inw.Label + ":";
 				}
 				
-				cell.Tag       = NWLElementPosition.Combine(_inw.Id, NWLElementPosition.NW_LABEL);
+				cell.Tag       = NWLElementPosition.Combine(_inw.Id, NWLElementPosition.NetworkLabel);
 				cell.Attrs     = Attr.Label;
 				cell.Editable  = !_bInOnlineMode && !_bReadOnly;   
         cell.TextChanged += _ehHelper.TextChangedHandler;
@@ -916,9 +916,9 @@ namespace PELTELOR.ElreVia.NWLEditor
 
       _yTreeTop = _p.Y;
 
-      if (_dmGlobalMode == NWLDisplayMode.Standalone)
+      if (_dmGlobalMode == NWLDisplayMode.LD)
       {
-        // Standalone mode leaves room for the power rail on the left.
+        // LD leaves room for the power rail on the left.
         _p.Offset(_hStd, 0);	// left margin (power rail)
       }
     }
@@ -983,7 +983,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 					LegacyBranchCellsInfo stbInfo = new LegacyBranchCellsInfo();
 					stbInfo._stName = output.OperandExpr;
 
-          if (_bInOnlineMode && _dmGlobalMode == NWLDisplayMode.Positive)
+          if (_bInOnlineMode && _dmGlobalMode == NWLDisplayMode.LD)
           {
             stbInfo.Online = new NWLConstantOnlineValue(0);
           }
@@ -1227,8 +1227,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 			var te = _inw as INetworkWithIL;
 
-			if (_dmGlobalMode == NWLDisplayMode.Positive ||
-					_dmGlobalMode == NWLDisplayMode.Standalone 
+			if (_dmGlobalMode == NWLDisplayMode.LD ||
+					_dmGlobalMode == NWLDisplayMode.FBD 
 				 )
 			{
 				if (te == null || !te.ILActive)
@@ -1284,7 +1284,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 			// ---
 
-			if (_dmGlobalMode == NWLDisplayMode.Positive)
+			if (_dmGlobalMode == NWLDisplayMode.LD)
 			{
 				if (te == null || !te.ILActive)
 				{
@@ -1329,7 +1329,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
       BringOperatorsToFront();
 
-      if (_dmGlobalMode == NWLDisplayMode.Positive)
+      if (_dmGlobalMode == NWLDisplayMode.LD)
 			{
 				// create navigation cells
 				if (te == null || !te.ILActive)
@@ -1823,7 +1823,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 						cellNav.Size                   = new Size(ccell.Width / 2 - _nConnectorHeight, _nConnectorHeight);
 						cellNav.AcceptsBranchEnd = _bAllowBranchEnd;
             cellNav.LeftCell = bca;
-            Cell cellBlubb = null;
+            GfxCell cellBlubb = null;
             // A zero-height brace is skipped, and navigation links to the cell before it.
             if (bca.Height == 0)
             {
@@ -2139,7 +2139,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 								}
 							}
 						}
-						else if (_startPoint.Parent is IBoxTreeBox && _startPoint.IndexInParent == 0 && _startPoint.TypeOfFocusedElement == NWLElementPosition.NW_INPUT
+						else if (_startPoint.Parent is IBoxTreeBox && _startPoint.IndexInParent == 0 && _startPoint.TypeOfFocusedElement == NWLElementPosition.BoxInConnector
               || _startPoint.PositionOfFocusedElement == Pos.Right
              )
 						{
@@ -2159,7 +2159,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				}
 				else  if (_startPoint.WorkObject is IBoxTreeBox)
 				{
-					if (_startPoint.TypeOfFocusedElement == NWLElementPosition.NW_INPUT)
+					if (_startPoint.TypeOfFocusedElement == NWLElementPosition.BoxInConnector)
 					{
 						if (_startPoint.Parent is IBoxTreeBox)
 						{
@@ -2185,7 +2185,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 							}
 						}
 					}
-					else if (_startPoint.TypeOfFocusedElement == NWLElementPosition.NW_OUTPUT)
+					else if (_startPoint.TypeOfFocusedElement == NWLElementPosition.BoxOutConnector)
 					{
 						IBoxTreeBox b = _startPoint.WorkObject as IBoxTreeBox;
 						if (_table.ContainsKey(b.Id))
@@ -2197,7 +2197,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 							}
 						}
 					}
-					else if (_startPoint.TypeOfFocusedElement == NWLElementPosition.NW_RVALUE)
+					else if (_startPoint.TypeOfFocusedElement == NWLElementPosition.MainConnector)
 					{
 						IBoxTreeAssign assign = _startPoint.Parent as IBoxTreeAssign;
 						if (assign != null)
@@ -2208,7 +2208,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 							}
 						}
 					}
-          else if (_startPoint.TypeOfFocusedElement == NWLElementPosition.NW_DROPTAREGT)
+          else if (_startPoint.TypeOfFocusedElement == NWLElementPosition.SubNetwork)
           {
             IBoxTree start = _startPoint.WorkObject as IBoxTree;
             if (start is IBoxTreeBox)
@@ -2235,7 +2235,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				else if (_startPoint.WorkObject is IBoxTreeTerminator)
 				{
 					IBoxTreeTerminator terminator = _startPoint.WorkObject as IBoxTreeTerminator;
-					if (_startPoint.TypeOfFocusedElement == NWLElementPosition.NW_INPUT)
+					if (_startPoint.TypeOfFocusedElement == NWLElementPosition.BoxInConnector)
 					{
 						if (_startPoint.Parent is IBoxTreeBox && _table.ContainsKey((_startPoint.Parent as INWLItem).Id))
 						{
@@ -2246,7 +2246,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 							}
 						}
 					}
-					else if (_startPoint.TypeOfFocusedElement == NWLElementPosition.NW_WORKOBJECT)
+					else if (_startPoint.TypeOfFocusedElement == NWLElementPosition.Text)
 					{
 						if (_table.ContainsKey(terminator.Id))
 						{
@@ -2254,7 +2254,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 						}
 					}
 				}
-				else if (_startPoint.WorkObject is IBoxTreeParallel && _startPoint.TypeOfFocusedElement == NWLElementPosition.NW_RVALUE)
+				else if (_startPoint.WorkObject is IBoxTreeParallel && _startPoint.TypeOfFocusedElement == NWLElementPosition.MainConnector)
 				{
 					IBoxTreeAssign assign = _startPoint.Parent as IBoxTreeAssign;
 					if (assign != null)
@@ -2468,7 +2468,7 @@ namespace PELTELOR.ElreVia.NWLEditor
               bc.Deleted = true;
             }
           }
-          bc.Tag = NWLElementPosition.Combine(sni._lInId, NWLElementPosition.NW_INBRANCH);
+          bc.Tag = NWLElementPosition.Combine(sni._lInId, NWLElementPosition.DemuxLine);
 					bc.Attrs = Attr.Connector;
           bc.Online = branchInformation.Online;
                    
@@ -2502,7 +2502,7 @@ namespace PELTELOR.ElreVia.NWLEditor
           cellConnectorOut.Size = new Size(_iConnectorWidth, 0);
           cellConnectorOut.Location = new Point(r.Right, _yOffset);
           cellConnectorOut.Online = bio.Online;
-          cellConnectorOut.Tag = NWLElementPosition.Combine(sni._lOutId, NWLElementPosition.NW_OUTBRANCH);
+          cellConnectorOut.Tag = NWLElementPosition.Combine(sni._lOutId, NWLElementPosition.OperandOut);
 					_networkCell.Cells.Add(cellConnectorOut);
 
           _cellLastSubnetwork = sni.CellConnectedToOutBranch;
@@ -2596,7 +2596,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				cell.Size						= new Size(_iConnectorWidth, 0);
 				cell.Location					= new Point(r.Right, _yOffset);
 				cell.Online					= bi.Online;
-				cell.Tag							= NWLElementPosition.Combine(s._lOutId, NWLElementPosition.NW_OUT);
+				cell.Tag							= NWLElementPosition.Combine(s._lOutId, NWLElementPosition.OperandOut);
 
 				_networkCell.Cells.Add(cell);
 
@@ -3155,19 +3155,19 @@ namespace PELTELOR.ElreVia.NWLEditor
                   }
                 }
 
-            if (_dmGlobalMode != NWLDisplayMode.Standalone)
+            if (_dmGlobalMode != NWLDisplayMode.LD)
               yDown = cluster.Elements[formation.Elements.Length - 1].BoundingBox.Bottom;
           }
           cluster.InvalidateBounds();
           
-          // The main part is moved below the stacked inputs, or in standalone mode beside the
+          // The main part is moved below the stacked inputs, or in LD beside the
           // parent when it fits. Each input is then joined to it by a bent connection cell, one
           // LEG_LENGTH apart per input.
           int ux = _outer.Left - _inner.Left + s + 36;
           int uy = yDown + s - cluster.Main.BoundingBox.Top + NWLConnectionCell.LEG_LENGTH + NWLConnectionCell.LEG_LENGTH;
  
           bool move = false;
-          if (_dmGlobalMode == NWLDisplayMode.Standalone)
+          if (_dmGlobalMode == NWLDisplayMode.LD)
           {
             if (cluster.ParentsBoundingBox.Right + cluster.Main.BoundingBox.Width + 36  < maxw)
             {
@@ -3206,7 +3206,7 @@ namespace PELTELOR.ElreVia.NWLEditor
               int dw2;
               int dh2;
               int wConnector;
-              if (move && _dmGlobalMode == NWLDisplayMode.Standalone)
+              if (move && _dmGlobalMode == NWLDisplayMode.LD)
               {
                 p1 = (element as AbstractFormation).OutputAbsolute;
                 dh2 = 0;

@@ -42,7 +42,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			set { _value = value; }
 		}
 
-		private FlowControlState _fcState = FlowControlState.NotApplicable;
+		private FlowControlState _fcState = FlowControlState.Monitored;
 		public virtual FlowControlState FlowState {
 			get { return _fcState; }
 			set { _fcState = value; }

@@ -28,7 +28,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 		private INetwork _inw;
 		private IAdapter _adapter;
 		private INWLTypeProvider _typeProvider;
-		private NWLDisplayMode _dmView = NWLDisplayMode.Graphical;
+		private NWLDisplayMode _dmView = NWLDisplayMode.FBD;
 		
 
 		public RangeCreator(NWLCurrentSelection nwlcursel, IAdapter adapter, INWLTypeProvider typeProvider, NWLDisplayMode view)
@@ -235,7 +235,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				{
 					nSelected++;
 				}
-				else if (!(i == nMainInput && _dmView == NWLDisplayMode.Textual && item.IsOperand() && !IsSelected(item)))
+				else if (!(i == nMainInput && _dmView == NWLDisplayMode.IL && item.IsOperand() && !IsSelected(item)))
 				{
 					if (item != null && item.IsOperand() && IsSelected(ibtb))
 					{
@@ -297,7 +297,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
         private bool IsPresentedAsBox(IBoxTreeBox ibtb)
         {
-            return ibtb != null && !_typeProvider.Wired(ibtb, _dmView, TypeHandlingMode.CheckAndCreate, true, null);
+            return ibtb != null && !_typeProvider.Wired(ibtb, (NWLObject.NWLDisplayMode)_dmView, TypeHandlingMode.CheckAndCreate, true, null);
         }
 
         public void VisitAssign(IBoxTreeAssign ibta)

@@ -1033,5 +1033,43 @@ namespace PELTELOR.ElreVia.NWLEditor {
                 return ((System.Drawing.Icon)(obj));
             }
         }
+        
+        internal static System.Drawing.Icon CollapseAll {
+            get {
+                object obj = ResourceManager.GetObject("CollapseAll", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Icon ExpandAll {
+            get {
+                object obj = ResourceManager.GetObject("ExpandAll", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        
+        internal static string CollapseAllNetworks {
+            get {
+                return ResourceManager.GetString("CollapseAllNetworks", resourceCulture);
+            }
+        }
+        
+        internal static string CollapseAllNetworksCommand_Description {
+            get {
+                return ResourceManager.GetString("CollapseAllNetworksCommand_Description", resourceCulture);
+            }
+        }
+        
+        internal static string ExpandAllNetworks {
+            get {
+                return ResourceManager.GetString("ExpandAllNetworks", resourceCulture);
+            }
+        }
+        
+        internal static string ExpandAllNetworksCommand_Description {
+            get {
+                return ResourceManager.GetString("ExpandAllNetworksCommand_Description", resourceCulture);
+            }
+        }
     }
 }

@@ -34,8 +34,8 @@ namespace PELTELOR.ElreVia.NWLEditor
             }
 
             // In a context menu, the command also needs a focused editor and must be enabled. It
-            // is hidden in BDGD view.
-            return nwlEditor.View != NWLObject.NWLDisplayMode.BDGD
+            // is hidden in IL view.
+            return nwlEditor.View != NWLDisplayMode.IL
                 && (!bContextMenu || Common.FocusedNWLEditor != null)
                 && (!bContextMenu || Enabled);
 		}

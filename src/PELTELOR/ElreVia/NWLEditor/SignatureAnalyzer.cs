@@ -140,7 +140,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 					{
 						ibtb.Instance.OperandExpr = " ";
 					}
-					if (_instance == Instance.None)
+					if (_instance == Instance.NotRequired)
 					{
 						ibtb.Instance.OperandExpr = null;
 					}
@@ -152,7 +152,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 					//any other operator => no instance
 					break;
 				case Operator.CALL_METHOD:
-					if (_instance == Instance.None)
+					if (_instance == Instance.NotRequired)
 						ibtb.Instance.OperandExpr = null; //static methods have no instance, but they have signatures ...
 					break;
 			}
@@ -163,7 +163,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 		public void AddInputs(IBoxTreeBox ibtb, NWLEditor editor, Context context)
 		{
-			if (_opCallType == Operator.CALL_METHOD && _instance == Instance.None && !context.UpdateParamsCommand)
+			if (_opCallType == Operator.CALL_METHOD && _instance == Instance.NotRequired && !context.UpdateParamsCommand)
 				return;//static methods have no input parameters ...
 
 			foreach (IVariable2 v in _vars)
@@ -187,7 +187,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 		public void AddOutputs(IBoxTreeBox ibtb, NWLEditor editor, Context context, ref int iDefaultOutput)
 		{
-			if (_opCallType == Operator.CALL_METHOD && _instance == Instance.None && !context.UpdateParamsCommand)
+			if (_opCallType == Operator.CALL_METHOD && _instance == Instance.NotRequired && !context.UpdateParamsCommand)
 				return;//static methods have no output parameters ...
 
 			bool bFirstOutputIsDataflow = false;

@@ -160,19 +160,19 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 			// In text-only view the user sees just the network item; graphic items and units are
 			// left out.
-			if (view != NWLDisplayMode.StOnly) 
+			if (view != NWLDisplayMode.IL) 
 			{
 				resultList.AddRange(s_fbd_ld_ToolBoxItems);
 			}
 
-			// Ladder items are added only in the combined graphic view, after the function block
+			// Ladder items are added only in the LD view, after the function block
 			// diagram items.
-			if (view == NWLDisplayMode.FbdLdOnly)
+			if (view == NWLDisplayMode.LD)
 			{
 				resultList.AddRange(s_ldToolBoxItems);
 			}
 
-			if (view != NWLDisplayMode.StOnly)
+			if (view != NWLDisplayMode.IL)
 			{
 				// Rebuilt from the project every time, so new or removed units appear on the next
 				// refresh.

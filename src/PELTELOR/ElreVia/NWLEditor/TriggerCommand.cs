@@ -22,7 +22,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 	#region Class TriggerCommand
 
 	/// <summary>
-	/// Sets edge detection on an element. It appears in every view except BDGD.
+	/// Sets edge detection on an element. It appears in every view except IL.
 	/// </summary>
 	[TypeGuidAttribute("{BBEFD975-2BCE-4e70-959F-8FF2D29E9D96}")]
     [Core.OnlineHelp.AssociatedOnlineHelpTopic("elrevia.chm::/_cds_cmd_fbd_ld_il_edge_detection.htm")]
@@ -43,7 +43,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             }
 
             // In a context menu, the command also needs a focused editor and must be enabled.
-            return nwlEditor.View != NWLObject.NWLDisplayMode.BDGD
+            return nwlEditor.View != NWLDisplayMode.IL
                 && (!bContextMenu || Common.FocusedNWLEditor != null)
                 && (!bContextMenu || Enabled);
 		}
@@ -83,7 +83,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			get
             {
                 // The LD icon is used only when an editor is in front and the mode is LD.
-                if(Common.NWLEditorInFront == null || Mode != NWLObject.NWLDisplayMode.LD)
+                if(Common.NWLEditorInFront == null || Mode != NWLDisplayMode.LD)
                     return Icons.NWLTriggerSmall;
                 else
                     return Icons.NWLLDTriggerSmall;

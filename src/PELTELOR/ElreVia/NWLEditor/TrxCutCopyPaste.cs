@@ -259,7 +259,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
             bool bWired = false;
             if (_typeProvider != null)
-                bWired = _typeProvider.Wired(ibtb, _dm, TypeHandlingMode.Any, true, null);
+                bWired = _typeProvider.Wired(ibtb, (NWLObject.NWLDisplayMode)_dm, TypeHandlingMode.Any, true, null);
 
             string strType = ibtb.BoxType.ToUpperInvariant().Trim();
             if (_bRightCutProcessed)
@@ -564,7 +564,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
                 bool bWired = false;
                 if (_typeProvider != null)
-                    bWired = _typeProvider.Wired(ibtb, _dm, TypeHandlingMode.Any, true, null);
+                    bWired = _typeProvider.Wired(ibtb, (NWLObject.NWLDisplayMode)_dm, TypeHandlingMode.Any, true, null);
                 if (bWired)
                 {
                     // A Pos.Right focus puts the cut after that input, so the index moves up by

@@ -132,9 +132,9 @@ namespace PELTELOR.ElreVia.NWLEditor
 							if (op.Type.Equals("BOOL", StringComparison.OrdinalIgnoreCase))
 								connector.Boolean = true;
 
-                            // In NWL mode a box whose type is still "???" never shows a boolean
+                            // In LD a box whose type is still "???" never shows a boolean
                             // connector, even for a BOOL pin.
-                            if ( ibtb.BoxType == "???" && _dm == NWLDisplayMode.NWL )
+                            if ( ibtb.BoxType == "???" && _dm == NWLDisplayMode.LD )
 								connector.Boolean = false;
 						}
 					}

@@ -99,7 +99,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				int iCommentWidth = _metrics.GetSize(operand.Comment, Attr.Comment).Width;
 
 				cellComment = new NWLTextCell();
-				AddCell(cellComment, containercell);
+				AddCell(cellComment, containercell, null);
 				cellComment.Location = new Point(0, iFullHeight);
 				cellComment.Text = stComment;
 				cellComment.Attrs = Attr.Comment;
@@ -152,7 +152,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 				cellSymbolComment = new NWLTextCell();
 
-				AddCell(cellSymbolComment, containercell);
+				AddCell(cellSymbolComment, containercell, null);
 				cellSymbolComment.Location = new Point(0, iFullHeight);
 				cellSymbolComment.Text = stSymbolComment;
 				cellSymbolComment.Tag = NWLElementPosition.Combine(operand.Id, 140737488355328L);
@@ -217,7 +217,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				
 				cellSymbolAddress = new NWLTextCell();
 				
-				AddCell(cellSymbolAddress, containercell);
+				AddCell(cellSymbolAddress, containercell, null);
 				cellSymbolAddress.Location = new Point(0, iFullHeight);
 				cellSymbolAddress.Text = stAddress;
 				cellSymbolAddress.Tag = NWLElementPosition.Combine(operand.Id, 158329674399744L);
@@ -260,7 +260,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				if (!(bEmptyOperand && _bInOnlineView))
 				{
 					text.SetContext(context);
-					AddCell(text, containercell);
+					AddCell(text, containercell, null);
 					text.Editable = !_bInOnlineView && !_bReadOnly;
 				}
 				text.Location = new Point(0, iFullHeight);
@@ -490,14 +490,14 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 				if (listCompMonitCell != null) {
 					listCompMonitCell.ForEach (delegate(NWLComplexMonitoringTextCell cell) {
-						AddCell (cell, containercell);
+						AddCell (cell, containercell, null);
 						cell.Register (_monitor);
 					}
 					);
 				}
 
 				if (monitoringTextCell != null) {
-					AddCell (monitoringTextCell, containercell);
+					AddCell (monitoringTextCell, containercell, null);
 					monitoringTextCell.RelatedContact = contact;
 					if (contact != null) {
 						contact.MonitoringCell = monitoringTextCell;
@@ -522,7 +522,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 					monitoringTextCell.Location = new Point (text.Right + 2, text.Top);
 
 					if (monitoringTextCell.AuxMonitoringCell != null) {
-						AddCell (monitoringTextCell.AuxMonitoringCell, containercell);
+						AddCell (monitoringTextCell.AuxMonitoringCell, containercell, null);
 					}
 					monitoringTextCell.Register (_monitor);
 

@@ -999,8 +999,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 			{
 				NWLEditor editor = Common.FocusedNWLEditor;
 				// The focused navigation connector decides the side only when editing offline in
-				// the PLC program view; otherwise the box goes to the left.
-				if (editor != null && editor.IsOnline == false && this.Mode == NWLDisplayMode.PLC_Programm)
+				// the LD view; otherwise the box goes to the left.
+				if (editor != null && editor.IsOnline == false && this.Mode == NWLDisplayMode.LD)
 				{
 					GfxCell gfxCell = editor.FocusedCell;
 					if (gfxCell is NWLNavigationConnectorCell)
@@ -1023,7 +1023,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				return false;
 
 			NWLEditor editor = Common.NWLEditorInFront;
-			if (editor != null && editor.View == NWLDisplayMode.RawNWLText)
+			if (editor != null && editor.View == NWLDisplayMode.IL)
 				return false;
 
 			return Common.IsEditingNWLObject;
@@ -1049,8 +1049,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 					switch(this.Mode)
 					{
 						//je ne cell ausgewahlt ist soll die Box vorne eingefügt werden ...
-						case NWLDisplayMode.ChartFB:
-						case NWLDisplayMode.PLC_Programm:
+						case NWLDisplayMode.FBD:
+						case NWLDisplayMode.LD:
 						{
 							// A network cell qualifies only if insertion at its end is not hidden.
 							// A connector qualifies only if it accepts a box. Contact cells are
@@ -1060,7 +1060,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 								return true;
 						}
 							break;
-						case NWLDisplayMode.RawNWLText:
+						case NWLDisplayMode.IL:
 						default:
 							break;
 					}
@@ -1186,8 +1186,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 					switch(this.Mode)
 					{
 						//je ne cell ausgewahlt ist soll die Box vorne eingefügt werden ...
-						case NWLDisplayMode.ChartFB:
-						case NWLDisplayMode.PLC_Programm:
+						case NWLDisplayMode.FBD:
+						case NWLDisplayMode.LD:
 						{
 							if (  (this._cell is NWLNetworkCell && (((NWLNetworkCell)this._cell).HiddenInsertion & Pos.End) == 0) 
 								|| ( (this._cell is NWLContactCell && ((NWLContactCell)this._cell).NoDropBoxes == false)
@@ -1195,7 +1195,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 								return true;
 						}
 							break;
-						case NWLDisplayMode.RawNWLText:
+						case NWLDisplayMode.IL:
 						default:
 							break;
 					}
@@ -1310,8 +1310,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 					switch(this.Mode)
 					{
 						//je ne cell ausgewahlt ist soll die Box vorne eingefügt werden ...
-						case NWLDisplayMode.ChartFB:
-						case NWLDisplayMode.PLC_Programm:
+						case NWLDisplayMode.FBD:
+						case NWLDisplayMode.LD:
 						{
 							if (  (this._cell is NWLNetworkCell && (((NWLNetworkCell)this._cell).HiddenInsertion & Pos.End) == 0) 
 								|| ( (this._cell is NWLContactCell && ((NWLContactCell)this._cell).NoDropBoxes == false)
@@ -1319,7 +1319,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 								return true;
 						}
 							break;
-						case NWLDisplayMode.RawNWLText:
+						case NWLDisplayMode.IL:
 						default:
 							break;
 					}
@@ -1437,8 +1437,8 @@ namespace PELTELOR.ElreVia.NWLEditor
                     switch(this.Mode)
                     {
                             //je ne cell ausgewahlt ist soll die Box vorne eingefügt werden ...
-                        case NWLDisplayMode.ChartFB:
-                        case NWLDisplayMode.PLC_Programm:
+                        case NWLDisplayMode.FBD:
+                        case NWLDisplayMode.LD:
                         {
                             if (  (this._cell is NWLNetworkCell && (((NWLNetworkCell)this._cell).HiddenInsertion & Pos.End) == 0) 
                                 || ( (this._cell is NWLContactCell && ((NWLContactCell)this._cell).NoDropBoxes == false)
@@ -1446,7 +1446,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                 return true;
                         }
                             break;
-                        case NWLDisplayMode.RawNWLText:
+                        case NWLDisplayMode.IL:
                         default:
                             break;
                     }

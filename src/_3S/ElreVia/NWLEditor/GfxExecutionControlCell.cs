@@ -410,7 +410,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                         IBoxTreeOperand bto = bt as IBoxTreeOperand;
                         if(this.Tag is long)
                         {
-                            NWLElementPosition.GetPositionId((long)(this.Tag));
+                            NWLElementPosition.GetPositionType((long)(this.Tag));
                             if(pos == Pos.Up && bto != null && String.Compare(bto.Operand.Type, "BOOL", StringComparison.OrdinalIgnoreCase) == 0)
                             {
                                 return true;
@@ -422,7 +422,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 {
                     if(this.Tag is long)
                     {
-                        NWLElementPosition.GetPositionId((long)(this.Tag));
+                        NWLElementPosition.GetPositionType((long)(this.Tag));
                         if(pos == Pos.Up)
                         {
                             return true;
@@ -561,6 +561,8 @@ namespace PELTELOR.ElreVia.NWLEditor
             get { return _bDeletedBefore; }
             set { _bDeletedBefore = value; }
         }
+
+        public bool Inserted { get; set; }
         #endregion
     }
 }

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.ApplicationObject;
 using PELTELOR.ElreVia.AutoDeclare;
-using PELTELOR.ElreVia.Controls;
+using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Object;
 using PELTELOR.ElreVia.DeclarationEditor;
@@ -376,7 +376,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                         }
                         if (!bDroppingString)
                         {
-                            toBeDroped = NWLEditor.ToolBoxItemFromDataObject(e.Data);
+                            toBeDroped = Tools.ToolBoxItemFromDataObject(e.Data);
                         }
                         break;
                 }
@@ -872,6 +872,15 @@ namespace PELTELOR.ElreVia.NWLEditor
         /// Always false; assignments are ignored.
         /// </summary>
         public bool DeletedBefore
+        {
+            get { return false; }
+            set { }
+        }
+
+        /// <summary>
+        /// Always false; assignments are ignored.
+        /// </summary>
+        public bool Inserted
         {
             get { return false; }
             set { }

@@ -17,8 +17,8 @@ using PELTELOR.ElreVia.Ed.IECProgram;
 using PELTELOR.ElreVia.External;
 using PELTELOR.ElreVia.NWLObject;
 using PELTELOR.ElreVia.OnlineUI;
-using PELTELOR.ElreVia.Or.ApplicationObject;
-using PELTELOR.ElreVia.Or.VarDeclObject;
+using PELTELOR.ElreVia.ApplicationObject;
+using PELTELOR.ElreVia.VarDeclObject;
 using PELTELOR.ElreVia.Printing;
 using PELTELOR.ElreVia.ProjectLocalization;
 using PELTELOR.ElreVia.References;
@@ -52,7 +52,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 return;
             }
             #region ======= context preselection =======
-            var impl = GetImplementationObject();
+            var impl = GetImplementationObject(commandGuid != Common.GUID_EDITCOPY);
             if (impl == null)
                 return;
             // Copy leaves the model unchanged, so the preparation done before the other commands
@@ -66,16 +66,16 @@ namespace PELTELOR.ElreVia.NWLEditor
             #region = Delete =
             if (commandGuid == Common.GUID_EDITDELETE)
             {
-                NWLCurrentSelection selectionState = new NWLCurrentSelection(param, 0, impl);
+                NWLCurrentSelection selectionState = new NWLCurrentSelection(param, 0, impl, true);
                 long currentNetworkId = -1;
                 if (selectionState.CurrentNetwork == null)
                     return;
                 long focusedNetworkId = selectionState.CurrentNetwork.Id;
                 try
                 {
-                    // In the safety editor an emergency element is removed as a whole network item
+                    // In the safety editor a focused box (e.g. SF_EmergencyStop) is removed as a whole network item
                     // and the network itself is selected afterwards.
-                    if (Ad.IsSafetyEditor && selectionState.TypeOfFocusedElement == NWLElementPosition.Emergency)
+                    if (Ad.IsSafetyEditor && selectionState.TypeOfFocusedElement == NWLElementPosition.Box)
                     {
                         selectionState.CurrentNetwork.RemoveNetworkItem(selectionState.IndexNetworkItem);
                         PerformAction(new ReplaceNetworkAction(this, selectionState.IndexCurrentNetwork, selectionState.CurrentNetwork));
@@ -84,9 +84,9 @@ namespace PELTELOR.ElreVia.NWLEditor
                     }
                     // Title, comment and label of a network have no model object, so deleting them
                     // only clears the focused text cell.
-                    if (selectionState.WorkObject == null && (selectionState.TypeOfFocusedElement == NWLElementPosition.Title
+                    if (selectionState.WorkObject == null && (selectionState.TypeOfFocusedElement == NWLElementPosition.NetworkTitle
                        || selectionState.TypeOfFocusedElement == NWLElementPosition.Comment
-                       || selectionState.TypeOfFocusedElement == NWLElementPosition.Label))
+                       || selectionState.TypeOfFocusedElement == NWLElementPosition.NetworkLabel))
                     {
                         if (_gfxEdControl.FocusedCell != null)
                             _gfxEdControl.FocusedCell.Text = "";
@@ -109,14 +109,14 @@ namespace PELTELOR.ElreVia.NWLEditor
                     }
                     // A jump is removed as a whole network item; focus goes to the jump position
                     // of the tree that takes its index.
-                    if (selectionState.TypeOfFocusedElement == NWLElementPosition.Jump)
+                    if (selectionState.TypeOfFocusedElement == NWLElementPosition.OperandOutConnector)
                     {
                         selectionState.CurrentNetwork.RemoveNetworkItem(selectionState.IndexNetworkItem);
                         NormalizeNetwork(selectionState.CurrentNetwork);
                         PerformAction(new ReplaceNetworkAction(this, selectionState.IndexCurrentNetwork, selectionState.CurrentNetwork));
                         IBoxTree parent = GetTopLevelTreeAfterDelete(selectionState.CurrentNetwork, selectionState.IndexNetworkItem);
                         if (parent != null)
-                            Select(PositionHelper.CombinePosition(NWLElementPosition.Combine(parent.Id, NWLElementPosition.Jump), 0), -1);
+                            Select(PositionHelper.CombinePosition(NWLElementPosition.Combine(parent.Id, NWLElementPosition.OperandOutConnector), 0), -1);
                         else
                             Select(PositionHelper.CombinePosition(NWLElementPosition.Combine(selectionState.CurrentNetwork.Id, 0), 0), -1);
                         return;
@@ -159,7 +159,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                         // The implementation object is read again because the removal action
                         // replaced the network list. The saved index is clamped to the last
                         // network; it is -1 when no network is left, and then nothing is selected.
-                        impl = GetImplementationObject();
+                        impl = GetImplementationObject(true);
                         int nwlCount = impl.NetworkList.Length;
                         if (index >= nwlCount)
                             index = nwlCount - 1;
@@ -251,7 +251,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                         {
                             // On an operand's comment cell, or with no focused part, only the
                             // editable text cell is cleared and nothing is removed from the model.
-                            if (selectionState.TypeOfFocusedElement == NWLElementPosition.Comment || selectionState.TypeOfFocusedElement == NWLElementPosition.None)
+                            if (selectionState.TypeOfFocusedElement == NWLElementPosition.Comment || selectionState.TypeOfFocusedElement == NWLElementPosition.Text)
                             {
                                 if (_gfxEdControl.FocusedCell is NWLTextCell && (_gfxEdControl.FocusedCell as NWLTextCell).Editable)
                                     _gfxEdControl.FocusedCell.Text = "";
@@ -282,10 +282,10 @@ namespace PELTELOR.ElreVia.NWLEditor
                                                 boxAssign.Outputs.RemoveOutputItem(i);
                                                 if (i < boxAssign.Outputs.List.Length)
                                                 {
-                                                    currentNetworkId = NWLElementPosition.Combine(boxAssign.Outputs.List[i].Id, _dmView == NWLDisplayMode.LD ? NWLElementPosition.Input : NWLElementPosition.Output);
+                                                    currentNetworkId = NWLElementPosition.Combine(boxAssign.Outputs.List[i].Id, _dmView == NWLDisplayMode.LD ? NWLElementPosition.Box : NWLElementPosition.OperandOut);
                                                     break;
                                                 }
-                                                currentNetworkId = NWLElementPosition.Combine(boxAssign.Outputs.List[boxAssign.Outputs.List.Length - 1].Id, _dmView == NWLDisplayMode.LD ? NWLElementPosition.Input : NWLElementPosition.Output);
+                                                currentNetworkId = NWLElementPosition.Combine(boxAssign.Outputs.List[boxAssign.Outputs.List.Length - 1].Id, _dmView == NWLDisplayMode.LD ? NWLElementPosition.Box : NWLElementPosition.OperandOut);
                                                 break;
                                             }
                                             // When the last output of an assignment is deleted,
@@ -295,7 +295,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                             if (selectionState.ParentParent != null)
                                             {
                                                 selectionState.ParentParent.SetInputTree(selectionState.IndexInParentParent, boxAssign.RValue);
-                                                currentNetworkId = Common.GetVisibleElementOfTree(ProjectHandle, ObjectGuid, _dmView, selectionState.ParentParent);
+                                                currentNetworkId = Common.GetVisibleElementOfTree(ProjectHandle, ObjectGuid, _dmView, selectionState.ParentParent, -1, true, true, false);
                                             }
                                             else
                                             {
@@ -306,7 +306,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                                 // between.
                                                 selectionState.CurrentNetwork.InsertTree(selectionState.IndexNetworkItem, boxAssign.RValue);
                                                 selectionState.CurrentNetwork.RemoveNetworkItem(selectionState.IndexNetworkItem + 1);
-                                                currentNetworkId = Common.GetVisibleElementOfTree(ProjectHandle, ObjectGuid, _dmView, boxAssign.RValue);
+                                                currentNetworkId = Common.GetVisibleElementOfTree(ProjectHandle, ObjectGuid, _dmView, boxAssign.RValue, -1, true, true, false);
                                             }
                                             break;
                                         }
@@ -328,7 +328,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                 // comment, symbol comment and address but keeps the operand
                                 // itself. IOperand5 operands are cleared through TheSymbolComment
                                 // and TheAddress.
-                                if (selectionState.TypeOfFocusedElement == NWLElementPosition.None)
+                                if (selectionState.TypeOfFocusedElement == NWLElementPosition.Text)
                                 {
                                     workOperand.OperandExpr = String.Empty;
                                     IOperand5 op5 = workOperand as IOperand5;
@@ -371,7 +371,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                         nextpos = boxOperand.Outputs.List.Length - 1;
 
                                     if (nextpos > 0 && boxOperand.Outputs.List[nextpos] != null)
-                                        currentNetworkId = NWLElementPosition.Combine(boxOperand.Outputs.List[nextpos].Id, NWLElementPosition.Output);
+                                        currentNetworkId = NWLElementPosition.Combine(boxOperand.Outputs.List[nextpos].Id, NWLElementPosition.OperandOut);
                                     else
                                         currentNetworkId = Common.GetElementPos(boxOperand, _dmView);
                                     Select(PositionHelper.CombinePosition(currentNetworkId, 0), -1);
@@ -427,8 +427,8 @@ namespace PELTELOR.ElreVia.NWLEditor
                                 {
                                     if (indx > 0)
                                     {
-                                        impl = GetImplementationObject();
-                                        selectionState = new NWLCurrentSelection(GetSelectionAsArgument(new LList<string>(), false), 0, impl);
+                                        impl = GetImplementationObject(true);
+                                        selectionState = new NWLCurrentSelection(GetSelectionAsArgument(new LList<string>(), false), 0, impl, true);
                                     }
                                     IBoxTreeBox currentBox = selectionState.CurrentNetwork.GetItemById(selectedItems[indx]) as IBoxTreeBox;
                                     if (currentBox != null)
@@ -436,7 +436,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                         // An unpositioned focus inside a box means the text cell
                                         // itself is edited, so only its text is cleared and no
                                         // further box is deleted.
-                                        if (selectionState.TypeOfFocusedElement == NWLElementPosition.None)
+                                        if (selectionState.TypeOfFocusedElement == NWLElementPosition.Text)
                                         {
                                             _gfxEdControl.FocusedCell.Text = "";
                                             return;
@@ -445,7 +445,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                         IBoxTree improvedInsert = null;
                                         if (selectionState.Parent == null)
                                         {
-                                            if (currentBox.InputItemList.Length > mainInp && selectionState.TypeOfFocusedElement == NWLElementPosition.Input)
+                                            if (currentBox.InputItemList.Length > mainInp && selectionState.TypeOfFocusedElement == NWLElementPosition.Box)
                                             {// delete first input (without splitting)
                                                 // SmartDelete returns how many inputs get their own
                                                 // assignment when the box goes. Only when the box is
@@ -489,7 +489,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                                                   ? currentBox.InputItemList[((IBoxTreeBox7)currentBox).MainInputIndex.Value]
                                                                   : currentBox.InputItemList[mainInp]);
                                             }
-                                            else if(selectionState.TypeOfFocusedElement == NWLElementPosition.Input)
+                                            else if(selectionState.TypeOfFocusedElement == NWLElementPosition.Box)
                                             {
                                                 selectionState.CurrentNetwork.RemoveNetworkItem(selectionState.IndexNetworkItem);
                                             }
@@ -532,7 +532,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                                 RemoveElementInParallelBranch(selectionState);
                                                 return;
                                             }
-                                            if (currentBox.InputItemList.Length > mainInp && selectionState.TypeOfFocusedElement == NWLElementPosition.Input)
+                                            if (currentBox.InputItemList.Length > mainInp && selectionState.TypeOfFocusedElement == NWLElementPosition.Box)
                                             {
                                                 // With KeepInputOperand set, an operand on the main
                                                 // input is not carried up; an empty operand is put
@@ -546,7 +546,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                                 // parent box's inputs are checked for empty pins.
                                                 if (selectionState.Parent is IBoxTreeBox)
                                                     CheckInputsForEmptyPin((IBoxTreeBox)selectionState.Parent);
-                                                currentNetworkId = Common.GetVisibleElementOfTree(ProjectHandle, ObjectGuid, _dmView, currentBox.InputItemList[mainInp]);
+                                                currentNetworkId = Common.GetVisibleElementOfTree(ProjectHandle, ObjectGuid, _dmView, currentBox.InputItemList[mainInp], -1, true, true, false);
                                             }
                                             else if (!Common.BranchHelper.Value.ConnectedToSourceDemuxMayBeIndirect(currentBox.Id))
                                             {
@@ -599,7 +599,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                     if(indx < selectedItems.Count-1)
                                     {
                                         long nextObjectId = selectedItems[indx + 1];
-                                        Select(NWLElementPosition.Combine(nextObjectId, NWLElementPosition.Input), 1);
+                                        Select(NWLElementPosition.Combine(nextObjectId, NWLElementPosition.Box), 1);
                                     }
                                 }
                             }
@@ -654,7 +654,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                         // operand of a box other than AND/OR, puts a terminator
                                         // into the slot so the box keeps its pin count.
                                         if ((selectionState.IndexInParent == 0 && minPins == 1)
-                                            || (selectionState.TypeOfFocusedElement == NWLElementPosition.Input && parentType != "AND" && parentType != "OR"))
+                                            || (selectionState.TypeOfFocusedElement == NWLElementPosition.Box && parentType != "AND" && parentType != "OR"))
                                         {
                                             IBoxTreeTerminator terminator = APEnvironment.CreateBoxTreeTerminator();
                                             terminator.SetInputTree(0, null);
@@ -666,7 +666,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                                     NWLElementPosition.Combine(terminator.Id, 0), 0),
                                                 -1);
                                         }
-                                        else if (selectionState.TypeOfFocusedElement == NWLElementPosition.Operands)
+                                        else if (selectionState.TypeOfFocusedElement == NWLElementPosition.Text)
                                         {
                                             oper.Operand.OperandExpr = String.Empty;
                                             IOperand5 op5 = oper.Operand as IOperand5;
@@ -747,7 +747,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                         // Deleting the right-hand value of an assignment, unless
                                         // only its operand text is focused, puts a terminator on
                                         // the assignment's input 0.
-                                        if (!(selectionState.TypeOfFocusedElement == NWLElementPosition.Operands))
+                                        if (!(selectionState.TypeOfFocusedElement == NWLElementPosition.Text))
                                         {
                                             IBoxTreeAssign ba = selectionState.Parent as IBoxTreeAssign;
                                             IBoxTreeTerminator terminator = APEnvironment.CreateBoxTreeTerminator();
@@ -808,7 +808,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                 // A terminator whose title is focused removes the whole box input.
                                 // Otherwise the terminator is replaced by an empty, non-Boolean
                                 // operand, but only when its index is within the box's inputs.
-                                if (selectionState.TypeOfFocusedElement == NWLElementPosition.Title)
+                                if (selectionState.TypeOfFocusedElement == NWLElementPosition.NetworkTitle)
                                 {
                                     currentNetwork_ = (RemoveBoxInput(selectionState.Parent as IBoxTreeBox, selectionState.IndexInParent));
                                     if (_dmView == NWLDisplayMode.LD && selectionState.IndexNetworkItem != -1)
@@ -864,7 +864,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 }
                 
                 // when switching views via LD/IL-Command on an empty network we don't have a focused element
-                NWLCurrentSelection s = new NWLCurrentSelection(param, 0, impl);
+                NWLCurrentSelection s = new NWLCurrentSelection(param, 0, impl, false);
                 if (s.CurrentNetwork == null)
                     return;
                 // With no work object, the networks selected in the header are copied into a new
@@ -886,7 +886,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 else
                 {
                     // A jump is copied as the whole network item that holds it.
-                    if (s.TypeOfFocusedElement == NWLElementPosition.Jump)
+                    if (s.TypeOfFocusedElement == NWLElementPosition.OperandOutConnector)
                         PutObjectToClipboard(s.CurrentNetwork.GetTree(s.IndexNetworkItem), Adapter.ClipboardTree);
                     else if (s.WorkObject != null && s.CurrentNetwork is INetworkWithIL && ((INetworkWithIL)s.CurrentNetwork).ILActive)
                     {
@@ -997,7 +997,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                         if (s.WorkObject is IBoxTree)
                         {
                             // node can we inserted inline
-                            if (s.WorkObject is IBoxTreeBox && s.TypeOfFocusedElement == NWLElementPosition.Input)
+                            if (s.WorkObject is IBoxTreeBox && s.TypeOfFocusedElement == NWLElementPosition.Box)
                             {
                                 if(s.Parent != null && s.Parent is IBoxTreeAssign && s.ParentParent == null)
                                     PutObjectToClipboard(s.Parent, Adapter.ClipboardTreeInLine);
@@ -1018,7 +1018,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             #region = Paste =
             else if (commandGuid == Common.GUID_EDITPASTE)
             {
-                var selection = new NWLCurrentSelection(param, 0, impl);
+                var selection = new NWLCurrentSelection(param, 0, impl, true);
                 // Text on the clipboard is pasted into a focused title, comment, label, operand or
                 // operand comment. The object formats below are still checked afterwards.
                 if (Clipboard.ContainsText())
@@ -1026,26 +1026,26 @@ namespace PELTELOR.ElreVia.NWLEditor
                     string newtext = Clipboard.GetText();
                     if (selection.WorkObject == null)
                     {
-                        if (selection.TypeOfFocusedElement == NWLElementPosition.Title)
+                        if (selection.TypeOfFocusedElement == NWLElementPosition.NetworkTitle)
                         {
                             PerformAction(new ChangeTextAction(this, selection.IndexCurrentNetwork, selection.CurrentNetwork.Id, NWLTextType.Title, newtext));
-                            Select(PositionHelper.CombinePosition(NWLElementPosition.Combine(selection.CurrentNetwork.Id, NWLElementPosition.Title), 0), -1);
+                            Select(PositionHelper.CombinePosition(NWLElementPosition.Combine(selection.CurrentNetwork.Id, NWLElementPosition.NetworkTitle), 0), -1);
                         }
                         else if (selection.TypeOfFocusedElement == NWLElementPosition.Comment)
                         {
                             PerformAction(new ChangeTextAction(this, selection.IndexCurrentNetwork, selection.CurrentNetwork.Id, NWLTextType.NetworkComment, newtext));
                             Select(PositionHelper.CombinePosition(NWLElementPosition.Combine(selection.CurrentNetwork.Id, NWLElementPosition.Comment), 0), -1);
                         }
-                        else if (selection.TypeOfFocusedElement == NWLElementPosition.Label)
+                        else if (selection.TypeOfFocusedElement == NWLElementPosition.NetworkLabel)
                         {
                             PerformAction(new ChangeTextAction(this, selection.IndexCurrentNetwork, selection.CurrentNetwork.Id, NWLTextType.Label, newtext));
-                            Select(PositionHelper.CombinePosition(NWLElementPosition.Combine(selection.CurrentNetwork.Id, NWLElementPosition.Label), 0), -1);
+                            Select(PositionHelper.CombinePosition(NWLElementPosition.Combine(selection.CurrentNetwork.Id, NWLElementPosition.NetworkLabel), 0), -1);
                         }
                     }
                     else if (selection.WorkObject is IOperand)
                     {
                         IOperand op = selection.WorkObject as IOperand;
-                        if (selection.TypeOfFocusedElement == NWLElementPosition.None)
+                        if (selection.TypeOfFocusedElement == NWLElementPosition.Text)
                         {
                             PerformAction(new ChangeTextAction(this, selection.IndexCurrentNetwork, op.Id, NWLTextType.Operand, newtext));
                             Select(PositionHelper.CombinePosition(NWLElementPosition.Combine(op.Id, 0), 0), -1);
@@ -1166,7 +1166,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 if (toPasteTree != null)
                 {
                     toPasteTree.ClearID();
-                    if (selection.TypeOfFocusedElement == NWLElementPosition.Jump)
+                    if (selection.TypeOfFocusedElement == NWLElementPosition.OperandOutConnector)
                     {
                         if(_dmView == NWLDisplayMode.LD)
                             if (PasteIfPossible(selection, toPasteTree, Pos.Right))
@@ -1343,7 +1343,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     CheckInputsForEmptyPin(property);
                     NormalizeNetwork(selection.CurrentNetwork);
                     PerformAction(new ReplaceNetworkAction(this, selection.IndexCurrentNetwork, selection.CurrentNetwork));
-                    Select(PositionHelper.CombinePosition(NWLElementPosition.Combine(netId, NWLElementPosition.Input), 0), -1);
+                    Select(PositionHelper.CombinePosition(NWLElementPosition.Combine(netId, NWLElementPosition.Box), 0), -1);
                     return;
                 }
                 var toPasteOperand = GetObjectFromClipboard(Adapter.ClipboardOperand) as IOperand;
@@ -1413,7 +1413,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                 return;
                         }
                         PerformAction(new ReplaceNetworkAction(this, selection.IndexCurrentNetwork, selection.CurrentNetwork));
-                        Select(PositionHelper.CombinePosition(NWLElementPosition.Combine(toPasteOperand.Id,NWLElementPosition.Output), 0), -1);
+                        Select(PositionHelper.CombinePosition(NWLElementPosition.Combine(toPasteOperand.Id,NWLElementPosition.OperandOut), 0), -1);
                         return;
                     }
                 }

@@ -225,7 +225,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				clickedCell.Selected = true;
 
 				LList<string> unused = new LList<string>();
-				NWLCurrentSelection sel = this.GetSelectionAsArgument(unused, false);// get all selected cells
+				string[] sel = this.GetSelectionAsArgument(unused, false);// get all selected cells
 				BoxTreeRangeSelection range = new BoxTreeRangeSelection(new NWLCurrentSelection(sel, 0, implObj, false));
 
 				// The first range comes from the last focused cell. Later ranges select every
@@ -390,7 +390,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			}
 
 
-			if (View == NWLDisplayMode.DMLD && !Adapter.AllLibrariesLoaded)
+			if (View == NWLDisplayMode.LD && !Adapter.AllLibrariesLoaded)
 			{
 				return;
 			}
@@ -496,7 +496,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 	
 		// returns, for each network, which kind of change its symbol information caused
-		private SymbolInfoChange[] UpdateSymbols(INWLImplementationObject nwlImplObject, int iStart, int iEnd, PELTELOR.ElreVia.NWLObject.NWLDisplayMode dm)
+		private SymbolInfoChange[] UpdateSymbols(INWLImplementationObject nwlImplObject, int iStart, int iEnd, NWLDisplayMode dm)
 		{
 			Debug.Assert(nwlImplObject != null);
 
@@ -794,8 +794,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 						}
 					}
 
-					bool bNetworkLinebreaks = (_dmView == NWLDisplayMode.DMFBD && Options.Singleton.NetworkLinebreaksFBD) ||
-						(_dmView == NWLDisplayMode.DMLD && Options.Singleton.NetworkLinebreaksLD);
+					bool bNetworkLinebreaks = (_dmView == NWLDisplayMode.FBD && Options.Singleton.NetworkLinebreaksFBD) ||
+						(_dmView == NWLDisplayMode.LD && Options.Singleton.NetworkLinebreaksLD);
 
 					NetworkPainter painter = new NetworkPainter(Adapter, netCell, ProjectHandle, ObjectGuid, net, View, startPointSel,
 						metrics, eventsHandler, textContextFactory, _monitor, _ovTable, _bFlowControlEnabled, xWindowWidth, bPrint, false,

@@ -97,10 +97,10 @@ namespace PELTELOR.ElreVia.NWLEditor
                         {
                             if (currentSelection.CurrentNetwork.NetworkItemCount == 0)
                             { // network was empty!
-                                // In the drawing view an empty network gets a terminator as
+                                // In the LD view an empty network gets a terminator as
                                 // right-hand side; the other graphical views get an empty operand,
-                                // Boolean only when the view is Draw.
-                                if (this._dmView == NWLDisplayMode.Draw)
+                                // Boolean only when the view is LD.
+                                if (this._dmView == NWLDisplayMode.LD)
                                 {
                                     var junk = APEnvironment.CreateBoxTreeTerminator();
                                     junk.SetInputTree(0, null);
@@ -110,7 +110,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                 {
                                     IBoxTreeOperand trop = APEnvironment.CreateBoxTreeOperand();
                                     trop.Operand.Type = type;
-                                    if (trop.Operand is IOperand2) ((IOperand2)trop.Operand).Boolean = this.View == NWLDisplayMode.Draw;
+                                    if (trop.Operand is IOperand2) ((IOperand2)trop.Operand).Boolean = this.View == NWLDisplayMode.LD;
                                     tr.RValue = trop;
                                 }
                                 currentSelection.CurrentNetwork.AppendTree(tr);

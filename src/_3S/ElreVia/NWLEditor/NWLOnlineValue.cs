@@ -76,6 +76,16 @@ namespace PELTELOR.ElreVia.NWLEditor
                 _fcState = value;
             }
         }
+        /// <summary>
+        /// These values carry no variable reference; null, as in AbstractNWLOnlineValue until set.
+        /// </summary>
+        public virtual IVarRef VarRef
+        {
+            get
+            {
+                return null;
+            }
+        }
     }
 
     /// <summary>

@@ -79,7 +79,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
                 return editor != null
                     && editor.OnlineState.OnlineApplication == Guid.Empty
-                    && editor.FocusedElement is GfxNetworkCell
+                    && editor.FocusedCell is GfxNetworkCell
                     && editor.View != NWLDisplayMode.IL;
             }
         }
@@ -125,7 +125,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 return base.IsVisible(bContextMenu);
 
             return editor.View != NWLDisplayMode.IL
-                && !Common.IsEditingSafetyNWLObject
+                && !Ad.IsSafetyEditor
                 && (!bContextMenu || Enabled);
         }
 
@@ -263,7 +263,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 NWLEditor editor = Common.FocusedNWLEditor;
                 if (editor == null || editor.OnlineState.OnlineApplication != Guid.Empty)
                     return false;
-                if (!(editor.FocusedElement is GfxConnectorCell))
+                if (!(editor.FocusedCell is GfxConnectorCell))
                     return false;
 
                 return true;
@@ -344,7 +344,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 NWLEditor editor = Common.FocusedNWLEditor;
                 if (editor == null || editor.OnlineState.OnlineApplication != Guid.Empty)
                     return false;
-                if (!(editor.FocusedElement is GfxConnectorCell))
+                if (!(editor.FocusedCell is GfxConnectorCell))
                     return false;
 
                 return true;
