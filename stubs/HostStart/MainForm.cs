@@ -1,15 +1,619 @@
-// Stand-in host program: the main window with the project tree and the editor area.
+// Stand-in host program: the main window with the project tree, the toolbox, the editor area and the
+// menus built from the plug-in's commands.
+using System;
+using System.Collections.Generic;
 using System.Drawing;
+using System.Drawing.Printing;
 using System.Windows.Forms;
+using PELTELOR.ElreVia.Core;
+using PELTELOR.ElreVia.Core.Commands;
+using PELTELOR.ElreVia.Core.Components;
+using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.Core.Options;
+using PELTELOR.ElreVia.Core.Printing;
+using PELTELOR.ElreVia.Core.Views;
+using PELTELOR.ElreVia.OnlineUI;
+using PELTELOR.ElreVia.ProjectCompare;
+using PELTELOR.ElreVia.ToolBox;
 
 namespace PELTELOR.ElreVia.HostStart
 {
-	internal class MainForm : Form
+	public class MainForm : Form
 	{
-		public MainForm()
+		// The standard edit commands (the plug-in's Common GUIDs).
+		private static readonly Guid GUID_EDITUNDO = new Guid("{9ECCAF22-3293-4165-943E-88C2C40B4A58}");
+		private static readonly Guid GUID_EDITREDO = new Guid("{871B29A1-9E9F-47f9-A5CE-D56C40976743}");
+		private static readonly Guid GUID_EDITCUT = new Guid("{586FB001-60CA-4dd1-A2F9-F9319EE13C95}");
+		private static readonly Guid GUID_EDITCOPY = new Guid("{E76B8E0B-9247-41e7-93D5-80FE36AF9449}");
+		private static readonly Guid GUID_EDITPASTE = new Guid("{73A7678B-2707-44f6-963B-8A4B3C05A331}");
+		private static readonly Guid GUID_EDITDELETE = new Guid("{C5AAECF0-F55A-4864-871E-4584D1CCC9AF}");
+		private static readonly Guid GUID_EDITSELECTALL = new Guid("{1C36CA5E-E26D-4edc-9AB7-C7D87690C328}");
+
+		private readonly HostSetup _host;
+		private readonly MenuStrip _menu = new MenuStrip();
+		private readonly TreeView _tree = new TreeView();
+		private readonly ToolBoxPane _toolBox = new ToolBoxPane();
+		private readonly TabControl _editors = new TabControl();
+		private readonly StatusStrip _status = new StatusStrip();
+		private readonly ToolStripStatusLabel _statusText = new ToolStripStatusLabel();
+		private readonly Dictionary<TabPage, IEditorView> _pageViews = new Dictionary<TabPage, IEditorView>();
+
+		public MainForm(HostSetup host)
 		{
+			_host = host;
 			Text = "NWL editor - stand-in host";
-			ClientSize = new Size(1024, 700);
+			ClientSize = new Size(1240, 860);
+			StartPosition = FormStartPosition.Manual;
+			Location = new Point(0, 0);
+
+			SplitContainer left = new SplitContainer();
+			left.Dock = DockStyle.Fill;
+			left.Orientation = Orientation.Horizontal;
+			_tree.Dock = DockStyle.Fill;
+			_tree.HideSelection = false;
+			_tree.NodeMouseDoubleClick += (s, e) => OpenNode(e.Node);
+			_tree.KeyDown += (s, e) =>
+			{
+				if (e.KeyCode == Keys.Enter && _tree.SelectedNode != null)
+				{
+					OpenNode(_tree.SelectedNode);
+				}
+			};
+			left.Panel1.Controls.Add(_tree);
+			left.Panel2.Controls.Add(_toolBox.Control);
+
+			SplitContainer main = new SplitContainer();
+			main.Dock = DockStyle.Fill;
+			main.Panel1.Controls.Add(left);
+			_editors.Dock = DockStyle.Fill;
+			_editors.SelectedIndexChanged += (s, e) => BringSelectedToFront();
+			main.Panel2.Controls.Add(_editors);
+
+			// The splitters are placed once the window has its size.
+			Load += (s, e) =>
+			{
+				main.SplitterDistance = 230;
+				left.SplitterDistance = Math.Max(100, left.Height / 2);
+			};
+			_status.Items.Add(_statusText);
+			Controls.Add(main);
+			Controls.Add(_status);
+			Controls.Add(_menu);
+			MainMenuStrip = _menu;
+
+			_host.Frame.ShowView = ShowView;
+			_host.Frame.RegisterViewFactory(TypeGuidAttribute.FromObject(_toolBox).Guid, () => _toolBox);
+			_host.MessageService.Owner = this;
+			FillTree();
+			BuildMenus();
+		}
+
+		public HostSetup Host
+		{
+			get { return _host; }
+		}
+
+		protected override void OnHandleCreated(EventArgs e)
+		{
+			base.OnHandleCreated(e);
+			PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.FrameForm = new WinFormWrapper(this);
+		}
+
+		// ---- project tree ----
+
+		private void FillTree()
+		{
+			_tree.BeginUpdate();
+			_tree.Nodes.Clear();
+			TreeNode root = new TreeNode(_host.HostProject.Id);
+			_tree.Nodes.Add(root);
+			foreach (Guid guid in _host.ObjectManager.GetAllObjects(_host.ProjectHandle))
+			{
+				IMetaObject mo = _host.ObjectManager.GetObjectToRead(_host.ProjectHandle, guid);
+				if (mo.ParentObjectGuid == Guid.Empty)
+				{
+					root.Nodes.Add(CreateNode(mo));
+				}
+			}
+			_tree.ExpandAll();
+			_tree.EndUpdate();
+		}
+
+		private TreeNode CreateNode(IMetaObject mo)
+		{
+			TreeNode node = new TreeNode(mo.Name);
+			node.Tag = mo.ObjectGuid;
+			foreach (Guid child in mo.SubObjectGuids)
+			{
+				node.Nodes.Add(CreateNode(_host.ObjectManager.GetObjectToRead(_host.ProjectHandle, child)));
+			}
+			return node;
+		}
+
+		private void OpenNode(TreeNode node)
+		{
+			if (node != null && node.Tag is Guid)
+			{
+				Open((Guid)node.Tag);
+			}
+		}
+
+		/// <summary>Opens the object's editor, shows it in front and gives it the focus.</summary>
+		public IEditorView Open(Guid objectGuid)
+		{
+			IEditorView view = _host.OpenEditor(objectGuid);
+			if (view == null)
+			{
+				IMetaObjectStub mos = _host.ObjectManager.GetMetaObjectStub(_host.ProjectHandle, objectGuid);
+				_statusText.Text = "No editor for " + (mos != null ? mos.Name : objectGuid.ToString());
+				return null;
+			}
+			foreach (KeyValuePair<TabPage, IEditorView> pair in _pageViews)
+			{
+				if (pair.Value == view)
+				{
+					_editors.SelectedTab = pair.Key;
+				}
+			}
+			BringSelectedToFront();
+			FocusEditor(view);
+			return view;
+		}
+
+		/// <summary>Gives the focus to the network editor of the view in front (the commands act on the focused editor).</summary>
+		public void FocusEditorInFront()
+		{
+			FocusEditor(_host.Frame.EditorViewInFront);
+		}
+
+		private void FocusEditor(IEditorView view)
+		{
+			Control editor = HostSetup.GetNWLEditor(view);
+			if (editor != null)
+			{
+				Activate();
+				ActiveControl = editor;
+				editor.Focus();
+			}
+		}
+
+		// ---- views ----
+
+		private void ShowView(IView view)
+		{
+			IEditorView editorView = view as IEditorView;
+			if (editorView == null)
+			{
+				return;
+			}
+			TabPage page = new TabPage(editorView.Caption);
+			Control control = editorView.Control;
+			control.Dock = DockStyle.Fill;
+			page.Controls.Add(control);
+			_pageViews[page] = editorView;
+			_editors.TabPages.Add(page);
+			_editors.SelectedTab = page;
+		}
+
+		private void BringSelectedToFront()
+		{
+			IEditorView view;
+			TabPage page = _editors.SelectedTab;
+			if (page == null || !_pageViews.TryGetValue(page, out view))
+			{
+				return;
+			}
+			_host.Frame.EditorViewInFront = view;
+			_toolBox.InvalidateItems(HostSetup.GetNWLEditor(view));
+			_statusText.Text = view.Caption;
+		}
+
+		private void CloseSelected()
+		{
+			IEditorView view;
+			TabPage page = _editors.SelectedTab;
+			if (page == null || !_pageViews.TryGetValue(page, out view))
+			{
+				return;
+			}
+			view.Editor.Save(true);
+			if (_host.Frame.CloseView(view))
+			{
+				_pageViews.Remove(page);
+				_editors.TabPages.Remove(page);
+				page.Dispose();
+				BringSelectedToFront();
+			}
+		}
+
+		private PELTELOR.ElreVia.NWLEditor.NWLEditor EditorInFront
+		{
+			get { return HostSetup.GetNWLEditor(_host.Frame.EditorViewInFront); }
+		}
+
+		// ---- menus ----
+
+		private void BuildMenus()
+		{
+			ToolStripMenuItem file = new ToolStripMenuItem("&File");
+			file.DropDownItems.Add(new ToolStripMenuItem("&Close editor", null, (s, e) => CloseSelected()));
+			file.DropDownItems.Add(new ToolStripMenuItem("Print pre&view...", null, (s, e) => PrintPreview()));
+			file.DropDownItems.Add(new ToolStripMenuItem("Co&mpare with opened version...", null, (s, e) => Compare()));
+			file.DropDownItems.Add(new ToolStripSeparator());
+			file.DropDownItems.Add(new ToolStripMenuItem("E&xit", null, (s, e) => Close()));
+			file.DropDownOpening += (s, e) =>
+			{
+				bool bEditor = _host.Frame.EditorViewInFront != null;
+				file.DropDownItems[0].Enabled = bEditor;
+				file.DropDownItems[1].Enabled = EditorInFront != null;
+				file.DropDownItems[2].Enabled = bEditor;
+			};
+			_menu.Items.Add(file);
+
+			ToolStripMenuItem edit = new ToolStripMenuItem("&Edit");
+			AddStandardCommand(edit, "&Undo", GUID_EDITUNDO, Keys.Control | Keys.Z);
+			AddStandardCommand(edit, "&Redo", GUID_EDITREDO, Keys.Control | Keys.Y);
+			edit.DropDownItems.Add(new ToolStripSeparator());
+			AddStandardCommand(edit, "Cu&t", GUID_EDITCUT, Keys.Control | Keys.X);
+			AddStandardCommand(edit, "&Copy", GUID_EDITCOPY, Keys.Control | Keys.C);
+			AddStandardCommand(edit, "&Paste", GUID_EDITPASTE, Keys.Control | Keys.V);
+			AddStandardCommand(edit, "&Delete", GUID_EDITDELETE, Keys.None);
+			AddStandardCommand(edit, "Select &all", GUID_EDITSELECTALL, Keys.Control | Keys.A);
+			_menu.Items.Add(edit);
+
+			// The plug-in's commands, one menu per category, in the order found.
+			List<Guid> order = new List<Guid>();
+			Dictionary<Guid, List<ICommand>> byCategory = new Dictionary<Guid, List<ICommand>>();
+			foreach (ICommand command in _host.Commands)
+			{
+				Guid category = command.Category;
+				if (!byCategory.ContainsKey(category))
+				{
+					byCategory[category] = new List<ICommand>();
+					order.Add(category);
+				}
+				byCategory[category].Add(command);
+			}
+			foreach (Guid category in order)
+			{
+				string stText = _host.GetCategoryText(category) ?? (category == Guid.Empty ? "Commands" : "Category " + category.ToString("B").Substring(1, 8));
+				ToolStripMenuItem menu = new ToolStripMenuItem(stText);
+				foreach (ICommand command in byCategory[category])
+				{
+					ToolStripMenuItem item = new ToolStripMenuItem(SafeName(command));
+					item.Tag = command;
+					item.ToolTipText = command.Description;
+					ICommand cmd = command;
+					item.Click += (s, e) => RunCommand(cmd);
+					menu.DropDownItems.Add(item);
+				}
+				menu.DropDownOpening += (s, e) => UpdateCommandItems((ToolStripMenuItem)s);
+				_menu.Items.Add(menu);
+			}
+
+			ToolStripMenuItem online = new ToolStripMenuItem("&Online");
+			ToolStripMenuItem login = new ToolStripMenuItem("&Login", null, (s, e) => SetOnline(true));
+			ToolStripMenuItem logout = new ToolStripMenuItem("Log&out", null, (s, e) => SetOnline(false));
+			online.DropDownItems.Add(login);
+			online.DropDownItems.Add(logout);
+			online.DropDownOpening += (s, e) =>
+			{
+				login.Enabled = !_host.IsLoggedIn;
+				logout.Enabled = _host.IsLoggedIn;
+			};
+			_menu.Items.Add(online);
+
+			ToolStripMenuItem tools = new ToolStripMenuItem("&Tools");
+			tools.DropDownItems.Add(new ToolStripMenuItem("&Options...", null, (s, e) => ShowOptions()));
+			_menu.Items.Add(tools);
+		}
+
+		private static string SafeName(ICommand command)
+		{
+			try
+			{
+				string stName = command.Name;
+				return string.IsNullOrEmpty(stName) ? command.GetType().Name : stName;
+			}
+			catch (Exception)
+			{
+				return command.GetType().Name;
+			}
+		}
+
+		/// <summary>Reads visibility, Enabled and the checked state of the menu's commands, as the host does when a menu opens.</summary>
+		private void UpdateCommandItems(ToolStripMenuItem menu)
+		{
+			foreach (ToolStripItem item in menu.DropDownItems)
+			{
+				ToolStripMenuItem menuItem = item as ToolStripMenuItem;
+				ICommand command = item.Tag as ICommand;
+				if (menuItem == null || command == null)
+				{
+					continue;
+				}
+				try
+				{
+					IHasConditionalVisibility conditional = command as IHasConditionalVisibility;
+					menuItem.Visible = command.IsVisible(false) && (conditional == null || !conditional.Hidden);
+					menuItem.Enabled = command.Enabled;
+					IToggleCommand toggle = command as IToggleCommand;
+					menuItem.Checked = toggle != null && toggle.Checked;
+				}
+				catch (Exception ex)
+				{
+					Console.Error.WriteLine("HostStart: " + command.GetType().Name + ": " + ex);
+					menuItem.Enabled = false;
+				}
+			}
+		}
+
+		/// <summary>Runs a command as the host does: the arguments from CreateBatchArguments, then ExecuteBatch.</summary>
+		private void RunCommand(ICommand command)
+		{
+			IStandardCommand standard = command as IStandardCommand;
+			if (standard == null)
+			{
+				return;
+			}
+			FocusEditor(_host.Frame.EditorViewInFront);
+			try
+			{
+				string[] arguments = standard.CreateBatchArguments();
+				if (arguments == null)
+				{
+					return;
+				}
+				_host.CommandManager.ExecuteCommand(TypeGuidAttribute.FromObject(command).Guid, arguments);
+			}
+			catch (Exception ex)
+			{
+				Console.Error.WriteLine("HostStart: " + command.GetType().Name + ": " + ex);
+				MessageBox.Show(this, ex.Message, SafeName(command));
+			}
+		}
+
+		private void AddStandardCommand(ToolStripMenuItem menu, string stText, Guid commandGuid, Keys shortcut)
+		{
+			ToolStripMenuItem item = new ToolStripMenuItem(stText);
+			item.ShortcutKeys = shortcut;
+			item.Click += (s, e) =>
+			{
+				PELTELOR.ElreVia.NWLEditor.NWLEditor editor = EditorInFront;
+				if (editor != null && editor.CanExecuteStandardCommand(commandGuid))
+				{
+					editor.Focus();
+					editor.ExecuteStandardCommand(commandGuid);
+				}
+			};
+			menu.DropDownItems.Add(item);
+			menu.DropDownOpening += (s, e) =>
+			{
+				PELTELOR.ElreVia.NWLEditor.NWLEditor editor = EditorInFront;
+				item.Enabled = editor != null && editor.CanExecuteStandardCommand(commandGuid);
+			};
+		}
+
+		// ---- print ----
+
+		private void PrintPreview()
+		{
+			PELTELOR.ElreVia.NWLEditor.NWLEditor editor = EditorInFront;
+			if (editor == null)
+			{
+				return;
+			}
+			IPrintableEx printable = editor;
+			IPrintPainterEx painter = null;
+			PrintDocument document = new PrintDocument();
+			document.DocumentName = _host.Frame.EditorViewInFront.Caption;
+			document.BeginPrint += (s, e) => painter = printable.CreatePrintPainter(-1, 0);
+			document.PrintPage += (s, e) =>
+			{
+				int nConsumed;
+				Rectangle page = e.MarginBounds;
+				e.HasMorePages = painter.PrintPage(new PrintContext(e.Graphics, page, page), out nConsumed);
+			};
+			using (PrintPreviewDialog dlg = new PrintPreviewDialog())
+			{
+				dlg.Document = document;
+				dlg.ClientSize = new Size(900, 700);
+				dlg.ShowDialog(this);
+			}
+		}
+
+		// ---- compare ----
+
+		private void Compare()
+		{
+			IEditorView view = _host.Frame.EditorViewInFront;
+			if (view == null)
+			{
+				return;
+			}
+			view.Editor.Save(true);
+			IEmbeddedDiffViewer diff = _host.CreateDiffViewer(view.Editor.ObjectGuid);
+			if (diff == null)
+			{
+				MessageBox.Show(this, "No diff viewer for this object.", "Compare");
+				return;
+			}
+			using (Form dlg = new Form())
+			{
+				dlg.Text = "Compare: " + diff.LeftLabel + " / " + diff.RightLabel + " (" + diff.AdditionsCount + " added, " + diff.DeletionsCount + " deleted, " + diff.ChangesCount + " changed)";
+				dlg.ClientSize = new Size(1000, 650);
+				diff.EmbeddedControl.Dock = DockStyle.Fill;
+				dlg.Controls.Add(diff.EmbeddedControl);
+				dlg.ShowDialog(this);
+				diff.Finish(false);
+			}
+		}
+
+		// ---- online ----
+
+		/// <summary>Logs in to / out of the stand-in device and hands the open editors their online state.</summary>
+		private void SetOnline(bool bOnline)
+		{
+			if (bOnline)
+			{
+				_host.Login();
+			}
+			else
+			{
+				_host.Logout();
+			}
+			foreach (IEditorView view in _pageViews.Values)
+			{
+				IHasOnlineMode online = HostSetup.GetNWLEditor(view);
+				if (online == null)
+				{
+					continue;
+				}
+				OnlineState state = new OnlineState();
+				if (bOnline)
+				{
+					state.OnlineApplication = _host.HostProject.ActiveApplication;
+					state.InstancePath = _host.Project.ApplicationName + "." + view.Caption;
+				}
+				online.OnlineState = state;
+			}
+			_statusText.Text = bOnline ? "Online" : "Offline";
+		}
+
+		// ---- options ----
+
+		private void ShowOptions()
+		{
+			using (Form dlg = new Form())
+			{
+				dlg.Text = "Options";
+				dlg.ClientSize = new Size(760, 560);
+				TabControl tabs = new TabControl();
+				tabs.Dock = DockStyle.Fill;
+				List<KeyValuePair<IOptionEditor, Control>> pages = new List<KeyValuePair<IOptionEditor, Control>>();
+				foreach (Type t in _host.PlugInAssembly.GetTypes())
+				{
+					if (!t.IsAbstract && typeof(IOptionEditor).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+					{
+						IOptionEditor optionEditor = (IOptionEditor)Activator.CreateInstance(t);
+						Control control = optionEditor.CreateControl();
+						control.Dock = DockStyle.Fill;
+						TabPage page = new TabPage(optionEditor.Name);
+						page.Controls.Add(control);
+						tabs.TabPages.Add(page);
+						pages.Add(new KeyValuePair<IOptionEditor, Control>(optionEditor, control));
+					}
+				}
+				Panel buttons = new Panel { Dock = DockStyle.Bottom, Height = 40 };
+				Button ok = new Button { Text = "OK", Left = 580, Top = 8, Width = 80 };
+				Button cancel = new Button { Text = "Cancel", Left = 670, Top = 8, Width = 80, DialogResult = DialogResult.Cancel };
+				buttons.Controls.Add(ok);
+				buttons.Controls.Add(cancel);
+				ok.Click += (s, e) =>
+				{
+					foreach (KeyValuePair<IOptionEditor, Control> pair in pages)
+					{
+						string stMessage = null;
+						Control failed = null;
+						if (!pair.Key.Save(pair.Value, ref stMessage, ref failed))
+						{
+							MessageBox.Show(dlg, stMessage ?? "The options could not be saved.", pair.Key.Name);
+							if (failed != null)
+							{
+								failed.Focus();
+							}
+							return;
+						}
+					}
+					dlg.DialogResult = DialogResult.OK;
+				};
+				dlg.Controls.Add(tabs);
+				dlg.Controls.Add(buttons);
+				dlg.CancelButton = cancel;
+				dlg.ShowDialog(this);
+			}
+		}
+	}
+
+	/// <summary>The toolbox pane: lists the items of the editor in front; items are dragged onto the editor.</summary>
+	[TypeGuid("{1C243B97-28C7-494b-BF6C-4B158342FA86}")]
+	internal class ToolBoxPane : IView, IToolBoxView
+	{
+		private readonly ListView _list = new ListView();
+		private readonly System.Windows.Forms.ImageList _images = new System.Windows.Forms.ImageList();
+
+		public ToolBoxPane()
+		{
+			_list.View = System.Windows.Forms.View.List;
+			_list.Dock = DockStyle.Fill;
+			_list.SmallImageList = _images;
+			_list.ItemDrag += (s, e) =>
+			{
+				ListViewItem item = e.Item as ListViewItem;
+				IToolBoxItem toolBoxItem = item != null ? item.Tag as IToolBoxItem : null;
+				if (toolBoxItem != null && toolBoxItem.Enabled && toolBoxItem.Draggable)
+				{
+					_list.DoDragDrop(new DataObject(toolBoxItem.GetType().FullName, toolBoxItem), DragDropEffects.Copy | DragDropEffects.Move);
+				}
+			};
+		}
+
+		public void InvalidateItems(IHasToolBoxItems source)
+		{
+			_list.BeginUpdate();
+			_list.Items.Clear();
+			_images.Images.Clear();
+			IHasToolBoxItems2 source2 = source as IHasToolBoxItems2;
+			IToolBoxItem[] items = source != null && (source2 == null || source2.HasToolBoxItems) ? source.ToolBoxItems : null;
+			foreach (IToolBoxItem item in items ?? new IToolBoxItem[0])
+			{
+				ListViewItem lvi = new ListViewItem(item.Name);
+				lvi.Tag = item;
+				lvi.ToolTipText = item.Description;
+				lvi.ForeColor = item.Enabled ? SystemColors.WindowText : SystemColors.GrayText;
+				if (item.SmallIcon != null)
+				{
+					_images.Images.Add(item.SmallIcon);
+					lvi.ImageIndex = _images.Images.Count - 1;
+				}
+				_list.Items.Add(lvi);
+			}
+			_list.EndUpdate();
+		}
+
+		public Control Control
+		{
+			get { return _list; }
+		}
+
+		public Icon SmallIcon
+		{
+			get { return null; }
+		}
+
+		public Icon LargeIcon
+		{
+			get { return null; }
+		}
+
+		public string Caption
+		{
+			get { return "ToolBox"; }
+		}
+
+		public string Description
+		{
+			get { return "ToolBox"; }
+		}
+
+		public DockingPosition DefaultDockingPosition
+		{
+			get { return DockingPosition.Float; }
+		}
+
+		public DockingPosition PossibleDockingPositions
+		{
+			get { return DockingPosition.Float; }
 		}
 	}
 }

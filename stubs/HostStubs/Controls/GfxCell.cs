@@ -211,11 +211,23 @@ namespace PELTELOR.ElreVia.Controls.Controls
 		}
 
 		/// <summary>
-		/// The canvas area the cell paints into; the control invalidates and clips with it.
+		/// The area the cell paints into, relative to the cell's own location (the plug-in's cells
+		/// override it that way); the control invalidates and clips with it, see PaintArea.
 		/// </summary>
 		public virtual Rectangle DisplayRectangle
 		{
-			get { return AbsoluteBounds; }
+			get { return new Rectangle(Point.Empty, _size); }
+		}
+
+		/// <summary>The cell's bounds and its display rectangle, in canvas coordinates.</summary>
+		private Rectangle PaintArea
+		{
+			get
+			{
+				Rectangle display = DisplayRectangle;
+				display.Offset(AbsoluteLocation);
+				return display.IsEmpty ? AbsoluteBounds : Rectangle.Union(display, AbsoluteBounds);
+			}
 		}
 
 		public virtual Size PreferredSize
@@ -505,7 +517,7 @@ namespace PELTELOR.ElreVia.Controls.Controls
 			{
 				return;
 			}
-			Rectangle display = DisplayRectangle;
+			Rectangle display = PaintArea;
 			display.Inflate(2, 2);
 			if (display.IntersectsWith(e.ClipRectangle) || HasCells)
 			{
@@ -536,7 +548,7 @@ namespace PELTELOR.ElreVia.Controls.Controls
 			GfxEdControl control = Control;
 			if (control != null)
 			{
-				Rectangle r = Rectangle.Union(DisplayRectangle, AbsoluteBounds);
+				Rectangle r = PaintArea;
 				control.InvalidateCanvas(r);
 			}
 		}

@@ -235,7 +235,8 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
 			Variable = variable;
 			Signature = signature;
 			Flags = flags;
-			Comment = stComment;
+			// A declaration without comment has an empty comment (callers measure its length).
+			Comment = stComment ?? string.Empty;
 		}
 
 		public string Name { get; private set; }

@@ -217,9 +217,10 @@ namespace PELTELOR.ElreVia.POUEditor
 			get { return _split; }
 		}
 
+		/// <summary>The editor's panes: the declaration text box and the implementation view's control.</summary>
 		public Control[] Panes
 		{
-			get { return _view != null ? _view.Panes : new Control[0]; }
+			get { return _view != null ? new Control[] { _declaration, _view.Control } : new Control[] { _declaration }; }
 		}
 
 		public Icon SmallIcon

@@ -1,0 +1,496 @@
+// Stand-in host program (the start): the host's part of loading the plug-in, without any window.
+// Registers the stand-ins and the plug-in's classes, reads the customization file, builds the
+// sample project and opens editors through the plug-in's editor factories. The tests call it too.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using PELTELOR.ElreVia.Core;
+using PELTELOR.ElreVia.Core.Commands;
+using PELTELOR.ElreVia.Core.ComponentModel;
+using PELTELOR.ElreVia.Core.Components;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.Core.Messages;
+using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.Core.Online;
+using PELTELOR.ElreVia.Core.Options;
+using PELTELOR.ElreVia.Core.Views;
+using PELTELOR.ElreVia.NWLObject;
+using PELTELOR.ElreVia.ProjectCompare;
+using CM = PELTELOR.ElreVia.Core.ComponentModel.ComponentModel;
+using HostOptionStorage = PELTELOR.ElreVia.Core.Options.OptionStorage;
+
+namespace PELTELOR.ElreVia.HostStart
+{
+	public class HostSetup
+	{
+		/// <summary>Name of the customization file beside the program (lines "Section/Key=Value").</summary>
+		public const string CustomizationFileName = "Customization.txt";
+
+		private static HostSetup s_current;
+
+		private readonly List<IModelessEditorViewFactory> _editorFactories = new List<IModelessEditorViewFactory>();
+		private readonly List<IEmbeddedDiffViewerFactory> _diffFactories = new List<IEmbeddedDiffViewerFactory>();
+		private readonly List<ICommand> _commands = new List<ICommand>();
+		private readonly Dictionary<Guid, string> _categories = new Dictionary<Guid, string>();
+
+		private HostSetup()
+		{
+		}
+
+		/// <summary>Sets up the host once and returns it (later calls return the same setup).</summary>
+		public static HostSetup Start()
+		{
+			if (s_current == null)
+			{
+				HostSetup setup = new HostSetup();
+				setup.Register();
+				setup.Project = SampleProject.Create(setup);
+				s_current = setup;
+			}
+			return s_current;
+		}
+
+		public Assembly PlugInAssembly { get; private set; }
+		public ObjectManager ObjectManager { get; private set; }
+		public LanguageModelManager LanguageModel { get; private set; }
+		public Frame Frame { get; private set; }
+		public HostEngine Engine { get; private set; }
+		public CommandManager CommandManager { get; private set; }
+		public OEMCustomization Customization { get; private set; }
+		public OnlineManager OnlineManager { get; private set; }
+		public global::PELTELOR.ElreVia.Core.Messages.MessageService MessageService { get; private set; }
+		public Project HostProject { get; private set; }
+		public SampleProject Project { get; private set; }
+
+		public int ProjectHandle
+		{
+			get { return HostProject.Handle; }
+		}
+
+		/// <summary>The plug-in's editor factories, in the order found.</summary>
+		public IList<IModelessEditorViewFactory> EditorFactories
+		{
+			get { return _editorFactories.AsReadOnly(); }
+		}
+
+		public IList<IEmbeddedDiffViewerFactory> DiffViewerFactories
+		{
+			get { return _diffFactories.AsReadOnly(); }
+		}
+
+		/// <summary>The plug-in's commands (with a TypeGuid), in the order found.</summary>
+		public IList<ICommand> Commands
+		{
+			get { return _commands.AsReadOnly(); }
+		}
+
+		/// <summary>The text of a command category, or null when the plug-in has no such category class.</summary>
+		public string GetCategoryText(Guid category)
+		{
+			string stText;
+			return _categories.TryGetValue(category, out stText) ? stText : null;
+		}
+
+		private void Register()
+		{
+			PlugInAssembly = typeof(PELTELOR.ElreVia.NWLEditor.NWLPOUEditorFactory).Assembly;
+			Assembly stubs = typeof(CM).Assembly;
+			CM model = CM.Singleton;
+
+			ComponentManager.Singleton.RegisterAssembly(stubs);
+			ComponentManager.Singleton.RegisterAssembly(PlugInAssembly);
+
+			// The shared services.
+			ObjectManager = new ObjectManager();
+			LanguageModel = new LanguageModelManager();
+			Frame = new Frame();
+			MessageService = new global::PELTELOR.ElreVia.Core.Messages.MessageService();
+			Frame.MessageService = MessageService;
+			CommandManager = new CommandManager();
+			Customization = ReadCustomization(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, CustomizationFileName));
+			OnlineManager = new OnlineManager();
+			HostProject = new Project(1, "Sample", "Sample.project");
+			ProjectManager projects = new ProjectManager();
+			projects.AddProject(HostProject);
+			HostOptionStorage options = new HostOptionStorage();
+
+			Engine = new HostEngine();
+			Engine.Frame = Frame;
+			Engine.Projects = projects;
+			Engine.MessageService = MessageService;
+			Engine.ResourceManager = new ResourceManager();
+			Engine.OEMCustomization = Customization;
+			Engine.CommandManager = CommandManager;
+			Engine.EditorManager = new EditorManager(Frame);
+
+			SystemInstances.Engine = Engine;
+			SystemInstances.LanguageModelMgr = LanguageModel;
+			SystemInstances.OptionStorage = options;
+
+			model.RegisterInstance(typeof(IObjectManager8), ObjectManager);
+			model.RegisterInstance(typeof(ILanguageModelManager27), LanguageModel);
+			model.RegisterInstance(typeof(IEngine3), Engine);
+			model.RegisterInstance(typeof(IOnlineManager), OnlineManager);
+			model.RegisterInstance(typeof(IOptionStorage), options);
+			model.RegisterInstance(typeof(IMessageServiceWithKeys), MessageService);
+
+			// The object editors: the fuller one (declaration text above the view).
+			foreach (Type editorService in new Type[] { typeof(IPOUEditor), typeof(IActionEditor), typeof(IMethodEditor), typeof(IPropertyAccessorEditor), typeof(ITransitionEditor) })
+			{
+				model.Register(editorService, typeof(PELTELOR.ElreVia.POUEditor.ObjectEditor));
+			}
+
+			NWLObjectRegistration.Register(model);
+
+			// Every other service the plug-in asks for: the one class (stand-in or plug-in) implementing it.
+			foreach (Type service in GetRequestedServices())
+			{
+				if (model.IsRegistered(service))
+				{
+					continue;
+				}
+				List<Type> candidates = FindImplementations(service, stubs);
+				candidates.AddRange(FindImplementations(service, PlugInAssembly));
+				if (candidates.Count == 0)
+				{
+					Console.Error.WriteLine("HostStart: no class implements " + service.FullName);
+					continue;
+				}
+				if (candidates.Count > 1)
+				{
+					Console.Error.WriteLine("HostStart: several classes implement " + service.FullName + ", taking " + candidates[0].FullName);
+				}
+				model.Register(service, candidates[0]);
+			}
+
+			// The plug-in's factories, commands and command categories.
+			foreach (Type t in GetTypes(PlugInAssembly))
+			{
+				if (t.IsAbstract || t.IsInterface || t.IsGenericTypeDefinition || t.GetConstructor(Type.EmptyTypes) == null)
+				{
+					continue;
+				}
+				bool bHasGuid = Attribute.IsDefined(t, typeof(TypeGuidAttribute), false);
+				if (typeof(IModelessEditorViewFactory).IsAssignableFrom(t) && bHasGuid)
+				{
+					IModelessEditorViewFactory factory = (IModelessEditorViewFactory)Activator.CreateInstance(t);
+					_editorFactories.Add(factory);
+					Frame.RegisterEditorViewFactory(factory);
+				}
+				if (typeof(IEmbeddedDiffViewerFactory).IsAssignableFrom(t))
+				{
+					_diffFactories.Add((IEmbeddedDiffViewerFactory)Activator.CreateInstance(t));
+				}
+				if (typeof(ICommandCategory).IsAssignableFrom(t) && bHasGuid)
+				{
+					ICommandCategory category = (ICommandCategory)Activator.CreateInstance(t);
+					_categories[TypeGuidAttribute.FromType(t).Guid] = category.Text;
+				}
+				if ((typeof(IStandardCommand).IsAssignableFrom(t)) && bHasGuid)
+				{
+					ICommand command = (ICommand)Activator.CreateInstance(t);
+					_commands.Add(command);
+					CommandManager.RegisterCommand(command);
+				}
+			}
+		}
+
+		/// <summary>The service types of the plug-in's dependency bag (its provider properties).</summary>
+		private IEnumerable<Type> GetRequestedServices()
+		{
+			List<Type> services = new List<Type>();
+			foreach (Type t in GetTypes(PlugInAssembly))
+			{
+				foreach (PropertyInfo pi in t.GetProperties(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (!Attribute.IsDefined(pi, typeof(InjectSingleInstanceAttribute)) && !Attribute.IsDefined(pi, typeof(InjectMultipleInstancesAttribute)))
+					{
+						continue;
+					}
+					if (pi.PropertyType.IsGenericType)
+					{
+						Type service = pi.PropertyType.GetGenericArguments()[0];
+						if (!services.Contains(service))
+						{
+							services.Add(service);
+						}
+					}
+				}
+			}
+			return services;
+		}
+
+		private static List<Type> FindImplementations(Type service, Assembly assembly)
+		{
+			List<Type> result = new List<Type>();
+			foreach (Type t in GetTypes(assembly))
+			{
+				if (!t.IsAbstract && !t.IsInterface && !t.IsGenericTypeDefinition && service.IsAssignableFrom(t) &&
+					t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+				{
+					result.Add(t);
+				}
+			}
+			return result;
+		}
+
+		private static Type[] GetTypes(Assembly assembly)
+		{
+			try
+			{
+				return assembly.GetTypes();
+			}
+			catch (ReflectionTypeLoadException ex)
+			{
+				return Array.FindAll(ex.Types, t => t != null);
+			}
+		}
+
+		/// <summary>Reads "Section/Key=Value" lines; empty lines and lines starting with '#' or ';' are skipped.</summary>
+		public static OEMCustomization ReadCustomization(string stPath)
+		{
+			OEMCustomization customization = new OEMCustomization();
+			if (!File.Exists(stPath))
+			{
+				return customization;
+			}
+			foreach (string stRawLine in File.ReadAllLines(stPath))
+			{
+				string stLine = stRawLine.Trim();
+				if (stLine.Length == 0 || stLine.StartsWith("#") || stLine.StartsWith(";"))
+				{
+					continue;
+				}
+				int nEquals = stLine.IndexOf('=');
+				int nSlash = stLine.IndexOf('/');
+				if (nEquals < 0 || nSlash < 0 || nSlash > nEquals)
+				{
+					throw new FormatException(stPath + ": not a 'Section/Key=Value' line: " + stLine);
+				}
+				customization.SetValue(stLine.Substring(0, nSlash).Trim(), stLine.Substring(nSlash + 1, nEquals - nSlash - 1).Trim(), stLine.Substring(nEquals + 1).Trim());
+			}
+			return customization;
+		}
+
+		// ---- opening objects ----
+
+		public Guid FindObject(string stName)
+		{
+			foreach (Guid guid in ObjectManager.GetAllObjects(ProjectHandle))
+			{
+				IMetaObjectStub mos = ObjectManager.GetMetaObjectStub(ProjectHandle, guid);
+				if (string.Equals(mos.Name, stName, StringComparison.OrdinalIgnoreCase))
+				{
+					return guid;
+				}
+			}
+			return Guid.Empty;
+		}
+
+		/// <summary>The first editor factory that accepts the object's type, null when none does.</summary>
+		public IModelessEditorViewFactory FindEditorFactory(Guid objectGuid)
+		{
+			IMetaObjectStub mos = ObjectManager.GetMetaObjectStub(ProjectHandle, objectGuid);
+			if (mos == null || mos.ObjectType == null)
+			{
+				return null;
+			}
+			foreach (IModelessEditorViewFactory factory in _editorFactories)
+			{
+				if (factory.AcceptsObjectType(mos.ObjectType, mos.EmbeddedObjectTypes))
+				{
+					return factory;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// Opens the object's editor as the host does (the frame shows it and makes it the view in
+		/// front); null when no factory accepts the object.
+		/// </summary>
+		public IEditorView OpenEditor(Guid objectGuid)
+		{
+			IModelessEditorViewFactory factory = FindEditorFactory(objectGuid);
+			if (factory == null)
+			{
+				return null;
+			}
+			IMetaObjectStub mos = ObjectManager.GetMetaObjectStub(ProjectHandle, objectGuid);
+			Project.TakeSnapshot(objectGuid);
+			return Frame.OpenEditorView(mos, TypeGuidAttribute.FromObject(factory).Guid, null);
+		}
+
+		/// <summary>The plug-in's network editor control of an editor view (one of its panes).</summary>
+		public static PELTELOR.ElreVia.NWLEditor.NWLEditor GetNWLEditor(IEditorView editorView)
+		{
+			if (editorView == null || editorView.Panes == null)
+			{
+				return null;
+			}
+			foreach (Control pane in editorView.Panes)
+			{
+				PELTELOR.ElreVia.NWLEditor.NWLEditor editor = pane as PELTELOR.ElreVia.NWLEditor.NWLEditor;
+				if (editor != null)
+				{
+					return editor;
+				}
+			}
+			return null;
+		}
+
+		// ---- batch ----
+
+		/// <summary>Splits a batch line into words; double quotes group words with blanks.</summary>
+		public static string[] SplitBatchLine(string stLine)
+		{
+			List<string> words = new List<string>();
+			System.Text.StringBuilder sb = new System.Text.StringBuilder();
+			bool bQuoted = false;
+			bool bWord = false;
+			foreach (char c in stLine)
+			{
+				if (c == '"')
+				{
+					bQuoted = !bQuoted;
+					bWord = true;
+				}
+				else if (char.IsWhiteSpace(c) && !bQuoted)
+				{
+					if (bWord)
+					{
+						words.Add(sb.ToString());
+						sb.Length = 0;
+						bWord = false;
+					}
+				}
+				else
+				{
+					sb.Append(c);
+					bWord = true;
+				}
+			}
+			if (bWord)
+			{
+				words.Add(sb.ToString());
+			}
+			return words.ToArray();
+		}
+
+		/// <summary>The command whose BatchCommand words start the line (the longest match), with the rest as arguments.</summary>
+		public IStandardCommand FindBatchCommand(string[] words, out string[] arguments)
+		{
+			IStandardCommand best = null;
+			int nBest = 0;
+			foreach (ICommand command in _commands)
+			{
+				IStandardCommand standard = command as IStandardCommand;
+				string[] batch = command.BatchCommand;
+				if (standard == null || batch == null || batch.Length == 0 || batch.Length > words.Length || batch.Length <= nBest)
+				{
+					continue;
+				}
+				bool bMatch = true;
+				for (int i = 0; i < batch.Length && bMatch; i++)
+				{
+					bMatch = string.Equals(batch[i], words[i], StringComparison.OrdinalIgnoreCase);
+				}
+				if (bMatch)
+				{
+					best = standard;
+					nBest = batch.Length;
+				}
+			}
+			arguments = new string[words.Length - nBest];
+			Array.Copy(words, nBest, arguments, 0, arguments.Length);
+			return best;
+		}
+
+		/// <summary>
+		/// Runs one batch line: its first words name the command (its BatchCommand), the rest are
+		/// the arguments of ExecuteBatch. Throws when no command matches.
+		/// </summary>
+		public void RunBatchLine(string stLine)
+		{
+			string[] words = SplitBatchLine(stLine);
+			if (words.Length == 0)
+			{
+				return;
+			}
+			string[] arguments;
+			IStandardCommand command = FindBatchCommand(words, out arguments);
+			if (command == null)
+			{
+				throw new ArgumentException("No command for the batch line: " + stLine);
+			}
+			// A line of only the command words runs the command on the current selection, as a
+			// click does (the arguments of CreateBatchArguments); null means the command declined.
+			if (arguments.Length == 0)
+			{
+				arguments = command.CreateBatchArguments();
+				if (arguments == null)
+				{
+					return;
+				}
+			}
+			CommandManager.ExecuteCommand(TypeGuidAttribute.FromObject(command).Guid, arguments);
+		}
+
+		/// <summary>Runs the lines of a batch file; empty lines and lines starting with '#' are skipped.</summary>
+		public void RunBatchFile(string stPath)
+		{
+			foreach (string stRawLine in File.ReadAllLines(stPath))
+			{
+				string stLine = stRawLine.Trim();
+				if (stLine.Length == 0 || stLine.StartsWith("#"))
+				{
+					continue;
+				}
+				RunBatchLine(stLine);
+			}
+		}
+
+		// ---- online ----
+
+		public void Login()
+		{
+			OnlineManager.Login(HostProject.ActiveApplication, Project.ApplicationName);
+		}
+
+		public void Logout()
+		{
+			OnlineManager.Logout(HostProject.ActiveApplication);
+		}
+
+		public bool IsLoggedIn
+		{
+			get { return OnlineManager.IsLoggedIn(HostProject.ActiveApplication); }
+		}
+
+		// ---- compare ----
+
+		/// <summary>
+		/// The plug-in's diff viewer between the object as opened (its snapshot in the compare
+		/// project) and as it is now; null when no diff view factory accepts the object.
+		/// </summary>
+		public IEmbeddedDiffViewer CreateDiffViewer(Guid objectGuid)
+		{
+			IMetaObjectStub mos = ObjectManager.GetMetaObjectStub(ProjectHandle, objectGuid);
+			if (mos == null)
+			{
+				return null;
+			}
+			Project.TakeSnapshot(objectGuid);
+			foreach (IEmbeddedDiffViewerFactory factory in _diffFactories)
+			{
+				if (factory.AcceptsObjectType(mos.ObjectType, mos.EmbeddedObjectTypes))
+				{
+					return factory.Create(SampleProject.CompareProjectHandle, objectGuid, ProjectHandle, objectGuid, false, false, false, "As opened", "Now");
+				}
+			}
+			return null;
+		}
+	}
+}
