@@ -799,8 +799,9 @@ namespace PELTELOR.ElreVia.NWLEditor
                 // action so that it can be undone.
                 curSel.CurrentNetwork.OutCommented = !(curSel.CurrentNetwork.OutCommented); // inverted value
                 PerformAction(new ReplaceNetworkAction(this, curSel.IndexCurrentNetwork, curSel.CurrentNetwork));
-                // arguments[0] must parse as a long position, or Convert throws.
-                Select(Convert.ToInt64(arguments[0]), 0);
+                // arguments[0] is the network's id (it must parse as a long, or Convert throws);
+                // Select takes it as a position.
+                Select(PositionHelper.CombinePosition(Convert.ToInt64(arguments[0]), 0), 0);
             }
         }
 
