@@ -281,6 +281,7 @@ namespace PELTELOR.ElreVia.HostStart
 				foreach (ICommand command in byCategory[category])
 				{
 					ToolStripMenuItem item = new ToolStripMenuItem(SafeName(command));
+					item.Image = SafeImage(command);
 					item.Tag = command;
 					item.ToolTipText = command.Description;
 					ICommand cmd = command;
@@ -318,6 +319,20 @@ namespace PELTELOR.ElreVia.HostStart
 			catch (Exception)
 			{
 				return command.GetType().Name;
+			}
+		}
+
+		/// <summary>The command's small icon as a menu image, null when it has none.</summary>
+		private static Image SafeImage(ICommand command)
+		{
+			try
+			{
+				Icon icon = command.SmallIcon;
+				return icon != null ? icon.ToBitmap() : null;
+			}
+			catch (Exception)
+			{
+				return null;
 			}
 		}
 

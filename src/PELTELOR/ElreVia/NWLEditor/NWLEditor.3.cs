@@ -323,8 +323,57 @@ namespace PELTELOR.ElreVia.NWLEditor
             foreach (NWLNetworkExpandCollapsedCell cell in Common.CollectCells<NWLNetworkExpandCollapsedCell>(_gfxEdControl.Cells))
             {
                 cell.IsOpen = !bCollapse;
+                SetNetworkCollapsed(cell.Network.Id, bCollapse);
             }
-            _gfxEdControl.Invalidate();
+            State.Update = true;
+            OnUpdateTick(null, null);
+        }
+
+        /// <summary>
+        /// Ids of the networks shown collapsed; the cells are rebuilt on every update, so the state
+        /// is kept here.
+        /// </summary>
+        private readonly System.Collections.Generic.HashSet<long> _collapsedNetworks = new System.Collections.Generic.HashSet<long>();
+
+        private void SetNetworkCollapsed(long lNetworkId, bool bCollapse)
+        {
+            if (bCollapse)
+                _collapsedNetworks.Add(lNetworkId);
+            else
+                _collapsedNetworks.Remove(lNetworkId);
+        }
+
+        /// <summary>
+        /// Adds the network's expand/collapse cell below its number. A collapsed network keeps only
+        /// its header (title, comment, label) and shrinks to it; a click on the cell toggles.
+        /// </summary>
+        private void AddExpandCollapseCell(NWLNetworkCell netCell, INetwork net, int nStandardHeight)
+        {
+            bool bOpen = !_collapsedNetworks.Contains(net.Id);
+            if (!bOpen)
+            {
+                long[] header = { NWLElementPosition.Combine(net.Id, NWLElementPosition.NetworkTitle),
+                    NWLElementPosition.Combine(net.Id, NWLElementPosition.Comment),
+                    NWLElementPosition.Combine(net.Id, NWLElementPosition.NetworkLabel) };
+                int nBottom = 2 * nStandardHeight;
+                for (int i = netCell.Cells.Count - 1; i >= 0; i--)
+                {
+                    GfxCell cell = netCell.Cells[i];
+                    if (cell.Tag is long && Array.IndexOf(header, (long)cell.Tag) >= 0)
+                        nBottom = Math.Max(nBottom, cell.Bounds.Bottom + 2);
+                    else
+                        netCell.Cells.RemoveAt(i);
+                }
+                netCell.Height = nBottom;
+            }
+            NWLNetworkExpandCollapsedCell expandCell = new NWLNetworkExpandCollapsedCell(net, bOpen);
+            expandCell.Bounds = new Rectangle(2, nStandardHeight + 2, 15, 15);
+            expandCell.Click += (sender, e) =>
+            {
+                SetNetworkCollapsed(net.Id, !expandCell.IsOpen);
+                State.Update = true;
+            };
+            netCell.Cells.Add(expandCell);
         }
 
         /// <summary>

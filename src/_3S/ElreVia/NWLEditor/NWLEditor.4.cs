@@ -841,6 +841,11 @@ namespace PELTELOR.ElreVia.NWLEditor
 					// Page break numbering carries across networks through each painter.
 					nPageBreakIndex = painter.PageBreakIndex;
 
+					if (!bPrint && gfxEdControl == _gfxEdControl)
+					{
+						AddExpandCollapseCell(netCell, net, nStandardHeight);
+					}
+
 					if (startPointSel != null && !painter.MarkStartPointSuccessful && !bPrint)
 					{
 						_startPointSel = null;
