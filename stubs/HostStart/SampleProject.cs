@@ -3,9 +3,11 @@
 // library), handed to the object manager and the language model as the host would after loading.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using PELTELOR.ElreVia.ActionObject;
 using PELTELOR.ElreVia.ApplicationObject;
 using PELTELOR.ElreVia.Core.Components;
+using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.LibManObject;
 using PELTELOR.ElreVia.MethodObject;
@@ -108,8 +110,9 @@ namespace PELTELOR.ElreVia.HostStart
 			AddDeclared(ApplicationGuid, ProgramGuid, "PLC_PRG", stProgram,
 				decl => new POUObject.POUObject(decl, Implementation(
 					Network("Self-holding motor", "xMotor := (xStart OR xMotor) AND NOT xStop;"),
-					Network("Delay", "tonDelay(IN := xMotor, PT := tDelay);", "xDone := tonDelay.Q;"),
+					Network("Delay", "xDone := tonDelay(IN := xMotor, PT := tDelay);"),
 					Network("Counter", "nCount := nCount + 1;")), POULevel.Standard));
+			CompleteCalls(ProgramGuid);
 
 			// The function block with its action, method, property accessor and transition.
 			FunctionBlockGuid = Guid.NewGuid();
@@ -203,6 +206,102 @@ namespace PELTELOR.ElreVia.HostStart
 				network.AppendTree(NWLTextParser.ParseStatement(stStatement));
 			}
 			return network;
+		}
+
+		/// <summary>
+		/// The statement text names a call by its instance only: the boxes of function block calls get the
+		/// instance's type and the pins of that type's signature, as the host's parser does with the declarations.
+		/// </summary>
+		private void CompleteCalls(Guid objectGuid)
+		{
+			DeclaredObject obj = _host.ObjectManager.GetObjectToRead(_host.ProjectHandle, objectGuid).Object as DeclaredObject;
+			INWLImplementationObject impl = obj != null ? obj.Implementation as INWLImplementationObject : null;
+			if (impl == null)
+			{
+				return;
+			}
+			foreach (INetwork network in impl.NetworkList)
+			{
+				for (int i = 0; i < network.NetworkItemCount; i++)
+				{
+					CompleteCalls(objectGuid, network.GetTree(i), false);
+				}
+			}
+		}
+
+		private void CompleteCalls(Guid objectGuid, IBoxTree tree, bool bConnected)
+		{
+			IBoxTreeAssign assign = tree as IBoxTreeAssign;
+			if (assign != null)
+			{
+				CompleteCalls(objectGuid, assign.RValue, true);
+				return;
+			}
+			IBoxTreeBox box = tree as IBoxTreeBox;
+			if (box == null)
+			{
+				return;
+			}
+			foreach (IBoxTree input in box.InputItemList)
+			{
+				CompleteCalls(objectGuid, input, true);
+			}
+			Variable variable;
+			Signature declaring;
+			Signature signature;
+			if (box.Instance == null || string.IsNullOrEmpty(box.Instance.OperandExpr)
+				|| !_host.LanguageModel.ResolveName(objectGuid, box.Instance.OperandExpr, out variable, out declaring, out signature)
+				|| variable == null)
+			{
+				return;
+			}
+			signature = _host.LanguageModel.FindByName(variable.TypeText).FirstOrDefault();
+			if (signature == null || signature.POUType != Operator.FuncBlockCall)
+			{
+				return;
+			}
+			box.BoxType = signature.OrgName;
+			box.CallType = Operator.FuncBlockCall;
+			IOperand4 instance = box.Instance as IOperand4;
+			if (instance != null)
+			{
+				instance.IsInstance = true;
+			}
+			string[] inputNames = box.InputParams.Names;
+			foreach (IVariable input in signature.AllInputs)
+			{
+				int nIndex = Array.FindIndex(inputNames, st => string.Equals(st, input.OrgName, StringComparison.OrdinalIgnoreCase));
+				if (nIndex >= 0)
+				{
+					box.InputParams.SetType(inputNames[nIndex], ((Variable)input).TypeText);
+				}
+			}
+			// The outputs: the first is the main output (null where the tree goes on), the others keep
+			// their operands from the text ("Q => x") or get an empty one.
+			string[] givenNames = box.OutputParams.Names;
+			IOperand[] given = box.Outputs.List;
+			while (box.Outputs.List.Length > 0)
+			{
+				box.Outputs.RemoveOutputItem(0);
+			}
+			for (int i = givenNames.Length - 1; i >= 0; i--)
+			{
+				box.OutputParams.RemoveParam(i);
+			}
+			IVariable[] outputs = signature.Outputs;
+			for (int i = 0; i < outputs.Length; i++)
+			{
+				box.OutputParams.AppendParam(outputs[i].OrgName, ((Variable)outputs[i]).TypeText);
+				int nGiven = Array.FindIndex(givenNames, st => string.Equals(st, outputs[i].OrgName, StringComparison.OrdinalIgnoreCase));
+				if (i == 0 && bConnected)
+				{
+					box.Outputs.AppendOutputItem(null);
+				}
+				else
+				{
+					box.Outputs.AppendOutputItem(nGiven >= 0 && nGiven < given.Length ? given[nGiven] : new NWLOperand());
+				}
+			}
 		}
 
 		/// <summary>Keeps a copy of the object, as it is now, in the compare project (once per object).</summary>

@@ -413,8 +413,10 @@ namespace PELTELOR.ElreVia.NWLObject
 					box = new BoxTreeBox();
 					box.BoxType = stBox;
 					box.CallType = Operator.Undefined;
+					box.Instance.OperandExpr = null;
 					box.AppendInputItem(left);
-					box.Outputs.AppendOutputItem(new NWLOperand());
+					// The main output (null: the tree goes on there).
+					box.Outputs.AppendOutputItem(null);
 				}
 				box.AppendInputItem(right);
 				left = box;
@@ -504,7 +506,8 @@ namespace PELTELOR.ElreVia.NWLObject
 				}
 				else
 				{
-					box.Outputs.AppendOutputItem(new NWLOperand());
+					box.Instance.OperandExpr = null;
+					box.Outputs.AppendOutputItem(null);
 				}
 				return box;
 			}
