@@ -60,6 +60,7 @@ namespace PELTELOR.ElreVia.HostStart
 		public CommandManager CommandManager { get; private set; }
 		public OEMCustomization Customization { get; private set; }
 		public OnlineManager OnlineManager { get; private set; }
+		public PELTELOR.ElreVia.Breakpoints.BPManager BPManager { get; private set; }
 		public global::PELTELOR.ElreVia.Core.Messages.MessageService MessageService { get; private set; }
 		public Project HostProject { get; private set; }
 		public SampleProject Project { get; private set; }
@@ -111,6 +112,7 @@ namespace PELTELOR.ElreVia.HostStart
 			CommandManager = new CommandManager();
 			Customization = ReadCustomization(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, CustomizationFileName));
 			OnlineManager = new OnlineManager();
+			BPManager = new PELTELOR.ElreVia.Breakpoints.BPManager();
 			HostProject = new Project(1, "Sample", "Sample.project");
 			ProjectManager projects = new ProjectManager();
 			projects.AddProject(HostProject);
@@ -133,6 +135,7 @@ namespace PELTELOR.ElreVia.HostStart
 			model.RegisterInstance(typeof(ILanguageModelManager27), LanguageModel);
 			model.RegisterInstance(typeof(IEngine3), Engine);
 			model.RegisterInstance(typeof(IOnlineManager), OnlineManager);
+			model.RegisterInstance(typeof(PELTELOR.ElreVia.Breakpoints.IBPManager), BPManager);
 			model.RegisterInstance(typeof(IOptionStorage), options);
 			model.RegisterInstance(typeof(IMessageServiceWithKeys), MessageService);
 
@@ -462,6 +465,8 @@ namespace PELTELOR.ElreVia.HostStart
 		public void Logout()
 		{
 			OnlineManager.Logout(HostProject.ActiveApplication);
+			// a device logged out of halts nowhere
+			BPManager.SetCurrentStatement(Guid.Empty, -1, Guid.Empty, -1, 0, null);
 		}
 
 		public bool IsLoggedIn

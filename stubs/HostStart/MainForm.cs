@@ -9,9 +9,11 @@ using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Commands;
 using PELTELOR.ElreVia.Core.Components;
 using PELTELOR.ElreVia.Core.Objects;
+using PELTELOR.ElreVia.Core.Online;
 using PELTELOR.ElreVia.Core.Options;
 using PELTELOR.ElreVia.Core.Printing;
 using PELTELOR.ElreVia.Core.Views;
+using PELTELOR.ElreVia.Breakpoints;
 using PELTELOR.ElreVia.OnlineUI;
 using PELTELOR.ElreVia.ProjectCompare;
 using PELTELOR.ElreVia.ToolBox;
@@ -294,12 +296,35 @@ namespace PELTELOR.ElreVia.HostStart
 			ToolStripMenuItem online = new ToolStripMenuItem("&Online");
 			ToolStripMenuItem login = new ToolStripMenuItem("&Login", null, (s, e) => SetOnline(true));
 			ToolStripMenuItem logout = new ToolStripMenuItem("Log&out", null, (s, e) => SetOnline(false));
+			// Write / force hand the prepared values of the application to the device, as the host's commands do.
+			ToolStripMenuItem write = new ToolStripMenuItem("&Write values", null, (s, e) => _host.OnlineManager.WriteValues(_host.HostProject.ActiveApplication));
+			ToolStripMenuItem force = new ToolStripMenuItem("&Force values", null, (s, e) => _host.OnlineManager.ForceValues(_host.HostProject.ActiveApplication));
+			write.ShortcutKeys = Keys.Control | Keys.F7;
+			force.ShortcutKeys = Keys.F7;
 			online.DropDownItems.Add(login);
 			online.DropDownItems.Add(logout);
+			online.DropDownItems.Add(new ToolStripSeparator());
+			online.DropDownItems.Add(write);
+			online.DropDownItems.Add(force);
+			ToolStripMenuItem breakpoint = new ToolStripMenuItem("Toggle &breakpoint", null, (s, e) => ToggleBreakpoint());
+			ToolStripMenuItem halt = new ToolStripMenuItem("&Halt at breakpoint", null, (s, e) => HaltAtBreakpoint());
+			ToolStripMenuItem flow = new ToolStripMenuItem("Flow &control", null, (s, e) => SetFlowControl(!((ToolStripMenuItem)s).Checked));
+			breakpoint.ShortcutKeys = Keys.F9;
+			online.DropDownItems.Add(new ToolStripSeparator());
+			online.DropDownItems.Add(breakpoint);
+			online.DropDownItems.Add(halt);
+			online.DropDownItems.Add(flow);
 			online.DropDownOpening += (s, e) =>
 			{
 				login.Enabled = !_host.IsLoggedIn;
 				logout.Enabled = _host.IsLoggedIn;
+				write.Enabled = _host.IsLoggedIn;
+				force.Enabled = _host.IsLoggedIn;
+				breakpoint.Enabled = _host.IsLoggedIn && EditorInFront != null;
+				halt.Enabled = _host.IsLoggedIn;
+				flow.Enabled = _host.IsLoggedIn;
+				OnlineApplication app = _host.OnlineManager.GetApplication(_host.HostProject.ActiveApplication) as OnlineApplication;
+				flow.Checked = app != null && app.FlowControlEnabled;
 			};
 			_menu.Items.Add(online);
 
@@ -478,6 +503,58 @@ namespace PELTELOR.ElreVia.HostStart
 				online.OnlineState = state;
 			}
 			_statusText.Text = bOnline ? "Online" : "Offline";
+		}
+
+		/// <summary>Sets a breakpoint at the selected element of the editor in front (where the editor moves it), or removes it.</summary>
+		private void ToggleBreakpoint()
+		{
+			PELTELOR.ElreVia.NWLEditor.NWLEditor editor = EditorInFront;
+			if (editor == null || !_host.IsLoggedIn)
+			{
+				return;
+			}
+			long nPosition;
+			int nLength;
+			editor.GetSelection(out nPosition, out nLength);
+			nPosition = ((IHasModifiableBreakpoints)editor).ModifyPositionForBreakpoint(nPosition);
+			_host.BPManager.ToggleBreakpoint(_host.HostProject.ActiveApplication, editor.ProjectHandle, editor.ObjectGuid, nPosition, editor.OnlineState.InstancePath);
+		}
+
+		/// <summary>The device halts at the first enabled breakpoint of the application (the current statement), or runs on when there is none.</summary>
+		private void HaltAtBreakpoint()
+		{
+			Guid app = _host.HostProject.ActiveApplication;
+			foreach (Guid objectGuid in _host.ObjectManager.GetAllObjects(_host.ProjectHandle))
+			{
+				foreach (IBP bp in _host.BPManager.GetBreakpoints(app, _host.ProjectHandle, objectGuid, null))
+				{
+					if (bp.IsEnabled)
+					{
+						_host.BPManager.SetCurrentStatement(app, _host.ProjectHandle, objectGuid, bp.Position, 0, ((Breakpoint)bp).InstancePath);
+						return;
+					}
+				}
+			}
+			_host.BPManager.SetCurrentStatement(Guid.Empty, -1, Guid.Empty, -1, 0, null);
+		}
+
+		/// <summary>Switches flow control of the application and of the open editors.</summary>
+		private void SetFlowControl(bool bEnabled)
+		{
+			OnlineApplication app = _host.OnlineManager.GetApplication(_host.HostProject.ActiveApplication) as OnlineApplication;
+			if (app == null)
+			{
+				return;
+			}
+			app.FlowControlEnabled = bEnabled;
+			foreach (IEditorView view in _pageViews.Values)
+			{
+				PELTELOR.ElreVia.NWLEditor.NWLEditor editor = HostSetup.GetNWLEditor(view);
+				if (editor != null)
+				{
+					editor.FlowControlEnabled = bEnabled;
+				}
+			}
 		}
 
 		// ---- options ----
