@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Drawing.Printing;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Commands;
@@ -396,6 +395,14 @@ namespace PELTELOR.ElreVia.HostStart
 
 		// ---- print ----
 
+		/// <summary>Size of a preview page (A4 at 100 dots per inch) and its printable area inside the margins.</summary>
+		private static readonly Size PreviewPageSize = new Size(827, 1169);
+		private static readonly Rectangle PreviewMarginBounds = new Rectangle(60, 60, 707, 1049);
+
+		/// <summary>
+		/// Prints the editor in front page by page into images, as the host's print preview does,
+		/// and shows them (the system's print preview needs an installed printer).
+		/// </summary>
 		private void PrintPreview()
 		{
 			PELTELOR.ElreVia.NWLEditor.NWLEditor editor = EditorInFront;
@@ -403,23 +410,53 @@ namespace PELTELOR.ElreVia.HostStart
 			{
 				return;
 			}
-			IPrintableEx printable = editor;
-			IPrintPainterEx painter = null;
-			PrintDocument document = new PrintDocument();
-			document.DocumentName = _host.Frame.EditorViewInFront.Caption;
-			document.BeginPrint += (s, e) => painter = printable.CreatePrintPainter(-1, 0);
-			document.PrintPage += (s, e) =>
+			List<Bitmap> pages = PrintPages(editor, PreviewPageSize, PreviewMarginBounds);
+			using (Form dlg = new Form())
 			{
-				int nConsumed;
-				Rectangle page = e.MarginBounds;
-				e.HasMorePages = painter.PrintPage(new PrintContext(e.Graphics, page, page), out nConsumed);
-			};
-			using (PrintPreviewDialog dlg = new PrintPreviewDialog())
-			{
-				dlg.Document = document;
-				dlg.ClientSize = new Size(900, 700);
+				dlg.Text = "Print preview: " + _host.Frame.EditorViewInFront.Caption + " (" + pages.Count + (pages.Count == 1 ? " page)" : " pages)");
+				dlg.ClientSize = new Size(1000, 700);
+				dlg.StartPosition = FormStartPosition.CenterParent;
+				FlowLayoutPanel panel = new FlowLayoutPanel();
+				panel.Dock = DockStyle.Fill;
+				panel.AutoScroll = true;
+				panel.BackColor = SystemColors.AppWorkspace;
+				foreach (Bitmap page in pages)
+				{
+					PictureBox box = new PictureBox();
+					box.Size = new Size(page.Width / 2, page.Height / 2);
+					box.SizeMode = PictureBoxSizeMode.Zoom;
+					box.BorderStyle = BorderStyle.FixedSingle;
+					box.Margin = new Padding(10);
+					box.Image = page;
+					panel.Controls.Add(box);
+				}
+				dlg.Controls.Add(panel);
 				dlg.ShowDialog(this);
+				foreach (Bitmap page in pages)
+				{
+					page.Dispose();
+				}
 			}
+		}
+
+		/// <summary>The pages of the editor's print painter (IPrintableEx.CreatePrintPainter), drawn into the margins of white pages.</summary>
+		public static List<Bitmap> PrintPages(IPrintableEx printable, Size pageSize, Rectangle marginBounds)
+		{
+			IPrintPainterEx painter = printable.CreatePrintPainter(-1, 0);
+			List<Bitmap> pages = new List<Bitmap>();
+			bool bMore = true;
+			while (bMore)
+			{
+				Bitmap page = new Bitmap(pageSize.Width, pageSize.Height);
+				using (Graphics g = Graphics.FromImage(page))
+				{
+					g.Clear(Color.White);
+					int nConsumed;
+					bMore = painter.PrintPage(new PrintContext(g, marginBounds, marginBounds), out nConsumed);
+				}
+				pages.Add(page);
+			}
+			return pages;
 		}
 
 		// ---- compare ----

@@ -858,11 +858,12 @@ namespace PELTELOR.ElreVia.Controls.Controls
 		}
 
 		/// <summary>
-		/// Paints all cells into the given graphics, in canvas coordinates, limited to e.ClipRectangle.
+		/// Paints all cells into the given graphics, in canvas coordinates, limited to the part the
+		/// graphics shows (its clip under its transform, e.g. a scaled page shows more of the canvas).
 		/// </summary>
 		public void Print(PaintEventArgs e)
 		{
-			PaintCells(e);
+			PaintCells(new PaintEventArgs(e.Graphics, Rectangle.Ceiling(e.Graphics.VisibleClipBounds)));
 		}
 
 		#endregion
