@@ -109,13 +109,15 @@ namespace PELTELOR.ElreVia.HostStart
 				decl => new POUObject.POUObject(decl, Implementation(
 					Network("Self-holding motor", "xMotor := (xStart OR xMotor) AND NOT xStop;"),
 					Network("Delay", "tonDelay(IN := xMotor, PT := tDelay);", "xDone := tonDelay.Q;"),
-					Network("Counter", "nCount := nCount + 1;")), POULevel.Standard));
+					Network("Counter", "nCount := nCount + 1;"),
+					Call("Motor block", "FB_Motor", "fbMotor(xEnable := xMotor);", "xRunning")), POULevel.Standard));
 
 			// The function block with its action, method, property accessor and transition.
 			FunctionBlockGuid = Guid.NewGuid();
 			string stFB =
 				"FUNCTION_BLOCK FB_Motor\n" +
 				"VAR_INPUT\n" +
+				"\t{attribute 'pingroup' := 'Control'}\n" +
 				"\txEnable : BOOL;\n" +
 				"END_VAR\n" +
 				"VAR_OUTPUT\n" +
@@ -202,6 +204,23 @@ namespace PELTELOR.ElreVia.HostStart
 			{
 				network.AppendTree(NWLTextParser.ParseStatement(stStatement));
 			}
+			return network;
+		}
+
+		/// <summary>A network with a title and the call of a function block instance of the given type, with its outputs.</summary>
+		private static NWLNetwork Call(string stTitle, string stType, string stStatement, params string[] outputs)
+		{
+			NWLNetwork network = Network(stTitle);
+			IBoxTreeBox call = (IBoxTreeBox)NWLTextParser.ParseStatement(stStatement);
+			// The text names the instance only; its box shows the instance's declared type and
+			// has a pin for each of the type's outputs.
+			call.BoxType = stType;
+			foreach (string stOutput in outputs)
+			{
+				call.OutputParams.AppendParam(stOutput, string.Empty);
+				call.Outputs.AppendOutputItem(null);
+			}
+			network.AppendTree(call);
 			return network;
 		}
 

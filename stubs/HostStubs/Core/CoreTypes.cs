@@ -20,24 +20,24 @@ namespace PELTELOR.ElreVia.Core
 		All = Left | Right | Top | Bottom | Float | Document
 	}
 
-	/// <summary>What is selected after an FBD network was inserted (same values as Options.AIS).</summary>
+	/// <summary>
+	/// What is selected after an FBD network was inserted: the network or the new element (the
+	/// stored option value, the index on the options page; same values as Options.AIS).
+	/// </summary>
 	public enum AfterInsertionSelectFBD
 	{
-		NoSelection,
 		Network,
 		NextElement
 	}
 
 	public enum AfterInsertionSelectLD
 	{
-		NoSelection,
 		Network,
 		NextElement
 	}
 
 	public enum AfterInsertionSelectIL
 	{
-		NoSelection,
 		Line,
 		NextElement
 	}

@@ -15,11 +15,13 @@ namespace PELTELOR.ElreVia.Core.Options
 		NwlEditorRoot
 	}
 
-	/// <summary>What is selected after an element was inserted.</summary>
+	/// <summary>
+	/// What is selected after an element was inserted: 0 the network (or IL line), 1 the new
+	/// element; the options page offers these two and the stored value must not exceed NextElement.
+	/// </summary>
 	public enum AIS
 	{
 		NoSelection,
-		Element,
 		NextElement
 	}
 
@@ -109,6 +111,9 @@ namespace PELTELOR.ElreVia.Core.Options
 
 		public IOptionKey GetRootKey(OptionRoot root)
 		{
+			// The network editor's root is the user's root, where its options page keeps its keys.
+			if (root == OptionRoot.NwlEditorRoot)
+				root = OptionRoot.CurUserNonRoaming;
 			OptionKey key;
 			if (!_roots.TryGetValue(root, out key))
 				_roots[root] = key = new OptionKey(this, root.ToString());
