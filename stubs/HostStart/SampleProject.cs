@@ -111,7 +111,8 @@ namespace PELTELOR.ElreVia.HostStart
 				decl => new POUObject.POUObject(decl, Implementation(
 					Network("Self-holding motor", "xMotor := (xStart OR xMotor) AND NOT xStop;"),
 					Network("Delay", "xDone := tonDelay(IN := xMotor, PT := tDelay);"),
-					Network("Counter", "nCount := nCount + 1;")), POULevel.Standard));
+					Network("Counter", "nCount := nCount + 1;"),
+					Network("Motor block", "fbMotor(xEnable := xMotor);")), POULevel.Standard));
 			CompleteCalls(ProgramGuid);
 
 			// The function block with its action, method, property accessor and transition.
@@ -119,6 +120,7 @@ namespace PELTELOR.ElreVia.HostStart
 			string stFB =
 				"FUNCTION_BLOCK FB_Motor\n" +
 				"VAR_INPUT\n" +
+				"\t{attribute 'pingroup' := 'Control'}\n" +
 				"\txEnable : BOOL;\n" +
 				"END_VAR\n" +
 				"VAR_OUTPUT\n" +
