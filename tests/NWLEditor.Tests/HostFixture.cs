@@ -23,6 +23,8 @@ namespace NWLEditor.Tests
 		{
 			if (s_form == null)
 			{
+				// A message box would wait for a click: the tests read the messages from the service instead.
+				Setup.MessageService.ShowDialogs = false;
 				s_form = new MainForm(Setup);
 				s_form.Show();
 			}

@@ -659,7 +659,20 @@ namespace PELTELOR.ElreVia.NWLObject
 			IBoxTreeBox box = tree as IBoxTreeBox;
 			if (assign != null)
 			{
-				if (!Load(assign.RValue, result))
+				// A function block call feeding the assignment: CAL the instance, then load its main output.
+				IBoxTreeBox call = assign.RValue as IBoxTreeBox;
+				if (call != null && call.Instance != null && !string.IsNullOrEmpty(call.Instance.OperandExpr) && call.Instance.OperandExpr != "???")
+				{
+					string[] callOutputs = call.OutputParams.Names;
+					if (callOutputs.Length == 0 || !TreeToIL(call, result))
+					{
+						return false;
+					}
+					NWLOperand mainOutput = new NWLOperand();
+					mainOutput.OperandExpr = call.Instance.OperandExpr + "." + callOutputs[0];
+					result.Add(MakeLine("LD", mainOutput, string.Empty));
+				}
+				else if (!Load(assign.RValue, result))
 				{
 					return false;
 				}
