@@ -1,0 +1,279 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using PELTELOR.ElreVia.Breakpoints;
+using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.Core.Commands;
+using PELTELOR.ElreVia.HostStart;
+using PELTELOR.ElreVia.NWLEditor;
+using PELTELOR.ElreVia.OnlineUI;
+using Xunit;
+using Editor = PELTELOR.ElreVia.NWLEditor.NWLEditor;
+
+namespace NWLEditor.Tests
+{
+	/// <summary>Online mode through the start's Online menu: monitoring, writing and forcing, breakpoints, instances.</summary>
+	public class OnlineJobsTests : IDisposable
+	{
+		public void Dispose()
+		{
+			if (Host.Setup.IsLoggedIn)
+			{
+				ClickOnline("Log&out");
+			}
+		}
+
+		// ---- helpers: the start's window, its Online menu, the editor's cells, the mouse ----
+
+		private static MainForm Form => Application.OpenForms.OfType<MainForm>().First();
+
+		private static ToolStripMenuItem OnlineItem(string stText)
+		{
+			ToolStripMenuItem online = Form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().First(i => i.Text == "&Online");
+			return online.DropDownItems.OfType<ToolStripMenuItem>().First(i => i.Text == stText);
+		}
+
+		/// <summary>Clicks an item of the start's Online menu, as the user does.</summary>
+		private static void ClickOnline(string stText)
+		{
+			OnlineItem(stText).PerformClick();
+			Host.Pump();
+		}
+
+		private static Editor OpenOnline()
+		{
+			Editor editor = Host.Open(Host.Setup.Project.ProgramGuid);
+			ClickOnline("&Login");
+			return editor;
+		}
+
+		private static GfxEdControl Gfx(Editor editor) => editor.Controls.OfType<GfxEdControl>().First();
+
+		private static IEnumerable<GfxCell> AllCells(IEnumerable<GfxCell> cells)
+		{
+			foreach (GfxCell cell in cells)
+			{
+				yield return cell;
+				foreach (GfxCell inner in AllCells(cell.Cells))
+				{
+					yield return inner;
+				}
+			}
+		}
+
+		private static object Get(object obj, string stProperty) =>
+			obj.GetType().GetProperty(stProperty, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(obj);
+
+		/// <summary>The cells that show the monitored value of the variable (in network order).</summary>
+		private static List<GfxCell> MonitoringCells(Editor editor, string stVariable)
+		{
+			return AllCells(Gfx(editor).Cells).Where(c => c.GetType().Name.Contains("Monitoring")
+				&& Get(c, "Online") is INWLOnlineValue online && online.VarRef != null
+				&& string.Equals(online.VarRef.WatchExpression.ToString(), stVariable, StringComparison.OrdinalIgnoreCase)).ToList();
+		}
+
+		private static string Shown(Editor editor, string stVariable) => MonitoringCells(editor, stVariable)[0].Text;
+
+		private static List<GfxCell> NetworkCells(Editor editor) =>
+			Gfx(editor).Cells.Cast<GfxCell>().Where(c => c.GetType().Name == "NWLNetworkCell").ToList();
+
+		/// <summary>The control's own mouse handling at the middle of the cell (clicks 2: a double click).</summary>
+		private static void Mouse(Editor editor, GfxCell cell, int nClicks, bool bTopLeft = false)
+		{
+			GfxEdControl gfx = Gfx(editor);
+			Rectangle r = gfx.RectangleToControl(cell.AbsoluteBounds);
+			MouseEventArgs e = bTopLeft ? new MouseEventArgs(MouseButtons.Left, 1, r.X + 3, r.Y + 3, 0) : new MouseEventArgs(MouseButtons.Left, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0);
+			for (int i = 0; i < nClicks; i++)
+			{
+				Raise(gfx, "OnMouseDown", e);
+				Raise(gfx, i == 0 ? "OnClick" : "OnDoubleClick", e);
+				Raise(gfx, "OnMouseUp", e);
+			}
+			Host.Pump();
+		}
+
+		private static void Raise(Control control, string stMethod, EventArgs e) =>
+			typeof(Control).GetMethod(stMethod, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { e });
+
+		private static ICommand Command(string stBatch) =>
+			Host.Setup.Commands.First(c => c.BatchCommand != null && c.BatchCommand.Length == 2 && c.BatchCommand[1] == stBatch);
+
+		// ---- the jobs ----
+
+		// the host's standard edit commands
+		private static readonly Guid EditDelete = new Guid("{C5AAECF0-F55A-4864-871E-4584D1CCC9AF}");
+		private static readonly Guid EditCut = new Guid("{586FB001-60CA-4dd1-A2F9-F9319EE13C95}");
+
+		private static List<GfxCell> Boxes(Editor editor) =>
+			AllCells(Gfx(editor).Cells).Where(c => c.GetType().Name == "NWLBoxCell").OrderBy(c => c.AbsoluteBounds.Y).ThenBy(c => c.AbsoluteBounds.X).ToList();
+
+		private static PELTELOR.ElreVia.Core.Online.IOnlineVarRef Watch(GfxCell monitoringCell) =>
+			(PELTELOR.ElreVia.Core.Online.IOnlineVarRef)Get(Get(monitoringCell, "Online"), "OnlineVarRef");
+
+		/// <summary>Answers the write/force dialog that the next action opens: types the value and presses OK (null: Cancel).</summary>
+		private static void AnswerDialog(string stValue)
+		{
+			Timer timer = new Timer { Interval = 50 };
+			timer.Tick += (s, e) =>
+			{
+				Form dlg = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Modal);
+				if (dlg == null)
+				{
+					return;
+				}
+				timer.Stop();
+				timer.Dispose();
+				if (stValue == null)
+				{
+					dlg.DialogResult = DialogResult.Cancel;
+					return;
+				}
+				dlg.Controls.OfType<TextBox>().First().Text = stValue;
+				dlg.DialogResult = DialogResult.OK;
+			};
+			timer.Start();
+		}
+
+		[Fact]
+		public void GoingOnlineAndOfflineSwitchesTheEditorAndEditingRefusesWhileOnline()
+		{
+			Editor editor = Host.Open(Host.Setup.Project.ProgramGuid);
+			Mouse(editor, Boxes(editor)[0], 1);
+			Assert.True(Command("insertinput").Enabled);
+			Assert.True(Command("repair").Enabled);
+			Assert.True(editor.CanExecuteStandardCommand(EditDelete));
+
+			ClickOnline("&Login");
+			Assert.Equal(Host.Setup.HostProject.ActiveApplication, editor.OnlineState.OnlineApplication);
+			Assert.Equal("Application.PLC_PRG", editor.OnlineState.InstancePath);
+			Assert.NotEmpty(MonitoringCells(editor, "xStart"));
+			Assert.False(Command("insertinput").Enabled);
+			Assert.False(Command("repair").Enabled);
+			Assert.False(editor.CanExecuteStandardCommand(EditDelete));
+			Assert.False(editor.CanExecuteStandardCommand(EditCut));
+
+			ClickOnline("Log&out");
+			Assert.Null(editor.OnlineState.InstancePath);
+			Assert.Empty(MonitoringCells(editor, "xStart"));
+			Assert.True(Command("insertinput").Enabled);
+		}
+
+		[Fact]
+		public void MonitoringShowsValuesAndPowerFlowAndFollowsTheDevice()
+		{
+			Editor editor = Host.Open(Host.Setup.Project.ProgramGuid);
+			Host.Setup.RunBatchLine("network viewasladder");
+			try
+			{
+				ClickOnline("&Login");
+				Assert.Equal("0", Shown(editor, "nCount"));
+				Assert.Equal("T#0ms", Shown(editor, "tDelay"));
+				GfxCell coilInput = AllCells(Gfx(editor).Cells).Where(c => c.GetType().Name == "NWLMainConnectorCell").OrderBy(c => c.AbsoluteBounds.Y).First();
+				Assert.Equal(0u, ((INWLOnlineValue)Get(coilInput, "Online")).Value);
+
+				// the device's value changes (another client writes it): contact value and power flow follow
+				var other = Host.Setup.OnlineManager.CreateWatch(Host.Setup.LanguageModel.GetVarReference(Host.Setup.HostProject.ActiveApplication,
+					"Application.PLC_PRG", "xStart", Host.Setup.ProjectHandle, editor.ObjectGuid));
+				other.PreparedValue = true;
+				Host.Setup.OnlineManager.WriteValues(Host.Setup.HostProject.ActiveApplication);
+				Host.Pump();
+				Assert.Equal(1u, ((INWLOnlineValue)Get(MonitoringCells(editor, "xStart")[0], "Online")).Value);
+				coilInput = AllCells(Gfx(editor).Cells).Where(c => c.GetType().Name == "NWLMainConnectorCell").OrderBy(c => c.AbsoluteBounds.Y).First();
+				Assert.Equal(1u, ((INWLOnlineValue)Get(coilInput, "Online")).Value);
+				other.Release();
+			}
+			finally
+			{
+				ClickOnline("Log&out");
+				Host.Setup.RunBatchLine("network viewasfbd");
+			}
+		}
+
+		[Fact]
+		public void PreparedValuesAreWrittenAndForcedFromTheOnlineMenu()
+		{
+			Editor editor = OpenOnline();
+			Assert.Equal("FALSE", Shown(editor, "xStart"));
+			Mouse(editor, MonitoringCells(editor, "xStart")[0], 2);
+			Assert.Equal("FALSE<TRUE>", Shown(editor, "xStart"));
+			ClickOnline("&Write values");
+			Assert.Equal("TRUE", Shown(editor, "xStart"));
+			Assert.False(Watch(MonitoringCells(editor, "xStart")[0]).Forced);
+
+			Mouse(editor, MonitoringCells(editor, "xStop")[0], 2);
+			ClickOnline("&Force values");
+			Assert.Equal("TRUE", Shown(editor, "xStop"));
+			Assert.True(Watch(MonitoringCells(editor, "xStop")[0]).Forced);
+		}
+
+		[Fact]
+		public void BoolPreparationCyclesTrueFalseNoneAndOtherTypesGoThroughTheDialog()
+		{
+			Editor editor = OpenOnline();
+			List<string> shown = new List<string>();
+			for (int i = 0; i < 3; i++)
+			{
+				Mouse(editor, MonitoringCells(editor, "xDone")[0], 2);
+				shown.Add(Shown(editor, "xDone"));
+			}
+			Assert.Equal(new[] { "FALSE<TRUE>", "FALSE<FALSE>", "FALSE" }, shown);
+
+			AnswerDialog(null);
+			Mouse(editor, MonitoringCells(editor, "nCount")[0], 2);
+			Assert.Null(Watch(MonitoringCells(editor, "nCount")[0]).PreparedValue);
+			AnswerDialog("42");
+			Mouse(editor, MonitoringCells(editor, "nCount")[0], 2);
+			ClickOnline("&Write values");
+			Assert.All(MonitoringCells(editor, "nCount"), c => Assert.Equal("42", c.Text));
+		}
+
+		[Fact]
+		public void BreakpointsAreSetShownRemovedAndTheHaltMarked()
+		{
+			Editor editor = OpenOnline();
+			Mouse(editor, NetworkCells(editor)[0], 1, true);
+			ClickOnline("Toggle &breakpoint");
+			IBP[] bps = Host.Setup.BPManager.GetBreakpoints(Host.Setup.HostProject.ActiveApplication, Host.Setup.ProjectHandle, editor.ObjectGuid, null);
+			Assert.Single(bps);
+			Assert.Equal(new[] { 1, 0, 0, 0 }, NetworkCells(editor).Select(BreakpointCount));
+
+			ClickOnline("&Halt at breakpoint");
+			Assert.Equal(new[] { true, false, false, false }, NetworkCells(editor).Select(c => (bool)Get(c, "HasCurrentExecutionPosition")));
+
+			Mouse(editor, NetworkCells(editor)[0], 1, true);
+			ClickOnline("Toggle &breakpoint");
+			Assert.Empty(Host.Setup.BPManager.GetBreakpoints(Host.Setup.HostProject.ActiveApplication, Host.Setup.ProjectHandle, editor.ObjectGuid, null));
+			Assert.Equal(new[] { 0, 0, 0, 0 }, NetworkCells(editor).Select(BreakpointCount));
+			ClickOnline("&Halt at breakpoint");
+			Assert.All(NetworkCells(editor), c => Assert.False((bool)Get(c, "HasCurrentExecutionPosition")));
+		}
+
+		private static int BreakpointCount(GfxCell networkCell)
+		{
+			object list = Get(networkCell, "BreakPointList");
+			return ((System.Collections.IEnumerable)list.GetType().GetMethod("List").Invoke(list, null)).Cast<object>().Count();
+		}
+
+		[Fact]
+		public void InstancePreselectionOfAFunctionBlockBox()
+		{
+			Editor editor = Host.Open(Host.Setup.Project.ProgramGuid);
+			GfxCell box = Boxes(editor)[2];
+			Mouse(editor, box, 1);
+			editor.GetSelection(out long nPosition, out int nLength);
+			ISupportOnlineInstancePreselection preselection = editor;
+			Assert.Equal(string.Empty, preselection.GetInstancePath(nPosition));
+			Assert.Equal(string.Empty, preselection.GetPreselectedType(nPosition));
+
+			ClickOnline("&Login");
+			// the box of the network's instance call, as the model holds it
+			var call = (PELTELOR.ElreVia.NWLObject.IBoxTreeBox)Host.Implementation(editor).NetworkList[1].GetTree(0);
+			Assert.Equal(call.Instance.OperandExpr, preselection.GetInstancePath(nPosition));
+			Assert.Equal(call.BoxType, preselection.GetPreselectedType(nPosition));
+			Assert.Equal("tonDelay", preselection.GetInstancePath(nPosition));
+		}
+	}
+}
