@@ -81,11 +81,11 @@ namespace NWLEditor.Tests
 			Gfx(editor).Cells.Cast<GfxCell>().Where(c => c.GetType().Name == "NWLNetworkCell").ToList();
 
 		/// <summary>The control's own mouse handling at the middle of the cell (clicks 2: a double click).</summary>
-		private static void Mouse(Editor editor, GfxCell cell, int nClicks, bool bTopLeft = false)
+		private static void Mouse(Editor editor, GfxCell cell, int nClicks)
 		{
 			GfxEdControl gfx = Gfx(editor);
 			Rectangle r = gfx.RectangleToControl(cell.AbsoluteBounds);
-			MouseEventArgs e = bTopLeft ? new MouseEventArgs(MouseButtons.Left, 1, r.X + 3, r.Y + 3, 0) : new MouseEventArgs(MouseButtons.Left, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0);
+			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0);
 			for (int i = 0; i < nClicks; i++)
 			{
 				Raise(gfx, "OnMouseDown", e);
@@ -234,7 +234,7 @@ namespace NWLEditor.Tests
 		public void BreakpointsAreSetShownRemovedAndTheHaltMarked()
 		{
 			Editor editor = OpenOnline();
-			Mouse(editor, NetworkCells(editor)[0], 1, true);
+			Mouse(editor, Boxes(editor)[0], 1);
 			ClickOnline("Toggle &breakpoint");
 			IBP[] bps = Host.Setup.BPManager.GetBreakpoints(Host.Setup.HostProject.ActiveApplication, Host.Setup.ProjectHandle, editor.ObjectGuid, null);
 			Assert.Single(bps);
@@ -243,7 +243,7 @@ namespace NWLEditor.Tests
 			ClickOnline("&Halt at breakpoint");
 			Assert.Equal(new[] { true, false, false, false }, NetworkCells(editor).Select(c => (bool)Get(c, "HasCurrentExecutionPosition")));
 
-			Mouse(editor, NetworkCells(editor)[0], 1, true);
+			Mouse(editor, Boxes(editor)[0], 1);
 			ClickOnline("Toggle &breakpoint");
 			Assert.Empty(Host.Setup.BPManager.GetBreakpoints(Host.Setup.HostProject.ActiveApplication, Host.Setup.ProjectHandle, editor.ObjectGuid, null));
 			Assert.Equal(new[] { 0, 0, 0, 0 }, NetworkCells(editor).Select(BreakpointCount));

@@ -710,7 +710,8 @@ namespace PELTELOR.ElreVia.NWLObject
 		private BoxTreeOutputs _outputs = new BoxTreeOutputs();
 		private NWLParamList _inputParams = new NWLParamList();
 		private NWLParamList _outputParams = new NWLParamList();
-		private NWLOperand _instance = new NWLOperand();
+		// A box without an instance has no instance expression (null): the editor tells an instance box by Instance.OperandExpr != null.
+		private NWLOperand _instance = new NWLOperand { OperandExpr = null };
 		[NonSerialized]
 		private Image _image;
 
