@@ -195,6 +195,13 @@ namespace PELTELOR.ElreVia.HostStart
 			_pageViews[page] = editorView;
 			_editors.TabPages.Add(page);
 			_editors.SelectedTab = page;
+			// An editor opened while logged in is online too, in the state the online UI chooses (a preselected instance, if any).
+			IHasOnlineMode2 online = HostSetup.GetNWLEditor(editorView);
+			OnlineState state;
+			if (_host.IsLoggedIn && online != null && online.SelectOnlineState((IOnlineUIServices)PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(IOnlineUIServices5), false), out state))
+			{
+				online.OnlineState = state;
+			}
 		}
 
 		private void BringSelectedToFront()
@@ -308,7 +315,7 @@ namespace PELTELOR.ElreVia.HostStart
 			online.DropDownItems.Add(force);
 			ToolStripMenuItem breakpoint = new ToolStripMenuItem("Toggle &breakpoint", null, (s, e) => ToggleBreakpoint());
 			ToolStripMenuItem halt = new ToolStripMenuItem("&Halt at breakpoint", null, (s, e) => HaltAtBreakpoint());
-			ToolStripMenuItem flow = new ToolStripMenuItem("Flow &control", null, (s, e) => SetFlowControl(!((ToolStripMenuItem)s).Checked));
+			ToolStripMenuItem flow = new ToolStripMenuItem("Flow &control", null, (s, e) => ToggleFlowControl());
 			breakpoint.ShortcutKeys = Keys.F9;
 			online.DropDownItems.Add(new ToolStripSeparator());
 			online.DropDownItems.Add(breakpoint);
@@ -500,6 +507,11 @@ namespace PELTELOR.ElreVia.HostStart
 					state.OnlineApplication = _host.HostProject.ActiveApplication;
 					state.InstancePath = _host.Project.ApplicationName + "." + view.Caption;
 				}
+				else
+				{
+					// flow control ends with the login
+					((PELTELOR.ElreVia.NWLEditor.NWLEditor)online).FlowControlEnabled = false;
+				}
 				online.OnlineState = state;
 			}
 			_statusText.Text = bOnline ? "Online" : "Offline";
@@ -538,14 +550,15 @@ namespace PELTELOR.ElreVia.HostStart
 			_host.BPManager.SetCurrentStatement(Guid.Empty, -1, Guid.Empty, -1, 0, null);
 		}
 
-		/// <summary>Switches flow control of the application and of the open editors.</summary>
-		private void SetFlowControl(bool bEnabled)
+		/// <summary>Switches flow control of the application and of the open editors on or off.</summary>
+		private void ToggleFlowControl()
 		{
 			OnlineApplication app = _host.OnlineManager.GetApplication(_host.HostProject.ActiveApplication) as OnlineApplication;
 			if (app == null)
 			{
 				return;
 			}
+			bool bEnabled = !app.FlowControlEnabled;
 			app.FlowControlEnabled = bEnabled;
 			foreach (IEditorView view in _pageViews.Values)
 			{

@@ -9,6 +9,7 @@ using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.Core.Commands;
 using PELTELOR.ElreVia.HostStart;
 using PELTELOR.ElreVia.NWLEditor;
+using PELTELOR.ElreVia.NWLObject;
 using PELTELOR.ElreVia.OnlineUI;
 using Xunit;
 using Editor = PELTELOR.ElreVia.NWLEditor.NWLEditor;
@@ -107,8 +108,20 @@ namespace NWLEditor.Tests
 		private static readonly Guid EditDelete = new Guid("{C5AAECF0-F55A-4864-871E-4584D1CCC9AF}");
 		private static readonly Guid EditCut = new Guid("{586FB001-60CA-4dd1-A2F9-F9319EE13C95}");
 
-		private static List<GfxCell> Boxes(Editor editor) =>
-			AllCells(Gfx(editor).Cells).Where(c => c.GetType().Name == "NWLBoxCell").OrderBy(c => c.AbsoluteBounds.Y).ThenBy(c => c.AbsoluteBounds.X).ToList();
+		/// <summary>The sample network of that title in the model.</summary>
+		private static INetwork Network(Editor editor, string stTitle) =>
+			Host.Implementation(editor).NetworkList.First(n => n.Title == stTitle);
+
+		/// <summary>The cell that shows the item (its tag holds the item id in the lower 44 bits).</summary>
+		private static GfxCell CellOf(Editor editor, INWLItem item) =>
+			AllCells(Gfx(editor).Cells).First(c => c.Tag is long && ((long)c.Tag & 0xFFFFFFFFFFF) == item.Id && (c.GetType().Name == "NWLBoxCell" || c.GetType().Name == "NWLNetworkCell"));
+
+		/// <summary>The first box of the network that matches.</summary>
+		private static IBoxTreeBox Box(INetwork network, Func<IBoxTreeBox, bool> match) =>
+			Enumerable.Range(0, 1000).Select(i => network.GetItemById(i) as IBoxTreeBox).First(b => b != null && match(b));
+
+		/// <summary>The OR box of the first sample network.</summary>
+		private static GfxCell OrBox(Editor editor) => CellOf(editor, (INWLItem)Box(Network(editor, "Self-holding motor"), b => b.BoxType == "OR"));
 
 		private static PELTELOR.ElreVia.Core.Online.IOnlineVarRef Watch(GfxCell monitoringCell) =>
 			(PELTELOR.ElreVia.Core.Online.IOnlineVarRef)Get(Get(monitoringCell, "Online"), "OnlineVarRef");
@@ -141,7 +154,7 @@ namespace NWLEditor.Tests
 		public void GoingOnlineAndOfflineSwitchesTheEditorAndEditingRefusesWhileOnline()
 		{
 			Editor editor = Host.Open(Host.Setup.Project.ProgramGuid);
-			Mouse(editor, Boxes(editor)[0], 1);
+			Mouse(editor, OrBox(editor), 1);
 			Assert.True(Command("insertinput").Enabled);
 			Assert.True(Command("repair").Enabled);
 			Assert.True(editor.CanExecuteStandardCommand(EditDelete));
@@ -234,19 +247,21 @@ namespace NWLEditor.Tests
 		public void BreakpointsAreSetShownRemovedAndTheHaltMarked()
 		{
 			Editor editor = OpenOnline();
-			Mouse(editor, Boxes(editor)[0], 1);
+			Mouse(editor, OrBox(editor), 1);
 			ClickOnline("Toggle &breakpoint");
 			IBP[] bps = Host.Setup.BPManager.GetBreakpoints(Host.Setup.HostProject.ActiveApplication, Host.Setup.ProjectHandle, editor.ObjectGuid, null);
 			Assert.Single(bps);
-			Assert.Equal(new[] { 1, 0, 0, 0 }, NetworkCells(editor).Select(BreakpointCount));
+			GfxCell network = CellOf(editor, Network(editor, "Self-holding motor"));
+			Assert.Equal(1, BreakpointCount(network));
+			Assert.Equal(1, NetworkCells(editor).Sum(BreakpointCount));
 
 			ClickOnline("&Halt at breakpoint");
-			Assert.Equal(new[] { true, false, false, false }, NetworkCells(editor).Select(c => (bool)Get(c, "HasCurrentExecutionPosition")));
+			Assert.Equal(new[] { network }, NetworkCells(editor).Where(c => (bool)Get(c, "HasCurrentExecutionPosition")));
 
-			Mouse(editor, Boxes(editor)[0], 1);
+			Mouse(editor, OrBox(editor), 1);
 			ClickOnline("Toggle &breakpoint");
 			Assert.Empty(Host.Setup.BPManager.GetBreakpoints(Host.Setup.HostProject.ActiveApplication, Host.Setup.ProjectHandle, editor.ObjectGuid, null));
-			Assert.Equal(new[] { 0, 0, 0, 0 }, NetworkCells(editor).Select(BreakpointCount));
+			Assert.Equal(0, NetworkCells(editor).Sum(BreakpointCount));
 			ClickOnline("&Halt at breakpoint");
 			Assert.All(NetworkCells(editor), c => Assert.False((bool)Get(c, "HasCurrentExecutionPosition")));
 		}
@@ -258,19 +273,41 @@ namespace NWLEditor.Tests
 		}
 
 		[Fact]
+		public void FlowControlShowsWhatTheStoppedDeviceDidNotReach()
+		{
+			Editor editor = OpenOnline();
+			ClickOnline("Flow &control");
+			List<GfxCell> monitored = AllCells(Gfx(editor).Cells).Where(c => c.GetType().Name == "NWLMonitoringTextCell").ToList();
+			Assert.NotEmpty(monitored);
+			Assert.All(monitored, c => Assert.Equal(FlowControlState.FlowNotReached, ((INWLOnlineValue)Get(c, "Online")).FlowState));
+
+			ClickOnline("Flow &control");
+			monitored = AllCells(Gfx(editor).Cells).Where(c => c.GetType().Name == "NWLMonitoringTextCell").ToList();
+			Assert.All(monitored, c => Assert.Equal(FlowControlState.Monitored, ((INWLOnlineValue)Get(c, "Online")).FlowState));
+		}
+
+		[Fact]
+		public void AnEditorOpenedWhileOnlineIsOnline()
+		{
+			OpenOnline();
+			Editor fb = Host.Open(Host.Setup.Project.FunctionBlockGuid);
+			Assert.Equal("Application.FB_Motor", fb.OnlineState.InstancePath);
+			Assert.Equal("FALSE", Shown(fb, "xEnable"));
+		}
+
+		[Fact]
 		public void InstancePreselectionOfAFunctionBlockBox()
 		{
 			Editor editor = Host.Open(Host.Setup.Project.ProgramGuid);
-			GfxCell box = Boxes(editor)[2];
-			Mouse(editor, box, 1);
+			// the box of the network's instance call, as the model holds it
+			IBoxTreeBox call = Box(Network(editor, "Delay"), b => b.Instance.OperandExpr == "tonDelay");
+			Mouse(editor, CellOf(editor, (INWLItem)call), 1);
 			editor.GetSelection(out long nPosition, out int nLength);
 			ISupportOnlineInstancePreselection preselection = editor;
 			Assert.Equal(string.Empty, preselection.GetInstancePath(nPosition));
 			Assert.Equal(string.Empty, preselection.GetPreselectedType(nPosition));
 
 			ClickOnline("&Login");
-			// the box of the network's instance call, as the model holds it
-			var call = (PELTELOR.ElreVia.NWLObject.IBoxTreeBox)Host.Implementation(editor).NetworkList[1].GetTree(0);
 			Assert.Equal(call.Instance.OperandExpr, preselection.GetInstancePath(nPosition));
 			Assert.Equal(call.BoxType, preselection.GetPreselectedType(nPosition));
 			Assert.Equal("tonDelay", preselection.GetInstancePath(nPosition));
