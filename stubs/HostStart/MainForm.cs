@@ -39,6 +39,7 @@ namespace PELTELOR.ElreVia.HostStart
 		private readonly StatusStrip _status = new StatusStrip();
 		private readonly ToolStripStatusLabel _statusText = new ToolStripStatusLabel();
 		private readonly Dictionary<TabPage, IEditorView> _pageViews = new Dictionary<TabPage, IEditorView>();
+		private Action _updateOnlineMenu;
 
 		public MainForm(HostSetup host)
 		{
@@ -321,7 +322,8 @@ namespace PELTELOR.ElreVia.HostStart
 			online.DropDownItems.Add(breakpoint);
 			online.DropDownItems.Add(halt);
 			online.DropDownItems.Add(flow);
-			online.DropDownOpening += (s, e) =>
+			// also run at login and logout, so that the shortcut keys follow at once
+			_updateOnlineMenu = () =>
 			{
 				login.Enabled = !_host.IsLoggedIn;
 				logout.Enabled = _host.IsLoggedIn;
@@ -333,6 +335,7 @@ namespace PELTELOR.ElreVia.HostStart
 				OnlineApplication app = _host.OnlineManager.GetApplication(_host.HostProject.ActiveApplication) as OnlineApplication;
 				flow.Checked = app != null && app.FlowControlEnabled;
 			};
+			online.DropDownOpening += (s, e) => _updateOnlineMenu();
 			_menu.Items.Add(online);
 
 			ToolStripMenuItem tools = new ToolStripMenuItem("&Tools");
@@ -515,6 +518,7 @@ namespace PELTELOR.ElreVia.HostStart
 				online.OnlineState = state;
 			}
 			_statusText.Text = bOnline ? "Online" : "Offline";
+			_updateOnlineMenu();
 		}
 
 		/// <summary>Sets a breakpoint at the selected element of the editor in front (where the editor moves it), or removes it.</summary>
