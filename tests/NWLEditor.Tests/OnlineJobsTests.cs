@@ -126,8 +126,8 @@ namespace NWLEditor.Tests
 		private static PELTELOR.ElreVia.Core.Online.IOnlineVarRef Watch(GfxCell monitoringCell) =>
 			(PELTELOR.ElreVia.Core.Online.IOnlineVarRef)Get(Get(monitoringCell, "Online"), "OnlineVarRef");
 
-		/// <summary>Answers the write/force dialog that the next action opens: types the value and presses OK (null: Cancel).</summary>
-		private static void AnswerDialog(string stValue)
+		/// <summary>Answers the write/force dialog that the next action opens: types the value or picks the choice and presses OK (neither: Cancel).</summary>
+		private static void AnswerDialog(string stValue, string stChoice = null)
 		{
 			Timer timer = new Timer { Interval = 50 };
 			timer.Tick += (s, e) =>
@@ -139,12 +139,19 @@ namespace NWLEditor.Tests
 				}
 				timer.Stop();
 				timer.Dispose();
-				if (stValue == null)
+				if (stValue == null && stChoice == null)
 				{
 					dlg.DialogResult = DialogResult.Cancel;
 					return;
 				}
-				dlg.Controls.OfType<TextBox>().First().Text = stValue;
+				if (stChoice != null)
+				{
+					dlg.Controls.OfType<RadioButton>().First(r => r.Text == stChoice).Checked = true;
+				}
+				else
+				{
+					dlg.Controls.OfType<TextBox>().First().Text = stValue;
+				}
 				dlg.DialogResult = DialogResult.OK;
 			};
 			timer.Start();
@@ -218,8 +225,26 @@ namespace NWLEditor.Tests
 
 			Mouse(editor, MonitoringCells(editor, "xStop")[0], 2);
 			ClickOnline("&Force values");
-			Assert.Equal("TRUE", Shown(editor, "xStop"));
+			Assert.Equal(" TRUE", Shown(editor, "xStop"));
 			Assert.True(Watch(MonitoringCells(editor, "xStop")[0]).Forced);
+		}
+
+		[Fact]
+		public void AForcedBoolIsReleasedThroughTheDialog()
+		{
+			Editor editor = OpenOnline();
+			Mouse(editor, MonitoringCells(editor, "xMotor")[0], 2);
+			ClickOnline("&Force values");
+			Assert.True(Watch(MonitoringCells(editor, "xMotor")[0]).Forced);
+
+			// a forced BOOL does not cycle: the dialog offers to release the force
+			AnswerDialog(null, "Release the force and restore the value");
+			Mouse(editor, MonitoringCells(editor, "xMotor")[0], 2);
+			Assert.Same(PELTELOR.ElreVia.Core.Online.PreparedValues.UnforceAndRestore, Watch(MonitoringCells(editor, "xMotor")[0]).PreparedValue);
+			Assert.Equal(" TRUE<UnforceRestore>", Shown(editor, "xMotor"));
+			ClickOnline("&Force values");
+			Assert.False(Watch(MonitoringCells(editor, "xMotor")[0]).Forced);
+			Assert.All(MonitoringCells(editor, "xMotor"), c => Assert.Equal("FALSE", c.Text));
 		}
 
 		[Fact]
@@ -264,6 +289,23 @@ namespace NWLEditor.Tests
 			Assert.Equal(0, NetworkCells(editor).Sum(BreakpointCount));
 			ClickOnline("&Halt at breakpoint");
 			Assert.All(NetworkCells(editor), c => Assert.False((bool)Get(c, "HasCurrentExecutionPosition")));
+		}
+
+		[Fact]
+		public void BreakpointsStayWithTheDeviceAndShowAgainAtLogin()
+		{
+			Editor editor = OpenOnline();
+			Mouse(editor, OrBox(editor), 1);
+			ClickOnline("Toggle &breakpoint");
+			ClickOnline("Log&out");
+			Assert.Equal(0, NetworkCells(editor).Sum(BreakpointCount));
+			Assert.False(OnlineItem("Toggle &breakpoint").Enabled);
+
+			ClickOnline("&Login");
+			Assert.Equal(1, BreakpointCount(CellOf(editor, Network(editor, "Self-holding motor"))));
+			Mouse(editor, OrBox(editor), 1);
+			ClickOnline("Toggle &breakpoint");
+			Assert.Equal(0, NetworkCells(editor).Sum(BreakpointCount));
 		}
 
 		private static int BreakpointCount(GfxCell networkCell)

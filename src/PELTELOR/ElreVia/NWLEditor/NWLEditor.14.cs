@@ -227,7 +227,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 }
                 else
                 {
-                    valueText = ((monitoringTextCell.Forced || monitoringTextCell.Constant) ? " " : "") + display + prepared;
+                    valueText = ((onlineVarRef.Forced || monitoringTextCell.Constant) ? " " : "") + display + prepared;
                     auxValueText = string.Empty;
                 }
 
