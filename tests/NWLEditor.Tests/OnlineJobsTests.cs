@@ -190,7 +190,7 @@ namespace NWLEditor.Tests
 			{
 				ClickOnline("&Login");
 				Assert.Equal("0", Shown(editor, "nCount"));
-				Assert.Equal("T#0ms", Shown(editor, "tDelay"));
+				Assert.Equal("T#2s", Shown(editor, "tDelay"));
 				GfxCell coilInput = AllCells(Gfx(editor).Cells).Where(c => c.GetType().Name == "NWLMainConnectorCell").OrderBy(c => c.AbsoluteBounds.Y).First();
 				Assert.Equal(0u, ((INWLOnlineValue)Get(coilInput, "Online")).Value);
 

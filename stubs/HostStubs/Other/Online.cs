@@ -1,6 +1,6 @@
 // Stand-in for the host's online layer (Core.Online, OnlineUI): a device the start logs in to and out of.
-// Logged in, each watched variable holds its declared type's initial value; values change only when
-// prepared values are written or forced. Nothing of the program is computed.
+// Logged in, each watched variable holds its declared initial value (else its type's initial value);
+// values change only when prepared values are written or forced. Nothing of the program is computed.
 namespace PELTELOR.ElreVia.Core.Online
 {
 	using System;
@@ -131,7 +131,7 @@ namespace PELTELOR.ElreVia.Core.Online
 			_key = address != null ? "@" + address.Area + ":" + address.Offset : Expression.ToString().ToUpperInvariant();
 			if (!_app.Values.ContainsKey(_key))
 			{
-				_app.Values[_key] = InitialValue(Expression.Type);
+				_app.Values[_key] = DeclaredValue(Expression) ?? InitialValue(Expression.Type);
 			}
 		}
 
@@ -264,6 +264,98 @@ namespace PELTELOR.ElreVia.Core.Online
 			{
 				Changed(this);
 			}
+		}
+
+		/// <summary>The value the declaration of the watched variable gives it (":= literal"), null when none or not readable.</summary>
+		internal static object DeclaredValue(IExpression expression)
+		{
+			IExpression3 expression3 = expression as IExpression3;
+			IVariable variable = expression3 != null ? expression3.GetVariable(null) : null;
+			if (variable == null || variable.Initial == null || expression.Type == null)
+			{
+				return null;
+			}
+			string st = variable.Initial.ToString().Trim();
+			int hash = st.IndexOf('#');
+			switch (expression.Type.Class)
+			{
+				case TypeClass.Bool:
+				case TypeClass.Bit:
+					if (st.Equals("TRUE", StringComparison.OrdinalIgnoreCase) || st == "1")
+					{
+						return true;
+					}
+					if (st.Equals("FALSE", StringComparison.OrdinalIgnoreCase) || st == "0")
+					{
+						return false;
+					}
+					return null;
+				case TypeClass.Real:
+				case TypeClass.LReal:
+					double d;
+					return double.TryParse(st, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out d) ? (object)d : null;
+				case TypeClass.String:
+				case TypeClass.WString:
+					return st.Length >= 2 && (st[0] == '\'' || st[0] == '"') && st[st.Length - 1] == st[0] ? st.Substring(1, st.Length - 2) : null;
+				case TypeClass.TIME:
+				case TypeClass.LTIME:
+					return hash > 0 ? Duration(st.Substring(hash + 1)) : null;
+				case TypeClass.SInt:
+				case TypeClass.Int:
+				case TypeClass.DInt:
+				case TypeClass.LInt:
+				case TypeClass.USInt:
+				case TypeClass.UInt:
+				case TypeClass.UDInt:
+				case TypeClass.ULInt:
+				case TypeClass.Byte:
+				case TypeClass.Word:
+				case TypeClass.DWord:
+				case TypeClass.LWord:
+					try
+					{
+						int radix;
+						if (hash > 0 && int.TryParse(st.Substring(0, hash), out radix))
+						{
+							return Convert.ToInt64(st.Substring(hash + 1).Replace("_", string.Empty), radix);
+						}
+						return long.Parse(st.Replace("_", string.Empty), System.Globalization.CultureInfo.InvariantCulture);
+					}
+					catch (Exception)
+					{
+						return null;
+					}
+				default:
+					return null;
+			}
+		}
+
+		/// <summary>An IEC duration such as "2S", "1m30s" or "1h_5ms" (units d, h, m, s, ms, us, ns); null when not readable.</summary>
+		private static object Duration(string stDuration)
+		{
+			System.Text.RegularExpressions.MatchCollection parts = System.Text.RegularExpressions.Regex.Matches(stDuration.Replace("_", string.Empty).ToLowerInvariant(), @"(\d+(?:\.\d+)?)(ms|us|ns|d|h|m|s)");
+			if (parts.Count == 0)
+			{
+				return null;
+			}
+			double ms = 0;
+			int nLength = 0;
+			foreach (System.Text.RegularExpressions.Match part in parts)
+			{
+				double n = double.Parse(part.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture);
+				switch (part.Groups[2].Value)
+				{
+					case "d": ms += n * 86400000; break;
+					case "h": ms += n * 3600000; break;
+					case "m": ms += n * 60000; break;
+					case "s": ms += n * 1000; break;
+					case "ms": ms += n; break;
+					case "us": ms += n / 1000; break;
+					case "ns": ms += n / 1000000; break;
+				}
+				nLength += part.Length;
+			}
+			return nLength == stDuration.Replace("_", string.Empty).Length ? (object)TimeSpan.FromMilliseconds(ms) : null;
 		}
 
 		/// <summary>The initial value of a variable of the given type (IEC defaults: FALSE, 0, 0.0, '').</summary>
