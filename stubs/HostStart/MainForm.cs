@@ -329,7 +329,7 @@ namespace PELTELOR.ElreVia.HostStart
 				logout.Enabled = _host.IsLoggedIn;
 				write.Enabled = _host.IsLoggedIn;
 				force.Enabled = _host.IsLoggedIn;
-				breakpoint.Enabled = _host.IsLoggedIn && EditorInFront != null;
+				breakpoint.Enabled = _host.IsLoggedIn;
 				halt.Enabled = _host.IsLoggedIn;
 				flow.Enabled = _host.IsLoggedIn;
 				OnlineApplication app = _host.OnlineManager.GetApplication(_host.HostProject.ActiveApplication) as OnlineApplication;
@@ -512,7 +512,7 @@ namespace PELTELOR.ElreVia.HostStart
 				}
 				else
 				{
-					// flow control ends with the login
+					// flow control ends at logout
 					((PELTELOR.ElreVia.NWLEditor.NWLEditor)online).FlowControlEnabled = false;
 				}
 				online.OnlineState = state;

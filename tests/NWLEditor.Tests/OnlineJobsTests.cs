@@ -102,8 +102,6 @@ namespace NWLEditor.Tests
 		private static ICommand Command(string stBatch) =>
 			Host.Setup.Commands.First(c => c.BatchCommand != null && c.BatchCommand.Length == 2 && c.BatchCommand[1] == stBatch);
 
-		// ---- the jobs ----
-
 		// the host's standard edit commands
 		private static readonly Guid EditDelete = new Guid("{C5AAECF0-F55A-4864-871E-4584D1CCC9AF}");
 		private static readonly Guid EditCut = new Guid("{586FB001-60CA-4dd1-A2F9-F9319EE13C95}");
@@ -156,6 +154,8 @@ namespace NWLEditor.Tests
 			};
 			timer.Start();
 		}
+
+		// ---- the jobs ----
 
 		[Fact]
 		public void GoingOnlineAndOfflineSwitchesTheEditorAndEditingRefusesWhileOnline()
