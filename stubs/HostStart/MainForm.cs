@@ -38,6 +38,7 @@ namespace PELTELOR.ElreVia.HostStart
 		private readonly StatusStrip _status = new StatusStrip();
 		private readonly ToolStripStatusLabel _statusText = new ToolStripStatusLabel();
 		private readonly Dictionary<TabPage, IEditorView> _pageViews = new Dictionary<TabPage, IEditorView>();
+		private Action _updateOnlineMenu;
 
 		public MainForm(HostSetup host)
 		{
@@ -194,6 +195,13 @@ namespace PELTELOR.ElreVia.HostStart
 			_pageViews[page] = editorView;
 			_editors.TabPages.Add(page);
 			_editors.SelectedTab = page;
+			// An editor opened while logged in is online too, in the state the online UI chooses (a preselected instance, if any).
+			IHasOnlineMode2 online = HostSetup.GetNWLEditor(editorView);
+			OnlineState state;
+			if (_host.IsLoggedIn && online != null && online.SelectOnlineState((IOnlineUIServices)PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(IOnlineUIServices5), false), out state))
+			{
+				online.OnlineState = state;
+			}
 		}
 
 		private void BringSelectedToFront()
@@ -308,24 +316,26 @@ namespace PELTELOR.ElreVia.HostStart
 			online.DropDownItems.Add(force);
 			ToolStripMenuItem breakpoint = new ToolStripMenuItem("Toggle &breakpoint", null, (s, e) => ToggleBreakpoint());
 			ToolStripMenuItem halt = new ToolStripMenuItem("&Halt at breakpoint", null, (s, e) => HaltAtBreakpoint());
-			ToolStripMenuItem flow = new ToolStripMenuItem("Flow &control", null, (s, e) => SetFlowControl(!((ToolStripMenuItem)s).Checked));
+			ToolStripMenuItem flow = new ToolStripMenuItem("Flow &control", null, (s, e) => ToggleFlowControl());
 			breakpoint.ShortcutKeys = Keys.F9;
 			online.DropDownItems.Add(new ToolStripSeparator());
 			online.DropDownItems.Add(breakpoint);
 			online.DropDownItems.Add(halt);
 			online.DropDownItems.Add(flow);
-			online.DropDownOpening += (s, e) =>
+			// also run at login and logout, so that the shortcut keys follow at once
+			_updateOnlineMenu = () =>
 			{
 				login.Enabled = !_host.IsLoggedIn;
 				logout.Enabled = _host.IsLoggedIn;
 				write.Enabled = _host.IsLoggedIn;
 				force.Enabled = _host.IsLoggedIn;
-				breakpoint.Enabled = _host.IsLoggedIn && EditorInFront != null;
+				breakpoint.Enabled = _host.IsLoggedIn;
 				halt.Enabled = _host.IsLoggedIn;
 				flow.Enabled = _host.IsLoggedIn;
 				OnlineApplication app = _host.OnlineManager.GetApplication(_host.HostProject.ActiveApplication) as OnlineApplication;
 				flow.Checked = app != null && app.FlowControlEnabled;
 			};
+			online.DropDownOpening += (s, e) => _updateOnlineMenu();
 			_menu.Items.Add(online);
 
 			ToolStripMenuItem tools = new ToolStripMenuItem("&Tools");
@@ -552,9 +562,15 @@ namespace PELTELOR.ElreVia.HostStart
 					state.OnlineApplication = _host.HostProject.ActiveApplication;
 					state.InstancePath = _host.Project.ApplicationName + "." + view.Caption;
 				}
+				else
+				{
+					// flow control ends at logout
+					((PELTELOR.ElreVia.NWLEditor.NWLEditor)online).FlowControlEnabled = false;
+				}
 				online.OnlineState = state;
 			}
 			_statusText.Text = bOnline ? "Online" : "Offline";
+			_updateOnlineMenu();
 		}
 
 		/// <summary>Sets a breakpoint at the selected element of the editor in front (where the editor moves it), or removes it.</summary>
@@ -590,14 +606,15 @@ namespace PELTELOR.ElreVia.HostStart
 			_host.BPManager.SetCurrentStatement(Guid.Empty, -1, Guid.Empty, -1, 0, null);
 		}
 
-		/// <summary>Switches flow control of the application and of the open editors.</summary>
-		private void SetFlowControl(bool bEnabled)
+		/// <summary>Switches flow control of the application and of the open editors on or off.</summary>
+		private void ToggleFlowControl()
 		{
 			OnlineApplication app = _host.OnlineManager.GetApplication(_host.HostProject.ActiveApplication) as OnlineApplication;
 			if (app == null)
 			{
 				return;
 			}
+			bool bEnabled = !app.FlowControlEnabled;
 			app.FlowControlEnabled = bEnabled;
 			foreach (IEditorView view in _pageViews.Values)
 			{
