@@ -1,14 +1,26 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using PELTELOR.ElreVia.BasicNWLEditor;
+using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.NWLEditor;
 using PELTELOR.ElreVia.NWLObject;
 using PELTELOR.ElreVia.Utilities;
 using Xunit;
+using Editor = PELTELOR.ElreVia.NWLEditor.NWLEditor;
 
 namespace NWLEditor.Tests
 {
+	/// <summary>Networks and views of the sample program (PLC_PRG), run as the start runs them.</summary>
 	public class NetworkJobsTests
 	{
+		// The element kinds of the network header (bits 44-47 of a position).
+		private const long Title = 0x00100000000000L;
+		private const long Label = 0x00200000000000L;
+		private const long Comment = 0x00700000000000L;
+
 		[Fact]
 		public void InsertNetworkAddsANetwork()
 		{
@@ -20,60 +32,209 @@ namespace NWLEditor.Tests
 		}
 
 		[Fact]
-		public void InsertAboveAndBelowTheSelectedNetwork()
+		public void InsertNetworkAboveAndBelowTheSelectedOne()
 		{
-			var editor = OpenProgram();
-			INetwork[] before = Host.Implementation(editor).NetworkList;
+			Editor editor = OpenProgram();
+			INetwork[] before = Networks(editor);
 			SelectNetwork(editor, 1);
 			Host.Setup.RunBatchLine("network insertnetwork");
-			INetwork[] after = Host.Implementation(editor).NetworkList;
+			INetwork[] after = Networks(editor);
 			Assert.Equal(before.Length + 1, after.Length);
 			Assert.Equal(before[1].Id, after[2].Id);
+
 			SelectNetwork(editor, 2);
 			Host.Setup.RunBatchLine("network insertnetworkbelow");
-			INetwork[] after2 = Host.Implementation(editor).NetworkList;
-			Assert.Equal(before[1].Id, after2[2].Id);
-			Assert.Equal(before.Length + 2, after2.Length);
+			after = Networks(editor);
+			Assert.Equal(before.Length + 2, after.Length);
+			Assert.Equal(before[1].Id, after[2].Id);
+			Assert.NotEqual(before[2].Id, after[3].Id);
+
+			// Below the last network (one past the end) appends.
+			SelectNetwork(editor, after.Length - 1);
+			Host.Setup.RunBatchLine("network insertnetworkbelow");
+			Assert.Equal(after.Length + 1, Networks(editor).Length);
+			Assert.Equal(after[after.Length - 1].Id, Networks(editor)[after.Length - 1].Id);
 		}
 
 		[Fact]
-		public void ToggleCommentAndLabel()
+		public void NewNetworkHasTheDefaultContentOfTheView()
 		{
-			var editor = OpenProgram();
-			SelectNetwork(editor, 0);
-			bool b = Host.Implementation(editor).NetworkList[0].OutCommented;
-			Host.Setup.RunBatchLine("network togglenetworkoutcomment");
-			Assert.Equal(!b, Host.Implementation(editor).NetworkList[0].OutCommented);
-			Host.Setup.RunBatchLine("network togglenetworkoutcomment");
-			Assert.Equal(b, Host.Implementation(editor).NetworkList[0].OutCommented);
-			SelectNetwork(editor, 0);
-			Host.Setup.RunBatchLine("network insertlabel");
-			Assert.Equal("Label", Host.Implementation(editor).NetworkList[0].Label);
+			Editor editor = OpenProgram();
+			// Networks with empty operands cannot be converted between the views: the messages are kept, not shown.
+			Host.Setup.MessageService.ShowDialogs = false;
+			try
+			{
+				SetOption("DefaultFBDNetworkContent", (int)FBDNetworkContentValues.Assignment);
+				SetOption("DefaultLDNetworkContent", (int)LDNetworkContentValues.EmptyBox);
+				SetOption("DefaultILNetworkContent", (int)ILNetworkContentValues.LD_ST);
+
+				SelectNetwork(editor, 0);
+				Host.Setup.RunBatchLine("network insertnetworkbelow");
+				Assert.IsAssignableFrom<IBoxTreeAssign>(Networks(editor)[1].GetTree(0));
+
+				Host.Setup.RunBatchLine("network viewasladder");
+				Host.Pump();
+				SelectNetwork(editor, 0);
+				Host.Setup.RunBatchLine("network insertnetworkbelow");
+				IBoxTreeBox box = Assert.IsAssignableFrom<IBoxTreeBox>(Networks(editor)[1].GetTree(0));
+				Assert.Equal("???", box.BoxType);
+
+				Host.Setup.RunBatchLine("network viewasil");
+				Host.Pump();
+				SelectNetwork(editor, 0);
+				Host.Setup.RunBatchLine("network insertnetworkbelow");
+				INetworkWithIL il = (INetworkWithIL)Networks(editor)[1];
+				Assert.Equal(new[] { "LD", "ST" }, Enumerable.Range(0, il.ILLineCount).Select(i => il.GetILLine(i).Operator).ToArray());
+			}
+			finally
+			{
+				SetOption("DefaultFBDNetworkContent", (int)FBDNetworkContentValues.EmptyLine);
+				SetOption("DefaultLDNetworkContent", (int)LDNetworkContentValues.EmptyLine);
+				SetOption("DefaultILNetworkContent", (int)ILNetworkContentValues.EmptyLine);
+				Host.Setup.RunBatchLine("network viewasfbd");
+				Host.Pump();
+				Host.Setup.MessageService.ShowDialogs = true;
+			}
 		}
 
 		[Fact]
-		public void ViewsAndILLines()
+		public void CommentNetworkOutAndIn()
 		{
-			var editor = OpenProgram();
-			Host.Setup.RunBatchLine("network viewasil");
-			Host.Pump();
-			var impl = Host.Implementation(editor);
-			Assert.Equal("Il", impl.DefaultViewMode);
-			Assert.All(impl.NetworkList, n => Assert.True(((INetworkWithIL)n).ILActive));
+			Editor editor = OpenProgram();
 			SelectNetwork(editor, 0);
-			int nLines = ((INetworkWithIL)Host.Implementation(editor).NetworkList[0]).ILLineCount;
-			Host.Setup.RunBatchLine("network insertilline");
-			Assert.Equal(nLines + 1, ((INetworkWithIL)Host.Implementation(editor).NetworkList[0]).ILLineCount);
-			Host.Setup.RunBatchLine("network deleteilline");
-			Assert.Equal(nLines, ((INetworkWithIL)Host.Implementation(editor).NetworkList[0]).ILLineCount);
-			Host.Setup.RunBatchLine("network viewasladder");
-			Host.Pump();
-			impl = Host.Implementation(editor);
-			Assert.Equal("Ld", impl.DefaultViewMode);
-			Assert.All(impl.NetworkList, n => Assert.False(((INetworkWithIL)n).ILActive));
-			Host.Setup.RunBatchLine("network viewasfbd");
-			Host.Pump();
-			Assert.Equal("Fbd", Host.Implementation(editor).DefaultViewMode);
+			bool bBefore = Networks(editor)[0].OutCommented;
+			Host.Setup.RunBatchLine("network togglenetworkoutcomment");
+			Assert.Equal(!bBefore, Networks(editor)[0].OutCommented);
+			// The network stays selected, so the same command turns it back.
+			Host.Setup.RunBatchLine("network togglenetworkoutcomment");
+			Assert.Equal(bBefore, Networks(editor)[0].OutCommented);
+		}
+
+		[Fact]
+		public void InsertLabelThenEditTitleCommentAndLabelInPlace()
+		{
+			Editor editor = OpenProgram();
+			SetOption("ShowNetworkTitle", true);
+			SetOption("ShowNetworkComment", true);
+			try
+			{
+				Host.Pump();
+				SelectNetwork(editor, 2);
+				Host.Setup.RunBatchLine("network insertlabel");
+				Assert.Equal("Label", Networks(editor)[2].Label);
+				Host.Pump();
+
+				long lId = Networks(editor)[2].Id;
+				EditInPlace(editor, lId | Title, "Counting");
+				EditInPlace(editor, lId | Comment, "Counts every cycle");
+				EditInPlace(editor, lId | Label, "Count");
+				INetwork net = Networks(editor)[2];
+				Assert.Equal("Counting", net.Title);
+				Assert.Equal("Counts every cycle", net.Comment);
+				Assert.Equal("Count", net.Label);
+
+				// A label that is there is never overwritten.
+				SelectNetwork(editor, 2);
+				Host.Setup.RunBatchLine("network insertlabel");
+				Assert.Equal("Count", Networks(editor)[2].Label);
+			}
+			finally
+			{
+				SetOption("ShowNetworkTitle", false);
+				SetOption("ShowNetworkComment", false);
+			}
+		}
+
+		[Fact]
+		public void GoToNetworkByNumberOrLabel()
+		{
+			Editor editor = OpenProgram();
+			INetwork[] networks = Networks(editor);
+			if (networks[1].Label.Length == 0)
+			{
+				SelectNetwork(editor, 1);
+				Host.Setup.RunBatchLine("network insertlabel");
+			}
+			string stLabel = Networks(editor)[1].Label;
+
+			string stOutOfRange = null, stUnknown = null;
+			bool bOkWhileWrong = true;
+			GoTo(dlg =>
+			{
+				ComboBox combo = AllControls(dlg).OfType<ComboBox>().First();
+				combo.Text = (networks.Length + 1).ToString();
+				stOutOfRange = GoToError(dlg, combo);
+				combo.Text = "NoSuchLabel";
+				stUnknown = GoToError(dlg, combo);
+				bOkWhileWrong = OkButton(dlg).Enabled;
+				combo.Text = stLabel;
+			});
+			Assert.Equal(string.Format(PlugInString("GoToNetwork_NetworkNumberOutOfRange"), networks.Length), stOutOfRange);
+			Assert.Equal(PlugInString("GoToNetwork_InvalidNetworkNumberOrLabel"), stUnknown);
+			Assert.False(bOkWhileWrong);
+			Assert.Equal(Networks(editor)[1].Id, FocusedNetworkId(editor));
+
+			GoTo(dlg => AllControls(dlg).OfType<ComboBox>().First().Text = "3");
+			Assert.Equal(Networks(editor)[2].Id, FocusedNetworkId(editor));
+		}
+
+		[Fact]
+		public void CollapseAndExpandAllNetworks()
+		{
+			Editor editor = OpenProgram();
+			var collapse = Command<CollapseAllNetworksCommand>();
+			var expand = Command<ExpandAllNetworksCommand>();
+			int nHeight = FirstNetworkCell(editor).Height;
+			Assert.True(collapse.Enabled);
+			Assert.False(expand.Enabled);
+
+			Host.Setup.RunBatchLine("network collapseallnetwork");
+			Assert.False(collapse.Enabled);
+			Assert.True(expand.Enabled);
+			Assert.True(FirstNetworkCell(editor).Height < nHeight);
+
+			Host.Setup.RunBatchLine("network expandallnetwork");
+			Assert.True(collapse.Enabled);
+			Assert.False(expand.Enabled);
+			Assert.Equal(nHeight, FirstNetworkCell(editor).Height);
+		}
+
+		[Fact]
+		public void ViewAsILAndBackWithILLines()
+		{
+			Editor editor = OpenProgram();
+			try
+			{
+				Host.Setup.RunBatchLine("network viewasil");
+				Host.Pump();
+				Assert.Equal("Il", Host.Implementation(editor).DefaultViewMode);
+				Assert.True(Command<ViewAsIL>().Checked);
+				Assert.All(Networks(editor), n => Assert.True(((INetworkWithIL)n).ILActive));
+
+				SelectNetwork(editor, 0);
+				int nLines = ((INetworkWithIL)Networks(editor)[0]).ILLineCount;
+				Host.Setup.RunBatchLine("network insertilline");
+				Assert.Equal(nLines + 1, ((INetworkWithIL)Networks(editor)[0]).ILLineCount);
+				Host.Setup.RunBatchLine("network deleteilline");
+				Assert.Equal(nLines, ((INetworkWithIL)Networks(editor)[0]).ILLineCount);
+
+				Host.Setup.RunBatchLine("network viewasladder");
+				Host.Pump();
+				Assert.Equal("Ld", Host.Implementation(editor).DefaultViewMode);
+				Assert.True(Command<ViewAsLD>().Checked);
+				Assert.False(Command<ViewAsIL>().Checked);
+				Assert.All(Networks(editor), n => Assert.False(((INetworkWithIL)n).ILActive));
+
+				Host.Setup.RunBatchLine("network viewasfbd");
+				Host.Pump();
+				Assert.Equal("Fbd", Host.Implementation(editor).DefaultViewMode);
+				Assert.True(Command<ViewAsFBD>().Checked);
+			}
+			finally
+			{
+				Host.Setup.RunBatchLine("network viewasfbd");
+				Host.Pump();
+			}
 		}
 
 		[Fact]
@@ -81,70 +242,127 @@ namespace NWLEditor.Tests
 		{
 			OpenProgram();
 			string stStructured = null, stPlain = null;
-			WhileModal<PELTELOR.ElreVia.NWLEditor.LanguageModelDialog>(dlg =>
+			WhileModal<LanguageModelDialog>(dlg =>
 			{
-				var boxes = AllControls(dlg).OfType<TextBox>().ToArray();
-				stStructured = string.Join("|", boxes.Select(b => b.Text));
+				TextBox[] boxes = AllControls(dlg).OfType<TextBox>().ToArray();
+				stStructured = string.Join("\n", boxes.Select(b => b.Text));
 				AllControls(dlg).OfType<CheckBox>().First().Checked = false;
-				stPlain = string.Join("|", boxes.Select(b => b.Text));
+				stPlain = string.Join("\n", boxes.Select(b => b.Text));
 				dlg.Close();
 			});
 			Host.Setup.RunBatchLine("nwl viewlanguagemodel");
-			Console.WriteLine("STRUCT: " + stStructured);
-			Console.WriteLine("PLAIN: " + stPlain);
-			Assert.Contains("xMotor", stStructured);
-			Assert.Contains("xMotor", stPlain);
+			Assert.Contains("xMotor := AND(OR(xStart, xMotor), NOT xStop);", stStructured);
+			Assert.DoesNotContain("(* Network", stStructured);
+			Assert.Contains("xMotor := AND(OR(xStart, xMotor), NOT xStop);", stPlain);
+			Assert.Contains("(* Network 1 *)", stPlain);
 		}
 
-		[Fact]
-		public void GoToByNumberAndLabel()
+		// ---- helpers ----
+
+		private static T Command<T>()
 		{
-			var editor = OpenProgram();
-			string stError = null;
-			WhileModal<PELTELOR.ElreVia.BasicNWLEditor.GoToDialog>(dlg =>
+			return Host.Setup.Commands.OfType<T>().First();
+		}
+
+		private static Editor OpenProgram()
+		{
+			return Host.Open(Host.Setup.Project.ProgramGuid);
+		}
+
+		private static INetwork[] Networks(Editor editor)
+		{
+			return Host.Implementation(editor).NetworkList;
+		}
+
+		private static GfxEdControl Canvas(Editor editor)
+		{
+			return AllControls(editor).OfType<GfxEdControl>().First();
+		}
+
+		private static GfxCell FirstNetworkCell(Editor editor)
+		{
+			return Canvas(editor).Cells[0];
+		}
+
+		private static long FocusedNetworkId(Editor editor)
+		{
+			GfxCell cell = Canvas(editor).FocusedCell;
+			return cell == null ? -1L : (long)cell.TopLevelParent.Tag;
+		}
+
+		/// <summary>Selects the network at the index as a click on its number does.</summary>
+		private static void SelectNetwork(Editor editor, int nIndex)
+		{
+			editor.Select(PositionHelper.CombinePosition(Networks(editor)[nIndex].Id, 0), -1);
+			Host.Pump();
+		}
+
+		/// <summary>Opens the in-place editor of the header text cell (as a double click does), types the text and leaves the cell.</summary>
+		private static void EditInPlace(Editor editor, long lPosition, string stText)
+		{
+			editor.Select(PositionHelper.CombinePosition(lPosition, 0), -1);
+			GfxCell cell = Canvas(editor).FocusedCell;
+			Assert.Equal(lPosition, cell.Tag);
+			cell.GetType().GetMethod("BeginEdit", Type.EmptyTypes).Invoke(cell, null);
+			TextBoxBase box = AllControls(editor).OfType<TextBoxBase>().First(b => b.Visible);
+			box.Text = stText;
+			SelectNetwork(editor, 0);
+		}
+
+		/// <summary>Runs the go-to command; the action fills in the dialog, which is then confirmed.</summary>
+		private static void GoTo(Action<GoToDialog> fill)
+		{
+			WhileModal<GoToDialog>(dlg =>
 			{
-				var combo = AllControls(dlg).OfType<ComboBox>().First();
-				combo.Text = "999";
-				var ep = (ErrorProvider)typeof(PELTELOR.ElreVia.BasicNWLEditor.GoToDialog).GetField("_errorProvider", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dlg);
-				stError = ep.GetError(combo);
-				combo.Text = "2";
-				AllControls(dlg).OfType<Button>().First(b => b.DialogResult == DialogResult.OK).PerformClick();
+				fill(dlg);
+				OkButton(dlg).PerformClick();
 			});
 			Host.Setup.RunBatchLine("network goto");
-			Console.WriteLine("GOTOERR: " + stError);
-			Assert.False(string.IsNullOrEmpty(stError));
+			Host.Pump();
 		}
 
-		[Fact]
-		public void CollapseAndExpandAll()
+		private static Button OkButton(Form dlg)
 		{
-			var editor = OpenProgram();
-			var collapse = Host.Setup.Commands.OfType<PELTELOR.ElreVia.NWLEditor.CollapseAllNetworksCommand>().First();
-			var expand = Host.Setup.Commands.OfType<PELTELOR.ElreVia.NWLEditor.ExpandAllNetworksCommand>().First();
-			Assert.True(collapse.Enabled);
-			Host.Setup.RunBatchLine("network collapseallnetwork");
-			Assert.True(expand.Enabled);
-			Assert.False(collapse.Enabled);
-			Host.Setup.RunBatchLine("network expandallnetwork");
-			Assert.True(collapse.Enabled);
+			return AllControls(dlg).OfType<Button>().First(b => b.DialogResult == DialogResult.OK);
 		}
 
-		private static System.Collections.Generic.IEnumerable<Control> AllControls(Control parent)
+		private static string GoToError(GoToDialog dlg, Control combo)
+		{
+			ErrorProvider errors = (ErrorProvider)typeof(GoToDialog).GetField("_errorProvider", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dlg);
+			return errors.GetError(combo);
+		}
+
+		/// <summary>A text of the plug-in's string table.</summary>
+		private static string PlugInString(string stName)
+		{
+			Type strings = typeof(Editor).Assembly.GetType("PELTELOR.ElreVia.NWLEditor.Strings");
+			return (string)strings.GetProperty(stName, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
+		}
+
+		/// <summary>Sets a network editor option as the options page does on OK.</summary>
+		private static void SetOption(string stName, object value)
+		{
+			Type options = typeof(Editor).Assembly.GetType("PELTELOR.ElreVia.NWLEditor.Options");
+			object singleton = options.GetProperty("Singleton", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
+			options.GetProperty(stName).SetValue(singleton, value);
+		}
+
+		private static IEnumerable<Control> AllControls(Control parent)
 		{
 			foreach (Control c in parent.Controls)
 			{
 				yield return c;
-				foreach (Control cc in AllControls(c))
+				foreach (Control child in AllControls(c))
 				{
-					yield return cc;
+					yield return child;
 				}
 			}
 		}
 
-		/// <summary>Runs the action on the modal dialog of type T once it shows (from a timer, as the dialog blocks the caller).</summary>
+		/// <summary>Runs the action on the modal dialog of type T once it shows (from a timer: the dialog blocks the caller).</summary>
 		private static void WhileModal<T>(Action<T> action) where T : Form
 		{
-			var timer = new Timer { Interval = 100 };
+			Timer timer = new Timer { Interval = 100 };
 			timer.Tick += (s, e) =>
 			{
 				T dlg = Application.OpenForms.OfType<T>().FirstOrDefault();
@@ -156,19 +374,6 @@ namespace NWLEditor.Tests
 				}
 			};
 			timer.Start();
-		}
-
-		private static PELTELOR.ElreVia.NWLEditor.NWLEditor OpenProgram()
-		{
-			return Host.Open(Host.Setup.Project.ProgramGuid);
-		}
-
-		/// <summary>Selects the network at the index as a click on its left strip does.</summary>
-		private static void SelectNetwork(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, int nIndex)
-		{
-			INetwork network = Host.Implementation(editor).NetworkList[nIndex];
-			editor.Select(PositionHelper.CombinePosition(network.Id, 0), -1);
-			Host.Pump();
 		}
 	}
 }

@@ -1256,10 +1256,11 @@ namespace PELTELOR.ElreVia.NWLEditor
         {
             get
             {
-                // Unlike the LD and FBD variants, this checks the focused editor and the command's
-                // Mode, not the editor in front. The check mark can therefore differ from those
-                // while the focus lies elsewhere.
-                return Common.FocusedNWLEditor != null && this.Mode == NWLDisplayMode.IL;
+                // Unlike the LD and FBD variants, this checks the focused editor, not the editor
+                // in front. The check mark can therefore differ from those while the focus lies
+                // elsewhere. (Mode is only refreshed by base.Enabled, which Enabled here does not
+                // call, so the view is read from the editor.)
+                return Common.FocusedNWLEditor != null && Common.FocusedNWLEditor.View == NWLDisplayMode.IL;
             }
         }
 
