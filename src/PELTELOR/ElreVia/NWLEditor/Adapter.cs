@@ -1735,6 +1735,9 @@ namespace PELTELOR.ElreVia.NWLEditor
 
                 switch (nwop)
                 {
+                    // A network repainted after a symbol (layout) change is emptied first like a
+                    // content change; the painter only adds cells.
+                    case NetworkOperation.Update:
                     case NetworkOperation.ChangeContent:
                         if ( currentNwlCell == null )
                         {
