@@ -210,6 +210,8 @@ namespace NWLEditor.Tests
 				Assert.Equal("Il", Host.Implementation(editor).DefaultViewMode);
 				Assert.True(Command<ViewAsIL>().Checked);
 				Assert.All(Networks(editor), n => Assert.True(((INetworkWithIL)n).ILActive));
+				// The IL lines replace the graphic cells (LD xStart; OR xMotor; ANDN xStop; ST xMotor).
+				Assert.Single(Descendants(FirstNetworkCell(editor)), c => c.Text == "xStart");
 
 				SelectNetwork(editor, 0);
 				int nLines = ((INetworkWithIL)Networks(editor)[0]).ILLineCount;
@@ -282,6 +284,18 @@ namespace NWLEditor.Tests
 		private static GfxCell FirstNetworkCell(Editor editor)
 		{
 			return Canvas(editor).Cells[0];
+		}
+
+		private static IEnumerable<GfxCell> Descendants(GfxCell cell)
+		{
+			foreach (GfxCell child in cell.Cells)
+			{
+				yield return child;
+				foreach (GfxCell grandChild in Descendants(child))
+				{
+					yield return grandChild;
+				}
+			}
 		}
 
 		private static long FocusedNetworkId(Editor editor)
