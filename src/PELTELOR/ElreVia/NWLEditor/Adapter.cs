@@ -1735,6 +1735,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
                 switch (nwop)
                 {
+                    case NetworkOperation.Update:
                     case NetworkOperation.ChangeContent:
                         if ( currentNwlCell == null )
                         {
@@ -1743,6 +1744,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                         currentNwlCell.Cells.Clear();
                         currentNwlCell.EmptyNetwork = iNw.NetworkItemCount == 0;
                         break;
+                    case NetworkOperation.Delete:
                     case NetworkOperation.Remove:
                         // After RemoveAt, index i holds the following network, which is moved up
                         // into place; this expects a cell to follow the removed one.
