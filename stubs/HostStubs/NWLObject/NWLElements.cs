@@ -568,12 +568,13 @@ namespace PELTELOR.ElreVia.NWLObject
 
 		public void SetType(string stName, string stType)
 		{
+			// The callers set the types of all variables of a signature: a parameter the box no
+			// longer has (removed as unused) is left out.
 			int nIndex = _names.FindIndex(st => string.Equals(st, stName, StringComparison.OrdinalIgnoreCase));
-			if (nIndex < 0)
+			if (nIndex >= 0)
 			{
-				throw new ArgumentException("No parameter " + stName, "stName");
+				_types[nIndex] = stType;
 			}
-			_types[nIndex] = stType;
 		}
 
 		public void AppendParam(string stName, string stType)
@@ -716,6 +717,9 @@ namespace PELTELOR.ElreVia.NWLObject
 
 		public BoxTreeBox()
 		{
+			// A new box has the placeholder instance "???" (replaced by a given name, an automatic
+			// one, or the instance of the box it replaces).
+			_instance.OperandExpr = "???";
 			BoxType = string.Empty;
 			CallType = Operator.Undefined;
 			Ordinary = true;

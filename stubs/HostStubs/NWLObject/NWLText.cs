@@ -315,7 +315,7 @@ namespace PELTELOR.ElreVia.NWLObject
 				{
 					_sb.Append(", ");
 				}
-				if (HasInstance(box) && i < names.Length && !string.IsNullOrEmpty(names[i]))
+				if (i < names.Length && !string.IsNullOrEmpty(names[i]))
 				{
 					_sb.Append(names[i]).Append(" := ");
 				}
@@ -325,10 +325,12 @@ namespace PELTELOR.ElreVia.NWLObject
 				}
 				AppendExpression(inputs[i], parallelInput);
 			}
-			if (bStatement)
+			string[] outNames = box.OutputParams != null ? box.OutputParams.Names : new string[0];
+			IOperand[] outputs = box.Outputs.List;
+			// A call inside an expression writes its other connected outputs too, and after the call
+			// the name of the output the tree goes on from (its null entry).
+			if (bStatement || (HasInstance(box) && outNames.Length > 0))
 			{
-				string[] outNames = box.OutputParams != null ? box.OutputParams.Names : new string[0];
-				IOperand[] outputs = box.Outputs.List;
 				for (int i = 0; i < outputs.Length; i++)
 				{
 					if (outputs[i] == null || string.IsNullOrEmpty(outputs[i].OperandExpr) || i >= outNames.Length || string.IsNullOrEmpty(outNames[i]))
@@ -344,6 +346,11 @@ namespace PELTELOR.ElreVia.NWLObject
 				}
 			}
 			_sb.Append(')');
+			int nMain = Array.IndexOf(outputs, null);
+			if (!bStatement && HasInstance(box) && nMain >= 0 && nMain < outNames.Length && !string.IsNullOrEmpty(outNames[nMain]))
+			{
+				_sb.Append('.').Append(outNames[nMain]);
+			}
 		}
 	}
 
@@ -916,6 +923,7 @@ namespace PELTELOR.ElreVia.NWLObject
 						box = new BoxTreeBox();
 						box.BoxType = stType;
 						box.CallType = Operator.Undefined;
+						box.Instance.OperandExpr = null;
 						box.AppendInputItem(acc);
 						box.Outputs.AppendOutputItem(new NWLOperand());
 					}
