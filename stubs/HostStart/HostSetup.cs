@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Xml.Linq;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.Commands;
@@ -34,6 +35,8 @@ namespace PELTELOR.ElreVia.HostStart
 		private readonly List<IEmbeddedDiffViewerFactory> _diffFactories = new List<IEmbeddedDiffViewerFactory>();
 		private readonly List<ICommand> _commands = new List<ICommand>();
 		private readonly Dictionary<Guid, string> _categories = new Dictionary<Guid, string>();
+		private readonly List<IExportableOption> _exportableOptions = new List<IExportableOption>();
+		private readonly List<IAttributeProvider> _attributeProviders = new List<IAttributeProvider>();
 
 		private HostSetup()
 		{
@@ -84,6 +87,18 @@ namespace PELTELOR.ElreVia.HostStart
 		public IList<ICommand> Commands
 		{
 			get { return _commands.AsReadOnly(); }
+		}
+
+		/// <summary>The plug-in's option subtrees that the host exports and imports.</summary>
+		public IList<IExportableOption> ExportableOptions
+		{
+			get { return _exportableOptions.AsReadOnly(); }
+		}
+
+		/// <summary>The plug-in's providers of pragma attributes ({attribute 'name' := 'value'}).</summary>
+		public IList<IAttributeProvider> AttributeProviders
+		{
+			get { return _attributeProviders.AsReadOnly(); }
 		}
 
 		/// <summary>The text of a command category, or null when the plug-in has no such category class.</summary>
@@ -182,6 +197,14 @@ namespace PELTELOR.ElreVia.HostStart
 				if (typeof(IEmbeddedDiffViewerFactory).IsAssignableFrom(t))
 				{
 					_diffFactories.Add((IEmbeddedDiffViewerFactory)Activator.CreateInstance(t));
+				}
+				if (typeof(IExportableOption).IsAssignableFrom(t) && bHasGuid)
+				{
+					_exportableOptions.Add((IExportableOption)Activator.CreateInstance(t));
+				}
+				if (typeof(IAttributeProvider).IsAssignableFrom(t) && bHasGuid)
+				{
+					_attributeProviders.Add((IAttributeProvider)Activator.CreateInstance(t));
 				}
 				if (typeof(ICommandCategory).IsAssignableFrom(t) && bHasGuid)
 				{
@@ -467,6 +490,121 @@ namespace PELTELOR.ElreVia.HostStart
 		public bool IsLoggedIn
 		{
 			get { return OnlineManager.IsLoggedIn(HostProject.ActiveApplication); }
+		}
+
+		// ---- attributes ----
+
+		/// <summary>
+		/// Checks the attribute pragmas of the object's declaration as the host does when it reads a
+		/// declaration: each attribute a provider knows that a variable carries is checked by that
+		/// attribute (ICheckedAttribute.CheckValue). Returns the errors ("POU.variable: text").
+		/// </summary>
+		public List<string> CheckAttributes(Guid objectGuid)
+		{
+			List<string> errors = new List<string>();
+			Signature sig = LanguageModel.GetSignature(objectGuid);
+			if (sig == null)
+			{
+				return errors;
+			}
+			foreach (IVariable2 variable in LanguageModel.GetAllVariables(sig))
+			{
+				foreach (IAttributeProvider provider in _attributeProviders)
+				{
+					foreach (IAttribute attribute in provider.ProvidedAttributes)
+					{
+						ICheckedAttribute checkedAttribute = attribute as ICheckedAttribute;
+						string stError;
+						if (checkedAttribute != null && variable.HasAttribute(attribute.Name) &&
+							!checkedAttribute.CheckValue(variable.GetAttributeValue(attribute.Name), checkedAttribute.Scope, sig, variable, out stError))
+						{
+							errors.Add(sig.Name + "." + variable.OrgName + ": " + stError);
+						}
+					}
+				}
+			}
+			return errors;
+		}
+
+		// ---- option export ----
+
+		/// <summary>The key of an exportable option: its path below its root.</summary>
+		private static IOptionKey GetOptionKey(IExportableOption option)
+		{
+			IOptionKey key = SystemInstances.OptionStorage.GetRootKey(option.Root);
+			foreach (string stName in option.Path)
+			{
+				key = key.CreateSubKey(stName);
+			}
+			return key;
+		}
+
+		private static string GetOptionPath(IExportableOption option)
+		{
+			return option.Root + "\\" + string.Join("\\", option.Path);
+		}
+
+		/// <summary>Writes the values and sub keys of the plug-in's exportable options, as the host's option export does.</summary>
+		public XElement ExportOptions()
+		{
+			XElement root = new XElement("Options");
+			foreach (IExportableOption option in _exportableOptions)
+			{
+				XElement element = WriteOptionKey(GetOptionKey(option), "Option");
+				element.SetAttributeValue("name", option.Name);
+				element.SetAttributeValue("path", GetOptionPath(option));
+				root.Add(element);
+			}
+			return root;
+		}
+
+		/// <summary>Sets the values of an export in the plug-in's exportable options (by their root and path).</summary>
+		public void ImportOptions(XElement export)
+		{
+			foreach (XElement element in export.Elements("Option"))
+			{
+				foreach (IExportableOption option in _exportableOptions)
+				{
+					if (GetOptionPath(option) == (string)element.Attribute("path"))
+					{
+						ReadOptionKey(element, GetOptionKey(option));
+					}
+				}
+			}
+		}
+
+		private static XElement WriteOptionKey(IOptionKey key, string stElement)
+		{
+			XElement element = new XElement(stElement);
+			foreach (string stValueName in key.ValueNames)
+			{
+				object value = key[stValueName];
+				if (value != null)
+				{
+					string stValue = System.ComponentModel.TypeDescriptor.GetConverter(value.GetType()).ConvertToInvariantString(value);
+					element.Add(new XElement("Value", new XAttribute("name", stValueName), new XAttribute("type", value.GetType().FullName), stValue));
+				}
+			}
+			foreach (string stSubKey in key.SubKeyNames)
+			{
+				XElement sub = WriteOptionKey(key.CreateSubKey(stSubKey), "Key");
+				sub.SetAttributeValue("name", stSubKey);
+				element.Add(sub);
+			}
+			return element;
+		}
+
+		private static void ReadOptionKey(XElement element, IOptionKey key)
+		{
+			foreach (XElement value in element.Elements("Value"))
+			{
+				Type type = Type.GetType((string)value.Attribute("type"), true);
+				key[(string)value.Attribute("name")] = System.ComponentModel.TypeDescriptor.GetConverter(type).ConvertFromInvariantString(value.Value);
+			}
+			foreach (XElement sub in element.Elements("Key"))
+			{
+				ReadOptionKey(sub, key.CreateSubKey((string)sub.Attribute("name")));
+			}
 		}
 
 		// ---- compare ----

@@ -155,6 +155,12 @@ namespace PELTELOR.ElreVia.HostStart
 				}
 			}
 			BringSelectedToFront();
+			// The host checks the attribute pragmas of the declaration it opens.
+			List<string> errors = _host.CheckAttributes(objectGuid);
+			if (errors.Count > 0)
+			{
+				_statusText.Text = string.Join("; ", errors);
+			}
 			FocusEditor(view);
 			return view;
 		}
@@ -304,6 +310,8 @@ namespace PELTELOR.ElreVia.HostStart
 
 			ToolStripMenuItem tools = new ToolStripMenuItem("&Tools");
 			tools.DropDownItems.Add(new ToolStripMenuItem("&Options...", null, (s, e) => ShowOptions()));
+			tools.DropDownItems.Add(new ToolStripMenuItem("&Export options...", null, (s, e) => ExportOptions()));
+			tools.DropDownItems.Add(new ToolStripMenuItem("&Import options...", null, (s, e) => ImportOptions()));
 			_menu.Items.Add(tools);
 		}
 
@@ -568,6 +576,31 @@ namespace PELTELOR.ElreVia.HostStart
 				dlg.Controls.Add(buttons);
 				dlg.CancelButton = cancel;
 				dlg.ShowDialog(this);
+			}
+		}
+
+		private void ExportOptions()
+		{
+			using (SaveFileDialog dlg = new SaveFileDialog())
+			{
+				dlg.Filter = "Options (*.xml)|*.xml";
+				dlg.FileName = "Options.xml";
+				if (dlg.ShowDialog(this) == DialogResult.OK)
+				{
+					_host.ExportOptions().Save(dlg.FileName);
+				}
+			}
+		}
+
+		private void ImportOptions()
+		{
+			using (OpenFileDialog dlg = new OpenFileDialog())
+			{
+				dlg.Filter = "Options (*.xml)|*.xml";
+				if (dlg.ShowDialog(this) == DialogResult.OK)
+				{
+					_host.ImportOptions(System.Xml.Linq.XElement.Load(dlg.FileName));
+				}
 			}
 		}
 	}

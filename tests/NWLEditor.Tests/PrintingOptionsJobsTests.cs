@@ -4,16 +4,58 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.Core.Options;
+using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.HostStart;
+using PELTELOR.ElreVia.NWLObject;
 using Xunit;
 
 namespace NWLEditor.Tests
 {
 	public class PrintingOptionsJobsTests
 	{
+		/// <summary>The option key of the network editor's display and behaviour options (IEC text editor sub key).</summary>
+		private static IOptionKey EditorOptions
+		{
+			get { return SystemInstances.OptionStorage.GetRootKey(OptionRoot.CurUserNonRoaming).CreateSubKey("{E364D5B6-081C-495e-B183-7B798ACF5144}"); }
+		}
+
+		/// <summary>The cells the editor shows (its canvas and all sub cells).</summary>
+		private static List<GfxCell> Cells(Control editor)
+		{
+			List<GfxCell> result = new List<GfxCell>();
+			foreach (GfxEdControl canvas in Descendants(editor).OfType<GfxEdControl>())
+			{
+				Stack<GfxCell> todo = new Stack<GfxCell>(canvas.Cells.Cast<GfxCell>());
+				while (todo.Count > 0)
+				{
+					GfxCell cell = todo.Pop();
+					result.Add(cell);
+					foreach (GfxCell sub in cell.Cells)
+					{
+						todo.Push(sub);
+					}
+				}
+			}
+			return result;
+		}
+
+		private static IEnumerable<Control> Descendants(Control control)
+		{
+			foreach (Control child in control.Controls)
+			{
+				yield return child;
+				foreach (Control sub in Descendants(child))
+				{
+					yield return sub;
+				}
+			}
+		}
+
 		/// <summary>Opens the plug-in's options page as the start's Tools > Options does, sets the named controls and saves it.</summary>
 		private static void SetOnOptionsPage(params object[] nameValuePairs)
 		{
+			Assert.NotNull(Host.Setup);
 			IOptionEditor page = new PELTELOR.ElreVia.NWLEditor.OptionEditor();
 			using (Control control = page.CreateControl())
 			{
@@ -73,6 +115,145 @@ namespace NWLEditor.Tests
 			Assert.True(scaled.Count < poster.Count, "scaled " + scaled.Count + " poster " + poster.Count);
 			Assert.True(InkedPixels(poster[0]) > 0);
 			Assert.True(InkedPixels(scaled[0]) > 0);
+		}
+
+		[Fact]
+		public void PosterPrintAvoidsCutElementsAndMarksCutConnections()
+		{
+			var editor = Host.Open(Host.Setup.Project.ProgramGuid);
+			Size page = new Size(260, 400);
+			try
+			{
+				SetOnOptionsPage("_fitMethodIconComboBox", 0, "_avoidCutCheckBox", false, "_markConnectionsCheckBox", false);
+				List<Bitmap> cut = Print(editor, page);
+				SetOnOptionsPage("_avoidCutCheckBox", true);
+				List<Bitmap> avoided = Print(editor, page);
+				SetOnOptionsPage("_markConnectionsCheckBox", true);
+				List<Bitmap> marked = Print(editor, page);
+				// The AND box cut by the first page's edge moves onto the second page; the
+				// connections that then cross the edge get marks.
+				Assert.True(InkedPixels(avoided[1]) > InkedPixels(cut[1]), "avoided " + InkedPixels(avoided[1]) + " cut " + InkedPixels(cut[1]));
+				Assert.True(InkedPixels(marked[0]) > InkedPixels(avoided[0]));
+			}
+			finally
+			{
+				SetOnOptionsPage("_avoidCutCheckBox", false, "_markConnectionsCheckBox", false);
+			}
+		}
+
+		[Fact]
+		public void OptionsPageReadsAndWritesEverySettingInTheOptionStorage()
+		{
+			Assert.NotNull(Host.Setup);
+			IOptionEditor page = new PELTELOR.ElreVia.NWLEditor.OptionEditor();
+			Dictionary<string, object> original = new Dictionary<string, object>();
+			Dictionary<string, object> changed = new Dictionary<string, object>();
+			using (Control control = page.CreateControl())
+			{
+				foreach (Control c in Descendants(control))
+				{
+					if (c is CheckBox)
+					{
+						original[c.Name] = ((CheckBox)c).Checked;
+						changed[c.Name] = !((CheckBox)c).Checked;
+					}
+					else if (c is ComboBox)
+					{
+						ComboBox combo = (ComboBox)c;
+						original[c.Name] = combo.SelectedIndex;
+						changed[c.Name] = (combo.SelectedIndex + 1) % combo.Items.Count;
+					}
+				}
+			}
+			Assert.Equal(23, changed.Count);
+			SetOnOptionsPage(changed.SelectMany(pair => new object[] { pair.Key, pair.Value }).ToArray());
+			Assert.Equal(changed["_showNetworkTitleCheckBox"], EditorOptions["ShowNetworkTitle"]);
+			Assert.Equal(changed["_fitMethodIconComboBox"], EditorOptions["PrintFitMethod"]);
+
+			using (Control control = page.CreateControl())
+			{
+				foreach (KeyValuePair<string, object> pair in changed)
+				{
+					Control c = control.Controls.Find(pair.Key, true).Single();
+					object shown = c is CheckBox ? (object)((CheckBox)c).Checked : ((ComboBox)c).SelectedIndex;
+					Assert.True(pair.Value.Equals(shown), pair.Key);
+				}
+			}
+			SetOnOptionsPage(original.SelectMany(pair => new object[] { pair.Key, pair.Value }).ToArray());
+		}
+
+		[Fact]
+		public void EditorFollowsTheOptionsPage()
+		{
+			var editor = Host.Open(Host.Setup.Project.ProgramGuid);
+			try
+			{
+				SetOnOptionsPage("_showNetworkTitleCheckBox", true);
+				Host.Pump();
+				Assert.Contains(Cells(editor), c => c.Text == "Self-holding motor");
+
+				// FBD: a new network holds an assignment; then its operand or the network is selected.
+				SetOnOptionsPage("_defaultNetworkFBDContentComboBox", (int)FBDNetworkContentValues.Assignment, "_afterInsertionSelectFBDComboBox", 1);
+				INetwork inserted = InsertNetwork(editor);
+				Assert.Equal(1, inserted.NetworkItemCount);
+				Assert.IsAssignableFrom<IBoxTreeAssign>(inserted.GetTree(0));
+				long lSelected = SelectedItemId(editor);
+				Assert.NotEqual(inserted.Id, lSelected);
+				Assert.NotNull(inserted.GetItemById(lSelected));
+
+				SetOnOptionsPage("_afterInsertionSelectFBDComboBox", 0);
+				inserted = InsertNetwork(editor);
+				Assert.Equal(inserted.Id, SelectedItemId(editor));
+			}
+			finally
+			{
+				SetOnOptionsPage("_showNetworkTitleCheckBox", false, "_defaultNetworkFBDContentComboBox", 0, "_afterInsertionSelectFBDComboBox", 0);
+			}
+		}
+
+		/// <summary>Inserts a network as the host's batch does; returns the new network.</summary>
+		private static INetwork InsertNetwork(PELTELOR.ElreVia.NWLEditor.NWLEditor editor)
+		{
+			HashSet<long> before = new HashSet<long>(Host.Implementation(editor).NetworkList.Select(n => n.Id));
+			Host.Setup.RunBatchLine("network insertnetwork");
+			Host.Pump();
+			return Host.Implementation(editor).NetworkList.Single(n => !before.Contains(n.Id));
+		}
+
+		/// <summary>The id of the element the editor has selected.</summary>
+		private static long SelectedItemId(PELTELOR.ElreVia.NWLEditor.NWLEditor editor)
+		{
+			long lPosition, lId;
+			int nLength;
+			short nOffset;
+			editor.GetSelection(out lPosition, out nLength);
+			PELTELOR.ElreVia.Utilities.PositionHelper.SplitPosition(lPosition, out lId, out nOffset);
+			return lId;
+		}
+
+		[Fact]
+		public void ExportsAndImportsTheNwlOptionSubtree()
+		{
+			SetOnOptionsPage("_enableILCheckBox", true);
+			System.Xml.Linq.XElement export = Host.Setup.ExportOptions();
+			Console.WriteLine(export);
+			SetOnOptionsPage("_enableILCheckBox", false);
+			Host.Setup.ImportOptions(export);
+			using (Control control = new PELTELOR.ElreVia.NWLEditor.OptionEditor().CreateControl())
+			{
+				Assert.True(((CheckBox)control.Controls.Find("_enableILCheckBox", true).Single()).Checked);
+			}
+			SetOnOptionsPage("_enableILCheckBox", false);
+		}
+
+		[Fact]
+		public void PinGroupAttributeGroupsTheInputsOfTheBox()
+		{
+			Assert.Empty(Host.Setup.CheckAttributes(Host.Setup.Project.FunctionBlockGuid));
+			var editor = Host.Open(Host.Setup.Project.ProgramGuid);
+			List<GfxCell> cells = Cells(editor);
+			Console.WriteLine(string.Join("\n", cells.Select(c => c.GetType().Name + " " + c.Text + " " + c.AbsoluteBounds)));
+			GfxCell group = cells.Single(c => c.GetType().Name == "NWLPinGroupCell");
 		}
 	}
 }
