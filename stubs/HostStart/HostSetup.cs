@@ -518,7 +518,7 @@ namespace PELTELOR.ElreVia.HostStart
 						if (checkedAttribute != null && variable.HasAttribute(attribute.Name) &&
 							!checkedAttribute.CheckValue(variable.GetAttributeValue(attribute.Name), checkedAttribute.Scope, sig, variable, out stError))
 						{
-							errors.Add(sig.Name + "." + variable.OrgName + ": " + stError);
+							errors.Add(sig.OrgName + "." + variable.OrgName + ": " + stError);
 						}
 					}
 				}

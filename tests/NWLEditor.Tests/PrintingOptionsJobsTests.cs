@@ -249,11 +249,27 @@ namespace NWLEditor.Tests
 		[Fact]
 		public void PinGroupAttributeGroupsTheInputsOfTheBox()
 		{
+			// FB_Motor's input xEnable carries {attribute 'pingroup' := 'Control'}; PLC_PRG calls fbMotor.
 			Assert.Empty(Host.Setup.CheckAttributes(Host.Setup.Project.FunctionBlockGuid));
 			var editor = Host.Open(Host.Setup.Project.ProgramGuid);
 			List<GfxCell> cells = Cells(editor);
-			Console.WriteLine(string.Join("\n", cells.Select(c => c.GetType().Name + " " + c.Text + " " + c.AbsoluteBounds)));
+			GfxCell box = cells.Single(c => c.GetType().Name == "NWLBoxCell" && c.Cells.Cast<GfxCell>().Any(t => t.Text == "FB_Motor"));
 			GfxCell group = cells.Single(c => c.GetType().Name == "NWLPinGroupCell");
+			GfxCell pin = cells.Single(c => c.Text == "xEnable");
+			Assert.True(box.AbsoluteBounds.Contains(group.AbsoluteBounds));
+			// The grouped pin sits in the group, below its header.
+			Assert.True(group.AbsoluteBounds.Contains(pin.AbsoluteBounds));
+			Assert.True(pin.AbsoluteBounds.Top > group.AbsoluteBounds.Top);
+		}
+
+		[Fact]
+		public void AttributeCheckRefusesAPinGroupWithoutName()
+		{
+			Guid guid = Guid.NewGuid();
+			Host.Setup.LanguageModel.AddDeclaration(guid, Guid.Empty,
+				"FUNCTION_BLOCK FB_Attributes\nVAR_INPUT\n\t{attribute 'pingroup'}\n\txNoGroup : BOOL;\n\t{attribute 'dataflow'}\n\txFlow : BOOL;\n\t{attribute 'pingroup' := 'Main'}\n\txMain : BOOL;\nEND_VAR\n", null);
+			List<string> errors = Host.Setup.CheckAttributes(guid);
+			Assert.Equal("FB_Attributes.xNoGroup: The attribute 'pingroup' needs a value.", Assert.Single(errors));
 		}
 	}
 }
