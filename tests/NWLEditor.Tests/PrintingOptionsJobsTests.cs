@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using PELTELOR.ElreVia.Core.Options;
 using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.Core;
+using PELTELOR.ElreVia.Core.Commands;
 using PELTELOR.ElreVia.HostStart;
 using PELTELOR.ElreVia.NWLObject;
 using Xunit;
@@ -208,6 +209,55 @@ namespace NWLEditor.Tests
 			finally
 			{
 				SetOnOptionsPage("_showNetworkTitleCheckBox", false, "_defaultNetworkFBDContentComboBox", 0, "_afterInsertionSelectFBDComboBox", 0);
+			}
+		}
+
+		[Fact]
+		public void ViewAsILFollowsEnableILUnlessTheCustomizationDecides()
+		{
+			Host.Open(Host.Setup.Project.ProgramGuid);
+			ICommand viewAsIL = Host.Setup.Commands.OfType<PELTELOR.ElreVia.NWLEditor.ViewAsIL>().Single();
+			IOEMCustomization customization = Host.Setup.Engine.OEMCustomization;
+			try
+			{
+				// Without the OEM key the option decides (PLC_PRG has no IL network).
+				Host.Setup.Engine.OEMCustomization = new OEMCustomization();
+				SetOnOptionsPage("_enableILCheckBox", false);
+				Assert.False(viewAsIL.Enabled);
+				SetOnOptionsPage("_enableILCheckBox", true);
+				Assert.True(viewAsIL.Enabled);
+				Assert.True(ShownOnOptionsPage("_enableILCheckBox"));
+
+				// The OEM key overrules the option, and the page hides the option when it disables IL.
+				OEMCustomization disabled = new OEMCustomization();
+				disabled.SetValue("NWL", "ImplementationDisabledIL", "1");
+				Host.Setup.Engine.OEMCustomization = disabled;
+				Assert.False(viewAsIL.Enabled);
+				Assert.False(ShownOnOptionsPage("_enableILCheckBox"));
+			}
+			finally
+			{
+				Host.Setup.Engine.OEMCustomization = customization;
+				SetOnOptionsPage("_enableILCheckBox", false);
+			}
+		}
+
+		/// <summary>Whether the named control shows when its tab of the options page is shown.</summary>
+		private static bool ShownOnOptionsPage(string stName)
+		{
+			using (Form form = new Form())
+			{
+				Control control = new PELTELOR.ElreVia.NWLEditor.OptionEditor().CreateControl();
+				form.Controls.Add(control);
+				Control c = control.Controls.Find(stName, true).Single();
+				Control tab = c.Parent;
+				while (!(tab is TabPage))
+				{
+					tab = tab.Parent;
+				}
+				((TabControl)tab.Parent).SelectedTab = (TabPage)tab;
+				form.Show();
+				return c.Visible;
 			}
 		}
 
