@@ -431,7 +431,7 @@ namespace PELTELOR.ElreVia.HostStart
 				foreach (Bitmap page in pages)
 				{
 					PictureBox box = new PictureBox();
-					box.Size = new Size(page.Width / 2, page.Height / 2);
+					box.Size = new Size(page.Width * 2 / 3, page.Height * 2 / 3);
 					box.SizeMode = PictureBoxSizeMode.Zoom;
 					box.BorderStyle = BorderStyle.FixedSingle;
 					box.Margin = new Padding(10);
