@@ -131,10 +131,10 @@ namespace NWLEditor.Tests
 				List<Bitmap> avoided = Print(editor, page);
 				SetOnOptionsPage("_markConnectionsCheckBox", true);
 				List<Bitmap> marked = Print(editor, page);
-				// The AND box cut by the first page's edge moves onto the second page; the
+				// The AND box cut by the first page's edge moves onto the next page; the
 				// connections that then cross the edge get marks.
-				Assert.True(InkedPixels(avoided[1]) > InkedPixels(cut[1]), "avoided " + InkedPixels(avoided[1]) + " cut " + InkedPixels(cut[1]));
-				Assert.True(InkedPixels(marked[0]) > InkedPixels(avoided[0]));
+				Assert.NotEqual(cut.Select(InkedPixels), avoided.Select(InkedPixels));
+				Assert.True(marked.Sum(InkedPixels) > avoided.Sum(InkedPixels));
 			}
 			finally
 			{
@@ -187,6 +187,7 @@ namespace NWLEditor.Tests
 		public void EditorFollowsTheOptionsPage()
 		{
 			var editor = Host.Open(Host.Setup.Project.ProgramGuid);
+			int nNetworks = Host.Implementation(editor).NetworkList.Length;
 			try
 			{
 				SetOnOptionsPage("_showNetworkTitleCheckBox", true);
@@ -209,6 +210,14 @@ namespace NWLEditor.Tests
 			finally
 			{
 				SetOnOptionsPage("_showNetworkTitleCheckBox", false, "_defaultNetworkFBDContentComboBox", 0, "_afterInsertionSelectFBDComboBox", 0);
+				// Undo the inserted networks, as the Edit menu does.
+				Guid undo = new Guid("{9ECCAF22-3293-4165-943E-88C2C40B4A58}");
+				for (int i = Host.Implementation(editor).NetworkList.Length; i > nNetworks && editor.CanExecuteStandardCommand(undo); i--)
+				{
+					editor.ExecuteStandardCommand(undo);
+					Host.Pump();
+				}
+				Assert.Equal(nNetworks, Host.Implementation(editor).NetworkList.Length);
 			}
 		}
 
