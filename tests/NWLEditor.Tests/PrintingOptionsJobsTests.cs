@@ -295,7 +295,10 @@ namespace NWLEditor.Tests
 		{
 			SetOnOptionsPage("_enableILCheckBox", true);
 			System.Xml.Linq.XElement export = Host.Setup.ExportOptions();
-			Console.WriteLine(export);
+			// Only the NWL subtree: Enable IL, not the display options kept under another key.
+			List<string> exported = export.Descendants("Value").Select(v => (string)v.Attribute("name")).ToList();
+			Assert.Contains("EnableIL", exported);
+			Assert.DoesNotContain("ShowNetworkTitle", exported);
 			SetOnOptionsPage("_enableILCheckBox", false);
 			Host.Setup.ImportOptions(export);
 			using (Control control = new PELTELOR.ElreVia.NWLEditor.OptionEditor().CreateControl())
