@@ -184,6 +184,28 @@ namespace NWLEditor.Tests
 		}
 
 		[Fact]
+		public void OptionsPageShowsOutOfRangeStoredValuesAsTheFirstChoice()
+		{
+			// An older release stored 2 for the selection after insertion; the page offers 0 and 1.
+			Assert.NotNull(Host.Setup);
+			EditorOptions["AfterInsertionSelectFBD"] = 2;
+			EditorOptions["PrintFitMethod"] = 2;
+			try
+			{
+				using (Control control = new PELTELOR.ElreVia.NWLEditor.OptionEditor().CreateControl())
+				{
+					Assert.Equal(0, ((ComboBox)control.Controls.Find("_afterInsertionSelectFBDComboBox", true).Single()).SelectedIndex);
+					Assert.Equal(0, ((ComboBox)control.Controls.Find("_fitMethodIconComboBox", true).Single()).SelectedIndex);
+				}
+			}
+			finally
+			{
+				EditorOptions.DeleteValue("AfterInsertionSelectFBD");
+				EditorOptions.DeleteValue("PrintFitMethod");
+			}
+		}
+
+		[Fact]
 		public void EditorFollowsTheOptionsPage()
 		{
 			var editor = Host.Open(Host.Setup.Project.ProgramGuid);
