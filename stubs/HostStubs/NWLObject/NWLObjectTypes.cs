@@ -74,7 +74,8 @@ namespace PELTELOR.ElreVia.NWLObject
 		Remove,
 		Update,
 		Modified,
-		ChangeContent,
+		/// <summary>The same operation as Update: the editor asks for Update, its network cell factory clears the cells on ChangeContent.</summary>
+		ChangeContent = Update,
 		ResetAndNew,
 		Resize,
 		LayoutChange,

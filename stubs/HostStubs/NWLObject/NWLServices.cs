@@ -586,7 +586,7 @@ namespace PELTELOR.ElreVia.NWLObject.Modification
 			IBoxTreeParallel parallel = ibt as IBoxTreeParallel;
 			if (parallel == null)
 			{
-				return ibt;
+				return ibt is IBoxTreeBox6 ? NormalizeLogicBox((IBoxTreeBox6)ibt) : ibt;
 			}
 			IBoxTree[] branches = parallel.Trees;
 			if (branches.Length == 0)
@@ -665,6 +665,56 @@ namespace PELTELOR.ElreVia.NWLObject.Modification
 					ibt.SetInputTree(0, normalized);
 				}
 			}
+		}
+
+		/// <summary>
+		/// An AND/OR box (no instance) takes the inputs of an input box of the same type into its own
+		/// place; a box left with a single input gives way to it.
+		/// Negated or edge-triggered boxes and pins stay as they are.
+		/// </summary>
+		private static IBoxTree NormalizeLogicBox(IBoxTreeBox6 box)
+		{
+			if (!IsPlainLogicBox(box))
+			{
+				return box;
+			}
+			string stType = box.BoxType.Trim().ToUpperInvariant();
+			for (int i = 0; i < box.InputItemList.Length; i++)
+			{
+				IBoxTreeBox6 inner = box.InputItemList[i] as IBoxTreeBox6;
+				if (inner == null || !IsPlainLogicBox(inner) || inner.BoxType.Trim().ToUpperInvariant() != stType
+					|| !IsPlain(box.InputFlags[i]))
+				{
+					continue;
+				}
+				IBoxTree[] innerInputs = inner.InputItemList;
+				IFlags2[] innerFlags = inner.InputFlags;
+				box.RemoveInputItem(i);
+				for (int j = 0; j < innerInputs.Length; j++)
+				{
+					box.InsertInputItem(i + j, innerInputs[j]);
+					box.SetInputFlag(i + j, innerFlags[j]);
+				}
+				i += innerInputs.Length - 1;
+			}
+			if (box.InputItemList.Length == 1 && IsPlain(box.InputFlags[0]) && box.InputItemList[0] != null)
+			{
+				return box.InputItemList[0];
+			}
+			return box;
+		}
+
+		private static bool IsPlainLogicBox(IBoxTreeBox6 box)
+		{
+			string stType = (box.BoxType ?? string.Empty).Trim().ToUpperInvariant();
+			return (stType == "AND" || stType == "OR") && IsPlain(box.Flags)
+				&& (box.Instance == null || string.IsNullOrEmpty(box.Instance.OperandExpr))
+				&& Array.TrueForAll(box.Outputs.List, o => o == null || string.IsNullOrEmpty(o.OperandExpr));
+		}
+
+		private static bool IsPlain(PELTELOR.ElreVia.Controls.Controls.IFlags flags)
+		{
+			return flags == null || (!flags.Negation && !flags.Set && !flags.Rtrig && !flags.Ftrig);
 		}
 
 		/// <summary>Puts the input in place of the terminator at the start (first-input chain) of the branch.</summary>
