@@ -171,6 +171,13 @@ namespace PELTELOR.ElreVia.NWLObject
 				AppendCall(box, null, true);
 				_sb.Append(';');
 			}
+			else if (tree is IBoxTreeDemux && ((IBoxTreeDemux)tree).Input != null)
+			{
+				// A branch source: its value is kept for the branches (demuxes without input of the same VarId).
+				_sb.Append(BranchName((IBoxTreeDemux)tree)).Append(" := ");
+				AppendExpression(((IBoxTreeDemux)tree).Input, null);
+				_sb.Append(';');
+			}
 			else
 			{
 				AppendExpression(tree, null);
@@ -259,7 +266,17 @@ namespace PELTELOR.ElreVia.NWLObject
 					{
 						_sb.Append("NOT ");
 					}
+					// An edge-detecting contact passes the operand through a rising or falling edge trigger.
+					string stEdge = tree.Flags != null && tree.Flags.Rtrig ? "R_TRIG" : (tree.Flags != null && tree.Flags.Ftrig ? "F_TRIG" : null);
+					if (stEdge != null)
+					{
+						_sb.Append(stEdge).Append('(');
+					}
 					AppendOperand(iop);
+					if (stEdge != null)
+					{
+						_sb.Append(')');
+					}
 				}
 			}
 			else if (tree is IBoxTreeBox)
@@ -297,9 +314,21 @@ namespace PELTELOR.ElreVia.NWLObject
 			}
 			else if (tree is IBoxTreeDemux)
 			{
-				AppendExpression(((IBoxTreeDemux)tree).Input, parallelInput);
+				if (((IBoxTreeDemux)tree).Input == null)
+				{
+					_sb.Append(BranchName((IBoxTreeDemux)tree));
+				}
+				else
+				{
+					AppendExpression(((IBoxTreeDemux)tree).Input, parallelInput);
+				}
 			}
 			End(span);
+		}
+
+		private static string BranchName(IBoxTreeDemux demux)
+		{
+			return "__BRANCH" + demux.VarId;
 		}
 
 		private void AppendCall(IBoxTreeBox box, IBoxTree parallelInput, bool bStatement)

@@ -1740,7 +1740,7 @@ namespace PELTELOR.ElreVia.NWLEditor
         public static bool IsNegated(IFlags flags)
         {
             if (flags is IFlags2)
-                return (flags as IFlags2).Modifier == FlagsModifier.nonegation;
+                return (flags as IFlags2).Modifier == FlagsModifier.ModNegated;
             else
                 return flags.Negation && !flags.Set;
         }
