@@ -259,6 +259,11 @@ namespace PELTELOR.ElreVia.HostStart
 			AddStandardCommand(edit, "&Paste", GUID_EDITPASTE, Keys.Control | Keys.V);
 			AddStandardCommand(edit, "&Delete", GUID_EDITDELETE, Keys.None);
 			AddStandardCommand(edit, "Select &all", GUID_EDITSELECTALL, Keys.Control | Keys.A);
+			edit.DropDownItems.Add(new ToolStripSeparator());
+			ToolStripMenuItem find = new ToolStripMenuItem("&Find/Replace...", null, (s, e) => ShowFind());
+			find.ShortcutKeys = Keys.Control | Keys.F;
+			edit.DropDownItems.Add(find);
+			edit.DropDownOpening += (s, e) => find.Enabled = EditorInFront != null;
 			_menu.Items.Add(edit);
 
 			// The plug-in's commands, one menu per category, in the order found.
@@ -392,6 +397,22 @@ namespace PELTELOR.ElreVia.HostStart
 				PELTELOR.ElreVia.NWLEditor.NWLEditor editor = EditorInFront;
 				item.Enabled = editor != null && editor.CanExecuteStandardCommand(commandGuid);
 			};
+		}
+
+		// ---- find / replace ----
+
+		private FindReplaceDialog _find;
+
+		/// <summary>The find/replace dialog (modeless) on the editor in front.</summary>
+		public FindReplaceDialog ShowFind()
+		{
+			if (_find == null || _find.IsDisposed)
+			{
+				_find = new FindReplaceDialog(() => EditorInFront);
+			}
+			_find.Show(this);
+			_find.Activate();
+			return _find;
 		}
 
 		// ---- print ----

@@ -288,9 +288,10 @@ namespace PELTELOR.ElreVia.NWLObject
 			get { return _networks.ToArray(); }
 		}
 
+		/// <summary>The network at the index; null past the end (callers read networks until null).</summary>
 		public INetwork GetNetwork(int nIndex)
 		{
-			return _networks[nIndex];
+			return nIndex >= 0 && nIndex < _networks.Count ? _networks[nIndex] : null;
 		}
 
 		public void AppendNetwork(INetwork inw)

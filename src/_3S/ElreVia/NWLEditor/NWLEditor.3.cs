@@ -254,7 +254,11 @@ namespace PELTELOR.ElreVia.NWLEditor
                             if (selectionState.TypeOfFocusedElement == NWLElementPosition.Comment || selectionState.TypeOfFocusedElement == NWLElementPosition.Text)
                             {
                                 if (_gfxEdControl.FocusedCell is NWLTextCell && (_gfxEdControl.FocusedCell as NWLTextCell).Editable)
+                                {
+                                    // The syntax chunks describe the old text; painting them over the empty text fails.
+                                    (_gfxEdControl.FocusedCell as NWLTextCell).Chunks = null;
                                     _gfxEdControl.FocusedCell.Text = "";
+                                }
                                 return;
                             }
                             IOperand workOperand = selectionState.WorkObject as IOperand;

@@ -1,0 +1,255 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.NWLObject;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace NWLEditor.Tests
+{
+	/// <summary>Selection, clipboard, undo, text edit, toolbox and find through the editor as the start joins it.</summary>
+	public class EditingJobsTests
+	{
+		// The start's Edit menu calls the editor with these (the plug-in's Common GUIDs).
+		private static readonly Guid Undo = new Guid("{9ECCAF22-3293-4165-943E-88C2C40B4A58}");
+		private static readonly Guid Redo = new Guid("{871B29A1-9E9F-47f9-A5CE-D56C40976743}");
+		private static readonly Guid Cut = new Guid("{586FB001-60CA-4dd1-A2F9-F9319EE13C95}");
+		private static readonly Guid Copy = new Guid("{E76B8E0B-9247-41e7-93D5-80FE36AF9449}");
+		private static readonly Guid Paste = new Guid("{73A7678B-2707-44f6-963B-8A4B3C05A331}");
+		private static readonly Guid Delete = new Guid("{C5AAECF0-F55A-4864-871E-4584D1CCC9AF}");
+
+		private readonly ITestOutputHelper _out;
+
+		public EditingJobsTests(ITestOutputHelper output)
+		{
+			_out = output;
+		}
+
+		// ---- helpers: the editor's window parts and Windows Forms' way of calling them ----
+
+		private static PELTELOR.ElreVia.NWLEditor.NWLEditor OpenProgram()
+		{
+			return Host.Open(Host.Setup.Project.ProgramGuid);
+		}
+
+		private static GfxEdControl Gfx(Control parent)
+		{
+			foreach (Control c in parent.Controls)
+			{
+				GfxEdControl gfx = c as GfxEdControl ?? Gfx(c);
+				if (gfx != null)
+				{
+					return gfx;
+				}
+			}
+			return null;
+		}
+
+		private static IEnumerable<GfxCell> All(GfxCellCollection cells)
+		{
+			foreach (GfxCell cell in cells)
+			{
+				yield return cell;
+				foreach (GfxCell sub in All(cell.Cells))
+				{
+					yield return sub;
+				}
+			}
+		}
+
+		/// <summary>The n-th (from 0) text cell showing the text.</summary>
+		private static GfxCell TextCell(GfxEdControl gfx, string stText, int n = 0)
+		{
+			foreach (GfxCell cell in All(gfx.Cells))
+			{
+				if (cell.Text == stText && cell.GetType().Name == "NWLTextCell" && n-- == 0)
+				{
+					return cell;
+				}
+			}
+			throw new InvalidOperationException("no cell " + stText);
+		}
+
+		private static void Raise(Control control, string stMethod, EventArgs e)
+		{
+			MethodInfo m = typeof(Control).GetMethod(stMethod, BindingFlags.Instance | BindingFlags.NonPublic);
+			m.Invoke(control, new object[] { e });
+		}
+
+		/// <summary>A left click at a canvas point: mouse down, up and click, as Windows Forms sends them.</summary>
+		private static void Click(GfxEdControl gfx, Point ptCanvas, MouseButtons button = MouseButtons.Left)
+		{
+			Point pt = gfx.RectangleToControl(new Rectangle(ptCanvas, new Size(1, 1))).Location;
+			MouseEventArgs e = new MouseEventArgs(button, 1, pt.X, pt.Y, 0);
+			Raise(gfx, "OnMouseDown", e);
+			Raise(gfx, "OnMouseUp", e);
+			Raise(gfx, "OnClick", e);
+			Raise(gfx, "OnMouseClick", e);
+		}
+
+		private static void Click(GfxEdControl gfx, GfxCell cell)
+		{
+			Rectangle r = cell.AbsoluteBounds;
+			Click(gfx, new Point(r.Left + r.Width / 2, r.Top + r.Height / 2));
+		}
+
+		private static void Key(GfxEdControl gfx, Keys keys)
+		{
+			Raise(gfx, "OnKeyDown", new KeyEventArgs(keys));
+		}
+
+		private static string Focused(GfxEdControl gfx)
+		{
+			return gfx.FocusedCell != null ? gfx.FocusedCell.Text : null;
+		}
+
+		private static int Networks(PELTELOR.ElreVia.NWLEditor.NWLEditor editor)
+		{
+			return Host.Implementation(editor).NetworkList.Length;
+		}
+
+		private static string Text(PELTELOR.ElreVia.NWLEditor.NWLEditor editor)
+		{
+			List<string> texts = new List<string>();
+			foreach (INWLItem item in NWLModelHelper.AllItems(Host.Implementation(editor).NetworkList))
+			{
+				IOperand op = item as IOperand;
+				if (op != null && !string.IsNullOrEmpty(op.OperandExpr))
+				{
+					texts.Add(op.OperandExpr);
+				}
+			}
+			return string.Join(" ", texts);
+		}
+
+		private static int Count(string stText, string stWord)
+		{
+			return Array.FindAll(stText.Split(' '), w => w == stWord).Length;
+		}
+
+		private static void Run(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, Guid command)
+		{
+			Assert.True(editor.CanExecuteStandardCommand(command), "command enabled");
+			editor.ExecuteStandardCommand(command);
+			Host.Pump();
+		}
+
+		private static PELTELOR.ElreVia.HostStart.MainForm MainWindow()
+		{
+			foreach (Form form in Application.OpenForms)
+			{
+				if (form is PELTELOR.ElreVia.HostStart.MainForm)
+				{
+					return (PELTELOR.ElreVia.HostStart.MainForm)form;
+				}
+			}
+			return null;
+		}
+
+		// ---- jobs ----
+
+		[Fact]
+		public void SelectWithMouseAndKeyboard()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			Click(gfx, TextCell(gfx, "xStart"));
+			Assert.Equal("xStart", Focused(gfx));
+			long nPosition;
+			int nLength;
+			editor.GetSelection(out nPosition, out nLength);
+			Assert.Equal("xStart", TextAt(editor, nPosition));
+			GfxCell first = gfx.FocusedCell;
+			Key(gfx, Keys.Right);
+			Assert.NotSame(first, gfx.FocusedCell);
+			Assert.Equal(0, NetworkIndexOfFocus(editor, gfx));
+			Key(gfx, Keys.Control | Keys.End);
+			Assert.True(NetworkIndexOfFocus(editor, gfx) >= Networks(editor) - 1);
+			Key(gfx, Keys.Control | Keys.Home);
+			Assert.Equal(0, NetworkIndexOfFocus(editor, gfx));
+			Key(gfx, Keys.Next);
+			Assert.True(NetworkIndexOfFocus(editor, gfx) > 0);
+		}
+
+		private static string TextAt(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, long nPosition)
+		{
+			long nId;
+			short nOffset;
+			PELTELOR.ElreVia.Utilities.PositionHelper.SplitPosition(nPosition, out nId, out nOffset);
+			foreach (INWLItem item in NWLModelHelper.AllItems(Host.Implementation(editor).NetworkList))
+			{
+				if (item.Id == (nId & 0xFFFFFFFFFFFL))
+				{
+					return item is IOperand ? ((IOperand)item).OperandExpr : item.GetType().Name;
+				}
+			}
+			return null;
+		}
+
+		private static int NetworkIndexOfFocus(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, GfxEdControl gfx)
+		{
+			GfxCell top = gfx.FocusedCell.TopLevelParent;
+			return gfx.Cells.IndexOf(top);
+		}
+
+		[Fact]
+		public void CopyPasteNetworkThenUndoRedo()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			int n = Networks(editor);
+			Click(gfx, new Point(20, gfx.Cells[0].AbsoluteBounds.Top + 30));
+			Assert.Same(gfx.Cells[0], gfx.FocusedCell);
+			Run(editor, Copy);
+			Click(gfx, new Point(20, gfx.Cells[2].AbsoluteBounds.Top + 30));
+			Run(editor, Paste);
+			Assert.Equal(n + 1, Networks(editor));
+			Run(editor, Undo);
+			Assert.Equal(n, Networks(editor));
+			Run(editor, Redo);
+			Assert.Equal(n + 1, Networks(editor));
+		}
+
+		[Fact]
+		public void DeleteOperandThenUndo()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			string stBefore = Text(editor);
+			GfxCell cell = TextCell(gfx, "xStop");
+			Click(gfx, cell);
+			Run(editor, Delete);
+			// The emptied cell is painted (stale syntax chunks made the paint fail) and the operand is gone.
+			Host.Pump();
+			Assert.False(editor.IsDisposed);
+			Assert.Equal(Count(stBefore, "xStop") - 1, Count(Text(editor), "xStop"));
+			// The delete records two undo steps (the emptied text and the removal; open finding): both are undone.
+			Run(editor, Undo);
+			Run(editor, Undo);
+			Assert.Equal(stBefore, Text(editor));
+		}
+
+		[Fact]
+		public void FindAndReplaceFromTheEditMenu()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			var find = MainWindow().ShowFind();
+			find.FindText = "xMotor";
+			find.ReplaceText = "xPump";
+			Assert.True(find.FindNext());
+			Assert.Equal("xMotor", Focused(gfx));
+			string stBefore = Text(editor);
+			Assert.True(find.Replace());
+			Host.Pump();
+			Assert.Equal(Count(stBefore, "xMotor") - 1, Count(Text(editor), "xMotor"));
+			Assert.Equal(1, Count(Text(editor), "xPump"));
+			Run(editor, Undo);
+			Assert.Equal(stBefore, Text(editor));
+			find.Close();
+		}
+	}
+}
