@@ -388,7 +388,24 @@ namespace PELTELOR.ElreVia.HostStart
 				if (editor != null && editor.CanExecuteStandardCommand(commandGuid))
 				{
 					editor.Focus();
-					editor.ExecuteStandardCommand(commandGuid);
+					// Like the host's command execution, one command is one undo step, whatever the
+					// editor records for it.
+					bool bCompound = commandGuid != GUID_EDITUNDO && commandGuid != GUID_EDITREDO && editor.UndoManager != null;
+					if (bCompound)
+					{
+						editor.UndoManager.BeginCompoundAction(stText.Replace("&", string.Empty));
+					}
+					try
+					{
+						editor.ExecuteStandardCommand(commandGuid);
+					}
+					finally
+					{
+						if (bCompound)
+						{
+							editor.UndoManager.EndCompoundAction();
+						}
+					}
 				}
 			};
 			menu.DropDownItems.Add(item);

@@ -130,10 +130,19 @@ namespace NWLEditor.Tests
 			return Array.FindAll(stText.Split(' '), w => w == stWord).Length;
 		}
 
+		/// <summary>Runs the start's Edit menu item of the command (as a click on it does), after checking it is enabled.</summary>
 		private static void Run(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, Guid command)
 		{
 			Assert.True(editor.CanExecuteStandardCommand(command), "command enabled");
-			editor.ExecuteStandardCommand(command);
+			ToolStripMenuItem edit = (ToolStripMenuItem)MainWindow().MainMenuStrip.Items[1];
+			string stItem = command == Undo ? "&Undo" : command == Redo ? "&Redo" : command == Cut ? "Cu&t" : command == Copy ? "&Copy" : command == Paste ? "&Paste" : "&Delete";
+			foreach (ToolStripItem item in edit.DropDownItems)
+			{
+				if (item.Text == stItem)
+				{
+					item.PerformClick();
+				}
+			}
 			Host.Pump();
 		}
 
@@ -195,22 +204,82 @@ namespace NWLEditor.Tests
 			return gfx.Cells.IndexOf(top);
 		}
 
+		private static void ClickNetwork(GfxEdControl gfx, int nIndex)
+		{
+			Click(gfx, new Point(20, gfx.Cells[nIndex].AbsoluteBounds.Top + 30));
+			Assert.Same(gfx.Cells[nIndex], gfx.FocusedCell);
+		}
+
 		[Fact]
 		public void CopyPasteNetworkThenUndoRedo()
 		{
 			var editor = OpenProgram();
 			GfxEdControl gfx = Gfx(editor);
 			int n = Networks(editor);
-			Click(gfx, new Point(20, gfx.Cells[0].AbsoluteBounds.Top + 30));
-			Assert.Same(gfx.Cells[0], gfx.FocusedCell);
+			ClickNetwork(gfx, 0);
 			Run(editor, Copy);
-			Click(gfx, new Point(20, gfx.Cells[2].AbsoluteBounds.Top + 30));
+			ClickNetwork(gfx, 1);
 			Run(editor, Paste);
 			Assert.Equal(n + 1, Networks(editor));
+			Assert.Equal(Networks(editor), gfx.Cells.Count);
+			// Undo after paste: the pasted network and its cell go.
 			Run(editor, Undo);
 			Assert.Equal(n, Networks(editor));
+			Assert.Equal(n, gfx.Cells.Count);
 			Run(editor, Redo);
 			Assert.Equal(n + 1, Networks(editor));
+			Assert.Equal(n + 1, gfx.Cells.Count);
+			Run(editor, Undo);
+		}
+
+		[Fact]
+		public void PasteOfANetworkOnAnOperandIsRefused()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			ClickNetwork(gfx, 0);
+			Run(editor, Copy);
+			Click(gfx, TextCell(gfx, "xStart"));
+			Assert.False(Clipboard.ContainsText());
+			Assert.False(editor.CanExecuteStandardCommand(Paste));
+			ClickNetwork(gfx, 1);
+			Assert.True(editor.CanExecuteStandardCommand(Paste));
+		}
+
+		[Fact]
+		public void CopyOperandAndPasteOnAnotherOperand()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			string stBefore = Text(editor);
+			Click(gfx, TextCell(gfx, "xStart"));
+			Run(editor, Copy);
+			Click(gfx, TextCell(gfx, "xDone"));
+			Run(editor, Paste);
+			_out.WriteLine(Text(editor));
+			Assert.Equal(Count(stBefore, "xDone") - 1, Count(Text(editor), "xDone"));
+			Assert.Equal(Count(stBefore, "xStart") + 1, Count(Text(editor), "xStart"));
+			Run(editor, Undo);
+			Assert.Equal(stBefore, Text(editor));
+		}
+
+		[Fact]
+		public void CopyBoxAndPasteOnANetwork()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			GfxCell box = TextCell(gfx, "ADD").Parent;
+			Click(gfx, new Point(box.AbsoluteBounds.Left + 5, box.AbsoluteBounds.Bottom - 5));
+			Assert.Equal("NWLBoxCell", gfx.FocusedCell.GetType().Name);
+			Run(editor, Copy);
+			ClickNetwork(gfx, 1);
+			int n = Networks(editor);
+			Run(editor, Paste);
+			// A tree pasted on a network that has items comes in a new network after it; one undo step takes it away.
+			Assert.Equal(n + 1, Networks(editor));
+			Assert.Equal("ADD", ((IBoxTreeBox)Host.Implementation(editor).NetworkList[2].GetTree(0)).BoxType);
+			Run(editor, Undo);
+			Assert.Equal(n, Networks(editor));
 		}
 
 		[Fact]
@@ -226,8 +295,6 @@ namespace NWLEditor.Tests
 			Host.Pump();
 			Assert.False(editor.IsDisposed);
 			Assert.Equal(Count(stBefore, "xStop") - 1, Count(Text(editor), "xStop"));
-			// The delete records two undo steps (the emptied text and the removal; open finding): both are undone.
-			Run(editor, Undo);
 			Run(editor, Undo);
 			Assert.Equal(stBefore, Text(editor));
 		}

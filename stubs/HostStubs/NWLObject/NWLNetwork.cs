@@ -319,7 +319,9 @@ namespace PELTELOR.ElreVia.NWLObject
 			{
 				network.SetImplObj(null);
 			}
-			OnChanged(nIndex, NetworkOperation.Delete, inw.Id);
+			// The editor removes the cell of a network that others follow (Remove) and cuts the
+			// cells past the end when the last network went (Delete).
+			OnChanged(nIndex, nIndex < _networks.Count ? NetworkOperation.Remove : NetworkOperation.Delete, inw.Id);
 		}
 
 		public void ReplaceNetwork(int nIndex, INetwork inw)

@@ -659,6 +659,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 							UpdateSymbols(nwlImplObject, iNetwork, iNetwork + 1, this.View);
 							break;
 						case NetworkOperation.Delete:
+						case NetworkOperation.Remove:
 							_symbolInfoValid.Remove(lNetworkID);
 							_bSafetyInfoSet.Remove(lNetworkID);
 							break;
