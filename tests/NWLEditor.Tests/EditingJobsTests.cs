@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
 using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.NWLObject;
 using Xunit;
@@ -280,6 +281,75 @@ namespace NWLEditor.Tests
 			Assert.Equal("ADD", ((IBoxTreeBox)Host.Implementation(editor).NetworkList[2].GetTree(0)).BoxType);
 			Run(editor, Undo);
 			Assert.Equal(n, Networks(editor));
+		}
+
+		/// <summary>The inline text box of the cell being edited (on its panel on the editor's control).</summary>
+		private static TextBox InlineEditor(GfxEdControl gfx)
+		{
+			foreach (Control panel in gfx.Controls)
+			{
+				foreach (Control c in panel.Controls)
+				{
+					if (c is TextBox && c.Visible)
+					{
+						return (TextBox)c;
+					}
+				}
+			}
+			return null;
+		}
+
+		/// <summary>Answers the next modal dialog with the button of the text, as the user would.</summary>
+		private static void AnswerNextDialog(string stButton, List<string> titles)
+		{
+			Timer timer = new Timer { Interval = 200 };
+			timer.Tick += (s, e) =>
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (form.Modal)
+					{
+						foreach (Control c in form.Controls)
+						{
+							if (c is Button && c.Text == stButton)
+							{
+								timer.Stop();
+								titles.Add(form.Text);
+								((Button)c).PerformClick();
+								return;
+							}
+						}
+					}
+				}
+			};
+			timer.Start();
+		}
+
+		[Fact]
+		public void EditOperandInPlaceAndDeclareTheNewName()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			string stBefore = Text(editor);
+			Click(gfx, TextCell(gfx, "xStart"));
+			// Typing on a focused operand opens the inline editor with that character.
+			Raise(gfx, "OnKeyPress", new KeyPressEventArgs('x'));
+			TextBox box = InlineEditor(gfx);
+			Assert.NotNull(box);
+			box.Text = "xNewInput";
+			List<string> dialogs = new List<string>();
+			AnswerNextDialog("OK", dialogs);
+			Raise(box, "OnKeyPress", new KeyPressEventArgs('\r'));
+			Host.Pump();
+			Assert.Null(InlineEditor(gfx));
+			Assert.Equal(Count(stBefore, "xStart") - 1, Count(Text(editor), "xStart"));
+			Assert.Equal(1, Count(Text(editor), "xNewInput"));
+			Assert.Equal(new[] { "Auto Declare" }, dialogs);
+			Assert.Contains("xNewInput : BOOL;", PELTELOR.ElreVia.VarDeclObject.DeclarationAccess.Read(Host.Setup.ProjectHandle, Host.Setup.Project.ProgramGuid));
+			// The editor stores the name the declaration gave as a further operand change: two steps back.
+			Run(editor, Undo);
+			Run(editor, Undo);
+			Assert.Equal(stBefore, Text(editor));
 		}
 
 		[Fact]

@@ -225,7 +225,9 @@ namespace PELTELOR.ElreVia.Controls.Controls
 			{
 				control.OnCellDetaching(cell);
 			}
-			cell.SetOwner(null, null);
+			// A removed cell still knows the control it was shown on: a cell whose network is rebuilt
+			// while its edit ends goes on using its control (NWLTextCell.EditorUserInputCallback).
+			cell.SetOwner(null, control);
 			if (_ownerCell != null)
 			{
 				_ownerCell.RaiseCellRemoved(cell);

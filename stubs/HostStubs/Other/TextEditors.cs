@@ -363,7 +363,7 @@ namespace PELTELOR.ElreVia.IECTextEditor
 		{
 			_textBox.BorderStyle = BorderStyle.None;
 			_textBox.KeyDown += OnKeyDown;
-			_textBox.KeyUp += (s, e) => { if (KeyUp != null) KeyUp(this, e); };
+			_textBox.KeyUp += (s, e) => { if (KeyUp != null) KeyUp(s, e); };
 			_textBox.KeyPress += OnKeyPress;
 		}
 
@@ -452,11 +452,12 @@ namespace PELTELOR.ElreVia.IECTextEditor
 			_argumentsFormatters = new[] { functionFormatter, functionBlockFormatter, methodFormatter, programFormatter, actionFormatter };
 		}
 
+		/// <summary>The key events come from the editor's control (the cell's key handler finds its panel through it).</summary>
 		private void OnKeyDown(object sender, KeyEventArgs e)
 		{
 			if (KeyDown != null)
 			{
-				KeyDown(this, e);
+				KeyDown(sender, e);
 			}
 			if (!e.Handled && e.Control && e.KeyCode == Keys.Space)
 			{
