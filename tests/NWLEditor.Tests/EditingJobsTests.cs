@@ -257,7 +257,6 @@ namespace NWLEditor.Tests
 			Run(editor, Copy);
 			Click(gfx, TextCell(gfx, "xDone"));
 			Run(editor, Paste);
-			_out.WriteLine(Text(editor));
 			Assert.Equal(Count(stBefore, "xDone") - 1, Count(Text(editor), "xDone"));
 			Assert.Equal(Count(stBefore, "xStart") + 1, Count(Text(editor), "xStart"));
 			Run(editor, Undo);
@@ -350,6 +349,108 @@ namespace NWLEditor.Tests
 			Run(editor, Undo);
 			Run(editor, Undo);
 			Assert.Equal(stBefore, Text(editor));
+		}
+
+		/// <summary>Drags the toolbox item (as the start's toolbox puts it in the data object) onto the canvas point and drops it.</summary>
+		private static void Drop(GfxEdControl gfx, object data, Point ptCanvas, DragDropEffects allowed = DragDropEffects.Copy | DragDropEffects.Move)
+		{
+			DataObject dataObject = data as DataObject ?? new DataObject(data.GetType().FullName, data);
+			Point ptClient = gfx.RectangleToControl(new Rectangle(ptCanvas, new Size(1, 1))).Location;
+			Point pt = gfx.PointToScreen(ptClient);
+			DragEventArgs e = new DragEventArgs(dataObject, 0, pt.X, pt.Y, allowed, DragDropEffects.None);
+			Raise(gfx, "OnDragEnter", e);
+			Raise(gfx, "OnDragOver", e);
+			Raise(gfx, "OnDragDrop", e);
+			Host.Pump();
+		}
+
+		private static PELTELOR.ElreVia.ToolBox.IToolBoxItem ToolBoxItem(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, string stName)
+		{
+			foreach (PELTELOR.ElreVia.ToolBox.IToolBoxItem item in editor.ToolBoxItems)
+			{
+				if (item.Name == stName)
+				{
+					return item;
+				}
+			}
+			throw new InvalidOperationException("no toolbox item " + stName);
+		}
+
+		private static Point Center(GfxCell cell)
+		{
+			Rectangle r = cell.AbsoluteBounds;
+			return new Point(r.Left + r.Width / 2, r.Top + r.Height / 2);
+		}
+
+		[Fact]
+		public void DragToolBoxItemsOntoTheNetworks()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			int n = Networks(editor);
+			string stBefore = SnippetText(editor);
+			Drop(gfx, ToolBoxItem(editor, "Network"), new Point(20, gfx.Cells[0].AbsoluteBounds.Top + 30));
+			Assert.Equal(n + 1, Networks(editor));
+			Run(editor, Undo);
+			Assert.Equal(stBefore, SnippetText(editor));
+			// A standard block dropped on an operand takes the operand as its input.
+			Drop(gfx, ToolBoxItem(editor, "ADD"), Center(TextCell(gfx, "xStart")));
+			Assert.Contains("ADD(xStart", SnippetText(editor));
+			Run(editor, Undo);
+			Assert.Equal(stBefore, SnippetText(editor));
+			// A project POU (a function block) gets an instance.
+			Drop(gfx, ToolBoxItem(editor, "FB_Motor"), Center(TextCell(gfx, "xStop")));
+			Assert.Contains("FB_Motor_1(", SnippetText(editor));
+			// The proposed instance name waits in the inline editor; Return declares it.
+			TextBox box = InlineEditor(gfx);
+			Assert.NotNull(box);
+			Assert.Equal("FB_Motor_1", box.Text);
+			List<string> dialogs = new List<string>();
+			AnswerNextDialog("OK", dialogs);
+			Raise(box, "OnKeyPress", new KeyPressEventArgs('\r'));
+			Host.Pump();
+			Assert.Equal(new[] { "Auto Declare" }, dialogs);
+			Assert.Contains("FB_Motor_1 : FB_Motor;", PELTELOR.ElreVia.VarDeclObject.DeclarationAccess.Read(Host.Setup.ProjectHandle, Host.Setup.Project.ProgramGuid));
+			Run(editor, Undo);
+			Assert.Equal(stBefore, SnippetText(editor));
+		}
+
+		[Fact]
+		public void DragContactAndCoilInLadder()
+		{
+			var editor = OpenProgram();
+			Host.Setup.RunBatchLine("network viewasladder");
+			Host.Pump();
+			try
+			{
+				GfxEdControl gfx = Gfx(editor);
+				string stBefore = SnippetText(editor);
+				// A contact dropped on a contact goes in series before it.
+				Drop(gfx, ToolBoxItem(editor, "Contact"), Center(TextCell(gfx, "xStart")));
+				Assert.Contains("OR(AND(, xStart), xMotor)", SnippetText(editor));
+				Run(editor, Undo);
+				Assert.Equal(stBefore, SnippetText(editor));
+				// A coil dropped on a coil adds a second coil to the rung.
+				Drop(gfx, ToolBoxItem(editor, "Coil"), Center(TextCell(gfx, "xDone")));
+				Assert.Contains("xDone := tonDelay.Q;  := tonDelay.Q;", SnippetText(editor));
+				Run(editor, Undo);
+				Assert.Equal(stBefore, SnippetText(editor));
+			}
+			finally
+			{
+				Host.Setup.RunBatchLine("network viewasfbd");
+				Host.Pump();
+			}
+		}
+
+		private static string SnippetText(PELTELOR.ElreVia.NWLEditor.NWLEditor editor)
+		{
+			List<string> texts = new List<string>();
+			foreach (INetwork net in Host.Implementation(editor).NetworkList)
+			{
+				texts.Add(((NWLItem)net).GetText());
+			}
+			return string.Join(" | ", texts);
 		}
 
 		[Fact]
