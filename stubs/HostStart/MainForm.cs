@@ -263,7 +263,10 @@ namespace PELTELOR.ElreVia.HostStart
 			ToolStripMenuItem find = new ToolStripMenuItem("&Find/Replace...", null, (s, e) => ShowFind());
 			find.ShortcutKeys = Keys.Control | Keys.F;
 			edit.DropDownItems.Add(find);
-			edit.DropDownOpening += (s, e) => find.Enabled = EditorInFront != null;
+			ToolStripMenuItem bookmark = new ToolStripMenuItem("Toggle &bookmark", null, (s, e) => ToggleBookmark());
+			bookmark.ShortcutKeys = Keys.Control | Keys.F2;
+			edit.DropDownItems.Add(bookmark);
+			edit.DropDownOpening += (s, e) => find.Enabled = bookmark.Enabled = EditorInFront != null;
 			_menu.Items.Add(edit);
 
 			// The plug-in's commands, one menu per category, in the order found.
@@ -311,6 +314,28 @@ namespace PELTELOR.ElreVia.HostStart
 			ToolStripMenuItem tools = new ToolStripMenuItem("&Tools");
 			tools.DropDownItems.Add(new ToolStripMenuItem("&Options...", null, (s, e) => ShowOptions()));
 			_menu.Items.Add(tools);
+
+			// Zoom of the editor in front (the editor keeps it per object in its options).
+			ToolStripMenuItem view = new ToolStripMenuItem("&View");
+			foreach (int nPercent in new int[] { 50, 75, 100, 150, 200 })
+			{
+				float fZoom = nPercent / 100f;
+				view.DropDownItems.Add(new ToolStripMenuItem("Zoom " + nPercent + " %", null, (s, e) =>
+				{
+					if (EditorInFront != null)
+					{
+						EditorInFront.SetZoomFactor(fZoom);
+					}
+				}));
+			}
+			view.DropDownOpening += (s, e) =>
+			{
+				foreach (ToolStripItem item in view.DropDownItems)
+				{
+					item.Enabled = EditorInFront != null;
+				}
+			};
+			_menu.Items.Add(view);
 		}
 
 		private static string SafeName(ICommand command)
@@ -430,6 +455,24 @@ namespace PELTELOR.ElreVia.HostStart
 			_find.Show(this);
 			_find.Activate();
 			return _find;
+		}
+
+		// ---- bookmarks ----
+
+		/// <summary>Sets or clears the bookmark at the editor's selection (at the position the editor gives for it).</summary>
+		public void ToggleBookmark()
+		{
+			PELTELOR.ElreVia.NWLEditor.NWLEditor editor = EditorInFront;
+			if (editor == null)
+			{
+				return;
+			}
+			long nPosition;
+			int nLength;
+			editor.GetSelection(out nPosition, out nLength);
+			long nBookmark = ((PELTELOR.ElreVia.Bookmarks.IHasBookmarks)editor).ModifyPositionForBookmark(nPosition);
+			PELTELOR.ElreVia.Bookmarks.BookmarkManager bookmarks = (PELTELOR.ElreVia.Bookmarks.BookmarkManager)PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(PELTELOR.ElreVia.Bookmarks.IBookmarkManager3), false);
+			bookmarks.ToggleBookmark(_host.ProjectHandle, editor.ObjectGuid, nBookmark);
 		}
 
 		// ---- print ----

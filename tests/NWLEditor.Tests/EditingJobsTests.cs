@@ -443,6 +443,64 @@ namespace NWLEditor.Tests
 			}
 		}
 
+		private static void ClickMenu(string stMenu, string stItem)
+		{
+			foreach (ToolStripItem menu in MainWindow().MainMenuStrip.Items)
+			{
+				if (menu.Text == stMenu)
+				{
+					foreach (ToolStripItem item in ((ToolStripMenuItem)menu).DropDownItems)
+					{
+						if (item.Text == stItem)
+						{
+							item.PerformClick();
+							Host.Pump();
+							return;
+						}
+					}
+				}
+			}
+			throw new InvalidOperationException("no menu item " + stItem);
+		}
+
+		private static bool HasBookmark(GfxCell networkCell)
+		{
+			return (bool)networkCell.GetType().GetProperty("HasBookmark").GetValue(networkCell);
+		}
+
+		[Fact]
+		public void ToggleBookmarkOnANetwork()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			// A bookmark set on an element goes on its network.
+			Click(gfx, TextCell(gfx, "tDelay"));
+			ClickMenu("&Edit", "Toggle &bookmark");
+			Assert.True(HasBookmark(gfx.Cells[1]));
+			Assert.False(HasBookmark(gfx.Cells[0]));
+			// The network cells built anew show it too.
+			Host.Setup.RunBatchLine("network insertnetwork");
+			Host.Pump();
+			Run(editor, Undo);
+			Assert.True(HasBookmark(gfx.Cells[1]));
+			ClickNetwork(gfx, 1);
+			ClickMenu("&Edit", "Toggle &bookmark");
+			Assert.False(HasBookmark(gfx.Cells[1]));
+		}
+
+		[Fact]
+		public void ZoomFromTheViewMenu()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			int nHeight = gfx.AutoScrollMinSize.Height;
+			ClickMenu("&View", "Zoom 150 %");
+			Assert.Equal(1.5f, gfx.ZoomFactor);
+			Assert.Equal((int)Math.Ceiling(gfx.CanvasSize.Height * 1.5f), gfx.AutoScrollMinSize.Height);
+			ClickMenu("&View", "Zoom 100 %");
+			Assert.Equal(nHeight, gfx.AutoScrollMinSize.Height);
+		}
+
 		private static string SnippetText(PELTELOR.ElreVia.NWLEditor.NWLEditor editor)
 		{
 			List<string> texts = new List<string>();

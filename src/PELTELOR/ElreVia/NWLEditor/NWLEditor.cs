@@ -856,7 +856,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     continue;
                 }
 
-                if ((long)cell.Tag != e.Bookmark.Position)
+                if (PositionHelper.CombinePosition((long)cell.Tag, 0) != e.Bookmark.Position)
                 {
                     continue;
                 }

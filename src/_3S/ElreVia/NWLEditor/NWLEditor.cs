@@ -456,11 +456,15 @@ namespace PELTELOR.ElreVia.NWLEditor
 				NWLNetworkCell networkCell = cells[i] as NWLNetworkCell;
 				if (foundCell == null && networkCell != null)
 				{
-					foundCell = FindCell(nPosition, networkCell);
+					// The cells are tagged with item ids; the bookmark is kept at the network's position
+					// (its id with offset 0), as the network cells are built and bookmark events compared.
+					long nId;
+					short nOffset;
+					PositionHelper.SplitPosition(nPosition, out nId, out nOffset);
+					foundCell = FindCell(nId, networkCell);
 					if (foundCell != null)
 					{
-						// The network cell tag is assumed to be a long position.
-						return (long)networkCell.Tag;
+						return PositionHelper.CombinePosition((long)networkCell.Tag, 0);
 					}
 				}
 			}
