@@ -274,6 +274,14 @@ namespace PELTELOR.ElreVia.HostStart
 			AddStandardCommand(edit, "&Paste", GUID_EDITPASTE, Keys.Control | Keys.V);
 			AddStandardCommand(edit, "&Delete", GUID_EDITDELETE, Keys.None);
 			AddStandardCommand(edit, "Select &all", GUID_EDITSELECTALL, Keys.Control | Keys.A);
+			edit.DropDownItems.Add(new ToolStripSeparator());
+			ToolStripMenuItem find = new ToolStripMenuItem("&Find/Replace...", null, (s, e) => ShowFind());
+			find.ShortcutKeys = Keys.Control | Keys.F;
+			edit.DropDownItems.Add(find);
+			ToolStripMenuItem bookmark = new ToolStripMenuItem("Toggle &bookmark", null, (s, e) => ToggleBookmark());
+			bookmark.ShortcutKeys = Keys.Control | Keys.F2;
+			edit.DropDownItems.Add(bookmark);
+			edit.DropDownOpening += (s, e) => find.Enabled = bookmark.Enabled = EditorInFront != null;
 			_menu.Items.Add(edit);
 
 			// The plug-in's commands, one menu per category, in the order found.
@@ -349,6 +357,28 @@ namespace PELTELOR.ElreVia.HostStart
 			tools.DropDownItems.Add(new ToolStripMenuItem("&Export options...", null, (s, e) => ExportOptions()));
 			tools.DropDownItems.Add(new ToolStripMenuItem("&Import options...", null, (s, e) => ImportOptions()));
 			_menu.Items.Add(tools);
+
+			// Zoom of the editor in front (the editor keeps it per object in its options).
+			ToolStripMenuItem view = new ToolStripMenuItem("&View");
+			foreach (int nPercent in new int[] { 50, 75, 100, 150, 200 })
+			{
+				float fZoom = nPercent / 100f;
+				view.DropDownItems.Add(new ToolStripMenuItem("Zoom " + nPercent + " %", null, (s, e) =>
+				{
+					if (EditorInFront != null)
+					{
+						EditorInFront.SetZoomFactor(fZoom);
+					}
+				}));
+			}
+			view.DropDownOpening += (s, e) =>
+			{
+				foreach (ToolStripItem item in view.DropDownItems)
+				{
+					item.Enabled = EditorInFront != null;
+				}
+			};
+			_menu.Items.Add(view);
 		}
 
 		private static string SafeName(ICommand command)
@@ -440,7 +470,24 @@ namespace PELTELOR.ElreVia.HostStart
 				if (editor != null && editor.CanExecuteStandardCommand(commandGuid))
 				{
 					editor.Focus();
-					editor.ExecuteStandardCommand(commandGuid);
+					// Like the host's command execution, one command is one undo step, whatever the
+					// editor records for it.
+					bool bCompound = commandGuid != GUID_EDITUNDO && commandGuid != GUID_EDITREDO && editor.UndoManager != null;
+					if (bCompound)
+					{
+						editor.UndoManager.BeginCompoundAction(stText.Replace("&", string.Empty));
+					}
+					try
+					{
+						editor.ExecuteStandardCommand(commandGuid);
+					}
+					finally
+					{
+						if (bCompound)
+						{
+							editor.UndoManager.EndCompoundAction();
+						}
+					}
 				}
 			};
 			menu.DropDownItems.Add(item);
@@ -449,6 +496,40 @@ namespace PELTELOR.ElreVia.HostStart
 				PELTELOR.ElreVia.NWLEditor.NWLEditor editor = EditorInFront;
 				item.Enabled = editor != null && editor.CanExecuteStandardCommand(commandGuid);
 			};
+		}
+
+		// ---- find / replace ----
+
+		private FindReplaceDialog _find;
+
+		/// <summary>The find/replace dialog (modeless) on the editor in front.</summary>
+		public FindReplaceDialog ShowFind()
+		{
+			if (_find == null || _find.IsDisposed)
+			{
+				_find = new FindReplaceDialog(() => EditorInFront);
+			}
+			_find.Show(this);
+			_find.Activate();
+			return _find;
+		}
+
+		// ---- bookmarks ----
+
+		/// <summary>Sets or clears the bookmark at the editor's selection (at the position the editor gives for it).</summary>
+		public void ToggleBookmark()
+		{
+			PELTELOR.ElreVia.NWLEditor.NWLEditor editor = EditorInFront;
+			if (editor == null)
+			{
+				return;
+			}
+			long nPosition;
+			int nLength;
+			editor.GetSelection(out nPosition, out nLength);
+			long nBookmark = ((PELTELOR.ElreVia.Bookmarks.IHasBookmarks)editor).ModifyPositionForBookmark(nPosition);
+			PELTELOR.ElreVia.Bookmarks.BookmarkManager bookmarks = (PELTELOR.ElreVia.Bookmarks.BookmarkManager)PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(PELTELOR.ElreVia.Bookmarks.IBookmarkManager3), false);
+			bookmarks.ToggleBookmark(_host.ProjectHandle, editor.ObjectGuid, nBookmark);
 		}
 
 		// ---- print ----

@@ -1,0 +1,551 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Reflection;
+using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
+using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.NWLObject;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace NWLEditor.Tests
+{
+	/// <summary>Selection, clipboard, undo, text edit, toolbox and find through the editor as the start joins it.</summary>
+	public class EditingJobsTests
+	{
+		// The start's Edit menu calls the editor with these (the plug-in's Common GUIDs).
+		private static readonly Guid Undo = new Guid("{9ECCAF22-3293-4165-943E-88C2C40B4A58}");
+		private static readonly Guid Redo = new Guid("{871B29A1-9E9F-47f9-A5CE-D56C40976743}");
+		private static readonly Guid Cut = new Guid("{586FB001-60CA-4dd1-A2F9-F9319EE13C95}");
+		private static readonly Guid Copy = new Guid("{E76B8E0B-9247-41e7-93D5-80FE36AF9449}");
+		private static readonly Guid Paste = new Guid("{73A7678B-2707-44f6-963B-8A4B3C05A331}");
+		private static readonly Guid Delete = new Guid("{C5AAECF0-F55A-4864-871E-4584D1CCC9AF}");
+
+		private readonly ITestOutputHelper _out;
+
+		public EditingJobsTests(ITestOutputHelper output)
+		{
+			_out = output;
+		}
+
+		// ---- helpers: the editor's window parts and Windows Forms' way of calling them ----
+
+		private static PELTELOR.ElreVia.NWLEditor.NWLEditor OpenProgram()
+		{
+			return Host.Open(Host.Setup.Project.ProgramGuid);
+		}
+
+		private static GfxEdControl Gfx(Control parent)
+		{
+			foreach (Control c in parent.Controls)
+			{
+				GfxEdControl gfx = c as GfxEdControl ?? Gfx(c);
+				if (gfx != null)
+				{
+					return gfx;
+				}
+			}
+			return null;
+		}
+
+		private static IEnumerable<GfxCell> All(GfxCellCollection cells)
+		{
+			foreach (GfxCell cell in cells)
+			{
+				yield return cell;
+				foreach (GfxCell sub in All(cell.Cells))
+				{
+					yield return sub;
+				}
+			}
+		}
+
+		/// <summary>The n-th (from 0) text cell showing the text.</summary>
+		private static GfxCell TextCell(GfxEdControl gfx, string stText, int n = 0)
+		{
+			foreach (GfxCell cell in All(gfx.Cells))
+			{
+				if (cell.Text == stText && cell.GetType().Name == "NWLTextCell" && n-- == 0)
+				{
+					return cell;
+				}
+			}
+			throw new InvalidOperationException("no cell " + stText);
+		}
+
+		private static void Raise(Control control, string stMethod, EventArgs e)
+		{
+			MethodInfo m = typeof(Control).GetMethod(stMethod, BindingFlags.Instance | BindingFlags.NonPublic);
+			m.Invoke(control, new object[] { e });
+		}
+
+		/// <summary>A left click at a canvas point: mouse down, up and click, as Windows Forms sends them.</summary>
+		private static void Click(GfxEdControl gfx, Point ptCanvas, MouseButtons button = MouseButtons.Left)
+		{
+			Point pt = gfx.RectangleToControl(new Rectangle(ptCanvas, new Size(1, 1))).Location;
+			MouseEventArgs e = new MouseEventArgs(button, 1, pt.X, pt.Y, 0);
+			Raise(gfx, "OnMouseDown", e);
+			Raise(gfx, "OnMouseUp", e);
+			Raise(gfx, "OnClick", e);
+			Raise(gfx, "OnMouseClick", e);
+		}
+
+		private static void Click(GfxEdControl gfx, GfxCell cell)
+		{
+			Rectangle r = cell.AbsoluteBounds;
+			Click(gfx, new Point(r.Left + r.Width / 2, r.Top + r.Height / 2));
+		}
+
+		private static void Key(GfxEdControl gfx, Keys keys)
+		{
+			Raise(gfx, "OnKeyDown", new KeyEventArgs(keys));
+		}
+
+		private static string Focused(GfxEdControl gfx)
+		{
+			return gfx.FocusedCell != null ? gfx.FocusedCell.Text : null;
+		}
+
+		private static int Networks(PELTELOR.ElreVia.NWLEditor.NWLEditor editor)
+		{
+			return Host.Implementation(editor).NetworkList.Length;
+		}
+
+		private static string Text(PELTELOR.ElreVia.NWLEditor.NWLEditor editor)
+		{
+			List<string> texts = new List<string>();
+			foreach (INWLItem item in NWLModelHelper.AllItems(Host.Implementation(editor).NetworkList))
+			{
+				IOperand op = item as IOperand;
+				if (op != null && !string.IsNullOrEmpty(op.OperandExpr))
+				{
+					texts.Add(op.OperandExpr);
+				}
+			}
+			return string.Join(" ", texts);
+		}
+
+		private static int Count(string stText, string stWord)
+		{
+			return Array.FindAll(stText.Split(' '), w => w == stWord).Length;
+		}
+
+		/// <summary>Runs the start's Edit menu item of the command (as a click on it does), after checking it is enabled.</summary>
+		private static void Run(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, Guid command)
+		{
+			Assert.True(editor.CanExecuteStandardCommand(command), "command enabled");
+			ToolStripMenuItem edit = (ToolStripMenuItem)MainWindow().MainMenuStrip.Items[1];
+			string stItem = command == Undo ? "&Undo" : command == Redo ? "&Redo" : command == Cut ? "Cu&t" : command == Copy ? "&Copy" : command == Paste ? "&Paste" : "&Delete";
+			foreach (ToolStripItem item in edit.DropDownItems)
+			{
+				if (item.Text == stItem)
+				{
+					item.PerformClick();
+				}
+			}
+			Host.Pump();
+		}
+
+		private static PELTELOR.ElreVia.HostStart.MainForm MainWindow()
+		{
+			foreach (Form form in Application.OpenForms)
+			{
+				if (form is PELTELOR.ElreVia.HostStart.MainForm)
+				{
+					return (PELTELOR.ElreVia.HostStart.MainForm)form;
+				}
+			}
+			return null;
+		}
+
+		// ---- jobs ----
+
+		[Fact]
+		public void SelectWithMouseAndKeyboard()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			Click(gfx, TextCell(gfx, "xStart"));
+			Assert.Equal("xStart", Focused(gfx));
+			long nPosition;
+			int nLength;
+			editor.GetSelection(out nPosition, out nLength);
+			Assert.Equal("xStart", TextAt(editor, nPosition));
+			GfxCell first = gfx.FocusedCell;
+			Key(gfx, Keys.Right);
+			Assert.NotSame(first, gfx.FocusedCell);
+			Assert.Equal(0, NetworkIndexOfFocus(editor, gfx));
+			Key(gfx, Keys.Control | Keys.End);
+			Assert.True(NetworkIndexOfFocus(editor, gfx) >= Networks(editor) - 1);
+			Key(gfx, Keys.Control | Keys.Home);
+			Assert.Equal(0, NetworkIndexOfFocus(editor, gfx));
+			Key(gfx, Keys.Next);
+			Assert.True(NetworkIndexOfFocus(editor, gfx) > 0);
+		}
+
+		private static string TextAt(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, long nPosition)
+		{
+			long nId;
+			short nOffset;
+			PELTELOR.ElreVia.Utilities.PositionHelper.SplitPosition(nPosition, out nId, out nOffset);
+			foreach (INWLItem item in NWLModelHelper.AllItems(Host.Implementation(editor).NetworkList))
+			{
+				if (item.Id == (nId & 0xFFFFFFFFFFFL))
+				{
+					return item is IOperand ? ((IOperand)item).OperandExpr : item.GetType().Name;
+				}
+			}
+			return null;
+		}
+
+		private static int NetworkIndexOfFocus(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, GfxEdControl gfx)
+		{
+			GfxCell top = gfx.FocusedCell.TopLevelParent;
+			return gfx.Cells.IndexOf(top);
+		}
+
+		private static void ClickNetwork(GfxEdControl gfx, int nIndex)
+		{
+			Click(gfx, new Point(20, gfx.Cells[nIndex].AbsoluteBounds.Top + 30));
+			Assert.Same(gfx.Cells[nIndex], gfx.FocusedCell);
+		}
+
+		[Fact]
+		public void CopyPasteNetworkThenUndoRedo()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			int n = Networks(editor);
+			ClickNetwork(gfx, 0);
+			Run(editor, Copy);
+			ClickNetwork(gfx, 1);
+			Run(editor, Paste);
+			Assert.Equal(n + 1, Networks(editor));
+			Assert.Equal(Networks(editor), gfx.Cells.Count);
+			// Undo after paste: the pasted network and its cell go.
+			Run(editor, Undo);
+			Assert.Equal(n, Networks(editor));
+			Assert.Equal(n, gfx.Cells.Count);
+			Run(editor, Redo);
+			Assert.Equal(n + 1, Networks(editor));
+			Assert.Equal(n + 1, gfx.Cells.Count);
+			Run(editor, Undo);
+		}
+
+		[Fact]
+		public void PasteOfANetworkOnAnOperandIsRefused()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			ClickNetwork(gfx, 0);
+			Run(editor, Copy);
+			Click(gfx, TextCell(gfx, "xStart"));
+			Assert.False(Clipboard.ContainsText());
+			Assert.False(editor.CanExecuteStandardCommand(Paste));
+			ClickNetwork(gfx, 1);
+			Assert.True(editor.CanExecuteStandardCommand(Paste));
+		}
+
+		[Fact]
+		public void CopyOperandAndPasteOnAnotherOperand()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			string stBefore = Text(editor);
+			Click(gfx, TextCell(gfx, "xStart"));
+			Run(editor, Copy);
+			Click(gfx, TextCell(gfx, "xDone"));
+			Run(editor, Paste);
+			Assert.Equal(Count(stBefore, "xDone") - 1, Count(Text(editor), "xDone"));
+			Assert.Equal(Count(stBefore, "xStart") + 1, Count(Text(editor), "xStart"));
+			Run(editor, Undo);
+			Assert.Equal(stBefore, Text(editor));
+		}
+
+		[Fact]
+		public void CopyBoxAndPasteOnANetwork()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			GfxCell box = TextCell(gfx, "ADD").Parent;
+			Click(gfx, new Point(box.AbsoluteBounds.Left + 5, box.AbsoluteBounds.Bottom - 5));
+			Assert.Equal("NWLBoxCell", gfx.FocusedCell.GetType().Name);
+			Run(editor, Copy);
+			ClickNetwork(gfx, 1);
+			int n = Networks(editor);
+			Run(editor, Paste);
+			// A tree pasted on a network that has items comes in a new network after it; one undo step takes it away.
+			Assert.Equal(n + 1, Networks(editor));
+			Assert.Equal("ADD", ((IBoxTreeBox)Host.Implementation(editor).NetworkList[2].GetTree(0)).BoxType);
+			Run(editor, Undo);
+			Assert.Equal(n, Networks(editor));
+		}
+
+		/// <summary>The inline text box of the cell being edited (on its panel on the editor's control).</summary>
+		private static TextBox InlineEditor(GfxEdControl gfx)
+		{
+			foreach (Control panel in gfx.Controls)
+			{
+				foreach (Control c in panel.Controls)
+				{
+					if (c is TextBox && c.Visible)
+					{
+						return (TextBox)c;
+					}
+				}
+			}
+			return null;
+		}
+
+		/// <summary>Answers the next modal dialog with the button of the text, as the user would.</summary>
+		private static void AnswerNextDialog(string stButton, List<string> titles)
+		{
+			Timer timer = new Timer { Interval = 200 };
+			timer.Tick += (s, e) =>
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					if (form.Modal)
+					{
+						foreach (Control c in form.Controls)
+						{
+							if (c is Button && c.Text == stButton)
+							{
+								timer.Stop();
+								titles.Add(form.Text);
+								((Button)c).PerformClick();
+								return;
+							}
+						}
+					}
+				}
+			};
+			timer.Start();
+		}
+
+		[Fact]
+		public void EditOperandInPlaceAndDeclareTheNewName()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			string stBefore = Text(editor);
+			Click(gfx, TextCell(gfx, "xStart"));
+			// Typing on a focused operand opens the inline editor with that character.
+			Raise(gfx, "OnKeyPress", new KeyPressEventArgs('x'));
+			TextBox box = InlineEditor(gfx);
+			Assert.NotNull(box);
+			box.Text = "xNewInput";
+			List<string> dialogs = new List<string>();
+			AnswerNextDialog("OK", dialogs);
+			Raise(box, "OnKeyPress", new KeyPressEventArgs('\r'));
+			Host.Pump();
+			Assert.Null(InlineEditor(gfx));
+			Assert.Equal(Count(stBefore, "xStart") - 1, Count(Text(editor), "xStart"));
+			Assert.Equal(1, Count(Text(editor), "xNewInput"));
+			Assert.Equal(new[] { "Auto Declare" }, dialogs);
+			Assert.Contains("xNewInput : BOOL;", PELTELOR.ElreVia.VarDeclObject.DeclarationAccess.Read(Host.Setup.ProjectHandle, Host.Setup.Project.ProgramGuid));
+			// The editor stores the name the declaration gave as a further operand change: two steps back.
+			Run(editor, Undo);
+			Run(editor, Undo);
+			Assert.Equal(stBefore, Text(editor));
+		}
+
+		/// <summary>Drags the toolbox item (as the start's toolbox puts it in the data object) onto the canvas point and drops it.</summary>
+		private static void Drop(GfxEdControl gfx, object data, Point ptCanvas, DragDropEffects allowed = DragDropEffects.Copy | DragDropEffects.Move)
+		{
+			DataObject dataObject = data as DataObject ?? new DataObject(data.GetType().FullName, data);
+			Point ptClient = gfx.RectangleToControl(new Rectangle(ptCanvas, new Size(1, 1))).Location;
+			Point pt = gfx.PointToScreen(ptClient);
+			DragEventArgs e = new DragEventArgs(dataObject, 0, pt.X, pt.Y, allowed, DragDropEffects.None);
+			Raise(gfx, "OnDragEnter", e);
+			Raise(gfx, "OnDragOver", e);
+			Raise(gfx, "OnDragDrop", e);
+			Host.Pump();
+		}
+
+		private static PELTELOR.ElreVia.ToolBox.IToolBoxItem ToolBoxItem(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, string stName)
+		{
+			foreach (PELTELOR.ElreVia.ToolBox.IToolBoxItem item in editor.ToolBoxItems)
+			{
+				if (item.Name == stName)
+				{
+					return item;
+				}
+			}
+			throw new InvalidOperationException("no toolbox item " + stName);
+		}
+
+		private static Point Center(GfxCell cell)
+		{
+			Rectangle r = cell.AbsoluteBounds;
+			return new Point(r.Left + r.Width / 2, r.Top + r.Height / 2);
+		}
+
+		[Fact]
+		public void DragToolBoxItemsOntoTheNetworks()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			int n = Networks(editor);
+			string stBefore = SnippetText(editor);
+			Drop(gfx, ToolBoxItem(editor, "Network"), new Point(20, gfx.Cells[0].AbsoluteBounds.Top + 30));
+			Assert.Equal(n + 1, Networks(editor));
+			Run(editor, Undo);
+			Assert.Equal(stBefore, SnippetText(editor));
+			// A standard block dropped on an operand takes the operand as its input.
+			Drop(gfx, ToolBoxItem(editor, "ADD"), Center(TextCell(gfx, "xStart")));
+			Assert.Contains("ADD(xStart", SnippetText(editor));
+			Run(editor, Undo);
+			Assert.Equal(stBefore, SnippetText(editor));
+			// A project POU (a function block) gets an instance.
+			Drop(gfx, ToolBoxItem(editor, "FB_Motor"), Center(TextCell(gfx, "xStop")));
+			Assert.Contains("FB_Motor_1(", SnippetText(editor));
+			// The proposed instance name waits in the inline editor; Return declares it.
+			TextBox box = InlineEditor(gfx);
+			Assert.NotNull(box);
+			Assert.Equal("FB_Motor_1", box.Text);
+			List<string> dialogs = new List<string>();
+			AnswerNextDialog("OK", dialogs);
+			Raise(box, "OnKeyPress", new KeyPressEventArgs('\r'));
+			Host.Pump();
+			Assert.Equal(new[] { "Auto Declare" }, dialogs);
+			Assert.Contains("FB_Motor_1 : FB_Motor;", PELTELOR.ElreVia.VarDeclObject.DeclarationAccess.Read(Host.Setup.ProjectHandle, Host.Setup.Project.ProgramGuid));
+			Run(editor, Undo);
+			Assert.Equal(stBefore, SnippetText(editor));
+		}
+
+		[Fact]
+		public void DragContactAndCoilInLadder()
+		{
+			var editor = OpenProgram();
+			Host.Setup.RunBatchLine("network viewasladder");
+			Host.Pump();
+			try
+			{
+				GfxEdControl gfx = Gfx(editor);
+				string stBefore = SnippetText(editor);
+				// A contact dropped on a contact goes in series before it.
+				Drop(gfx, ToolBoxItem(editor, "Contact"), Center(TextCell(gfx, "xStart")));
+				Assert.Contains("OR(AND(, xStart), xMotor)", SnippetText(editor));
+				Run(editor, Undo);
+				Assert.Equal(stBefore, SnippetText(editor));
+				// A coil dropped on a coil adds a second coil to the rung.
+				Drop(gfx, ToolBoxItem(editor, "Coil"), Center(TextCell(gfx, "xDone")));
+				Assert.Contains("xDone := tonDelay.Q;  := tonDelay.Q;", SnippetText(editor));
+				Run(editor, Undo);
+				Assert.Equal(stBefore, SnippetText(editor));
+			}
+			finally
+			{
+				Host.Setup.RunBatchLine("network viewasfbd");
+				Host.Pump();
+			}
+		}
+
+		private static void ClickMenu(string stMenu, string stItem)
+		{
+			foreach (ToolStripItem menu in MainWindow().MainMenuStrip.Items)
+			{
+				if (menu.Text == stMenu)
+				{
+					foreach (ToolStripItem item in ((ToolStripMenuItem)menu).DropDownItems)
+					{
+						if (item.Text == stItem)
+						{
+							item.PerformClick();
+							Host.Pump();
+							return;
+						}
+					}
+				}
+			}
+			throw new InvalidOperationException("no menu item " + stItem);
+		}
+
+		private static bool HasBookmark(GfxCell networkCell)
+		{
+			return (bool)networkCell.GetType().GetProperty("HasBookmark").GetValue(networkCell);
+		}
+
+		[Fact]
+		public void ToggleBookmarkOnANetwork()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			// A bookmark set on an element goes on its network.
+			Click(gfx, TextCell(gfx, "tDelay"));
+			ClickMenu("&Edit", "Toggle &bookmark");
+			Assert.True(HasBookmark(gfx.Cells[1]));
+			Assert.False(HasBookmark(gfx.Cells[0]));
+			// The network cells built anew show it too.
+			Host.Setup.RunBatchLine("network insertnetwork");
+			Host.Pump();
+			Run(editor, Undo);
+			Assert.True(HasBookmark(gfx.Cells[1]));
+			ClickNetwork(gfx, 1);
+			ClickMenu("&Edit", "Toggle &bookmark");
+			Assert.False(HasBookmark(gfx.Cells[1]));
+		}
+
+		[Fact]
+		public void ZoomFromTheViewMenu()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			int nHeight = gfx.AutoScrollMinSize.Height;
+			ClickMenu("&View", "Zoom 150 %");
+			Assert.Equal(1.5f, gfx.ZoomFactor);
+			Assert.Equal((int)Math.Ceiling(gfx.CanvasSize.Height * 1.5f), gfx.AutoScrollMinSize.Height);
+			ClickMenu("&View", "Zoom 100 %");
+			Assert.Equal(nHeight, gfx.AutoScrollMinSize.Height);
+		}
+
+		private static string SnippetText(PELTELOR.ElreVia.NWLEditor.NWLEditor editor)
+		{
+			List<string> texts = new List<string>();
+			foreach (INetwork net in Host.Implementation(editor).NetworkList)
+			{
+				texts.Add(((NWLItem)net).GetText());
+			}
+			return string.Join(" | ", texts);
+		}
+
+		[Fact]
+		public void DeleteOperandThenUndo()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			string stBefore = Text(editor);
+			GfxCell cell = TextCell(gfx, "xStop");
+			Click(gfx, cell);
+			Run(editor, Delete);
+			// The emptied cell is painted (stale syntax chunks made the paint fail) and the operand is gone.
+			Host.Pump();
+			Assert.False(editor.IsDisposed);
+			Assert.Equal(Count(stBefore, "xStop") - 1, Count(Text(editor), "xStop"));
+			Run(editor, Undo);
+			Assert.Equal(stBefore, Text(editor));
+		}
+
+		[Fact]
+		public void FindAndReplaceFromTheEditMenu()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			var find = MainWindow().ShowFind();
+			find.FindText = "xMotor";
+			find.ReplaceText = "xPump";
+			Assert.True(find.FindNext());
+			Assert.Equal("xMotor", Focused(gfx));
+			string stBefore = Text(editor);
+			Assert.True(find.Replace());
+			Host.Pump();
+			Assert.Equal(Count(stBefore, "xMotor") - 1, Count(Text(editor), "xMotor"));
+			Assert.Equal(1, Count(Text(editor), "xPump"));
+			Run(editor, Undo);
+			Assert.Equal(stBefore, Text(editor));
+			find.Close();
+		}
+	}
+}
