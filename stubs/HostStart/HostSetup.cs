@@ -472,8 +472,9 @@ namespace PELTELOR.ElreVia.HostStart
 		// ---- compare ----
 
 		/// <summary>
-		/// The plug-in's diff viewer between the object as opened (its snapshot in the compare
-		/// project) and as it is now; null when no diff view factory accepts the object.
+		/// The plug-in's diff viewer between the object as it is now (left: the side that accepted
+		/// changes go into) and as opened (right: its snapshot in the compare project); null when no
+		/// diff view factory accepts the object.
 		/// </summary>
 		public IEmbeddedDiffViewer CreateDiffViewer(Guid objectGuid)
 		{
@@ -487,7 +488,7 @@ namespace PELTELOR.ElreVia.HostStart
 			{
 				if (factory.AcceptsObjectType(mos.ObjectType, mos.EmbeddedObjectTypes))
 				{
-					return factory.Create(SampleProject.CompareProjectHandle, objectGuid, ProjectHandle, objectGuid, false, false, false, "As opened", "Now");
+					return factory.Create(ProjectHandle, objectGuid, SampleProject.CompareProjectHandle, objectGuid, false, false, false, "Now", "As opened");
 				}
 			}
 			return null;

@@ -431,21 +431,14 @@ namespace PELTELOR.ElreVia.HostStart
 			{
 				return;
 			}
-			view.Editor.Save(true);
-			IEmbeddedDiffViewer diff = _host.CreateDiffViewer(view.Editor.ObjectGuid);
-			if (diff == null)
+			using (CompareForm dlg = CompareForm.Create(_host, view))
 			{
-				MessageBox.Show(this, "No diff viewer for this object.", "Compare");
-				return;
-			}
-			using (Form dlg = new Form())
-			{
-				dlg.Text = "Compare: " + diff.LeftLabel + " / " + diff.RightLabel + " (" + diff.AdditionsCount + " added, " + diff.DeletionsCount + " deleted, " + diff.ChangesCount + " changed)";
-				dlg.ClientSize = new Size(1000, 650);
-				diff.EmbeddedControl.Dock = DockStyle.Fill;
-				dlg.Controls.Add(diff.EmbeddedControl);
+				if (dlg == null)
+				{
+					MessageBox.Show(this, "No diff viewer for this object.", "Compare");
+					return;
+				}
 				dlg.ShowDialog(this);
-				diff.Finish(false);
 			}
 		}
 

@@ -183,11 +183,12 @@ namespace PELTELOR.ElreVia.Core.Objects
 		void Clear();
 	}
 
+	/// <summary>Accept state of a compare row; a row not accepted is open (the diff engine and the viewer use both names).</summary>
 	public enum AcceptState
 	{
-		Open,
-		Accepted,
-		NotAccepted
+		Open = 0,
+		NotAccepted = Open,
+		Accepted = 1
 	}
 
 	/// <summary>Well-known object types; the start may set them.</summary>

@@ -71,7 +71,7 @@ namespace PELTELOR.ElreVia.ProjectCompare
 	/// <summary>
 	/// Longest common subsequence of the two lists under the comparer's Equals; between two matched
 	/// items the unmatched ones are paired in order as changes when they are of the same type, the
-	/// rest are deletions (left only) and insertions (right only).
+	/// rest are insertions (left only: the left side added them) and deletions (right only).
 	/// </summary>
 	public class DiffEngine : IDiffEngine
 	{
@@ -138,11 +138,11 @@ namespace PELTELOR.ElreVia.ProjectCompare
 				}
 				if (left != null)
 				{
-					result.Add(new DiffItem(DiffState.Delete, left, null));
+					result.Add(new DiffItem(DiffState.Insert, left, null));
 				}
 				if (right != null)
 				{
-					result.Add(new DiffItem(DiffState.Insert, null, right));
+					result.Add(new DiffItem(DiffState.Delete, null, right));
 				}
 			}
 			gapLeft.Clear();
@@ -300,6 +300,13 @@ namespace PELTELOR.ElreVia.ProjectCompare
 			Control inner = _inner.EmbeddedControl;
 			inner.Dock = DockStyle.Fill;
 			_split.Panel2.Controls.Add(inner);
+			// The compare is worked out once the viewer is set up, with the changes inside changed
+			// items shown.
+			IEmbeddedDiffViewer2 inner2 = _inner as IEmbeddedDiffViewer2;
+			if (inner2 != null)
+			{
+				inner2.UpdateContents(true);
+			}
 		}
 
 		private static TextBox DeclarationBox(string stText)

@@ -122,7 +122,24 @@ namespace PELTELOR.ElreVia.NWLEditor
 					EventsHandlerHelper eventsHandler = new EventsHandlerHelper(null, null);
 					TextContextFactory textContextFactory = new TextContextFactory(_adapter, ProjectHandle, ObjectGuid);
 					MonitoringHelper monitor = new MonitoringHelper(null, null);
-					LDictionary<long, BoxPinGroups> pinGroups = new LDictionary<long, BoxPinGroups>();
+					// As the editor does before painting: the symbol info of the elements and the pin
+					// groups of the boxes (the painter looks every box up in them).
+					PELTELOR.ElreVia.Core.LanguageModel.IPreCompileContext pcc = null;
+					PELTELOR.ElreVia.Core.LanguageModel.ISignature signature = ((PELTELOR.ElreVia.Core.LanguageModel.ILanguageModelManager21)APEnvironment.LanguageModelMgr).FindSignature(ObjectGuid, out pcc);
+					BoxTreeSymbolInfoSetter infoSetter = new BoxTreeSymbolInfoSetter(ProjectHandle, ObjectGuid, _adapter, signature, pcc, _dmView, false, null);
+					foreach (INetwork net in networks)
+					{
+						for (int nTree = 0; nTree < net.NetworkItemCount; nTree++)
+						{
+							IBoxTree tree = net.GetTree(nTree);
+							if (tree != null)
+							{
+								infoSetter.OutCommented = net.OutCommented;
+								tree.Visit(infoSetter);
+							}
+						}
+					}
+					LDictionary<long, BoxPinGroups> pinGroups = infoSetter.PinGroupsOfObject;
 					int yPos = 0;
 					int nPageBreakIndex = 1;
 					for (int i = 0; i < networks.Length; i++)
@@ -133,6 +150,15 @@ namespace PELTELOR.ElreVia.NWLEditor
 						netCell.Number = i + 1;
 						netCell.EmptyNetwork = net.NetworkItemCount == 0;
 						netCell.Tag = NWLElementPosition.Combine(net.Id, 0L);
+						// The compare marks of the network (added, deleted, changed, accepted) colour its decoration tab.
+						IModification mod = net as IModification;
+						if (mod != null)
+						{
+							netCell.Added = mod.Added;
+							netCell.Deleted = mod.Deleted;
+							netCell.Changed = mod.Changed;
+							netCell.Accepted = mod.Accepted;
+						}
 						_gfxEdControl.Cells.Add(netCell);
 
 						NetworkPainter painter = new NetworkPainter(_adapter, netCell, ProjectHandle, ObjectGuid, net, _dmView, null,
