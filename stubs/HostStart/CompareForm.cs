@@ -49,15 +49,8 @@ namespace PELTELOR.ElreVia.HostStart
 			Controls.Add(_tools);
 
 			// The compare commands act on the selected difference of the focused pane.
-			Shown += (s, e) =>
-			{
-				if (_viewer.Panes != null && _viewer.Panes.Length > 0)
-				{
-					ActiveControl = _viewer.Panes[0];
-					_viewer.Panes[0].Focus();
-				}
-				UpdateItems();
-			};
+			// (once the window is up: the panes take the focus only then).
+			Shown += (s, e) => BeginInvoke((Action)FocusLeftPane);
 			FormClosed += (s, e) =>
 			{
 				if (DialogResult != DialogResult.OK)
@@ -104,6 +97,15 @@ namespace PELTELOR.ElreVia.HostStart
 			};
 			_tools.Items.Add(item);
 			return item;
+		}
+
+		private void FocusLeftPane()
+		{
+			if (_viewer.Panes != null && _viewer.Panes.Length > 0)
+			{
+				_viewer.Panes[0].Focus();
+			}
+			UpdateItems();
 		}
 
 		private void OnIdle(object sender, EventArgs e)

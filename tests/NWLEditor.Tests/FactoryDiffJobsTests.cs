@@ -1,4 +1,5 @@
 using System;
+using PELTELOR.ElreVia.HostStart;
 using PELTELOR.ElreVia.NWLObject;
 using PELTELOR.ElreVia.ProjectCompare;
 using Xunit;
@@ -14,29 +15,24 @@ namespace NWLEditor.Tests
 		[Fact]
 		public void Explore()
 		{
-			Guid guid = Host.Setup.Project.ActionGuid;
+			Guid guid = Host.Setup.Project.TransitionGuid;
 			var editor = Host.Open(guid);
 			Host.Setup.RunBatchLine("network insertnetwork");
-			IEmbeddedDiffViewer diff = Host.Setup.CreateDiffViewer(guid);
-			_out.WriteLine(diff.AdditionsCount + " " + diff.DeletionsCount + " " + diff.ChangesCount);
-			var f = new System.Windows.Forms.Form();
-			diff.EmbeddedControl.Dock = System.Windows.Forms.DockStyle.Fill;
-			f.Controls.Add(diff.EmbeddedControl);
-			f.Show();
-			Host.Pump();
-			diff.Panes[0].Focus();
-			Host.Pump();
-			_out.WriteLine("can next " + diff.CanNextDiff + " accept " + diff.CanAcceptBlock);
-			diff.NextDiff();
-			_out.WriteLine("can next " + diff.CanNextDiff + " accept " + diff.CanAcceptBlock + " prev " + diff.CanPreviousDiff);
-			diff.AcceptBlock();
-			_out.WriteLine("dirty " + diff.IsDirty());
-			diff.Finish(true);
-			Host.Pump();
-			var mo = Host.Setup.ObjectManager.GetObjectToRead(Host.Setup.ProjectHandle, guid);
-			_out.WriteLine("n " + ((PELTELOR.ElreVia.ActionObject.IActionObject)mo.Object).Implementation);
-			_out.WriteLine("n " + ((INWLImplementationObject)((PELTELOR.ElreVia.ActionObject.IActionObject)mo.Object).Implementation).NetworkList.Length);
-			f.Close();
+			using (CompareForm form = CompareForm.Create(Host.Setup, Host.Setup.Frame.EditorViewInFront))
+			{
+				form.Show();
+				Host.Pump();
+				_out.WriteLine(form.CountsText + " focus " + form.Viewer.Panes[0].ContainsFocus + " " + form.ActiveControl);
+				form.NextItem.PerformClick();
+				Host.Pump();
+				_out.WriteLine("accept " + form.AcceptBlockItem.Enabled + " focus " + form.Viewer.Panes[0].ContainsFocus);
+				form.AcceptBlockItem.PerformClick();
+				Host.Pump();
+				_out.WriteLine(form.CountsText);
+				form.OkButton.PerformClick();
+				Host.Pump();
+			}
+			_out.WriteLine("n " + Host.Setup.ObjectManager.GetObjectToRead(Host.Setup.ProjectHandle, guid).Object);
 		}
 	}
 }
