@@ -223,6 +223,16 @@ namespace PELTELOR.ElreVia.HostStart
 			_statusText.Text = view.Caption;
 		}
 
+		/// <summary>Closes every open editor, saving it first.</summary>
+		public void CloseAll()
+		{
+			for (int n = _editors.TabPages.Count; n > 0; n--)
+			{
+				_editors.SelectedIndex = 0;
+				CloseSelected();
+			}
+		}
+
 		private void CloseSelected()
 		{
 			IEditorView view;

@@ -43,6 +43,7 @@ namespace PELTELOR.ElreVia.HostStart
 
 		private readonly HostSetup _host;
 		private readonly HashSet<Guid> _snapshots = new HashSet<Guid>();
+		private readonly List<Tuple<Guid, Guid, string, IObject, IMetaObject>> _built = new List<Tuple<Guid, Guid, string, IObject, IMetaObject>>();
 
 		private SampleProject(HostSetup host)
 		{
@@ -161,6 +162,28 @@ namespace PELTELOR.ElreVia.HostStart
 		{
 			IMetaObject mo = _host.ObjectManager.AddObject(_host.ProjectHandle, parentGuid, objectGuid, stName, obj);
 			SetMetaObject(obj, mo);
+			DeclaredObject declared = obj as DeclaredObject;
+			if (declared != null)
+			{
+				_built.Add(Tuple.Create(parentGuid, objectGuid, declared.Declaration != null ? declared.Declaration.Text : null, Copy(obj), mo));
+			}
+		}
+
+		/// <summary>Puts every object back as the project was loaded (declarations, networks), as a reload does.</summary>
+		public void Restore()
+		{
+			foreach (Tuple<Guid, Guid, string, IObject, IMetaObject> built in _built)
+			{
+				IMetaObject mo = _host.ObjectManager.GetObjectToModify(_host.ProjectHandle, built.Item2);
+				IObject fresh = Copy(built.Item4);
+				((MetaObject)mo).Object = fresh;
+				_host.ObjectManager.SetObject(mo, true, null);
+				SetMetaObject(fresh, built.Item5);
+				if (built.Item3 != null)
+				{
+					_host.LanguageModel.AddDeclaration(built.Item2, built.Item1, built.Item3, null);
+				}
+			}
 		}
 
 		private void AddDeclared(Guid parentGuid, Guid objectGuid, string stName, string stDeclaration, Func<IVarDeclObject, IObject> create)

@@ -26,6 +26,7 @@ namespace NWLEditor.Tests
 
 		public EditingJobsTests(ITestOutputHelper output)
 		{
+			Host.Reset();
 			_out = output;
 		}
 

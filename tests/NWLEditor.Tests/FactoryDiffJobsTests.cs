@@ -9,6 +9,11 @@ namespace NWLEditor.Tests
 {
 	public class FactoryDiffJobsTests
 	{
+		public FactoryDiffJobsTests()
+		{
+			Host.Reset();
+		}
+
 		private readonly ITestOutputHelper _out;
 		public FactoryDiffJobsTests(ITestOutputHelper o) { _out = o; }
 

@@ -35,6 +35,20 @@ namespace NWLEditor.Tests
 			return HostSetup.GetNWLEditor(view);
 		}
 
+		/// <summary>Each test starts on the project as loaded: editors closed, offline, objects as first built.</summary>
+		public static void Reset()
+		{
+			if (s_form != null)
+			{
+				s_form.CloseAll();
+			}
+			if (Setup.IsLoggedIn)
+			{
+				Setup.Logout();
+			}
+			Setup.Project.Restore();
+		}
+
 		/// <summary>Lets the window and the editor's update timer run, as the message loop would.</summary>
 		public static void Pump()
 		{

@@ -16,6 +16,11 @@ namespace NWLEditor.Tests
 	/// <summary>Networks and views of the sample program (PLC_PRG), run as the start runs them.</summary>
 	public class NetworkJobsTests
 	{
+		public NetworkJobsTests()
+		{
+			Host.Reset();
+		}
+
 		// The element kinds of the network header (bits 44-47 of a position).
 		private const long Title = 0x00100000000000L;
 		private const long Label = 0x00200000000000L;

@@ -19,6 +19,11 @@ namespace NWLEditor.Tests
 	/// <summary>Online mode through the start's Online menu: monitoring, writing and forcing, breakpoints, instances.</summary>
 	public class OnlineJobsTests : IDisposable
 	{
+		public OnlineJobsTests()
+		{
+			Host.Reset();
+		}
+
 		public void Dispose()
 		{
 			if (Host.Setup.IsLoggedIn)

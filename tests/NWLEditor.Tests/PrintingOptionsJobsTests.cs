@@ -15,6 +15,11 @@ namespace NWLEditor.Tests
 {
 	public class PrintingOptionsJobsTests
 	{
+		public PrintingOptionsJobsTests()
+		{
+			Host.Reset();
+		}
+
 		/// <summary>The option key of the network editor's display and behaviour options (IEC text editor sub key).</summary>
 		private static IOptionKey EditorOptions
 		{

@@ -1735,7 +1735,6 @@ namespace PELTELOR.ElreVia.NWLEditor
 
                 switch (nwop)
                 {
-                    case NetworkOperation.Update:
                     case NetworkOperation.ChangeContent:
                         if ( currentNwlCell == null )
                         {
