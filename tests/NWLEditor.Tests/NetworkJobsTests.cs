@@ -132,6 +132,9 @@ namespace NWLEditor.Tests
 				Assert.Equal("Counting", net.Title);
 				Assert.Equal("Counts every cycle", net.Comment);
 				Assert.Equal("Count", net.Label);
+				// The network is shown once, with the new texts.
+				GfxCell netCell = Canvas(editor).Cells[2];
+				Assert.Single(Descendants(netCell), c => c.Text == "Counting");
 
 				// A label that is there is never overwritten.
 				SelectNetwork(editor, 2);

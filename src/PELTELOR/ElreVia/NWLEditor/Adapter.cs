@@ -1735,9 +1735,10 @@ namespace PELTELOR.ElreVia.NWLEditor
 
                 switch (nwop)
                 {
-                    // A network repainted after a symbol (layout) change is emptied first like a
-                    // content change; the painter only adds cells.
+                    // A network repainted after a symbol (layout) change or a text change is
+                    // emptied first like a content change; the painter only adds cells.
                     case NetworkOperation.Update:
+                    case NetworkOperation.Modified:
                     case NetworkOperation.ChangeContent:
                         if ( currentNwlCell == null )
                         {
