@@ -454,9 +454,10 @@ namespace PELTELOR.ElreVia.IECTextEditor
 
 		private void OnKeyDown(object sender, KeyEventArgs e)
 		{
+			// The handlers find the edited cell's panel and editor from the text box (the sender).
 			if (KeyDown != null)
 			{
-				KeyDown(this, e);
+				KeyDown(sender, e);
 			}
 			if (!e.Handled && e.Control && e.KeyCode == Keys.Space)
 			{
