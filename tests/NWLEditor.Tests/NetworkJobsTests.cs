@@ -185,21 +185,34 @@ namespace NWLEditor.Tests
 		public void CollapseAndExpandAllNetworks()
 		{
 			Editor editor = OpenProgram();
-			var collapse = Command<CollapseAllNetworksCommand>();
-			var expand = Command<ExpandAllNetworksCommand>();
-			int nHeight = FirstNetworkCell(editor).Height;
-			Assert.True(collapse.Enabled);
-			Assert.False(expand.Enabled);
+			SetOption("ShowNetworkTitle", true);
+			try
+			{
+				Host.Pump();
+				var collapse = Command<CollapseAllNetworksCommand>();
+				var expand = Command<ExpandAllNetworksCommand>();
+				int nHeight = FirstNetworkCell(editor).Height;
+				Assert.True(collapse.Enabled);
+				Assert.False(expand.Enabled);
 
-			Host.Setup.RunBatchLine("network collapseallnetwork");
-			Assert.False(collapse.Enabled);
-			Assert.True(expand.Enabled);
-			Assert.True(FirstNetworkCell(editor).Height < nHeight);
+				Host.Setup.RunBatchLine("network collapseallnetwork");
+				Assert.False(collapse.Enabled);
+				Assert.True(expand.Enabled);
+				// A collapsed network keeps only its header.
+				Assert.True(FirstNetworkCell(editor).Height < nHeight);
+				long lTitle = Networks(editor)[0].Id | Title;
+				Assert.Contains(Descendants(FirstNetworkCell(editor)), c => lTitle.Equals(c.Tag));
 
-			Host.Setup.RunBatchLine("network expandallnetwork");
-			Assert.True(collapse.Enabled);
-			Assert.False(expand.Enabled);
-			Assert.Equal(nHeight, FirstNetworkCell(editor).Height);
+				Host.Setup.RunBatchLine("network expandallnetwork");
+				Assert.True(collapse.Enabled);
+				Assert.False(expand.Enabled);
+				Assert.Equal(nHeight, FirstNetworkCell(editor).Height);
+			}
+			finally
+			{
+				Host.Setup.RunBatchLine("network expandallnetwork");
+				SetOption("ShowNetworkTitle", false);
+			}
 		}
 
 		[Fact]
