@@ -137,6 +137,9 @@ namespace NWLEditor.Tests
 				Assert.Equal("Counting", net.Title);
 				Assert.Equal("Counts every cycle", net.Comment);
 				Assert.Equal("Count", net.Label);
+				// The network is shown once, with the new texts.
+				GfxCell netCell = Canvas(editor).Cells[2];
+				Assert.Single(Descendants(netCell), c => c.Text == "Counting");
 
 				// A label that is there is never overwritten.
 				SelectNetwork(editor, 2);
@@ -187,21 +190,34 @@ namespace NWLEditor.Tests
 		public void CollapseAndExpandAllNetworks()
 		{
 			Editor editor = OpenProgram();
-			var collapse = Command<CollapseAllNetworksCommand>();
-			var expand = Command<ExpandAllNetworksCommand>();
-			int nHeight = FirstNetworkCell(editor).Height;
-			Assert.True(collapse.Enabled);
-			Assert.False(expand.Enabled);
+			SetOption("ShowNetworkTitle", true);
+			try
+			{
+				Host.Pump();
+				var collapse = Command<CollapseAllNetworksCommand>();
+				var expand = Command<ExpandAllNetworksCommand>();
+				int nHeight = FirstNetworkCell(editor).Height;
+				Assert.True(collapse.Enabled);
+				Assert.False(expand.Enabled);
 
-			Host.Setup.RunBatchLine("network collapseallnetwork");
-			Assert.False(collapse.Enabled);
-			Assert.True(expand.Enabled);
-			Assert.True(FirstNetworkCell(editor).Height < nHeight);
+				Host.Setup.RunBatchLine("network collapseallnetwork");
+				Assert.False(collapse.Enabled);
+				Assert.True(expand.Enabled);
+				// A collapsed network keeps only its header.
+				Assert.True(FirstNetworkCell(editor).Height < nHeight);
+				long lTitle = Networks(editor)[0].Id | Title;
+				Assert.Contains(Descendants(FirstNetworkCell(editor)), c => lTitle.Equals(c.Tag));
 
-			Host.Setup.RunBatchLine("network expandallnetwork");
-			Assert.True(collapse.Enabled);
-			Assert.False(expand.Enabled);
-			Assert.Equal(nHeight, FirstNetworkCell(editor).Height);
+				Host.Setup.RunBatchLine("network expandallnetwork");
+				Assert.True(collapse.Enabled);
+				Assert.False(expand.Enabled);
+				Assert.Equal(nHeight, FirstNetworkCell(editor).Height);
+			}
+			finally
+			{
+				Host.Setup.RunBatchLine("network expandallnetwork");
+				SetOption("ShowNetworkTitle", false);
+			}
 		}
 
 		[Fact]

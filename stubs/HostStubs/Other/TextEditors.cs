@@ -455,6 +455,7 @@ namespace PELTELOR.ElreVia.IECTextEditor
 		/// <summary>The key events come from the editor's control (the cell's key handler finds its panel through it).</summary>
 		private void OnKeyDown(object sender, KeyEventArgs e)
 		{
+			// The handlers find the edited cell's panel and editor from the text box (the sender).
 			if (KeyDown != null)
 			{
 				KeyDown(sender, e);
