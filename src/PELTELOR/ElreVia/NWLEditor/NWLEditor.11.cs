@@ -806,11 +806,11 @@ namespace PELTELOR.ElreVia.NWLEditor
                     return;
                 }
 
-                // The selection is rebuilt so it focuses the source alone: the source's argument
-                // is found at index + 2 and copied into slot 1 of a copy of the arguments.
+                // The selection is rebuilt so it focuses the source alone: the source's entry of
+                // the selected elements (argument 3) is copied into slot 1 of a copy of the arguments.
                 string[] tmp = new String[arguments.Length];
                 arguments.CopyTo(tmp, 0);
-                tmp[1] = arguments[index + 2];
+                tmp[1] = arguments[3].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[index];
 
                 sel2 = new NWLCurrentSelection(tmp, 0, io, true);
 
