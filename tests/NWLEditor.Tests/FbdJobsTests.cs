@@ -353,6 +353,8 @@ namespace NWLEditor.Tests
 			string stTarget = (((INWLItem)target).Id | InputPin) + ",None";
 			string stTarget2 = (((INWLItem)target2).Id | InputPin) + ",None";
 			string[] arguments = { network.Id.ToString(), stSource, string.Empty, stSource + " " + stTarget + " " + stTarget2 + " " };
+			Select(((INWLItem)source).Id | BoxOutputPin);
+			Assert.True(Command("network connect").Enabled);
 			Command("network connect").ExecuteBatch(arguments);
 
 			network = Network(network.Id);
@@ -365,6 +367,19 @@ namespace NWLEditor.Tests
 			Command("network disconnect").ExecuteBatch(new[] { arguments[0], stTarget, string.Empty, stTarget + " " });
 			// The split point with one reader left is taken back into the tree.
 			Assert.Contains("fbdOut21 := AND(???, ???(, ));", Snippet());
+		}
+
+		[Fact]
+		public void NormalizeNetworkRemovesAStrayOperand()
+		{
+			INetwork network = AddNetwork("fbdOut24 := fbdIn39 AND fbdIn40;", "fbdStray");
+			Select(network.Id);
+			Assert.True(Command("network normalizenetwork").Enabled);
+			Run("network normalizenetwork");
+
+			Assert.Equal(1, Network(network.Id).NetworkItemCount);
+			Assert.DoesNotContain("fbdStray", Snippet());
+			Assert.Contains("fbdOut24 := AND(fbdIn39, fbdIn40);", Snippet());
 		}
 
 		// ---- rules ----

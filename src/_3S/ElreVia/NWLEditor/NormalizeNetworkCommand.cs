@@ -79,7 +79,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
                 return editor != null
                     && editor.OnlineState.OnlineApplication == Guid.Empty
-                    && editor.FocusedCell is GfxNetworkCell
+                    && editor.FocusedCell is NWLNetworkCell
                     && editor.View != NWLDisplayMode.IL;
             }
         }
@@ -263,7 +263,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 NWLEditor editor = Common.FocusedNWLEditor;
                 if (editor == null || editor.OnlineState.OnlineApplication != Guid.Empty)
                     return false;
-                if (!(editor.FocusedCell is GfxConnectorCell))
+                if (!(editor.FocusedCell is AbstractNWLConnectorCell))
                     return false;
 
                 return true;
@@ -344,7 +344,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 NWLEditor editor = Common.FocusedNWLEditor;
                 if (editor == null || editor.OnlineState.OnlineApplication != Guid.Empty)
                     return false;
-                if (!(editor.FocusedCell is GfxConnectorCell))
+                if (!(editor.FocusedCell is AbstractNWLConnectorCell))
                     return false;
 
                 return true;
