@@ -422,8 +422,9 @@ namespace PELTELOR.ElreVia.NWLObject
 					box.CallType = Operator.Undefined;
 					box.Instance.OperandExpr = null;
 					box.AppendInputItem(left);
-					// The main output (null: the tree goes on there).
+					// The main output (null: the tree goes on there), an output without a name.
 					box.Outputs.AppendOutputItem(null);
+					box.OutputParams.AppendParam(string.Empty, string.Empty);
 				}
 				box.AppendInputItem(right);
 				left = box;
@@ -515,6 +516,7 @@ namespace PELTELOR.ElreVia.NWLObject
 				{
 					box.Instance.OperandExpr = null;
 					box.Outputs.AppendOutputItem(null);
+					box.OutputParams.AppendParam(string.Empty, string.Empty);
 				}
 				return box;
 			}
