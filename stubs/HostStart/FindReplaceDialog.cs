@@ -32,7 +32,7 @@ namespace PELTELOR.ElreVia.HostStart
 			Controls.Add(new Label { Text = "Replace:", Left = 8, Top = 42, Width = 60 });
 			_findText.SetBounds(70, 8, 200, 22);
 			_replaceText.SetBounds(70, 38, 200, 22);
-			_result.SetBounds(8, 100, 400, 22);
+			_result.SetBounds(8, 100, 270, 22);
 			Controls.Add(_findText);
 			Controls.Add(_replaceText);
 			Controls.Add(_result);

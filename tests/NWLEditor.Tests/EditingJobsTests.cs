@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Timer = System.Windows.Forms.Timer;
@@ -298,12 +299,17 @@ namespace NWLEditor.Tests
 			return null;
 		}
 
-		/// <summary>Answers the next modal dialog with the button of the text, as the user would.</summary>
+		/// <summary>Answers the next modal dialog with the button of the text, as the user would (for 5 s at most).</summary>
 		private static void AnswerNextDialog(string stButton, List<string> titles)
 		{
 			Timer timer = new Timer { Interval = 200 };
+			DateTime end = DateTime.Now.AddSeconds(5);
 			timer.Tick += (s, e) =>
 			{
+				if (DateTime.Now > end)
+				{
+					timer.Stop();
+				}
 				foreach (Form form in Application.OpenForms)
 				{
 					if (form.Modal)
@@ -543,6 +549,9 @@ namespace NWLEditor.Tests
 			Host.Pump();
 			Assert.Equal(Count(stBefore, "xMotor") - 1, Count(Text(editor), "xMotor"));
 			Assert.Equal(1, Count(Text(editor), "xPump"));
+			// The changed network is drawn anew, not over its old cells.
+			Assert.Equal(1, All(gfx.Cells).Count(c => c.Text == "xPump"));
+			Assert.Equal(1, All(gfx.Cells).Count(c => c.Text == "OR"));
 			Run(editor, Undo);
 			Assert.Equal(stBefore, Text(editor));
 			find.Close();

@@ -65,6 +65,10 @@ namespace PELTELOR.ElreVia.NWLObject
 		LEGACY
 	}
 
+	/// <summary>
+	/// What changed in a network. Update, Modified and ChangeContent name one operation: the editor
+	/// raises Modified and Update for a changed network and rebuilds its content for ChangeContent.
+	/// </summary>
 	public enum NetworkOperation
 	{
 		None,
@@ -73,8 +77,8 @@ namespace PELTELOR.ElreVia.NWLObject
 		Delete,
 		Remove,
 		Update,
-		Modified,
-		ChangeContent,
+		Modified = Update,
+		ChangeContent = Update,
 		ResetAndNew,
 		Resize,
 		LayoutChange,
