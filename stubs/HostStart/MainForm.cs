@@ -82,6 +82,7 @@ namespace PELTELOR.ElreVia.HostStart
 			MainMenuStrip = _menu;
 
 			_host.Frame.ShowView = ShowView;
+			_host.Frame.ShowContextMenu = ShowContextMenu;
 			_host.Frame.RegisterViewFactory(TypeGuidAttribute.FromObject(_toolBox).Guid, () => _toolBox);
 			_host.MessageService.Owner = this;
 			FillTree();
@@ -403,36 +404,39 @@ namespace PELTELOR.ElreVia.HostStart
 			}
 		}
 
+		/// <summary>Runs a standard command on the editor in front, as the Edit menu and the context menu do.</summary>
+		private void ExecuteStandardCommand(Guid commandGuid, string stText)
+		{
+			PELTELOR.ElreVia.NWLEditor.NWLEditor editor = EditorInFront;
+			if (editor != null && editor.CanExecuteStandardCommand(commandGuid))
+			{
+				editor.Focus();
+				// Like the host's command execution, one command is one undo step, whatever the
+				// editor records for it.
+				bool bCompound = commandGuid != GUID_EDITUNDO && commandGuid != GUID_EDITREDO && editor.UndoManager != null;
+				if (bCompound)
+				{
+					editor.UndoManager.BeginCompoundAction(stText.Replace("&", string.Empty));
+				}
+				try
+				{
+					editor.ExecuteStandardCommand(commandGuid);
+				}
+				finally
+				{
+					if (bCompound)
+					{
+						editor.UndoManager.EndCompoundAction();
+					}
+				}
+			}
+		}
+
 		private void AddStandardCommand(ToolStripMenuItem menu, string stText, Guid commandGuid, Keys shortcut)
 		{
 			ToolStripMenuItem item = new ToolStripMenuItem(stText);
 			item.ShortcutKeys = shortcut;
-			item.Click += (s, e) =>
-			{
-				PELTELOR.ElreVia.NWLEditor.NWLEditor editor = EditorInFront;
-				if (editor != null && editor.CanExecuteStandardCommand(commandGuid))
-				{
-					editor.Focus();
-					// Like the host's command execution, one command is one undo step, whatever the
-					// editor records for it.
-					bool bCompound = commandGuid != GUID_EDITUNDO && commandGuid != GUID_EDITREDO && editor.UndoManager != null;
-					if (bCompound)
-					{
-						editor.UndoManager.BeginCompoundAction(stText.Replace("&", string.Empty));
-					}
-					try
-					{
-						editor.ExecuteStandardCommand(commandGuid);
-					}
-					finally
-					{
-						if (bCompound)
-						{
-							editor.UndoManager.EndCompoundAction();
-						}
-					}
-				}
-			};
+			item.Click += (s, e) => ExecuteStandardCommand(commandGuid, stText);
 			menu.DropDownItems.Add(item);
 			menu.DropDownOpening += (s, e) =>
 			{
@@ -455,6 +459,59 @@ namespace PELTELOR.ElreVia.HostStart
 			_find.Show(this);
 			_find.Activate();
 			return _find;
+		}
+
+		// ---- context menu ----
+
+		private ContextMenuStrip _contextMenu;
+
+		/// <summary>The context menu shown last (the editor asks the frame for it on a right click).</summary>
+		public ContextMenuStrip LastContextMenu
+		{
+			get { return _contextMenu; }
+		}
+
+		/// <summary>The edit commands and the plug-in's commands that are visible in a context menu, enabled as they say.</summary>
+		private void ShowContextMenu(Guid menuGuid, Control control, Point point)
+		{
+			PELTELOR.ElreVia.NWLEditor.NWLEditor editor = EditorInFront;
+			if (editor == null)
+			{
+				return;
+			}
+			if (_contextMenu != null)
+			{
+				_contextMenu.Dispose();
+			}
+			_contextMenu = new ContextMenuStrip();
+			foreach (KeyValuePair<Guid, string> standard in new KeyValuePair<Guid, string>[] {
+				new KeyValuePair<Guid, string>(GUID_EDITCUT, "Cu&t"), new KeyValuePair<Guid, string>(GUID_EDITCOPY, "&Copy"),
+				new KeyValuePair<Guid, string>(GUID_EDITPASTE, "&Paste"), new KeyValuePair<Guid, string>(GUID_EDITDELETE, "&Delete") })
+			{
+				Guid commandGuid = standard.Key;
+				string stText = standard.Value;
+				ToolStripMenuItem item = new ToolStripMenuItem(stText, null, (s, e) => ExecuteStandardCommand(commandGuid, stText));
+				item.Enabled = editor.CanExecuteStandardCommand(commandGuid);
+				_contextMenu.Items.Add(item);
+			}
+			_contextMenu.Items.Add(new ToolStripSeparator());
+			foreach (ICommand command in _host.Commands)
+			{
+				try
+				{
+					IHasConditionalVisibility conditional = command as IHasConditionalVisibility;
+					if (command is IStandardCommand && command.IsVisible(true) && (conditional == null || !conditional.Hidden) && command.Enabled)
+					{
+						ICommand cmd = command;
+						_contextMenu.Items.Add(new ToolStripMenuItem(SafeName(command), null, (s, e) => RunCommand(cmd)));
+					}
+				}
+				catch (Exception ex)
+				{
+					Console.Error.WriteLine("HostStart: " + command.GetType().Name + ": " + ex);
+				}
+			}
+			_contextMenu.Show(control, point);
 		}
 
 		// ---- bookmarks ----

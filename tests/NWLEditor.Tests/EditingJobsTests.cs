@@ -507,6 +507,40 @@ namespace NWLEditor.Tests
 			Assert.Equal(nHeight, gfx.AutoScrollMinSize.Height);
 		}
 
+		private static ToolStripItem ContextItem(string stText)
+		{
+			foreach (ToolStripItem item in MainWindow().LastContextMenu.Items)
+			{
+				if (item.Text == stText)
+				{
+					return item;
+				}
+			}
+			return null;
+		}
+
+		[Fact]
+		public void ContextMenuCopyAndPaste()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			string stBefore = Text(editor);
+			Click(gfx, Center(TextCell(gfx, "xStart")), MouseButtons.Right);
+			Assert.True(MainWindow().LastContextMenu.Visible);
+			Assert.Equal("xStart", Focused(gfx));
+			Assert.True(ContextItem("&Copy").Enabled);
+			ContextItem("&Copy").PerformClick();
+			MainWindow().LastContextMenu.Close();
+			Click(gfx, Center(TextCell(gfx, "xDone")), MouseButtons.Right);
+			Assert.True(ContextItem("&Paste").Enabled);
+			ContextItem("&Paste").PerformClick();
+			MainWindow().LastContextMenu.Close();
+			Host.Pump();
+			Assert.Equal(Count(stBefore, "xStart") + 1, Count(Text(editor), "xStart"));
+			Run(editor, Undo);
+			Assert.Equal(stBefore, Text(editor));
+		}
+
 		private static string SnippetText(PELTELOR.ElreVia.NWLEditor.NWLEditor editor)
 		{
 			List<string> texts = new List<string>();
