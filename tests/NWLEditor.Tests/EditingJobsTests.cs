@@ -177,6 +177,16 @@ namespace NWLEditor.Tests
 			Key(gfx, Keys.Right);
 			Assert.NotSame(first, gfx.FocusedCell);
 			Assert.Equal(0, NetworkIndexOfFocus(editor, gfx));
+			GfxCell second = gfx.FocusedCell;
+			Key(gfx, Keys.Tab);
+			Assert.NotSame(second, gfx.FocusedCell);
+			Key(gfx, Keys.Shift | Keys.Tab);
+			Assert.Same(second, gfx.FocusedCell);
+			Key(gfx, Keys.End);
+			GfxCell last = gfx.FocusedCell;
+			Key(gfx, Keys.Home);
+			Assert.NotSame(last, gfx.FocusedCell);
+			Assert.Equal(0, NetworkIndexOfFocus(editor, gfx));
 			Key(gfx, Keys.Control | Keys.End);
 			Assert.True(NetworkIndexOfFocus(editor, gfx) >= Networks(editor) - 1);
 			Key(gfx, Keys.Control | Keys.Home);
