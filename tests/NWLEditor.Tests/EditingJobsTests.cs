@@ -8,7 +8,6 @@ using Timer = System.Windows.Forms.Timer;
 using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.NWLObject;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace NWLEditor.Tests
 {
@@ -22,13 +21,6 @@ namespace NWLEditor.Tests
 		private static readonly Guid Copy = new Guid("{E76B8E0B-9247-41e7-93D5-80FE36AF9449}");
 		private static readonly Guid Paste = new Guid("{73A7678B-2707-44f6-963B-8A4B3C05A331}");
 		private static readonly Guid Delete = new Guid("{C5AAECF0-F55A-4864-871E-4584D1CCC9AF}");
-
-		private readonly ITestOutputHelper _out;
-
-		public EditingJobsTests(ITestOutputHelper output)
-		{
-			_out = output;
-		}
 
 		// ---- helpers: the editor's window parts and Windows Forms' way of calling them ----
 
