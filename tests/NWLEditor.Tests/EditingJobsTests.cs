@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Timer = System.Windows.Forms.Timer;
 using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.NWLObject;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace NWLEditor.Tests
 {
@@ -22,12 +22,9 @@ namespace NWLEditor.Tests
 		private static readonly Guid Paste = new Guid("{73A7678B-2707-44f6-963B-8A4B3C05A331}");
 		private static readonly Guid Delete = new Guid("{C5AAECF0-F55A-4864-871E-4584D1CCC9AF}");
 
-		private readonly ITestOutputHelper _out;
-
-		public EditingJobsTests(ITestOutputHelper output)
+		public EditingJobsTests()
 		{
 			Host.Reset();
-			_out = output;
 		}
 
 		// ---- helpers: the editor's window parts and Windows Forms' way of calling them ----
@@ -177,6 +174,16 @@ namespace NWLEditor.Tests
 			Key(gfx, Keys.Right);
 			Assert.NotSame(first, gfx.FocusedCell);
 			Assert.Equal(0, NetworkIndexOfFocus(editor, gfx));
+			GfxCell second = gfx.FocusedCell;
+			Key(gfx, Keys.Tab);
+			Assert.NotSame(second, gfx.FocusedCell);
+			Key(gfx, Keys.Shift | Keys.Tab);
+			Assert.Same(second, gfx.FocusedCell);
+			Key(gfx, Keys.End);
+			GfxCell last = gfx.FocusedCell;
+			Key(gfx, Keys.Home);
+			Assert.NotSame(last, gfx.FocusedCell);
+			Assert.Equal(0, NetworkIndexOfFocus(editor, gfx));
 			Key(gfx, Keys.Control | Keys.End);
 			Assert.True(NetworkIndexOfFocus(editor, gfx) >= Networks(editor) - 1);
 			Key(gfx, Keys.Control | Keys.Home);
@@ -299,12 +306,17 @@ namespace NWLEditor.Tests
 			return null;
 		}
 
-		/// <summary>Answers the next modal dialog with the button of the text, as the user would.</summary>
+		/// <summary>Answers the next modal dialog with the button of the text, as the user would (for 5 s at most).</summary>
 		private static void AnswerNextDialog(string stButton, List<string> titles)
 		{
 			Timer timer = new Timer { Interval = 200 };
+			DateTime end = DateTime.Now.AddSeconds(5);
 			timer.Tick += (s, e) =>
 			{
+				if (DateTime.Now > end)
+				{
+					timer.Stop();
+				}
 				foreach (Form form in Application.OpenForms)
 				{
 					if (form.Modal)
@@ -502,6 +514,40 @@ namespace NWLEditor.Tests
 			Assert.Equal(nHeight, gfx.AutoScrollMinSize.Height);
 		}
 
+		private static ToolStripItem ContextItem(string stText)
+		{
+			foreach (ToolStripItem item in MainWindow().LastContextMenu.Items)
+			{
+				if (item.Text == stText)
+				{
+					return item;
+				}
+			}
+			return null;
+		}
+
+		[Fact]
+		public void ContextMenuCopyAndPaste()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			string stBefore = Text(editor);
+			Click(gfx, Center(TextCell(gfx, "xStart")), MouseButtons.Right);
+			Assert.True(MainWindow().LastContextMenu.Visible);
+			Assert.Equal("xStart", Focused(gfx));
+			Assert.True(ContextItem("&Copy").Enabled);
+			ContextItem("&Copy").PerformClick();
+			MainWindow().LastContextMenu.Close();
+			Click(gfx, Center(TextCell(gfx, "xDone")), MouseButtons.Right);
+			Assert.True(ContextItem("&Paste").Enabled);
+			ContextItem("&Paste").PerformClick();
+			MainWindow().LastContextMenu.Close();
+			Host.Pump();
+			Assert.Equal(Count(stBefore, "xStart") + 1, Count(Text(editor), "xStart"));
+			Run(editor, Undo);
+			Assert.Equal(stBefore, Text(editor));
+		}
+
 		private static string SnippetText(PELTELOR.ElreVia.NWLEditor.NWLEditor editor)
 		{
 			List<string> texts = new List<string>();
@@ -544,6 +590,9 @@ namespace NWLEditor.Tests
 			Host.Pump();
 			Assert.Equal(Count(stBefore, "xMotor") - 1, Count(Text(editor), "xMotor"));
 			Assert.Equal(1, Count(Text(editor), "xPump"));
+			// The changed network is drawn anew, not over its old cells.
+			Assert.Equal(1, All(gfx.Cells).Count(c => c.Text == "xPump"));
+			Assert.Equal(1, All(gfx.Cells).Count(c => c.Text == "OR"));
 			Run(editor, Undo);
 			Assert.Equal(stBefore, Text(editor));
 			find.Close();

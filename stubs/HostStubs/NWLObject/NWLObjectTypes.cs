@@ -65,6 +65,10 @@ namespace PELTELOR.ElreVia.NWLObject
 		LEGACY
 	}
 
+	/// <summary>
+	/// What changed in a network. Update, Modified and ChangeContent name one operation: the editor
+	/// raises Modified and Update for a changed network and rebuilds its content for ChangeContent.
+	/// </summary>
 	public enum NetworkOperation
 	{
 		None,
@@ -73,7 +77,7 @@ namespace PELTELOR.ElreVia.NWLObject
 		Delete,
 		Remove,
 		Update,
-		Modified,
+		Modified = Update,
 		/// <summary>The same operation as Update: the editor asks for Update, its network cell factory clears the cells on ChangeContent.</summary>
 		ChangeContent = Update,
 		ResetAndNew,
