@@ -32,6 +32,8 @@ namespace PELTELOR.ElreVia.HostStart
 		private readonly HostSetup _host;
 		private readonly MenuStrip _menu = new MenuStrip();
 		private readonly TreeView _tree = new TreeView();
+		private readonly System.Windows.Forms.ImageList _treeIcons = new System.Windows.Forms.ImageList();
+		private readonly Dictionary<Icon, int> _treeIconIndexes = new Dictionary<Icon, int>();
 		private readonly ToolBoxPane _toolBox = new ToolBoxPane();
 		private readonly TabControl _editors = new TabControl();
 		private readonly StatusStrip _status = new StatusStrip();
@@ -51,6 +53,7 @@ namespace PELTELOR.ElreVia.HostStart
 			left.Orientation = Orientation.Horizontal;
 			_tree.Dock = DockStyle.Fill;
 			_tree.HideSelection = false;
+			_tree.ImageList = _treeIcons;
 			_tree.NodeMouseDoubleClick += (s, e) => OpenNode(e.Node);
 			_tree.KeyDown += (s, e) =>
 			{
@@ -85,6 +88,7 @@ namespace PELTELOR.ElreVia.HostStart
 			_host.Frame.RegisterViewFactory(TypeGuidAttribute.FromObject(_toolBox).Guid, () => _toolBox);
 			_host.MessageService.Owner = this;
 			FillTree();
+			_host.ObjectManager.ObjectModified += (s, e) => UpdateTreeIcons(_tree.Nodes);
 			BuildMenus();
 		}
 
@@ -123,11 +127,49 @@ namespace PELTELOR.ElreVia.HostStart
 		{
 			TreeNode node = new TreeNode(mo.Name);
 			node.Tag = mo.ObjectGuid;
+			SetTreeIcon(node);
 			foreach (Guid child in mo.SubObjectGuids)
 			{
 				node.Nodes.Add(CreateNode(_host.ObjectManager.GetObjectToRead(_host.ProjectHandle, child)));
 			}
 			return node;
+		}
+
+		/// <summary>The icon of the object's editor factory (by the object's state where the factory has dynamic icons); the first image (blank) when none.</summary>
+		private void SetTreeIcon(TreeNode node)
+		{
+			if (_treeIcons.Images.Count == 0)
+			{
+				_treeIcons.Images.Add(new Bitmap(16, 16));
+			}
+			int nIndex = 0;
+			IModelessEditorViewFactory factory = node.Tag is Guid ? _host.FindEditorFactory((Guid)node.Tag) : null;
+			if (factory != null)
+			{
+				IHasDynamicIcons dynamicIcons = factory as IHasDynamicIcons;
+				Icon icon = dynamicIcons != null ? dynamicIcons.GetSmallIcon(_host.ObjectManager.GetMetaObjectStub(_host.ProjectHandle, (Guid)node.Tag)) : factory.SmallIcon;
+				if (icon != null && !_treeIconIndexes.TryGetValue(icon, out nIndex))
+				{
+					_treeIcons.Images.Add(icon);
+					nIndex = _treeIcons.Images.Count - 1;
+					_treeIconIndexes[icon] = nIndex;
+				}
+			}
+			node.ImageIndex = nIndex;
+			node.SelectedImageIndex = nIndex;
+		}
+
+		/// <summary>An object changed (e.g. its view or level): its factory may give it another icon.</summary>
+		private void UpdateTreeIcons(TreeNodeCollection nodes)
+		{
+			foreach (TreeNode node in nodes)
+			{
+				if (node.Tag is Guid)
+				{
+					SetTreeIcon(node);
+				}
+				UpdateTreeIcons(node.Nodes);
+			}
 		}
 
 		private void OpenNode(TreeNode node)
