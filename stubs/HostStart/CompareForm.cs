@@ -103,6 +103,7 @@ namespace PELTELOR.ElreVia.HostStart
 		{
 			if (_viewer.Panes != null && _viewer.Panes.Length > 0)
 			{
+				Activate();
 				_viewer.Panes[0].Focus();
 			}
 			UpdateItems();

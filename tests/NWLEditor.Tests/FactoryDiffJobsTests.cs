@@ -195,12 +195,14 @@ namespace NWLEditor.Tests
 			editor.Select(PELTELOR.ElreVia.Utilities.PositionHelper.CombinePosition(network.GetTree(0).Id, 0), 0);
 			Host.Pump();
 			Host.Setup.RunBatchLine("network insertlabel");
+			Host.Pump();
 			Assert.NotEqual(stOpened, NetworkText(Implementation(guid).NetworkList[0]));
 
 			using (CompareForm form = ShowCompare())
 			{
 				Assert.Equal("0 added, 0 deleted, 1 changed", form.CountsText);
 				form.NextItem.PerformClick();
+				Assert.True(form.AcceptSingleItem.Enabled);
 				form.AcceptSingleItem.PerformClick();
 				form.OkButton.PerformClick();
 			}
