@@ -48,8 +48,8 @@ namespace PELTELOR.ElreVia.HostStart
 			Controls.Add(buttons);
 			Controls.Add(_tools);
 
-			// The compare commands act on the selected difference of the focused pane.
-			// (once the window is up: the panes take the focus only then).
+			// The compare commands act on the selected difference of the focused pane; the left
+			// pane takes the focus once the window is up (not before).
 			Shown += (s, e) => BeginInvoke((Action)FocusLeftPane);
 			FormClosed += (s, e) =>
 			{
