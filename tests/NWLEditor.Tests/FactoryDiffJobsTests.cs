@@ -79,10 +79,8 @@ namespace NWLEditor.Tests
 			int nOpened = Implementation(guid).NetworkList.Length;
 			Host.Setup.RunBatchLine("network insertnetwork");
 
-			using (CompareForm form = CompareForm.Create(Host.Setup, Host.Setup.Frame.EditorViewInFront))
+			using (CompareForm form = ShowCompare())
 			{
-				form.Show();
-				Host.Pump();
 				Assert.Equal("1 added, 0 deleted, 0 changed", form.CountsText);
 				form.NextItem.PerformClick();
 				Assert.True(form.AcceptBlockItem.Enabled);
@@ -286,6 +284,9 @@ namespace NWLEditor.Tests
 			CompareForm form = CompareForm.Create(Host.Setup, Host.Setup.Frame.EditorViewInFront);
 			form.Show();
 			Host.Pump();
+			// The start shows it modal, so the focus stays in it; shown modeless here, a late update
+			// of the editor may take the focus back: the user clicks into the left pane.
+			form.Viewer.Panes[0].Focus();
 			return form;
 		}
 	}
