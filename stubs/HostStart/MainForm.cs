@@ -266,21 +266,6 @@ namespace PELTELOR.ElreVia.HostStart
 			_statusText.Text = view.Caption;
 		}
 
-		/// <summary>Closes every open editor, saving it first.</summary>
-		public void CloseAll()
-		{
-			for (int n = _editors.TabPages.Count; n > 0 && _editors.TabPages.Count > 0; n--)
-			{
-				_editors.SelectedIndex = 0;
-				CloseSelected();
-			}
-			if (_editors.TabPages.Count == 0)
-			{
-				// Mono's TabControl keeps the index of the removed last page and fails on the next Enter.
-				_editors.SelectedIndex = -1;
-			}
-		}
-
 		private void CloseSelected()
 		{
 			IEditorView view;

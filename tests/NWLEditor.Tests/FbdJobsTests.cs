@@ -29,6 +29,7 @@ namespace NWLEditor.Tests
 
 		public FbdJobsTests()
 		{
+			Host.Reset();
 			Host.Setup.MessageService.ShowDialogs = false;
 			_editor = Host.Open(Host.Setup.Project.ProgramGuid);
 		}

@@ -35,13 +35,9 @@ namespace NWLEditor.Tests
 			return HostSetup.GetNWLEditor(view);
 		}
 
-		/// <summary>Each test starts on the project as loaded: editors closed, offline, objects as first built.</summary>
+		/// <summary>Each test starts on the project as loaded: offline, objects as first built (open editors reload them).</summary>
 		public static void Reset()
 		{
-			if (s_form != null)
-			{
-				s_form.CloseAll();
-			}
 			if (Setup.IsLoggedIn)
 			{
 				Setup.Logout();
