@@ -73,10 +73,14 @@ namespace PELTELOR.ElreVia.NWLObject
 		Delete,
 		Remove,
 		Update,
-		Modified,
-		/// <summary>The same operation as Update: the editor asks for Update, its network cell factory clears the cells on ChangeContent.</summary>
+		/// <summary>
+		/// Modified, ChangeContent and ResetAndNew name the same operation as Update (a network's content
+		/// is rebuilt): the editor asks for Update, Modified or ResetAndNew, its network cell factory
+		/// clears the network's cells on ChangeContent.
+		/// </summary>
+		Modified = Update,
 		ChangeContent = Update,
-		ResetAndNew,
+		ResetAndNew = Update,
 		Resize,
 		LayoutChange,
 		NOP_Normal
