@@ -43,7 +43,7 @@ namespace PELTELOR.ElreVia.HostStart
 
 		private readonly HostSetup _host;
 		private readonly HashSet<Guid> _snapshots = new HashSet<Guid>();
-		private readonly List<Tuple<Guid, Guid, string, IObject, IMetaObject>> _built = new List<Tuple<Guid, Guid, string, IObject, IMetaObject>>();
+		private List<Tuple<Guid, Guid, string, IObject, IMetaObject>> _built = new List<Tuple<Guid, Guid, string, IObject, IMetaObject>>();
 
 		private SampleProject(HostSetup host)
 		{
@@ -114,7 +114,6 @@ namespace PELTELOR.ElreVia.HostStart
 					Network("Delay", "xDone := tonDelay(IN := xMotor, PT := tDelay);"),
 					Network("Counter", "nCount := nCount + 1;"),
 					Network("Motor block", "fbMotor(xEnable := xMotor);")), POULevel.Standard));
-			CompleteCalls(ProgramGuid);
 
 			// The function block with its action, method, property accessor and transition.
 			FunctionBlockGuid = Guid.NewGuid();
@@ -155,7 +154,10 @@ namespace PELTELOR.ElreVia.HostStart
 			Add(FunctionBlockGuid, TransitionGuid, "Running", new TransitionObject.TransitionObject(Implementation(
 				Network("Condition", "Running := xRunning AND xEnable;"))));
 
+			CompleteCalls(ProgramGuid);
 			om.FinishLoadProject(nProject);
+			// Keeps a copy of each object as loaded (calls completed), for Restore.
+			_built = _built.Select(b => Tuple.Create(b.Item1, b.Item2, b.Item3, Copy(b.Item4), b.Item5)).ToList();
 		}
 
 		private void Add(Guid parentGuid, Guid objectGuid, string stName, IObject obj)
@@ -165,7 +167,7 @@ namespace PELTELOR.ElreVia.HostStart
 			DeclaredObject declared = obj as DeclaredObject;
 			if (declared != null)
 			{
-				_built.Add(Tuple.Create(parentGuid, objectGuid, declared.Declaration != null ? declared.Declaration.Text : null, Copy(obj), mo));
+				_built.Add(Tuple.Create(parentGuid, objectGuid, declared.Declaration != null ? declared.Declaration.Text : null, obj, mo));
 			}
 		}
 

@@ -445,7 +445,7 @@ namespace NWLEditor.Tests
 				Assert.Equal(stBefore, SnippetText(editor));
 				// A coil dropped on a coil adds a second coil to the rung.
 				Drop(gfx, ToolBoxItem(editor, "Coil"), Center(TextCell(gfx, "xDone")));
-				Assert.Contains("xDone := tonDelay.Q;  := tonDelay.Q;", SnippetText(editor));
+				Assert.Contains("xDone := tonDelay(IN := xMotor, PT := tDelay).Q;  := tonDelay(IN := xMotor, PT := tDelay).Q;", SnippetText(editor));
 				Run(editor, Undo);
 				Assert.Equal(stBefore, SnippetText(editor));
 			}
@@ -564,13 +564,13 @@ namespace NWLEditor.Tests
 			var editor = OpenProgram();
 			GfxEdControl gfx = Gfx(editor);
 			string stBefore = Text(editor);
-			GfxCell cell = TextCell(gfx, "xStop");
+			GfxCell cell = TextCell(gfx, "tDelay");
 			Click(gfx, cell);
 			Run(editor, Delete);
 			// The emptied cell is painted (stale syntax chunks made the paint fail) and the operand is gone.
 			Host.Pump();
 			Assert.False(editor.IsDisposed);
-			Assert.Equal(Count(stBefore, "xStop") - 1, Count(Text(editor), "xStop"));
+			Assert.Equal(Count(stBefore, "tDelay") - 1, Count(Text(editor), "tDelay"));
 			Run(editor, Undo);
 			Assert.Equal(stBefore, Text(editor));
 		}
