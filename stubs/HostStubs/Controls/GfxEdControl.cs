@@ -22,6 +22,8 @@ namespace PELTELOR.ElreVia.Controls.Controls
 		private GfxCell _clickedCellWasFocused;
 		private int _nUpdate;
 		private int _nSelectionEventsSuppressed;
+		// The modifier keys held as the last key event delivered them (Ctrl/Shift down before a click).
+		private Keys _keyModifiers;
 		private bool _bSelectionChangedPending;
 		private bool _bCanvasDirty;
 		private float _zoomFactor = 1.0f;
@@ -438,8 +440,8 @@ namespace PELTELOR.ElreVia.Controls.Controls
 		/// </summary>
 		private void SelectByMouse(GfxCell cell)
 		{
-			bool bShift = (ModifierKeys & Keys.Shift) != 0;
-			bool bCtrl = (ModifierKeys & Keys.Control) != 0;
+			bool bShift = ((ModifierKeys | _keyModifiers) & Keys.Shift) != 0;
+			bool bCtrl = ((ModifierKeys | _keyModifiers) & Keys.Control) != 0;
 			if (cell != null && CellSelectionHandler != null
 				&& CellSelectionHandler(_focusedCell, cell, bShift, bCtrl, GfxSelectionEvent.CellMouseDown))
 			{
@@ -716,6 +718,18 @@ namespace PELTELOR.ElreVia.Controls.Controls
 		}
 
 		#endregion
+
+		protected override void OnKeyDown(KeyEventArgs e)
+		{
+			_keyModifiers = e.Modifiers;
+			base.OnKeyDown(e);
+		}
+
+		protected override void OnKeyUp(KeyEventArgs e)
+		{
+			_keyModifiers = e.Modifiers;
+			base.OnKeyUp(e);
+		}
 
 		#region Mouse
 

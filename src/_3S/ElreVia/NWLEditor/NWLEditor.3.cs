@@ -857,9 +857,9 @@ namespace PELTELOR.ElreVia.NWLEditor
                 var typeProvider = APEnvironment.CreateTypeProvider();
                 typeProvider.Initialize(ProjectHandle, ObjectGuid);
 
-                // A focused text cell copies only its text; empty text leaves the clipboard as it
-                // was.
-                if (_gfxEdControl.FocusedCell is NWLTextCell)
+                // A focused text cell copies only its text (an IL line is copied as statements
+                // below); empty text leaves the clipboard as it was.
+                if (_gfxEdControl.FocusedCell is NWLTextCell && !(_gfxEdControl.FocusedCell is NWLILTextCell))
                 {
                     string tmpTxt = ((NWLTextCell)_gfxEdControl.FocusedCell).Text;
                     if (!string.IsNullOrEmpty(tmpTxt))

@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.NWLObject;
+using Xunit;
+
+namespace NWLEditor.Tests
+{
+	/// <summary>Multi-selection, IL line clipboard, pin groups and compile-message marks through the editor as the start joins it.</summary>
+	public class EditingMoreJobsTests
+	{
+		private static readonly Guid Copy = new Guid("{E76B8E0B-9247-41e7-93D5-80FE36AF9449}");
+		private static readonly Guid Paste = new Guid("{73A7678B-2707-44f6-963B-8A4B3C05A331}");
+		private static readonly Guid Undo = new Guid("{9ECCAF22-3293-4165-943E-88C2C40B4A58}");
+
+		public EditingMoreJobsTests()
+		{
+			Host.Reset();
+		}
+
+		// ---- helpers (as in EditingJobsTests) ----
+
+		private static PELTELOR.ElreVia.NWLEditor.NWLEditor OpenProgram()
+		{
+			return Host.Open(Host.Setup.Project.ProgramGuid);
+		}
+
+		private static GfxEdControl Gfx(Control parent)
+		{
+			foreach (Control c in parent.Controls)
+			{
+				GfxEdControl gfx = c as GfxEdControl ?? Gfx(c);
+				if (gfx != null)
+				{
+					return gfx;
+				}
+			}
+			return null;
+		}
+
+		private static IEnumerable<GfxCell> All(GfxCellCollection cells)
+		{
+			foreach (GfxCell cell in cells)
+			{
+				yield return cell;
+				foreach (GfxCell sub in All(cell.Cells))
+				{
+					yield return sub;
+				}
+			}
+		}
+
+		private static GfxCell Cell(GfxEdControl gfx, string stText, string stType = "NWLTextCell")
+		{
+			foreach (GfxCell cell in All(gfx.Cells))
+			{
+				if (cell.Text == stText && cell.GetType().Name == stType)
+				{
+					return cell;
+				}
+			}
+			throw new InvalidOperationException("no cell " + stText);
+		}
+
+		private static void Raise(Control control, string stMethod, EventArgs e)
+		{
+			MethodInfo m = typeof(Control).GetMethod(stMethod, BindingFlags.Instance | BindingFlags.NonPublic);
+			m.Invoke(control, new object[] { e });
+		}
+
+		/// <summary>A left click on the cell's middle: mouse down, up and click, as Windows Forms sends them.</summary>
+		private static void Click(GfxEdControl gfx, GfxCell cell)
+		{
+			Rectangle r = cell.AbsoluteBounds;
+			Point pt = gfx.RectangleToControl(new Rectangle(r.Left + r.Width / 2, r.Top + r.Height / 2, 1, 1)).Location;
+			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, pt.X, pt.Y, 0);
+			Raise(gfx, "OnMouseDown", e);
+			Raise(gfx, "OnMouseUp", e);
+			Raise(gfx, "OnClick", e);
+			Raise(gfx, "OnMouseClick", e);
+		}
+
+		/// <summary>Ctrl+click as Windows Forms delivers it: the Ctrl key goes down, the click, the key goes up.</summary>
+		private static void CtrlClick(GfxEdControl gfx, GfxCell cell)
+		{
+			Raise(gfx, "OnKeyDown", new KeyEventArgs(Keys.ControlKey | Keys.Control));
+			Click(gfx, cell);
+			Raise(gfx, "OnKeyUp", new KeyEventArgs(Keys.ControlKey));
+		}
+
+		private static void Run(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, Guid command)
+		{
+			Assert.True(editor.CanExecuteStandardCommand(command), "command enabled");
+			editor.ExecuteStandardCommand(command);
+			Host.Pump();
+		}
+
+		// ---- jobs ----
+
+		[Fact]
+		public void CtrlClickSelectsSeveralCells()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			Click(gfx, Cell(gfx, "xStart"));
+			CtrlClick(gfx, Cell(gfx, "xStop"));
+			Assert.True(Cell(gfx, "xStart").Selected);
+			Assert.True(Cell(gfx, "xStop").Selected);
+			// Ctrl+click on a selected cell takes it out again; a plain click selects only the cell.
+			CtrlClick(gfx, Cell(gfx, "xStop"));
+			Assert.False(Cell(gfx, "xStop").Selected);
+			Assert.True(Cell(gfx, "xStart").Selected);
+			Click(gfx, Cell(gfx, "xStop"));
+			Assert.False(Cell(gfx, "xStart").Selected);
+		}
+
+		[Fact]
+		public void CopyAndPasteAnILLine()
+		{
+			var editor = OpenProgram();
+			Host.Setup.RunBatchLine("network viewasil");
+			Host.Pump();
+			try
+			{
+				GfxEdControl gfx = Gfx(editor);
+				INetworkWithIL net = (INetworkWithIL)Host.Implementation(editor).NetworkList[0];
+				int n = net.ILLineCount;
+				// The line's operator cell (left of its operand on the same row).
+				GfxCell operand = Cell(gfx, "xStart", "NWLILTextCell");
+				GfxCell op = operand.Parent.Cells.Cast<GfxCell>().Last(c => c.GetType().Name == "NWLILTextCell" && c.Bounds.Top == operand.Bounds.Top && c.Bounds.Left < operand.Bounds.Left);
+				Click(gfx, op);
+				Assert.True(operand.Selected);
+				Run(editor, Copy);
+				Assert.True(Clipboard.GetDataObject().GetDataPresent("NWL_ILStatements"));
+				Run(editor, Paste);
+				net = (INetworkWithIL)Host.Implementation(editor).NetworkList[0];
+				Assert.Equal(n + 1, net.ILLineCount);
+				Run(editor, Undo);
+				Assert.Equal(n, ((INetworkWithIL)Host.Implementation(editor).NetworkList[0]).ILLineCount);
+			}
+			finally
+			{
+				Host.Setup.RunBatchLine("network viewasfbd");
+				Host.Pump();
+			}
+		}
+	}
+}
