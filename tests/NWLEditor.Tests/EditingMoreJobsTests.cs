@@ -76,7 +76,12 @@ namespace NWLEditor.Tests
 		private static void Click(GfxEdControl gfx, GfxCell cell)
 		{
 			Rectangle r = cell.AbsoluteBounds;
-			Point pt = gfx.RectangleToControl(new Rectangle(r.Left + r.Width / 2, r.Top + r.Height / 2, 1, 1)).Location;
+			Click(gfx, new Point(r.Left + r.Width / 2, r.Top + r.Height / 2));
+		}
+
+		private static void Click(GfxEdControl gfx, Point ptCanvas)
+		{
+			Point pt = gfx.RectangleToControl(new Rectangle(ptCanvas, new Size(1, 1))).Location;
 			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, pt.X, pt.Y, 0);
 			Raise(gfx, "OnMouseDown", e);
 			Raise(gfx, "OnMouseUp", e);
@@ -147,6 +152,70 @@ namespace NWLEditor.Tests
 				Host.Setup.RunBatchLine("network viewasfbd");
 				Host.Pump();
 			}
+		}
+
+		[Fact]
+		public void ClickOnPinGroupHeaderCollapsesAndExpands()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			Assert.True(HasPin(gfx, "xEnable"));
+			// A click on the group name only selects; the [-] square on its left collapses.
+			Click(gfx, Cell(gfx, "Control", "NWLPinGroupNameTextCell"));
+			Assert.True(HasPin(gfx, "xEnable"));
+			ClickSquare(gfx);
+			Assert.False(HasPin(gfx, "xEnable"));
+			Assert.True(HasPin(gfx, "xRunning"));
+			// The networks are built anew, not added to the old cells.
+			Assert.Equal(Host.Implementation(editor).NetworkList.Length, gfx.Cells.Count);
+			ClickSquare(gfx);
+			Assert.True(HasPin(gfx, "xEnable"));
+		}
+
+		private static void ClickSquare(GfxEdControl gfx)
+		{
+			Rectangle r = Cell(gfx, "Control", "NWLPinGroupNameTextCell").AbsoluteBounds;
+			Click(gfx, new Point(r.Left + r.Height / 2, r.Top + r.Height / 2));
+			Host.Pump();
+		}
+
+		private static bool HasPin(GfxEdControl gfx, string stPin)
+		{
+			return All(gfx.Cells).Any(c => c.Text == stPin && c.GetType().Name == "NWLUnselectableTextCell" && c.Visible);
+		}
+
+		/// <summary>The category a host's compiler puts its messages in (the editor knows it by this type GUID).</summary>
+		[PELTELOR.ElreVia.Core.Components.TypeGuid("{97F48D64-A2A3-4856-B640-75C046E37EA9}")]
+		private class CompileCategory : PELTELOR.ElreVia.Core.Messages.IMessageCategory
+		{
+			public string Text
+			{
+				get { return "Build"; }
+			}
+		}
+
+		[Fact]
+		public void CompileMessageOnAnElementShowsAMark()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			long nTag = (long)Cell(gfx, "tDelay").Tag;
+			// The storage the plug-in reads (the host's shared message storage).
+			var storage = (PELTELOR.ElreVia.Core.Messages.MessageStorage)PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(PELTELOR.ElreVia.Core.Messages.IMessageStorage2), false);
+			var category = new CompileCategory();
+			storage.AddMessage(category, new PELTELOR.ElreVia.Core.Messages.Message("Type mismatch", PELTELOR.ElreVia.Core.Messages.Severity.Error,
+				Host.Setup.ProjectHandle, Host.Setup.Project.ProgramGuid, PELTELOR.ElreVia.Utilities.PositionHelper.CombinePosition(nTag, 0), 0, 0));
+			try
+			{
+				Host.Pump();
+				Assert.Single(editor.MessageIndicationController.GetMessageIndications(p => p.ItemId == nTag));
+				Assert.Empty(editor.MessageIndicationController.GetMessageIndications(p => p.ItemId == (long)Cell(gfx, "xStart").Tag));
+			}
+			finally
+			{
+				storage.ClearMessages(category);
+			}
+			Assert.Empty(editor.MessageIndicationController.GetMessageIndications(null));
 		}
 	}
 }

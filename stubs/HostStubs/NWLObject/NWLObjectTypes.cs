@@ -72,7 +72,11 @@ namespace PELTELOR.ElreVia.NWLObject
 	public enum NetworkOperation
 	{
 		None,
-		Undefined,
+		/// <summary>
+		/// Undefined names the same operation as None (every network is built anew): the editor clears
+		/// the cells on Undefined, its network cell factory builds every network on None.
+		/// </summary>
+		Undefined = None,
 		Insert,
 		Delete,
 		Remove,
