@@ -13,6 +13,7 @@ namespace NWLEditor.Tests
 	/// <summary>Multi-selection, IL line clipboard, pin groups and compile-message marks through the editor as the start joins it.</summary>
 	public class EditingMoreJobsTests
 	{
+		private static readonly Guid Cut = new Guid("{586FB001-60CA-4dd1-A2F9-F9319EE13C95}");
 		private static readonly Guid Copy = new Guid("{E76B8E0B-9247-41e7-93D5-80FE36AF9449}");
 		private static readonly Guid Paste = new Guid("{73A7678B-2707-44f6-963B-8A4B3C05A331}");
 		private static readonly Guid Undo = new Guid("{9ECCAF22-3293-4165-943E-88C2C40B4A58}");
@@ -124,7 +125,7 @@ namespace NWLEditor.Tests
 		}
 
 		[Fact]
-		public void CopyAndPasteAnILLine()
+		public void CopyPasteAndCutILLines()
 		{
 			var editor = OpenProgram();
 			Host.Setup.RunBatchLine("network viewasil");
@@ -142,8 +143,12 @@ namespace NWLEditor.Tests
 				Run(editor, Copy);
 				Assert.True(Clipboard.GetDataObject().GetDataPresent("NWL_ILStatements"));
 				Run(editor, Paste);
-				net = (INetworkWithIL)Host.Implementation(editor).NetworkList[0];
-				Assert.Equal(n + 1, net.ILLineCount);
+				Assert.Equal(n + 1, ((INetworkWithIL)Host.Implementation(editor).NetworkList[0]).ILLineCount);
+				// Cut takes the (pasted) first line away again.
+				Click(gfx, gfx.Cells[0].Cells.Cast<GfxCell>().SelectMany(c => All(c.Cells).Prepend(c)).First(c => c.GetType().Name == "NWLILTextCell"));
+				Run(editor, Cut);
+				Assert.Equal(n, ((INetworkWithIL)Host.Implementation(editor).NetworkList[0]).ILLineCount);
+				Run(editor, Undo);
 				Run(editor, Undo);
 				Assert.Equal(n, ((INetworkWithIL)Host.Implementation(editor).NetworkList[0]).ILLineCount);
 			}
