@@ -210,9 +210,13 @@ namespace NWLEditor.Tests
 			var category = new CompileCategory();
 			storage.AddMessage(category, new PELTELOR.ElreVia.Core.Messages.Message("Type mismatch", PELTELOR.ElreVia.Core.Messages.Severity.Error,
 				Host.Setup.ProjectHandle, Host.Setup.Project.ProgramGuid, PELTELOR.ElreVia.Utilities.PositionHelper.CombinePosition(nTag, 0), 0, 0));
+			// A message of another object marks nothing here.
+			storage.AddMessage(category, new PELTELOR.ElreVia.Core.Messages.Message("Other", PELTELOR.ElreVia.Core.Messages.Severity.Error,
+				Host.Setup.ProjectHandle, Host.Setup.Project.FunctionBlockGuid, PELTELOR.ElreVia.Utilities.PositionHelper.CombinePosition(nTag, 0), 0, 0));
 			try
 			{
 				Host.Pump();
+				Assert.Single(editor.MessageIndicationController.GetMessageIndications(null));
 				Assert.Single(editor.MessageIndicationController.GetMessageIndications(p => p.ItemId == nTag));
 				Assert.Empty(editor.MessageIndicationController.GetMessageIndications(p => p.ItemId == (long)Cell(gfx, "xStart").Tag));
 			}
@@ -221,6 +225,33 @@ namespace NWLEditor.Tests
 				storage.ClearMessages(category);
 			}
 			Assert.Empty(editor.MessageIndicationController.GetMessageIndications(null));
+		}
+
+		[Fact]
+		public void ILStatementsArePastedOnlyInTheILView()
+		{
+			var editor = OpenProgram();
+			Host.Setup.RunBatchLine("network viewasil");
+			Host.Pump();
+			GfxEdControl gfx = Gfx(editor);
+			try
+			{
+				GfxCell operand = Cell(gfx, "xStart", "NWLILTextCell");
+				Click(gfx, operand);
+				Run(editor, Copy);
+				Assert.True(Clipboard.GetDataObject().GetDataPresent("NWL_ILStatements"));
+				// On an operand cell only text is taken.
+				Assert.False(editor.CanExecuteStandardCommand(Paste));
+			}
+			finally
+			{
+				Host.Setup.RunBatchLine("network viewasfbd");
+				Host.Pump();
+			}
+			Click(gfx, Cell(gfx, "xStart"));
+			Assert.False(editor.CanExecuteStandardCommand(Paste));
+			Click(gfx, new Point(20, gfx.Cells[1].AbsoluteBounds.Top + 30));
+			Assert.False(editor.CanExecuteStandardCommand(Paste));
 		}
 	}
 }
