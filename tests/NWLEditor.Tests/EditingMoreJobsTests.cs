@@ -1,0 +1,257 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.NWLObject;
+using Xunit;
+
+namespace NWLEditor.Tests
+{
+	/// <summary>Multi-selection, IL line clipboard, pin groups and compile-message marks through the editor as the start joins it.</summary>
+	public class EditingMoreJobsTests
+	{
+		private static readonly Guid Cut = new Guid("{586FB001-60CA-4dd1-A2F9-F9319EE13C95}");
+		private static readonly Guid Copy = new Guid("{E76B8E0B-9247-41e7-93D5-80FE36AF9449}");
+		private static readonly Guid Paste = new Guid("{73A7678B-2707-44f6-963B-8A4B3C05A331}");
+		private static readonly Guid Undo = new Guid("{9ECCAF22-3293-4165-943E-88C2C40B4A58}");
+
+		public EditingMoreJobsTests()
+		{
+			Host.Reset();
+		}
+
+		// ---- helpers (as in EditingJobsTests) ----
+
+		private static PELTELOR.ElreVia.NWLEditor.NWLEditor OpenProgram()
+		{
+			return Host.Open(Host.Setup.Project.ProgramGuid);
+		}
+
+		private static GfxEdControl Gfx(Control parent)
+		{
+			foreach (Control c in parent.Controls)
+			{
+				GfxEdControl gfx = c as GfxEdControl ?? Gfx(c);
+				if (gfx != null)
+				{
+					return gfx;
+				}
+			}
+			return null;
+		}
+
+		private static IEnumerable<GfxCell> All(GfxCellCollection cells)
+		{
+			foreach (GfxCell cell in cells)
+			{
+				yield return cell;
+				foreach (GfxCell sub in All(cell.Cells))
+				{
+					yield return sub;
+				}
+			}
+		}
+
+		private static GfxCell Cell(GfxEdControl gfx, string stText, string stType = "NWLTextCell")
+		{
+			foreach (GfxCell cell in All(gfx.Cells))
+			{
+				if (cell.Text == stText && cell.GetType().Name == stType)
+				{
+					return cell;
+				}
+			}
+			throw new InvalidOperationException("no cell " + stText);
+		}
+
+		private static void Raise(Control control, string stMethod, EventArgs e)
+		{
+			MethodInfo m = typeof(Control).GetMethod(stMethod, BindingFlags.Instance | BindingFlags.NonPublic);
+			m.Invoke(control, new object[] { e });
+		}
+
+		/// <summary>A left click on the cell's middle: mouse down, up and click, as Windows Forms sends them.</summary>
+		private static void Click(GfxEdControl gfx, GfxCell cell)
+		{
+			Rectangle r = cell.AbsoluteBounds;
+			Click(gfx, new Point(r.Left + r.Width / 2, r.Top + r.Height / 2));
+		}
+
+		private static void Click(GfxEdControl gfx, Point ptCanvas)
+		{
+			Point pt = gfx.RectangleToControl(new Rectangle(ptCanvas, new Size(1, 1))).Location;
+			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, pt.X, pt.Y, 0);
+			Raise(gfx, "OnMouseDown", e);
+			Raise(gfx, "OnMouseUp", e);
+			Raise(gfx, "OnClick", e);
+			Raise(gfx, "OnMouseClick", e);
+		}
+
+		/// <summary>Ctrl+click as Windows Forms delivers it: the Ctrl key goes down, the click, the key goes up.</summary>
+		private static void CtrlClick(GfxEdControl gfx, GfxCell cell)
+		{
+			Raise(gfx, "OnKeyDown", new KeyEventArgs(Keys.ControlKey | Keys.Control));
+			Click(gfx, cell);
+			Raise(gfx, "OnKeyUp", new KeyEventArgs(Keys.ControlKey));
+		}
+
+		private static void Run(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, Guid command)
+		{
+			Assert.True(editor.CanExecuteStandardCommand(command), "command enabled");
+			editor.ExecuteStandardCommand(command);
+			Host.Pump();
+		}
+
+		// ---- jobs ----
+
+		[Fact]
+		public void CtrlClickSelectsSeveralCells()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			Click(gfx, Cell(gfx, "xStart"));
+			CtrlClick(gfx, Cell(gfx, "xStop"));
+			Assert.True(Cell(gfx, "xStart").Selected);
+			Assert.True(Cell(gfx, "xStop").Selected);
+			// Ctrl+click on a selected cell takes it out again; a plain click selects only the cell.
+			CtrlClick(gfx, Cell(gfx, "xStop"));
+			Assert.False(Cell(gfx, "xStop").Selected);
+			Assert.True(Cell(gfx, "xStart").Selected);
+			Click(gfx, Cell(gfx, "xStop"));
+			Assert.False(Cell(gfx, "xStart").Selected);
+		}
+
+		[Fact]
+		public void CopyPasteAndCutILLines()
+		{
+			var editor = OpenProgram();
+			Host.Setup.RunBatchLine("network viewasil");
+			Host.Pump();
+			try
+			{
+				GfxEdControl gfx = Gfx(editor);
+				INetworkWithIL net = (INetworkWithIL)Host.Implementation(editor).NetworkList[0];
+				int n = net.ILLineCount;
+				// The line's operator cell (left of its operand on the same row).
+				GfxCell operand = Cell(gfx, "xStart", "NWLILTextCell");
+				GfxCell op = operand.Parent.Cells.Cast<GfxCell>().Last(c => c.GetType().Name == "NWLILTextCell" && c.Bounds.Top == operand.Bounds.Top && c.Bounds.Left < operand.Bounds.Left);
+				Click(gfx, op);
+				Assert.True(operand.Selected);
+				Run(editor, Copy);
+				Assert.True(Clipboard.GetDataObject().GetDataPresent("NWL_ILStatements"));
+				Run(editor, Paste);
+				Assert.Equal(n + 1, ((INetworkWithIL)Host.Implementation(editor).NetworkList[0]).ILLineCount);
+				// Cut takes the (pasted) first line away again.
+				Click(gfx, gfx.Cells[0].Cells.Cast<GfxCell>().SelectMany(c => All(c.Cells).Prepend(c)).First(c => c.GetType().Name == "NWLILTextCell"));
+				Run(editor, Cut);
+				Assert.Equal(n, ((INetworkWithIL)Host.Implementation(editor).NetworkList[0]).ILLineCount);
+				Run(editor, Undo);
+				Run(editor, Undo);
+				Assert.Equal(n, ((INetworkWithIL)Host.Implementation(editor).NetworkList[0]).ILLineCount);
+			}
+			finally
+			{
+				Host.Setup.RunBatchLine("network viewasfbd");
+				Host.Pump();
+			}
+		}
+
+		[Fact]
+		public void ClickOnPinGroupHeaderCollapsesAndExpands()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			Assert.True(HasPin(gfx, "xEnable"));
+			// A click on the group name only selects; the [-] square on its left collapses.
+			Click(gfx, Cell(gfx, "Control", "NWLPinGroupNameTextCell"));
+			Assert.True(HasPin(gfx, "xEnable"));
+			ClickSquare(gfx);
+			Assert.False(HasPin(gfx, "xEnable"));
+			Assert.True(HasPin(gfx, "xRunning"));
+			// The networks are built anew, not added to the old cells.
+			Assert.Equal(Host.Implementation(editor).NetworkList.Length, gfx.Cells.Count);
+			ClickSquare(gfx);
+			Assert.True(HasPin(gfx, "xEnable"));
+		}
+
+		private static void ClickSquare(GfxEdControl gfx)
+		{
+			Rectangle r = Cell(gfx, "Control", "NWLPinGroupNameTextCell").AbsoluteBounds;
+			Click(gfx, new Point(r.Left + r.Height / 2, r.Top + r.Height / 2));
+			Host.Pump();
+		}
+
+		private static bool HasPin(GfxEdControl gfx, string stPin)
+		{
+			return All(gfx.Cells).Any(c => c.Text == stPin && c.GetType().Name == "NWLUnselectableTextCell" && c.Visible);
+		}
+
+		/// <summary>The category a host's compiler puts its messages in (the editor knows it by this type GUID).</summary>
+		[PELTELOR.ElreVia.Core.Components.TypeGuid("{97F48D64-A2A3-4856-B640-75C046E37EA9}")]
+		private class CompileCategory : PELTELOR.ElreVia.Core.Messages.IMessageCategory
+		{
+			public string Text
+			{
+				get { return "Build"; }
+			}
+		}
+
+		[Fact]
+		public void CompileMessageOnAnElementShowsAMark()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			long nTag = (long)Cell(gfx, "tDelay").Tag;
+			// The storage the plug-in reads (the host's shared message storage).
+			var storage = (PELTELOR.ElreVia.Core.Messages.MessageStorage)PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(PELTELOR.ElreVia.Core.Messages.IMessageStorage2), false);
+			var category = new CompileCategory();
+			storage.AddMessage(category, new PELTELOR.ElreVia.Core.Messages.Message("Type mismatch", PELTELOR.ElreVia.Core.Messages.Severity.Error,
+				Host.Setup.ProjectHandle, Host.Setup.Project.ProgramGuid, PELTELOR.ElreVia.Utilities.PositionHelper.CombinePosition(nTag, 0), 0, 0));
+			// A message of another object marks nothing here.
+			storage.AddMessage(category, new PELTELOR.ElreVia.Core.Messages.Message("Other", PELTELOR.ElreVia.Core.Messages.Severity.Error,
+				Host.Setup.ProjectHandle, Host.Setup.Project.FunctionBlockGuid, PELTELOR.ElreVia.Utilities.PositionHelper.CombinePosition(nTag, 0), 0, 0));
+			try
+			{
+				Host.Pump();
+				Assert.Single(editor.MessageIndicationController.GetMessageIndications(null));
+				Assert.Single(editor.MessageIndicationController.GetMessageIndications(p => p.ItemId == nTag));
+				Assert.Empty(editor.MessageIndicationController.GetMessageIndications(p => p.ItemId == (long)Cell(gfx, "xStart").Tag));
+			}
+			finally
+			{
+				storage.ClearMessages(category);
+			}
+			Assert.Empty(editor.MessageIndicationController.GetMessageIndications(null));
+		}
+
+		[Fact]
+		public void ILStatementsArePastedOnlyInTheILView()
+		{
+			var editor = OpenProgram();
+			Host.Setup.RunBatchLine("network viewasil");
+			Host.Pump();
+			GfxEdControl gfx = Gfx(editor);
+			try
+			{
+				GfxCell operand = Cell(gfx, "xStart", "NWLILTextCell");
+				Click(gfx, operand);
+				Run(editor, Copy);
+				Assert.True(Clipboard.GetDataObject().GetDataPresent("NWL_ILStatements"));
+				// On an operand cell only text is taken.
+				Assert.False(editor.CanExecuteStandardCommand(Paste));
+			}
+			finally
+			{
+				Host.Setup.RunBatchLine("network viewasfbd");
+				Host.Pump();
+			}
+			Click(gfx, Cell(gfx, "xStart"));
+			Assert.False(editor.CanExecuteStandardCommand(Paste));
+			Click(gfx, new Point(20, gfx.Cells[1].AbsoluteBounds.Top + 30));
+			Assert.False(editor.CanExecuteStandardCommand(Paste));
+		}
+	}
+}
