@@ -347,7 +347,7 @@ namespace PELTELOR.ElreVia.NWLObject
 
 		private static bool IsEmpty(string st)
 		{
-			return string.IsNullOrEmpty(st) || st.Trim().Length == 0 || st.Trim() == "???";
+			return string.IsNullOrEmpty(st) || st.Trim().Length == 0;
 		}
 
 		private static bool CheckTree(IBoxTree tree)

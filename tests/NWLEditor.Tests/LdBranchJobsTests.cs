@@ -1,0 +1,216 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Windows.Forms;
+using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.Core.Commands;
+using PELTELOR.ElreVia.Core.LanguageModel;
+using PELTELOR.ElreVia.NWLObject;
+using PELTELOR.ElreVia.Utilities;
+using Xunit;
+
+namespace NWLEditor.Tests
+{
+	/// <summary>
+	/// LD branch jobs on the sample program (network 1: xMotor := (xStart OR xMotor) AND NOT xStop) in the LD
+	/// view: parallel branch by start/end point and its mode, pasting contacts, and branches in front of a box.
+	/// </summary>
+	public class LdBranchJobsTests
+	{
+		public LdBranchJobsTests()
+		{
+			Host.Reset();
+		}
+
+		private const long ContactCode = 0x600000000000L;
+		private const long MainConnectorCode = 0x100000000000L;
+		private static readonly Guid Copy = new Guid("{E76B8E0B-9247-41e7-93D5-80FE36AF9449}");
+		private static readonly Guid Undo = new Guid("{9ECCAF22-3293-4165-943E-88C2C40B4A58}");
+		private const string Rung = "xMotor := AND(OR(xStart, xMotor), NOT xStop);";
+
+		// ---- helpers ----
+
+		private static PELTELOR.ElreVia.NWLEditor.NWLEditor OpenLD()
+		{
+			var editor = Host.Open(Host.Setup.Project.ProgramGuid);
+			Run("network viewasladder");
+			Assert.Equal(Rung, Listing(editor, 1));
+			return editor;
+		}
+
+		/// <summary>The language model text of a network (the implementation object's snippet listing).</summary>
+		private static string Listing(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, int nNetwork)
+		{
+			string st = ((ILanguageModelSnippetProvider)Host.Implementation(editor)).GetImplementationSnippet() + "(* Network ";
+			int nStart = st.IndexOf("(* Network " + nNetwork + " *)");
+			nStart = st.IndexOf('\n', nStart) + 1;
+			return st.Substring(nStart, st.IndexOf("(* Network ", nStart) - nStart).Trim().Replace("\n", " ");
+		}
+
+		private static IEnumerable<IBoxTree> Trees(IBoxTree t)
+		{
+			if (t == null)
+				yield break;
+			yield return t;
+			var children = new List<IBoxTree>();
+			if (t is IBoxTreeAssign) children.Add(((IBoxTreeAssign)t).RValue);
+			else if (t is IBoxTreeBox) children.AddRange(((IBoxTreeBox)t).InputItemList);
+			foreach (var c in children)
+				foreach (var d in Trees(c))
+					yield return d;
+		}
+
+		private static long ContactId(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, int nNetwork, string stName)
+		{
+			INetwork nw = Host.Implementation(editor).NetworkList[nNetwork - 1];
+			for (int i = 0; i < nw.NetworkItemCount; i++)
+				foreach (var t in Trees(nw.GetTree(i)))
+					if (t is IBoxTreeOperand && ((IBoxTreeOperand)t).Operand.OperandExpr == stName)
+						return t.Id;
+			throw new ArgumentException(stName);
+		}
+
+		private static void Focus(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, long id, long code)
+		{
+			editor.Select(PositionHelper.CombinePosition(id | code, 0), -1);
+			Host.Pump();
+		}
+
+		private static ICommand Command(string stLine)
+		{
+			string[] rest;
+			return Host.Setup.FindBatchCommand(stLine.Split(' '), out rest);
+		}
+
+		private static void Run(string stLine)
+		{
+			Host.Setup.RunBatchLine(stLine);
+			Host.Pump();
+		}
+
+		private static GfxEdControl Gfx(Control c)
+		{
+			foreach (Control cc in c.Controls)
+			{
+				var g = cc as GfxEdControl ?? Gfx(cc);
+				if (g != null)
+					return g;
+			}
+			return null;
+		}
+
+		private static IEnumerable<GfxCell> All(GfxCellCollection cells)
+		{
+			foreach (var c in cells)
+			{
+				yield return c;
+				foreach (var d in All(c.Cells))
+					yield return d;
+			}
+		}
+
+		/// <summary>Focuses the leftmost or rightmost cell of a kind with a tag, as a click on it does.</summary>
+		private static void FocusCell(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, string stKind, long tag, bool bRightmost)
+		{
+			GfxEdControl g = Gfx(editor);
+			GfxCell found = null;
+			foreach (var c in All(g.Cells))
+				if (c.GetType().Name == stKind && (tag == -1 || c.Tag is long && (long)c.Tag == tag)
+					&& (found == null || (bRightmost ? c.AbsoluteBounds.X > found.AbsoluteBounds.X : c.AbsoluteBounds.X < found.AbsoluteBounds.X)))
+					found = c;
+			Assert.NotNull(found);
+			g.Focus();
+			g.FocusedCell = found;
+			Host.Pump();
+		}
+
+		private static string Dump(IBoxTree t)
+		{
+			if (t == null) return "null";
+			string st = t.GetType().Name + "#" + t.Id;
+			if (t is IBoxTreeOperand) return st + "[" + ((IBoxTreeOperand)t).Operand.OperandExpr + "]";
+			if (t is IBoxTreeAssign) return st + "(" + Dump(((IBoxTreeAssign)t).RValue) + ")";
+			if (t is IBoxTreeBox) { st += "<" + ((IBoxTreeBox)t).BoxType + ">("; foreach (var i in ((IBoxTreeBox)t).InputItemList) st += Dump(i) + ","; return st + ")"; }
+			if (t is IBoxTreeParallel) { var p = (IBoxTreeParallel)t; st += "<" + p.Mode + ">in=" + Dump(p.Input) + "{"; foreach (var i in p.Trees) st += Dump(i) + "|"; return st + "}"; }
+			return st;
+		}
+
+		private static IBoxTreeParallel FindParallel(IBoxTree t, long lSkipId)
+		{
+			if (t is IBoxTreeParallel && t.Id != lSkipId)
+				return (IBoxTreeParallel)t;
+			var children = new List<IBoxTree>();
+			if (t is IBoxTreeAssign) children.Add(((IBoxTreeAssign)t).RValue);
+			else if (t is IBoxTreeBox) children.AddRange(((IBoxTreeBox)t).InputItemList);
+			else if (t is IBoxTreeParallel) { children.Add(((IBoxTreeParallel)t).Input); children.AddRange(((IBoxTreeParallel)t).Trees); }
+			foreach (var c in children)
+			{
+				var p = c == null ? null : FindParallel(c, lSkipId);
+				if (p != null)
+					return p;
+			}
+			return null;
+		}
+
+		// ---- jobs ----
+
+		[Fact]
+		public void BranchPointFromLeftToRightOfXStopInsertsAParallelBranchWhoseModeToggles()
+		{
+			var editor = OpenLD();
+			FocusCell(editor, "NWLNavigationConnectorCell", ContactId(editor, 1, "xStop") | ContactCode, false);
+			Run("network setbranchpoint");
+			FocusCell(editor, "NWLMainConnectorCell", Host.Implementation(editor).NetworkList[0].GetTree(0).Id | MainConnectorCode, false);
+			Assert.True(Command("network setbranchpoint").Enabled);
+			Run("network setbranchpoint");
+			Assert.Null(editor.BranchStartPoint);
+			string stListing = Listing(editor, 1);
+			Assert.NotEqual(Rung, stListing);
+			Assert.Contains("???", stListing);
+			Assert.Contains("NOT xStop", stListing);
+			// The new branch's brace switches the parallel's mode.
+			IBoxTree tree = Host.Implementation(editor).NetworkList[0].GetTree(0);
+			IBoxTreeParallel parallel = FindParallel(tree, -1);
+			Assert.NotNull(parallel);
+			OperationMode before = parallel.Mode;
+			Console.Error.WriteLine("DBG mode " + before + " " + Dump(tree));
+			FocusCell(editor, "NWLBraceConnectorCell", parallel.Id | 0x800000000000L, false);
+			Assert.True(Command("parallel togglemode").Enabled);
+			Run("parallel togglemode");
+			parallel = FindParallel(Host.Implementation(editor).NetworkList[0].GetTree(0), -1);
+			Console.Error.WriteLine("DBG mode after " + parallel.Mode);
+			Assert.Equal(before == OperationMode.Exclusive ? OperationMode.Parallel : OperationMode.Exclusive, parallel.Mode);
+		}
+
+		private static void CopyXStartThenPaste(string stLine, string stExpected)
+		{
+			var editor = OpenLD();
+			Focus(editor, ContactId(editor, 1, "xStart"), ContactCode);
+			editor.ExecuteStandardCommand(Copy);
+			Host.Pump();
+			Focus(editor, ContactId(editor, 1, "xStop"), ContactCode);
+			Assert.True(Command(stLine).Enabled);
+			Run(stLine);
+			Assert.Equal(stExpected, Listing(editor, 1));
+		}
+
+		[Fact]
+		public void PasteAboveXStop()
+		{
+			CopyXStartThenPaste("network pasteabove", "xMotor := AND(OR(xStart, xMotor), OR(xStart, NOT xStop));");
+		}
+
+		[Fact]
+		public void PasteBelowXStop()
+		{
+			CopyXStartThenPaste("network pastebelow", "xMotor := AND(OR(xStart, xMotor), OR(NOT xStop, xStart));");
+		}
+
+		[Fact]
+		public void PasteRightOfXStop()
+		{
+			CopyXStartThenPaste("network pasteright", "xMotor := AND(OR(xStart, xMotor), NOT xStop, xStart);");
+		}
+
+	}
+}
