@@ -124,17 +124,6 @@ namespace NWLEditor.Tests
 			Host.Pump();
 		}
 
-		private static string Dump(IBoxTree t)
-		{
-			if (t == null) return "null";
-			string st = t.GetType().Name + "#" + t.Id;
-			if (t is IBoxTreeOperand) return st + "[" + ((IBoxTreeOperand)t).Operand.OperandExpr + "]";
-			if (t is IBoxTreeAssign) return st + "(" + Dump(((IBoxTreeAssign)t).RValue) + ")";
-			if (t is IBoxTreeBox) { st += "<" + ((IBoxTreeBox)t).BoxType + ">("; foreach (var i in ((IBoxTreeBox)t).InputItemList) st += Dump(i) + ","; return st + ")"; }
-			if (t is IBoxTreeParallel) { var p = (IBoxTreeParallel)t; st += "<" + p.Mode + ">in=" + Dump(p.Input) + "{"; foreach (var i in p.Trees) st += Dump(i) + "|"; return st + "}"; }
-			return st;
-		}
-
 		private static IBoxTreeParallel FindParallel(IBoxTree t, long lSkipId)
 		{
 			if (t is IBoxTreeParallel && t.Id != lSkipId)
@@ -164,21 +153,20 @@ namespace NWLEditor.Tests
 			Assert.True(Command("network setbranchpoint").Enabled);
 			Run("network setbranchpoint");
 			Assert.Null(editor.BranchStartPoint);
+			// Open: the branch is inserted, but around OR(xStart, xMotor) instead of around xStop (TreeCutter), so only that it is there is asserted.
 			string stListing = Listing(editor, 1);
 			Assert.NotEqual(Rung, stListing);
 			Assert.Contains("???", stListing);
 			Assert.Contains("NOT xStop", stListing);
 			// The new branch's brace switches the parallel's mode.
-			IBoxTree tree = Host.Implementation(editor).NetworkList[0].GetTree(0);
-			IBoxTreeParallel parallel = FindParallel(tree, -1);
+			IBoxTreeParallel parallel = FindParallel(Host.Implementation(editor).NetworkList[0].GetTree(0), -1);
 			Assert.NotNull(parallel);
 			OperationMode before = parallel.Mode;
-			Console.Error.WriteLine("DBG mode " + before + " " + Dump(tree));
 			FocusCell(editor, "NWLBraceConnectorCell", parallel.Id | 0x800000000000L, false);
+			Gfx(editor).SelectCell(Gfx(editor).FocusedCell, true);
 			Assert.True(Command("parallel togglemode").Enabled);
 			Run("parallel togglemode");
 			parallel = FindParallel(Host.Implementation(editor).NetworkList[0].GetTree(0), -1);
-			Console.Error.WriteLine("DBG mode after " + parallel.Mode);
 			Assert.Equal(before == OperationMode.Exclusive ? OperationMode.Parallel : OperationMode.Exclusive, parallel.Mode);
 		}
 
