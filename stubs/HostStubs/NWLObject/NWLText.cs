@@ -380,6 +380,12 @@ namespace PELTELOR.ElreVia.NWLObject
 			{
 				_sb.Append('.').Append(outNames[nMain]);
 			}
+			// the ST code an EXECUTE box runs, in braces after the call
+			ISTSnippet snippet = box is IBoxTreeBox7 ? ((IBoxTreeBox7)box).STSnippet : null;
+			if (snippet != null && snippet.Snippet != null && !string.IsNullOrEmpty(snippet.Snippet.TextDocument.Text))
+			{
+				_sb.Append(" { ").Append(snippet.Snippet.TextDocument.Text.Replace("\n", " ")).Append(" }");
+			}
 		}
 	}
 

@@ -184,6 +184,8 @@ namespace PELTELOR.ElreVia.IECTextEditor
 			_textBox.Dock = DockStyle.Fill;
 			_textBox.Font = new Font(FontFamily.GenericMonospace, 9f);
 			_control.Controls.Add(_textBox);
+			// mono gives the text box a one-line height when its window is made: lay it out again
+			_textBox.HandleCreated += (s, e) => _control.PerformLayout();
 			_textBox.TextChanged += OnTextBoxTextChanged;
 			_textBox.KeyDown += (s, e) => { if (KeyDown != null) KeyDown(this, e); };
 			_textBox.KeyUp += (s, e) => { if (KeyUp != null) KeyUp(this, e); };
@@ -303,7 +305,8 @@ namespace PELTELOR.ElreVia.IECTextEditor
 			}
 			if (TextChanged != null)
 			{
-				TextChanged(this, e);
+				// a change of the text itself (not of its look)
+				TextChanged(this, new PELTELOR.ElreVia.Controls.Controls.ContentChangedEventArgs());
 			}
 		}
 	}

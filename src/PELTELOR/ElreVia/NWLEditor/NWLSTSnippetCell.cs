@@ -274,6 +274,43 @@ namespace PELTELOR.ElreVia.NWLEditor
             }
         }
 
+        /// <summary>
+        /// Shows the snippet editor control over the cell; EndEdit hands its text on as the cell text.
+        /// </summary>
+        public override bool BeginEdit()
+        {
+            if (this.IsInEditMode || !this.Editable || this.Control == null)
+                return this.IsInEditMode;
+            _stTextBackup = _implObj.TextDocument.Text;
+            this.InitSnippetControl(true);
+            this.IsInEditMode = true;
+            _contentChanged = false;
+            ((Control)this.Control).Controls.Add(_stSnippetControl);
+            _stSnippetControl.Width = Math.Max(_stSnippetControl.Width, this.Control.RectangleToControl(this.AbsoluteBounds).Width);
+            Point p = this.GetLocation(this.AbsoluteBounds);
+            p.Offset(this.Control.AutoScrollPosition);
+            _stSnippetControl.Location = p;
+            _stSnippetControl.Focus();
+            this.Control.FocusChanged += OnControlFocusChanged;
+            return true;
+        }
+
+        public override bool EndEdit(bool bCancel)
+        {
+            if (!this.IsInEditMode || _stTextBackup == null || _stSnippetControl == null)
+                return base.EndEdit(bCancel);
+            this.Control.FocusChanged -= OnControlFocusChanged;
+            ((Control)this.Control).Controls.Remove(_stSnippetControl);
+            this.IsInEditMode = false;
+            string stText = _stSnippetControl.STContent;
+            if (bCancel)
+                _implObj.TextDocument.Text = _stTextBackup;
+            _stTextBackup = null;
+            if (!bCancel && _contentChanged)
+                this.Text = stText;
+            return true;
+        }
+
         public override bool BeginEdit(int nSelectionStart, int nSelectionLength)
         {
             this.Selected = true;
@@ -501,6 +538,7 @@ namespace PELTELOR.ElreVia.NWLEditor
         private Guid _guidObject;
         private ISTImplementationObject _implObj;
         private ISTImplementationObject _impObjBackup;
+        private string _stTextBackup;
         private STSnippetControlState _controlState;
         private bool _bToggledByUser;
         private Icon _icon;
