@@ -23,7 +23,7 @@ namespace NWLEditor.Tests
 		}
 
 		private const long ContactCode = 0x600000000000L;
-		private const long MainConnectorCode = 0x100000000000L;
+		private const long MainConnectorCode = 0x500000000000L;
 		private static readonly Guid Copy = new Guid("{E76B8E0B-9247-41e7-93D5-80FE36AF9449}");
 		private static readonly Guid Undo = new Guid("{9ECCAF22-3293-4165-943E-88C2C40B4A58}");
 		private const string Rung = "xMotor := AND(OR(xStart, xMotor), NOT xStop);";
@@ -153,21 +153,42 @@ namespace NWLEditor.Tests
 			Assert.True(Command("network setbranchpoint").Enabled);
 			Run("network setbranchpoint");
 			Assert.Null(editor.BranchStartPoint);
-			// Open: the branch is inserted, but around OR(xStart, xMotor) instead of around xStop (TreeCutter), so only that it is there is asserted.
-			string stListing = Listing(editor, 1);
-			Assert.NotEqual(Rung, stListing);
-			Assert.Contains("???", stListing);
-			Assert.Contains("NOT xStop", stListing);
+			Assert.Equal("xMotor := AND(OR(xStart, xMotor), (NOT xStop OR ???));", Listing(editor, 1));
 			// The new branch's brace switches the parallel's mode.
 			IBoxTreeParallel parallel = FindParallel(Host.Implementation(editor).NetworkList[0].GetTree(0), -1);
 			Assert.NotNull(parallel);
 			OperationMode before = parallel.Mode;
 			FocusCell(editor, "NWLBraceConnectorCell", parallel.Id | 0x800000000000L, false);
+			// A click on the brace selects it alone.
+			Gfx(editor).DeselectAll();
 			Gfx(editor).SelectCell(Gfx(editor).FocusedCell, true);
 			Assert.True(Command("parallel togglemode").Enabled);
 			Run("parallel togglemode");
 			parallel = FindParallel(Host.Implementation(editor).NetworkList[0].GetTree(0), -1);
 			Assert.Equal(before == OperationMode.Exclusive ? OperationMode.Parallel : OperationMode.Exclusive, parallel.Mode);
+		}
+
+		[Fact]
+		public void BranchInFrontOfABoxThenBranchesAboveAndBelowAtItsConnector()
+		{
+			var editor = OpenLD();
+			Focus(editor, ContactId(editor, 2, "xMotor"), ContactCode);
+			Run("network insertbranch");
+			INetwork nw = Host.Implementation(editor).NetworkList[1];
+			int nVar = ((IBoxTreeDemux)nw.GetTree(0)).VarId;
+			// The network is painted (its TON box is there), not replaced by the paint error.
+			long lTon = ((IBoxTreeAssign)nw.GetTree(1)).RValue.Id;
+			Assert.Contains(All(Gfx(editor).Cells), c => c.Tag is long && (long)c.Tag == (lTon | 0x600000000000L));
+			FocusCell(editor, "NWLBranchConnectorCell", -1, false);
+			Assert.True(Command("network insertbranchabove").Enabled);
+			Run("network insertbranchabove");
+			string stBranch = "__BRANCH" + nVar;
+			string stRung = "xDone := tonDelay(IN := " + stBranch + ", PT := tDelay).Q; " + stBranch + ";";
+			Assert.Equal(stBranch + " := xMotor; " + stBranch + "; " + stRung, Listing(editor, 2));
+			// The first branch connector is now the new top one: below it comes another, still above the rung.
+			FocusCell(editor, "NWLBranchConnectorCell", -1, false);
+			Run("network insertbranchbelow");
+			Assert.Equal(stBranch + " := xMotor; " + stBranch + "; " + stBranch + "; " + stRung, Listing(editor, 2));
 		}
 
 		private static void CopyXStartThenPaste(string stLine, string stExpected)

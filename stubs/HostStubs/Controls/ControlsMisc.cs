@@ -7,12 +7,12 @@ using System.Windows.Forms;
 namespace PELTELOR.ElreVia.Controls
 {
 	/// <summary>
-	/// Kinds of element paths, kept in bits 44..47 of a combined element position (input connector,
-	/// box output, operand, main output connector).
+	/// Kinds of element paths, kept in bits 44..47 of a combined element position (an assignment's
+	/// incoming main connector, box output, operand, main output connector).
 	/// </summary>
 	public enum PathCode : long
 	{
-		Input = 0x00100000000000L,
+		Input = 0x00500000000000L,
 		BoxOutput = 0x00200000000000L,
 		Operand = 0x00300000000000L,
 		MainOutput = 0x00500000000000L

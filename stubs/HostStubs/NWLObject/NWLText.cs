@@ -234,6 +234,25 @@ namespace PELTELOR.ElreVia.NWLObject
 			End(span);
 		}
 
+		/// <summary>Whether the tree starts from the input of its enclosing parallel element (an empty end or a bare terminator).</summary>
+		private static bool UsesParallelInput(IBoxTree tree)
+		{
+			if (tree == null || tree is IBoxTreeTerminator)
+			{
+				return tree == null || ((IBoxTreeTerminator)tree).Input == null;
+			}
+			if (tree is IBoxTreeBox)
+			{
+				return Array.Exists(((IBoxTreeBox)tree).InputItemList, UsesParallelInput);
+			}
+			if (tree is IBoxTreeAssign)
+			{
+				return UsesParallelInput(((IBoxTreeAssign)tree).RValue);
+			}
+			IBoxTreeParallel parallel = tree as IBoxTreeParallel;
+			return parallel != null && parallel.Input == null && Array.Exists(parallel.Trees, UsesParallelInput);
+		}
+
 		private static bool HasInstance(IBoxTreeBox box)
 		{
 			return box.Instance != null && !string.IsNullOrEmpty(box.Instance.OperandExpr) && box.Instance.OperandExpr != "???";
@@ -291,7 +310,15 @@ namespace PELTELOR.ElreVia.NWLObject
 			{
 				IBoxTreeParallel parallel = (IBoxTreeParallel)tree;
 				IBoxTree[] branches = parallel.Trees;
-				string stOp = parallel.Mode == OperationMode.AND || parallel.Mode == OperationMode.Series ? " AND " : " OR ";
+				string stOp = parallel.Mode == OperationMode.Series ? " AND " : " OR ";
+				// An input that no branch starts from is in series with the branches.
+				bool bAndInput = parallel.Input != null && !Array.Exists(branches, UsesParallelInput);
+				if (bAndInput)
+				{
+					_sb.Append("AND(");
+					AppendExpression(parallel.Input, null);
+					_sb.Append(", ");
+				}
 				_sb.Append('(');
 				if (branches.Length == 0)
 				{
@@ -303,9 +330,9 @@ namespace PELTELOR.ElreVia.NWLObject
 					{
 						_sb.Append(stOp);
 					}
-					AppendExpression(branches[i], parallel.Input ?? parallelInput);
+					AppendExpression(branches[i], bAndInput ? null : parallel.Input ?? parallelInput);
 				}
-				_sb.Append(')');
+				_sb.Append(bAndInput ? "))" : ")");
 			}
 			else if (tree is IBoxTreeTerminator)
 			{
