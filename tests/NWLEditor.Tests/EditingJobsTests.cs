@@ -456,6 +456,44 @@ namespace NWLEditor.Tests
 			}
 		}
 
+		/// <summary>
+		/// Drags with the mouse as a user does: xdotool sends the X events (Ctrl held from before the press
+		/// for a copy) while the editor's drag runs mono's drag-and-drop loop.
+		/// </summary>
+		private static void MouseDrag(GfxEdControl gfx, GfxCell source, GfxCell target, bool bCopy)
+		{
+			Func<GfxCell, Point> onScreen = cell => gfx.PointToScreen(gfx.RectangleToControl(cell.AbsoluteBounds).Location + new Size(cell.AbsoluteBounds.Width / 2, cell.AbsoluteBounds.Height / 2));
+			Point a = onScreen(source), b = onScreen(target);
+			string stScript = string.Format("mousemove {0} {1} sleep 0.3 {4}mousedown 1 sleep 0.3 mousemove {5} {6} sleep 0.3 mousemove {7} {8} sleep 0.5 mousemove {2} {3} sleep 0.5 mouseup 1{9}",
+				a.X, a.Y, b.X, b.Y, bCopy ? "keydown ctrl sleep 0.3 " : "", a.X + 10, a.Y + 10, (a.X + b.X) / 2, (a.Y + b.Y) / 2, bCopy ? " keyup ctrl" : "");
+			System.Diagnostics.Process xdotool = System.Diagnostics.Process.Start("xdotool", stScript);
+			while (!xdotool.HasExited)
+			{
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(10);
+			}
+			Host.Pump();
+		}
+
+		[Fact]
+		public void DragABoxWithinTheEditorMovesItAndWithCtrlCopiesIt()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			string stBefore = SnippetText(editor);
+			INetwork[] networks = Host.Implementation(editor).NetworkList;
+			IBoxTree or = ((IBoxTreeBox)((IBoxTreeAssign)networks[0].GetTree(0)).RValue).InputItemList[0];
+			IBoxTree pt = ((IBoxTreeBox)((IBoxTreeAssign)networks[1].GetTree(0)).RValue).InputItemList[1];
+			Func<long, GfxCell> cell = tag => All(gfx.Cells).First(c => c.Tag is long && (long)c.Tag == tag);
+			// The OR box onto the timer's PT input: it leaves its place, and one undo puts it back.
+			MouseDrag(gfx, cell(or.Id | 0x600000000000L), cell(pt.Id | 0x100000000000L), false);
+			Assert.StartsWith("xMotor := AND(, NOT xStop);\n | xDone := tonDelay(IN := xMotor, PT := OR(xStart, xMotor)).Q;", SnippetText(editor));
+			Run(editor, Undo);
+			Assert.Equal(stBefore, SnippetText(editor));
+			MouseDrag(gfx, cell(or.Id | 0x600000000000L), cell(pt.Id | 0x100000000000L), true);
+			Assert.StartsWith("xMotor := AND(OR(xStart, xMotor), NOT xStop);\n | xDone := tonDelay(IN := xMotor, PT := OR(xStart, xMotor)).Q;", SnippetText(editor));
+		}
+
 		private static void ClickMenu(string stMenu, string stItem)
 		{
 			foreach (ToolStripItem menu in MainWindow().MainMenuStrip.Items)

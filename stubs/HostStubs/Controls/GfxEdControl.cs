@@ -731,6 +731,26 @@ namespace PELTELOR.ElreVia.Controls.Controls
 			base.OnKeyUp(e);
 		}
 
+		// Mono's drag and drop hands the drop target no key state: Ctrl (8) is passed on as the last key event left it.
+		protected override void OnDragEnter(DragEventArgs e)
+		{
+			DragEventArgs withKeys = WithKeyState(e);
+			base.OnDragEnter(withKeys);
+			e.Effect = withKeys.Effect;
+		}
+
+		protected override void OnDragOver(DragEventArgs e)
+		{
+			DragEventArgs withKeys = WithKeyState(e);
+			base.OnDragOver(withKeys);
+			e.Effect = withKeys.Effect;
+		}
+
+		private DragEventArgs WithKeyState(DragEventArgs e)
+		{
+			return e.KeyState == 0 && (_keyModifiers & Keys.Control) != 0 ? new DragEventArgs(e.Data, 8, e.X, e.Y, e.AllowedEffect, e.Effect) : e;
+		}
+
 		#region Mouse
 
 		protected override void OnMouseDown(MouseEventArgs e)
