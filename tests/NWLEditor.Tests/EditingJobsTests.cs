@@ -8,6 +8,7 @@ using Timer = System.Windows.Forms.Timer;
 using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.NWLObject;
 using Xunit;
+using static NWLEditor.Tests.Host;
 
 namespace NWLEditor.Tests
 {
@@ -34,31 +35,6 @@ namespace NWLEditor.Tests
 			return Host.Open(Host.Setup.Project.ProgramGuid);
 		}
 
-		private static GfxEdControl Gfx(Control parent)
-		{
-			foreach (Control c in parent.Controls)
-			{
-				GfxEdControl gfx = c as GfxEdControl ?? Gfx(c);
-				if (gfx != null)
-				{
-					return gfx;
-				}
-			}
-			return null;
-		}
-
-		private static IEnumerable<GfxCell> All(GfxCellCollection cells)
-		{
-			foreach (GfxCell cell in cells)
-			{
-				yield return cell;
-				foreach (GfxCell sub in All(cell.Cells))
-				{
-					yield return sub;
-				}
-			}
-		}
-
 		/// <summary>The n-th (from 0) text cell showing the text.</summary>
 		private static GfxCell TextCell(GfxEdControl gfx, string stText, int n = 0)
 		{
@@ -70,29 +46,6 @@ namespace NWLEditor.Tests
 				}
 			}
 			throw new InvalidOperationException("no cell " + stText);
-		}
-
-		private static void Raise(Control control, string stMethod, EventArgs e)
-		{
-			MethodInfo m = typeof(Control).GetMethod(stMethod, BindingFlags.Instance | BindingFlags.NonPublic);
-			m.Invoke(control, new object[] { e });
-		}
-
-		/// <summary>A left click at a canvas point: mouse down, up and click, as Windows Forms sends them.</summary>
-		private static void Click(GfxEdControl gfx, Point ptCanvas, MouseButtons button = MouseButtons.Left)
-		{
-			Point pt = gfx.RectangleToControl(new Rectangle(ptCanvas, new Size(1, 1))).Location;
-			MouseEventArgs e = new MouseEventArgs(button, 1, pt.X, pt.Y, 0);
-			Raise(gfx, "OnMouseDown", e);
-			Raise(gfx, "OnMouseUp", e);
-			Raise(gfx, "OnClick", e);
-			Raise(gfx, "OnMouseClick", e);
-		}
-
-		private static void Click(GfxEdControl gfx, GfxCell cell)
-		{
-			Rectangle r = cell.AbsoluteBounds;
-			Click(gfx, new Point(r.Left + r.Width / 2, r.Top + r.Height / 2));
 		}
 
 		private static void Key(GfxEdControl gfx, Keys keys)
@@ -463,6 +416,12 @@ namespace NWLEditor.Tests
 		private static void MouseDrag(GfxEdControl gfx, GfxCell source, GfxCell target, bool bCopy)
 		{
 			Func<GfxCell, Point> onScreen = cell => gfx.PointToScreen(gfx.RectangleToControl(cell.AbsoluteBounds).Location + new Size(cell.AbsoluteBounds.Width / 2, cell.AbsoluteBounds.Height / 2));
+			// Windows that other tests left open must not lie over the editor.
+			foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+				if (form != gfx.FindForm())
+					form.Hide();
+			gfx.FindForm().Activate();
+			Host.Pump();
 			Point a = onScreen(source), b = onScreen(target);
 			string stScript = string.Format("mousemove {0} {1} sleep 0.3 {4}mousedown 1 sleep 0.3 mousemove {5} {6} sleep 0.3 mousemove {7} {8} sleep 0.5 mousemove {2} {3} sleep 0.5 mouseup 1{9}",
 				a.X, a.Y, b.X, b.Y, bCopy ? "keydown ctrl sleep 0.3 " : "", a.X + 10, a.Y + 10, (a.X + b.X) / 2, (a.Y + b.Y) / 2, bCopy ? " keyup ctrl" : "");

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.NWLObject;
 using Xunit;
+using static NWLEditor.Tests.Host;
 
 namespace NWLEditor.Tests
 {
@@ -30,31 +31,6 @@ namespace NWLEditor.Tests
 			return Host.Open(Host.Setup.Project.ProgramGuid);
 		}
 
-		private static GfxEdControl Gfx(Control parent)
-		{
-			foreach (Control c in parent.Controls)
-			{
-				GfxEdControl gfx = c as GfxEdControl ?? Gfx(c);
-				if (gfx != null)
-				{
-					return gfx;
-				}
-			}
-			return null;
-		}
-
-		private static IEnumerable<GfxCell> All(GfxCellCollection cells)
-		{
-			foreach (GfxCell cell in cells)
-			{
-				yield return cell;
-				foreach (GfxCell sub in All(cell.Cells))
-				{
-					yield return sub;
-				}
-			}
-		}
-
 		private static GfxCell Cell(GfxEdControl gfx, string stText, string stType = "NWLTextCell")
 		{
 			foreach (GfxCell cell in All(gfx.Cells))
@@ -65,29 +41,6 @@ namespace NWLEditor.Tests
 				}
 			}
 			throw new InvalidOperationException("no cell " + stText);
-		}
-
-		private static void Raise(Control control, string stMethod, EventArgs e)
-		{
-			MethodInfo m = typeof(Control).GetMethod(stMethod, BindingFlags.Instance | BindingFlags.NonPublic);
-			m.Invoke(control, new object[] { e });
-		}
-
-		/// <summary>A left click on the cell's middle: mouse down, up and click, as Windows Forms sends them.</summary>
-		private static void Click(GfxEdControl gfx, GfxCell cell)
-		{
-			Rectangle r = cell.AbsoluteBounds;
-			Click(gfx, new Point(r.Left + r.Width / 2, r.Top + r.Height / 2));
-		}
-
-		private static void Click(GfxEdControl gfx, Point ptCanvas)
-		{
-			Point pt = gfx.RectangleToControl(new Rectangle(ptCanvas, new Size(1, 1))).Location;
-			MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 1, pt.X, pt.Y, 0);
-			Raise(gfx, "OnMouseDown", e);
-			Raise(gfx, "OnMouseUp", e);
-			Raise(gfx, "OnClick", e);
-			Raise(gfx, "OnMouseClick", e);
 		}
 
 		/// <summary>Ctrl+click as Windows Forms delivers it: the Ctrl key goes down, the click, the key goes up.</summary>

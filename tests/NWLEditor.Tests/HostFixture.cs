@@ -1,9 +1,15 @@
 using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Reflection;
 using System.Windows.Forms;
+using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.Core.Commands;
 using PELTELOR.ElreVia.Core.Objects;
 using PELTELOR.ElreVia.Core.Views;
 using PELTELOR.ElreVia.HostStart;
 using PELTELOR.ElreVia.NWLObject;
+using PELTELOR.ElreVia.Utilities;
 using Xunit;
 
 // The host's services are singletons of one process: the tests run one after the other.
@@ -61,6 +67,107 @@ namespace NWLEditor.Tests
 		{
 			IMetaObject mo = editor.GetObjectToRead();
 			return (INWLImplementationObject)((PELTELOR.ElreVia.POUObject.IPOUObject)mo.Object).Implementation;
+		}
+
+		// ---- the editor's window parts, and Windows Forms' way of calling them ----
+
+		public static GfxEdControl Gfx(Control parent)
+		{
+			foreach (Control c in parent.Controls)
+			{
+				GfxEdControl gfx = c as GfxEdControl ?? Gfx(c);
+				if (gfx != null)
+				{
+					return gfx;
+				}
+			}
+			return null;
+		}
+
+		public static IEnumerable<GfxCell> All(GfxCellCollection cells)
+		{
+			foreach (GfxCell cell in cells)
+			{
+				yield return cell;
+				foreach (GfxCell sub in All(cell.Cells))
+				{
+					yield return sub;
+				}
+			}
+		}
+
+		public static void Raise(Control control, string stMethod, EventArgs e)
+		{
+			MethodInfo m = typeof(Control).GetMethod(stMethod, BindingFlags.Instance | BindingFlags.NonPublic);
+			m.Invoke(control, new object[] { e });
+		}
+
+		/// <summary>A click at a canvas point: mouse down, up and click, as Windows Forms sends them.</summary>
+		public static void Click(GfxEdControl gfx, Point ptCanvas, MouseButtons button = MouseButtons.Left)
+		{
+			Point pt = gfx.RectangleToControl(new Rectangle(ptCanvas, new Size(1, 1))).Location;
+			MouseEventArgs e = new MouseEventArgs(button, 1, pt.X, pt.Y, 0);
+			Raise(gfx, "OnMouseDown", e);
+			Raise(gfx, "OnMouseUp", e);
+			Raise(gfx, "OnClick", e);
+			Raise(gfx, "OnMouseClick", e);
+		}
+
+		/// <summary>A left click on the cell's middle.</summary>
+		public static void Click(GfxEdControl gfx, GfxCell cell)
+		{
+			Rectangle r = cell.AbsoluteBounds;
+			Click(gfx, new Point(r.Left + r.Width / 2, r.Top + r.Height / 2));
+		}
+
+		// ---- batch lines and the focus, as the start's batch, a find and a click set them ----
+
+		public static ICommand Command(string stLine)
+		{
+			string[] rest;
+			return Setup.FindBatchCommand(stLine.Split(' '), out rest);
+		}
+
+		public static void Run(string stLine)
+		{
+			Setup.RunBatchLine(stLine);
+			Pump();
+		}
+
+		/// <summary>Focuses an element as the host's find or message jump does (editor.Select).</summary>
+		public static void Focus(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, long id, long code)
+		{
+			editor.Select(PositionHelper.CombinePosition(id | code, 0), -1);
+			Pump();
+		}
+
+		/// <summary>Focuses the leftmost or rightmost cell of a kind with a tag (-1: any), as a click on it does.</summary>
+		public static void FocusCell(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, string stKind, long tag, bool bRightmost)
+		{
+			GfxEdControl g = Gfx(editor);
+			GfxCell found = null;
+			foreach (var c in All(g.Cells))
+				if (c.GetType().Name == stKind && (tag == -1 || c.Tag is long && (long)c.Tag == tag)
+					&& (found == null || (bRightmost ? c.AbsoluteBounds.X > found.AbsoluteBounds.X : c.AbsoluteBounds.X < found.AbsoluteBounds.X)))
+					found = c;
+			Assert.NotNull(found);
+			g.Focus();
+			g.FocusedCell = found;
+			Pump();
+		}
+
+		/// <summary>A tree and the trees below it (assignment value, box inputs).</summary>
+		public static IEnumerable<IBoxTree> Trees(IBoxTree t)
+		{
+			if (t == null)
+				yield break;
+			yield return t;
+			var children = new List<IBoxTree>();
+			if (t is IBoxTreeAssign) children.Add(((IBoxTreeAssign)t).RValue);
+			else if (t is IBoxTreeBox) children.AddRange(((IBoxTreeBox)t).InputItemList);
+			foreach (var c in children)
+				foreach (var d in Trees(c))
+					yield return d;
 		}
 	}
 }

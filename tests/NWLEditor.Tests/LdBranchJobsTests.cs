@@ -8,6 +8,7 @@ using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.NWLObject;
 using PELTELOR.ElreVia.Utilities;
 using Xunit;
+using static NWLEditor.Tests.Host;
 
 namespace NWLEditor.Tests
 {
@@ -47,19 +48,6 @@ namespace NWLEditor.Tests
 			return st.Substring(nStart, st.IndexOf("(* Network ", nStart) - nStart).Trim().Replace("\n", " ");
 		}
 
-		private static IEnumerable<IBoxTree> Trees(IBoxTree t)
-		{
-			if (t == null)
-				yield break;
-			yield return t;
-			var children = new List<IBoxTree>();
-			if (t is IBoxTreeAssign) children.Add(((IBoxTreeAssign)t).RValue);
-			else if (t is IBoxTreeBox) children.AddRange(((IBoxTreeBox)t).InputItemList);
-			foreach (var c in children)
-				foreach (var d in Trees(c))
-					yield return d;
-		}
-
 		private static long ContactId(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, int nNetwork, string stName)
 		{
 			INetwork nw = Host.Implementation(editor).NetworkList[nNetwork - 1];
@@ -68,60 +56,6 @@ namespace NWLEditor.Tests
 					if (t is IBoxTreeOperand && ((IBoxTreeOperand)t).Operand.OperandExpr == stName)
 						return t.Id;
 			throw new ArgumentException(stName);
-		}
-
-		private static void Focus(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, long id, long code)
-		{
-			editor.Select(PositionHelper.CombinePosition(id | code, 0), -1);
-			Host.Pump();
-		}
-
-		private static ICommand Command(string stLine)
-		{
-			string[] rest;
-			return Host.Setup.FindBatchCommand(stLine.Split(' '), out rest);
-		}
-
-		private static void Run(string stLine)
-		{
-			Host.Setup.RunBatchLine(stLine);
-			Host.Pump();
-		}
-
-		private static GfxEdControl Gfx(Control c)
-		{
-			foreach (Control cc in c.Controls)
-			{
-				var g = cc as GfxEdControl ?? Gfx(cc);
-				if (g != null)
-					return g;
-			}
-			return null;
-		}
-
-		private static IEnumerable<GfxCell> All(GfxCellCollection cells)
-		{
-			foreach (var c in cells)
-			{
-				yield return c;
-				foreach (var d in All(c.Cells))
-					yield return d;
-			}
-		}
-
-		/// <summary>Focuses the leftmost or rightmost cell of a kind with a tag, as a click on it does.</summary>
-		private static void FocusCell(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, string stKind, long tag, bool bRightmost)
-		{
-			GfxEdControl g = Gfx(editor);
-			GfxCell found = null;
-			foreach (var c in All(g.Cells))
-				if (c.GetType().Name == stKind && (tag == -1 || c.Tag is long && (long)c.Tag == tag)
-					&& (found == null || (bRightmost ? c.AbsoluteBounds.X > found.AbsoluteBounds.X : c.AbsoluteBounds.X < found.AbsoluteBounds.X)))
-					found = c;
-			Assert.NotNull(found);
-			g.Focus();
-			g.FocusedCell = found;
-			Host.Pump();
 		}
 
 		private static IBoxTreeParallel FindParallel(IBoxTree t, long lSkipId)
