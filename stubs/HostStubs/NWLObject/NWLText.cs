@@ -312,7 +312,7 @@ namespace PELTELOR.ElreVia.NWLObject
 				IBoxTree[] branches = parallel.Trees;
 				string stOp = parallel.Mode == OperationMode.Series ? " AND " : " OR ";
 				// An input that no branch starts from is in series with the branches.
-				bool bAndInput = parallel.Input != null && !Array.Exists(branches, UsesParallelInput);
+				bool bAndInput = parallel.Input != null && branches.Length > 0 && !Array.Exists(branches, UsesParallelInput);
 				if (bAndInput)
 				{
 					_sb.Append("AND(");
