@@ -15,13 +15,6 @@ namespace NWLEditor.Tests
 	/// <summary>Selection, clipboard, undo, text edit, toolbox and find through the editor as the start joins it.</summary>
 	public class EditingJobsTests
 	{
-		// The start's Edit menu calls the editor with these (the plug-in's Common GUIDs).
-		private static readonly Guid Undo = new Guid("{9ECCAF22-3293-4165-943E-88C2C40B4A58}");
-		private static readonly Guid Redo = new Guid("{871B29A1-9E9F-47f9-A5CE-D56C40976743}");
-		private static readonly Guid Cut = new Guid("{586FB001-60CA-4dd1-A2F9-F9319EE13C95}");
-		private static readonly Guid Copy = new Guid("{E76B8E0B-9247-41e7-93D5-80FE36AF9449}");
-		private static readonly Guid Paste = new Guid("{73A7678B-2707-44f6-963B-8A4B3C05A331}");
-		private static readonly Guid Delete = new Guid("{C5AAECF0-F55A-4864-871E-4584D1CCC9AF}");
 
 		public EditingJobsTests()
 		{
@@ -29,24 +22,6 @@ namespace NWLEditor.Tests
 		}
 
 		// ---- helpers: the editor's window parts and Windows Forms' way of calling them ----
-
-		private static PELTELOR.ElreVia.NWLEditor.NWLEditor OpenProgram()
-		{
-			return Host.Open(Host.Setup.Project.ProgramGuid);
-		}
-
-		/// <summary>The n-th (from 0) text cell showing the text.</summary>
-		private static GfxCell TextCell(GfxEdControl gfx, string stText, int n = 0)
-		{
-			foreach (GfxCell cell in All(gfx.Cells))
-			{
-				if (cell.Text == stText && cell.GetType().Name == "NWLTextCell" && n-- == 0)
-				{
-					return cell;
-				}
-			}
-			throw new InvalidOperationException("no cell " + stText);
-		}
 
 		private static void Key(GfxEdControl gfx, Keys keys)
 		{

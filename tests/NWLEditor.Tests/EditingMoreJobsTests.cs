@@ -14,34 +14,12 @@ namespace NWLEditor.Tests
 	/// <summary>Multi-selection, IL line clipboard, pin groups and compile-message marks through the editor as the start joins it.</summary>
 	public class EditingMoreJobsTests
 	{
-		private static readonly Guid Cut = new Guid("{586FB001-60CA-4dd1-A2F9-F9319EE13C95}");
-		private static readonly Guid Copy = new Guid("{E76B8E0B-9247-41e7-93D5-80FE36AF9449}");
-		private static readonly Guid Paste = new Guid("{73A7678B-2707-44f6-963B-8A4B3C05A331}");
-		private static readonly Guid Undo = new Guid("{9ECCAF22-3293-4165-943E-88C2C40B4A58}");
-
 		public EditingMoreJobsTests()
 		{
 			Host.Reset();
 		}
 
-		// ---- helpers (as in EditingJobsTests) ----
-
-		private static PELTELOR.ElreVia.NWLEditor.NWLEditor OpenProgram()
-		{
-			return Host.Open(Host.Setup.Project.ProgramGuid);
-		}
-
-		private static GfxCell Cell(GfxEdControl gfx, string stText, string stType = "NWLTextCell")
-		{
-			foreach (GfxCell cell in All(gfx.Cells))
-			{
-				if (cell.Text == stText && cell.GetType().Name == stType)
-				{
-					return cell;
-				}
-			}
-			throw new InvalidOperationException("no cell " + stText);
-		}
+		// ---- helpers (the shared ones are in HostFixture) ----
 
 		/// <summary>Ctrl+click as Windows Forms delivers it: the Ctrl key goes down, the click, the key goes up.</summary>
 		private static void CtrlClick(GfxEdControl gfx, GfxCell cell)
@@ -65,16 +43,16 @@ namespace NWLEditor.Tests
 		{
 			var editor = OpenProgram();
 			GfxEdControl gfx = Gfx(editor);
-			Click(gfx, Cell(gfx, "xStart"));
-			CtrlClick(gfx, Cell(gfx, "xStop"));
-			Assert.True(Cell(gfx, "xStart").Selected);
-			Assert.True(Cell(gfx, "xStop").Selected);
+			Click(gfx, TextCell(gfx, "xStart"));
+			CtrlClick(gfx, TextCell(gfx, "xStop"));
+			Assert.True(TextCell(gfx, "xStart").Selected);
+			Assert.True(TextCell(gfx, "xStop").Selected);
 			// Ctrl+click on a selected cell takes it out again; a plain click selects only the cell.
-			CtrlClick(gfx, Cell(gfx, "xStop"));
-			Assert.False(Cell(gfx, "xStop").Selected);
-			Assert.True(Cell(gfx, "xStart").Selected);
-			Click(gfx, Cell(gfx, "xStop"));
-			Assert.False(Cell(gfx, "xStart").Selected);
+			CtrlClick(gfx, TextCell(gfx, "xStop"));
+			Assert.False(TextCell(gfx, "xStop").Selected);
+			Assert.True(TextCell(gfx, "xStart").Selected);
+			Click(gfx, TextCell(gfx, "xStop"));
+			Assert.False(TextCell(gfx, "xStart").Selected);
 		}
 
 		[Fact]
@@ -89,7 +67,7 @@ namespace NWLEditor.Tests
 				INetworkWithIL net = (INetworkWithIL)Host.Implementation(editor).NetworkList[0];
 				int n = net.ILLineCount;
 				// The line's operator cell (left of its operand on the same row).
-				GfxCell operand = Cell(gfx, "xStart", "NWLILTextCell");
+				GfxCell operand = TextCell(gfx, "xStart", 0, "NWLILTextCell");
 				GfxCell op = operand.Parent.Cells.Cast<GfxCell>().Last(c => c.GetType().Name == "NWLILTextCell" && c.Bounds.Top == operand.Bounds.Top && c.Bounds.Left < operand.Bounds.Left);
 				Click(gfx, op);
 				Assert.True(operand.Selected);
@@ -119,7 +97,7 @@ namespace NWLEditor.Tests
 			GfxEdControl gfx = Gfx(editor);
 			Assert.True(HasPin(gfx, "xEnable"));
 			// A click on the group name only selects; the [-] square on its left collapses.
-			Click(gfx, Cell(gfx, "Control", "NWLPinGroupNameTextCell"));
+			Click(gfx, TextCell(gfx, "Control", 0, "NWLPinGroupNameTextCell"));
 			Assert.True(HasPin(gfx, "xEnable"));
 			ClickSquare(gfx);
 			Assert.False(HasPin(gfx, "xEnable"));
@@ -132,7 +110,7 @@ namespace NWLEditor.Tests
 
 		private static void ClickSquare(GfxEdControl gfx)
 		{
-			Rectangle r = Cell(gfx, "Control", "NWLPinGroupNameTextCell").AbsoluteBounds;
+			Rectangle r = TextCell(gfx, "Control", 0, "NWLPinGroupNameTextCell").AbsoluteBounds;
 			Click(gfx, new Point(r.Left + r.Height / 2, r.Top + r.Height / 2));
 			Host.Pump();
 		}
@@ -157,7 +135,7 @@ namespace NWLEditor.Tests
 		{
 			var editor = OpenProgram();
 			GfxEdControl gfx = Gfx(editor);
-			long nTag = (long)Cell(gfx, "tDelay").Tag;
+			long nTag = (long)TextCell(gfx, "tDelay").Tag;
 			// The storage the plug-in reads (the host's shared message storage).
 			var storage = (PELTELOR.ElreVia.Core.Messages.MessageStorage)PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(PELTELOR.ElreVia.Core.Messages.IMessageStorage2), false);
 			var category = new CompileCategory();
@@ -171,7 +149,7 @@ namespace NWLEditor.Tests
 				Host.Pump();
 				Assert.Single(editor.MessageIndicationController.GetMessageIndications(null));
 				Assert.Single(editor.MessageIndicationController.GetMessageIndications(p => p.ItemId == nTag));
-				Assert.Empty(editor.MessageIndicationController.GetMessageIndications(p => p.ItemId == (long)Cell(gfx, "xStart").Tag));
+				Assert.Empty(editor.MessageIndicationController.GetMessageIndications(p => p.ItemId == (long)TextCell(gfx, "xStart").Tag));
 			}
 			finally
 			{
@@ -189,7 +167,7 @@ namespace NWLEditor.Tests
 			GfxEdControl gfx = Gfx(editor);
 			try
 			{
-				GfxCell operand = Cell(gfx, "xStart", "NWLILTextCell");
+				GfxCell operand = TextCell(gfx, "xStart", 0, "NWLILTextCell");
 				Click(gfx, operand);
 				Run(editor, Copy);
 				Assert.True(Clipboard.GetDataObject().GetDataPresent("NWL_ILStatements"));
@@ -201,7 +179,7 @@ namespace NWLEditor.Tests
 				Host.Setup.RunBatchLine("network viewasfbd");
 				Host.Pump();
 			}
-			Click(gfx, Cell(gfx, "xStart"));
+			Click(gfx, TextCell(gfx, "xStart"));
 			Assert.False(editor.CanExecuteStandardCommand(Paste));
 			Click(gfx, new Point(20, gfx.Cells[1].AbsoluteBounds.Top + 30));
 			Assert.False(editor.CanExecuteStandardCommand(Paste));

@@ -23,8 +23,6 @@ namespace NWLEditor.Tests
 			Host.Reset();
 		}
 
-		private static readonly Guid GUID_EDITUNDO = new Guid("{9ECCAF22-3293-4165-943E-88C2C40B4A58}");
-
 		// ---- jobs ----
 
 		[Theory]
@@ -45,8 +43,8 @@ namespace NWLEditor.Tests
 			Assert.Equal(nBefore + 1, Implementation(guid).NetworkList.Length);
 
 			// Undone through the Edit menu's command, so the object is as opened again.
-			Assert.True(editor.CanExecuteStandardCommand(GUID_EDITUNDO));
-			editor.ExecuteStandardCommand(GUID_EDITUNDO);
+			Assert.True(editor.CanExecuteStandardCommand(Host.Undo));
+			editor.ExecuteStandardCommand(Host.Undo);
 			Assert.Equal(nBefore, Implementation(guid).NetworkList.Length);
 		}
 

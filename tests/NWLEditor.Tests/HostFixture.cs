@@ -22,6 +22,14 @@ namespace NWLEditor.Tests
 	{
 		public static HostSetup Setup => HostSetup.Start();
 
+		// The start's Edit menu calls the editor with these (the plug-in's Common GUIDs).
+		public static readonly Guid Undo = new Guid("{9ECCAF22-3293-4165-943E-88C2C40B4A58}");
+		public static readonly Guid Redo = new Guid("{871B29A1-9E9F-47f9-A5CE-D56C40976743}");
+		public static readonly Guid Cut = new Guid("{586FB001-60CA-4dd1-A2F9-F9319EE13C95}");
+		public static readonly Guid Copy = new Guid("{E76B8E0B-9247-41e7-93D5-80FE36AF9449}");
+		public static readonly Guid Paste = new Guid("{73A7678B-2707-44f6-963B-8A4B3C05A331}");
+		public static readonly Guid Delete = new Guid("{C5AAECF0-F55A-4864-871E-4584D1CCC9AF}");
+
 		private static MainForm s_form;
 
 		/// <summary>Opens the object in the start's main window and focuses its network editor.</summary>
@@ -39,6 +47,11 @@ namespace NWLEditor.Tests
 			s_form.FocusEditorInFront();
 			Pump();
 			return HostSetup.GetNWLEditor(view);
+		}
+
+		public static PELTELOR.ElreVia.NWLEditor.NWLEditor OpenProgram()
+		{
+			return Open(Setup.Project.ProgramGuid);
 		}
 
 		/// <summary>Each test starts on the project as loaded: offline, objects as first built (open editors reload them).</summary>
@@ -82,6 +95,19 @@ namespace NWLEditor.Tests
 				}
 			}
 			return null;
+		}
+
+		/// <summary>The n-th (from 0) cell of the kind showing the text.</summary>
+		public static GfxCell TextCell(GfxEdControl gfx, string stText, int n = 0, string stKind = "NWLTextCell")
+		{
+			foreach (GfxCell cell in All(gfx.Cells))
+			{
+				if (cell.Text == stText && cell.GetType().Name == stKind && n-- == 0)
+				{
+					return cell;
+				}
+			}
+			throw new InvalidOperationException("no cell " + stText);
 		}
 
 		public static IEnumerable<GfxCell> All(GfxCellCollection cells)

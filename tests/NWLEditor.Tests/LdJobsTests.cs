@@ -14,7 +14,8 @@ namespace NWLEditor.Tests
 {
 	/// <summary>
 	/// LD jobs on the sample program (network 1: xMotor := (xStart OR xMotor) AND NOT xStop) in the LD
-	/// view, run as the host's batch runs them on the focused element. Each test undoes its changes.
+	/// view, run as the host's batch runs them on the focused element: contacts, coils, branches (also by
+	/// start/end point and in front of a box), pasting contacts, negation, edges and set/reset.
 	/// </summary>
 	public class LdJobsTests
 	{
@@ -25,7 +26,7 @@ namespace NWLEditor.Tests
 
 		private const long ContactCode = 0x600000000000L;
 		private const long CoilCode = 0x200000000000L;
-		private static readonly Guid Undo = new Guid("{9ECCAF22-3293-4165-943E-88C2C40B4A58}");
+		private const long MainConnectorCode = 0x500000000000L;
 
 		private const string Rung = "xMotor := AND(OR(xStart, xMotor), NOT xStop);";
 
@@ -34,27 +35,45 @@ namespace NWLEditor.Tests
 		private static PELTELOR.ElreVia.NWLEditor.NWLEditor OpenLD()
 		{
 			var editor = Host.Open(Host.Setup.Project.ProgramGuid);
-			Host.Setup.RunBatchLine("network viewasladder");
-			Host.Pump();
-			Assert.Equal(Rung, FirstRung(editor));
+			Run("network viewasladder");
+			Assert.Equal(Rung, Listing(editor, 1));
 			return editor;
 		}
 
-		/// <summary>The language model text of network 1 (the implementation object's snippet listing).</summary>
-		private static string FirstRung(PELTELOR.ElreVia.NWLEditor.NWLEditor editor)
+		/// <summary>The language model text of a network (the implementation object's snippet listing).</summary>
+		private static string Listing(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, int nNetwork)
 		{
-			string st = ((ILanguageModelSnippetProvider)Host.Implementation(editor)).GetImplementationSnippet();
-			int nStart = st.IndexOf('\n') + 1;
-			return st.Substring(nStart, st.IndexOf("(* Network 2 *)") - nStart).Trim().Replace("\n", " ");
+			string st = ((ILanguageModelSnippetProvider)Host.Implementation(editor)).GetImplementationSnippet() + "(* Network ";
+			int nStart = st.IndexOf("(* Network " + nNetwork + " *)");
+			nStart = st.IndexOf('\n', nStart) + 1;
+			return st.Substring(nStart, st.IndexOf("(* Network ", nStart) - nStart).Trim().Replace("\n", " ");
 		}
 
-		private static long ContactId(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, string stName)
+		private static long ContactId(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, int nNetwork, string stName)
 		{
-			INetwork nw = Host.Implementation(editor).NetworkList[0];
-			foreach (var t in Trees(nw.GetTree(0)))
-				if (t is IBoxTreeOperand && ((IBoxTreeOperand)t).Operand.OperandExpr == stName)
-					return t.Id;
+			INetwork nw = Host.Implementation(editor).NetworkList[nNetwork - 1];
+			for (int i = 0; i < nw.NetworkItemCount; i++)
+				foreach (var t in Trees(nw.GetTree(i)))
+					if (t is IBoxTreeOperand && ((IBoxTreeOperand)t).Operand.OperandExpr == stName)
+						return t.Id;
 			throw new ArgumentException(stName);
+		}
+
+		private static IBoxTreeParallel FindParallel(IBoxTree t, long lSkipId)
+		{
+			if (t is IBoxTreeParallel && t.Id != lSkipId)
+				return (IBoxTreeParallel)t;
+			var children = new List<IBoxTree>();
+			if (t is IBoxTreeAssign) children.Add(((IBoxTreeAssign)t).RValue);
+			else if (t is IBoxTreeBox) children.AddRange(((IBoxTreeBox)t).InputItemList);
+			else if (t is IBoxTreeParallel) { children.Add(((IBoxTreeParallel)t).Input); children.AddRange(((IBoxTreeParallel)t).Trees); }
+			foreach (var c in children)
+			{
+				var p = c == null ? null : FindParallel(c, lSkipId);
+				if (p != null)
+					return p;
+			}
+			return null;
 		}
 
 		private static long CoilId(PELTELOR.ElreVia.NWLEditor.NWLEditor editor)
@@ -64,7 +83,7 @@ namespace NWLEditor.Tests
 
 		private static void UndoAll(PELTELOR.ElreVia.NWLEditor.NWLEditor editor)
 		{
-			for (int i = 0; i < 10 && FirstRung(editor) != Rung && editor.CanExecuteStandardCommand(Undo); i++)
+			for (int i = 0; i < 10 && Listing(editor, 1) != Rung && editor.CanExecuteStandardCommand(Undo); i++)
 			{
 				editor.ExecuteStandardCommand(Undo);
 				Host.Pump();
@@ -84,10 +103,10 @@ namespace NWLEditor.Tests
 			var editor = OpenLD();
 			try
 			{
-				Focus(editor, ContactId(editor, stName), ContactCode);
+				Focus(editor, ContactId(editor, 1, stName), ContactCode);
 				Assert.True(Command(stLine).Enabled);
 				Run(stLine);
-				Assert.Equal(stExpected, FirstRung(editor));
+				Assert.Equal(stExpected, Listing(editor, 1));
 			}
 			finally
 			{
@@ -103,7 +122,7 @@ namespace NWLEditor.Tests
 				Focus(editor, CoilId(editor), CoilCode);
 				Assert.True(Command(stLine).Enabled);
 				Run(stLine);
-				Assert.Equal(stExpected, FirstRung(editor));
+				Assert.Equal(stExpected, Listing(editor, 1));
 			}
 			finally
 			{
@@ -177,14 +196,14 @@ namespace NWLEditor.Tests
 			var editor = OpenLD();
 			try
 			{
-				Focus(editor, ContactId(editor, "xStop"), ContactCode);
+				Focus(editor, ContactId(editor, 1, "xStop"), ContactCode);
 				Assert.True(Command("network insertbranch").Enabled);
 				int nItems = Host.Implementation(editor).NetworkList[0].NetworkItemCount;
 				Run("network insertbranch");
 				INetwork nw = Host.Implementation(editor).NetworkList[0];
 				Assert.Equal(nItems + 2, nw.NetworkItemCount);
 				IBoxTreeDemux source = (IBoxTreeDemux)nw.GetTree(0);
-				Assert.StartsWith("__BRANCH" + source.VarId + " := AND(OR(xStart, xMotor), NOT xStop); xMotor := __BRANCH" + source.VarId + ";", FirstRung(editor));
+				Assert.StartsWith("__BRANCH" + source.VarId + " := AND(OR(xStart, xMotor), NOT xStop); xMotor := __BRANCH" + source.VarId + ";", Listing(editor, 1));
 			}
 			finally
 			{
@@ -196,7 +215,7 @@ namespace NWLEditor.Tests
 		public void BranchAboveAndBelowNeedABranchConnector()
 		{
 			var editor = OpenLD();
-			Focus(editor, ContactId(editor, "xStop"), ContactCode);
+			Focus(editor, ContactId(editor, 1, "xStop"), ContactCode);
 			Assert.False(Command("network insertbranchabove").Enabled);
 			Assert.False(Command("network insertbranchbelow").Enabled);
 		}
@@ -205,7 +224,7 @@ namespace NWLEditor.Tests
 		public void SetBranchPointStoresTheStartAndEscCancelsIt()
 		{
 			var editor = OpenLD();
-			long lStart = ContactId(editor, "xStart");
+			long lStart = ContactId(editor, 1, "xStart");
 			FocusCell(editor, "NWLNavigationConnectorCell", lStart | ContactCode, false);
 			ICommand cmd = Command("network setbranchpoint");
 			Assert.True(cmd.Enabled);
@@ -219,7 +238,7 @@ namespace NWLEditor.Tests
 			PressKey(editor, Keys.Escape);
 			Assert.Null(editor.BranchStartPoint);
 			Assert.Equal(stStartName, cmd.Name);
-			Assert.Equal(Rung, FirstRung(editor));
+			Assert.Equal(Rung, Listing(editor, 1));
 		}
 
 		// ---- negate, edge, set/reset ----
@@ -232,10 +251,10 @@ namespace NWLEditor.Tests
 			{
 				Focus(editor, CoilId(editor), CoilCode);
 				Run("network negate");
-				Assert.Equal("xMotor := NOT AND(OR(xStart, xMotor), NOT xStop);", FirstRung(editor));
+				Assert.Equal("xMotor := NOT AND(OR(xStart, xMotor), NOT xStop);", Listing(editor, 1));
 				Focus(editor, CoilId(editor), CoilCode);
 				Run("network negate");
-				Assert.Equal(Rung, FirstRung(editor));
+				Assert.Equal(Rung, Listing(editor, 1));
 			}
 			finally
 			{
@@ -255,14 +274,14 @@ namespace NWLEditor.Tests
 			var editor = OpenLD();
 			try
 			{
-				long lId = ContactId(editor, "xStart");
+				long lId = ContactId(editor, 1, "xStart");
 				var seen = new List<string>();
 				for (int i = 0; i < 3; i++)
 				{
 					Focus(editor, lId, ContactCode);
 					Assert.True(Command("network trigger").Enabled);
 					Run("network trigger");
-					seen.Add(FirstRung(editor));
+					seen.Add(Listing(editor, 1));
 				}
 				Assert.Equal(new[]
 				{
@@ -289,7 +308,7 @@ namespace NWLEditor.Tests
 					Focus(editor, CoilId(editor), CoilCode);
 					Assert.True(Command("network set").Enabled);
 					Run("network set");
-					seen.Add(FirstRung(editor));
+					seen.Add(Listing(editor, 1));
 				}
 				Assert.Equal(new[]
 				{
@@ -308,7 +327,7 @@ namespace NWLEditor.Tests
 		public void EnabledRefusesCoilJobsOnContactsAndContactJobsOnCoils()
 		{
 			var editor = OpenLD();
-			Focus(editor, ContactId(editor, "xStop"), ContactCode);
+			Focus(editor, ContactId(editor, 1, "xStop"), ContactCode);
 			foreach (string stLine in new[] { "network insertcoil", "network insertsetcoil", "network insertresetcoil", "network set", "parallel togglemode" })
 				Assert.False(Command(stLine).Enabled, stLine);
 			Focus(editor, CoilId(editor), CoilCode);
@@ -317,7 +336,7 @@ namespace NWLEditor.Tests
 			Run("network viewasfbd");
 			try
 			{
-				Focus(editor, ContactId(editor, "xStop"), ContactCode);
+				Focus(editor, ContactId(editor, 1, "xStop"), ContactCode);
 				foreach (string stLine in new[] { "network insertcontact", "network insertcontactright", "network setbranchpoint" })
 					Assert.False(Command(stLine).Enabled, stLine);
 			}
@@ -325,6 +344,86 @@ namespace NWLEditor.Tests
 			{
 				Run("network viewasladder");
 			}
+		}
+
+		// ---- branches by start/end point, in front of a box, and pasted contacts ----
+
+		[Fact]
+		public void BranchPointFromLeftToRightOfXStopInsertsAParallelBranchWhoseModeToggles()
+		{
+			var editor = OpenLD();
+			FocusCell(editor, "NWLNavigationConnectorCell", ContactId(editor, 1, "xStop") | ContactCode, false);
+			Run("network setbranchpoint");
+			FocusCell(editor, "NWLMainConnectorCell", Host.Implementation(editor).NetworkList[0].GetTree(0).Id | MainConnectorCode, false);
+			Assert.True(Command("network setbranchpoint").Enabled);
+			Run("network setbranchpoint");
+			Assert.Null(editor.BranchStartPoint);
+			Assert.Equal("xMotor := AND(OR(xStart, xMotor), (NOT xStop OR ???));", Listing(editor, 1));
+			// The new branch's brace switches the parallel's mode.
+			IBoxTreeParallel parallel = FindParallel(Host.Implementation(editor).NetworkList[0].GetTree(0), -1);
+			Assert.NotNull(parallel);
+			OperationMode before = parallel.Mode;
+			FocusCell(editor, "NWLBraceConnectorCell", parallel.Id | 0x800000000000L, false);
+			// A click on the brace selects it alone.
+			Gfx(editor).DeselectAll();
+			Gfx(editor).SelectCell(Gfx(editor).FocusedCell, true);
+			Assert.True(Command("parallel togglemode").Enabled);
+			Run("parallel togglemode");
+			parallel = FindParallel(Host.Implementation(editor).NetworkList[0].GetTree(0), -1);
+			Assert.Equal(before == OperationMode.Exclusive ? OperationMode.Parallel : OperationMode.Exclusive, parallel.Mode);
+		}
+
+		[Fact]
+		public void BranchInFrontOfABoxThenBranchesAboveAndBelowAtItsConnector()
+		{
+			var editor = OpenLD();
+			Focus(editor, ContactId(editor, 2, "xMotor"), ContactCode);
+			Run("network insertbranch");
+			INetwork nw = Host.Implementation(editor).NetworkList[1];
+			int nVar = ((IBoxTreeDemux)nw.GetTree(0)).VarId;
+			// The network is painted (its TON box is there), not replaced by the paint error.
+			long lTon = ((IBoxTreeAssign)nw.GetTree(1)).RValue.Id;
+			Assert.Contains(All(Gfx(editor).Cells), c => c.Tag is long && (long)c.Tag == (lTon | 0x600000000000L));
+			FocusCell(editor, "NWLBranchConnectorCell", -1, false);
+			Assert.True(Command("network insertbranchabove").Enabled);
+			Run("network insertbranchabove");
+			string stBranch = "__BRANCH" + nVar;
+			string stRung = "xDone := tonDelay(IN := " + stBranch + ", PT := tDelay).Q; " + stBranch + ";";
+			Assert.Equal(stBranch + " := xMotor; " + stBranch + "; " + stRung, Listing(editor, 2));
+			// The first branch connector is now the new top one: below it comes another, still above the rung.
+			FocusCell(editor, "NWLBranchConnectorCell", -1, false);
+			Run("network insertbranchbelow");
+			Assert.Equal(stBranch + " := xMotor; " + stBranch + "; " + stBranch + "; " + stRung, Listing(editor, 2));
+		}
+
+		private static void CopyXStartThenPaste(string stLine, string stExpected)
+		{
+			var editor = OpenLD();
+			Focus(editor, ContactId(editor, 1, "xStart"), ContactCode);
+			editor.ExecuteStandardCommand(Copy);
+			Host.Pump();
+			Focus(editor, ContactId(editor, 1, "xStop"), ContactCode);
+			Assert.True(Command(stLine).Enabled);
+			Run(stLine);
+			Assert.Equal(stExpected, Listing(editor, 1));
+		}
+
+		[Fact]
+		public void PasteAboveXStop()
+		{
+			CopyXStartThenPaste("network pasteabove", "xMotor := AND(OR(xStart, xMotor), OR(xStart, NOT xStop));");
+		}
+
+		[Fact]
+		public void PasteBelowXStop()
+		{
+			CopyXStartThenPaste("network pastebelow", "xMotor := AND(OR(xStart, xMotor), OR(NOT xStop, xStart));");
+		}
+
+		[Fact]
+		public void PasteRightOfXStop()
+		{
+			CopyXStartThenPaste("network pasteright", "xMotor := AND(OR(xStart, xMotor), NOT xStop, xStart);");
 		}
 	}
 }

@@ -9,6 +9,7 @@ using PELTELOR.ElreVia.NWLEditor;
 using PELTELOR.ElreVia.NWLObject;
 using PELTELOR.ElreVia.Utilities;
 using Xunit;
+using static NWLEditor.Tests.Host;
 using Editor = PELTELOR.ElreVia.NWLEditor.NWLEditor;
 
 namespace NWLEditor.Tests
@@ -285,11 +286,6 @@ namespace NWLEditor.Tests
 		private static T Command<T>()
 		{
 			return Host.Setup.Commands.OfType<T>().First();
-		}
-
-		private static Editor OpenProgram()
-		{
-			return Host.Open(Host.Setup.Project.ProgramGuid);
 		}
 
 		private static INetwork[] Networks(Editor editor)

@@ -107,10 +107,6 @@ namespace NWLEditor.Tests
 		private static ICommand Command(string stBatch) =>
 			Host.Setup.Commands.First(c => c.BatchCommand != null && c.BatchCommand.Length == 2 && c.BatchCommand[1] == stBatch);
 
-		// the host's standard edit commands
-		private static readonly Guid EditDelete = new Guid("{C5AAECF0-F55A-4864-871E-4584D1CCC9AF}");
-		private static readonly Guid EditCut = new Guid("{586FB001-60CA-4dd1-A2F9-F9319EE13C95}");
-
 		/// <summary>The sample network of that title in the model.</summary>
 		private static INetwork Network(Editor editor, string stTitle) =>
 			Host.Implementation(editor).NetworkList.First(n => n.Title == stTitle);
@@ -169,7 +165,7 @@ namespace NWLEditor.Tests
 			Mouse(editor, OrBox(editor), 1);
 			Assert.True(Command("insertinput").Enabled);
 			Assert.True(Command("repair").Enabled);
-			Assert.True(editor.CanExecuteStandardCommand(EditDelete));
+			Assert.True(editor.CanExecuteStandardCommand(Host.Delete));
 
 			ClickOnline("&Login");
 			Assert.Equal(Host.Setup.HostProject.ActiveApplication, editor.OnlineState.OnlineApplication);
@@ -177,8 +173,8 @@ namespace NWLEditor.Tests
 			Assert.NotEmpty(MonitoringCells(editor, "xStart"));
 			Assert.False(Command("insertinput").Enabled);
 			Assert.False(Command("repair").Enabled);
-			Assert.False(editor.CanExecuteStandardCommand(EditDelete));
-			Assert.False(editor.CanExecuteStandardCommand(EditCut));
+			Assert.False(editor.CanExecuteStandardCommand(Host.Delete));
+			Assert.False(editor.CanExecuteStandardCommand(Host.Cut));
 
 			ClickOnline("Log&out");
 			Assert.Null(editor.OnlineState.InstancePath);

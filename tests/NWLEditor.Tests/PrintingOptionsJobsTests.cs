@@ -238,10 +238,9 @@ namespace NWLEditor.Tests
 			{
 				SetOnOptionsPage("_showNetworkTitleCheckBox", false, "_defaultNetworkFBDContentComboBox", 0, "_afterInsertionSelectFBDComboBox", 0);
 				// Undo the inserted networks, as the Edit menu does.
-				Guid undo = new Guid("{9ECCAF22-3293-4165-943E-88C2C40B4A58}");
-				for (int i = Host.Implementation(editor).NetworkList.Length; i > nNetworks && editor.CanExecuteStandardCommand(undo); i--)
+				for (int i = Host.Implementation(editor).NetworkList.Length; i > nNetworks && editor.CanExecuteStandardCommand(Host.Undo); i--)
 				{
-					editor.ExecuteStandardCommand(undo);
+					editor.ExecuteStandardCommand(Host.Undo);
 					Host.Pump();
 				}
 				Assert.Equal(nNetworks, Host.Implementation(editor).NetworkList.Length);
