@@ -396,6 +396,8 @@ namespace NWLEditor.Tests
 				if (form != gfx.FindForm())
 					form.Hide();
 			gfx.FindForm().Activate();
+			// Both cells lie in the first networks: the view may be left scrolled below them.
+			gfx.AutoScrollPosition = Point.Empty;
 			Host.Pump();
 			Point a = onScreen(source), b = onScreen(target);
 			string stScript = string.Format("mousemove {0} {1} sleep 0.3 {4}mousedown 1 sleep 0.3 mousemove {5} {6} sleep 0.3 mousemove {7} {8} sleep 0.5 mousemove {2} {3} sleep 0.5 mouseup 1{9}",
