@@ -29,13 +29,13 @@ namespace NWLEditor.Tests
 		{
 			InsertExecuteBoxAndEditSnippet();
 			// The snippet editor shows over the box, sized from its resources (200 x 60).
-			Control snippetControl = All(Gfx()).Single(c => c.GetType().Name == "STSnippetControl");
+			Control snippetControl = Host.All(Gfx()).Single(c => c.GetType().Name == "STSnippetControl");
 			Assert.True(snippetControl.Visible);
 			Assert.Equal(60, snippetControl.Height);
 			SnippetTextBox().Text = "nCount := nCount + 2;\r\nxDone := TRUE;";
 			LeaveSnippet();
 
-			Assert.DoesNotContain(All(Gfx()), c => c.GetType().Name == "STSnippetControl");
+			Assert.DoesNotContain(Host.All(Gfx()), c => c.GetType().Name == "STSnippetControl");
 			Assert.Contains("EXECUTE(EN := ) { nCount := nCount + 2; xDone := TRUE; }", Snippet());
 			_editor.Reload();
 			Host.Pump();
@@ -78,12 +78,12 @@ namespace NWLEditor.Tests
 
 		private GfxCell SnippetCell()
 		{
-			return Cells(Gfx().Cells).Single(c => c.GetType().Name == "NWLSTSnippetCell");
+			return Host.All(Gfx().Cells).Single(c => c.GetType().Name == "NWLSTSnippetCell");
 		}
 
 		private TextBox SnippetTextBox()
 		{
-			return All(Gfx()).Single(c => c.GetType().Name == "STSnippetControl").Controls[0].Controls.OfType<TextBox>().Single();
+			return Host.All(Gfx()).Single(c => c.GetType().Name == "STSnippetControl").Controls[0].Controls.OfType<TextBox>().Single();
 		}
 
 		private string Snippet()
@@ -93,27 +93,7 @@ namespace NWLEditor.Tests
 
 		private GfxEdControl Gfx()
 		{
-			return All(_editor).OfType<GfxEdControl>().First();
-		}
-
-		private static IEnumerable<Control> All(Control control)
-		{
-			foreach (Control child in control.Controls)
-			{
-				yield return child;
-				foreach (Control c in All(child))
-					yield return c;
-			}
-		}
-
-		private static IEnumerable<GfxCell> Cells(IEnumerable<GfxCell> cells)
-		{
-			foreach (GfxCell cell in cells)
-			{
-				yield return cell;
-				foreach (GfxCell c in Cells(cell.Cells))
-					yield return c;
-			}
+			return Host.Gfx(_editor);
 		}
 	}
 }

@@ -61,7 +61,7 @@ namespace NWLEditor.Tests
 		{
 			INetwork network = AddNetwork("fbdOut2 := fbdIn3 AND fbdIn4;");
 			Select(InputPinOf(network, "fbdIn4"));
-			Run("network insertemptybox");
+			Host.Run("network insertemptybox");
 
 			IBoxTreeBox box = Boxes(network).Single(b => b.BoxType == "???");
 			Assert.Equal(2, box.InputItemList.Length);
@@ -125,7 +125,7 @@ namespace NWLEditor.Tests
 		{
 			INetwork network = AddNetwork("fbdOut6 := fbdIn11 AND fbdIn12;");
 			Select(InputPinOf(network, "fbdIn12"));
-			Run("network insertemptyboxeneno");
+			Host.Run("network insertemptyboxeneno");
 
 			IBoxTreeBox box = Boxes(network).Single(b => b.BoxType == "???");
 			Assert.Equal("EN", box.InputParams.Names[0]);
@@ -137,7 +137,7 @@ namespace NWLEditor.Tests
 		{
 			INetwork network = AddNetwork("fbdOut7 := fbdIn13 AND fbdIn14;");
 			Select(InputPinOf(network, "fbdIn13"));
-			Run("network insertexecutebox");
+			Host.Run("network insertexecutebox");
 
 			IBoxTreeBox8 box = (IBoxTreeBox8)Boxes(network).Single(b => b.BoxType == "EXECUTE");
 			Assert.True(box.ProvidesSTSnippet);
@@ -150,7 +150,7 @@ namespace NWLEditor.Tests
 		{
 			INetwork network = AddNetwork("nCount := nCount + xStart;");
 			Select(InputPinOf(network, "xStart"));
-			Run("network insertconversionbox");
+			Host.Run("network insertconversionbox");
 
 			IBoxTreeBox box = Boxes(network).Single(b => b.BoxType.Contains("_TO_"));
 			Assert.StartsWith("BOOL_TO_", box.BoxType);
@@ -162,9 +162,9 @@ namespace NWLEditor.Tests
 		{
 			INetwork network = AddNetwork("fbdOut8 := fbdIn15 OR fbdIn16;");
 			Select(BoxCellOf(network, "OR"));
-			Run("network insertinput");
+			Host.Run("network insertinput");
 			Select(InputPinOf(network, "fbdIn15"));
-			Run("network insertinput");
+			Host.Run("network insertinput");
 
 			Assert.Equal(4, Boxes(network).Single(b => b.BoxType == "OR").InputItemList.Length);
 			Assert.Contains("fbdOut8 := OR(, fbdIn15, fbdIn16, );", Snippet());
@@ -176,7 +176,7 @@ namespace NWLEditor.Tests
 			INetwork network = NetworkWithTON("fbdOut9", "fbdIn17");
 			IBoxTreeBox ton = Boxes(network).Single(b => b.BoxType == "TON");
 			Select(((INWLItem)ton.Outputs.List[1]).Id | OutputOperandPin);
-			Run("network setoutput");
+			Host.Run("network setoutput");
 
 			ton = Boxes(network).Single(b => b.BoxType == "TON");
 			Assert.NotNull(ton.Outputs.List[0]);
@@ -193,13 +193,13 @@ namespace NWLEditor.Tests
 			// Shown because the start's customization sets NWL/EnableToggleEnEnoCommand.
 			Assert.False(((IHasConditionalVisibility)command).Hidden);
 			Assert.True(command.Enabled);
-			Run("network adden");
+			Host.Run("network adden");
 			IBoxTreeBox box = Boxes(network).Single(b => b.BoxType == "AND");
 			Assert.Equal("EN", box.InputParams.Names[0]);
 			Assert.True(((IBoxTreeBox5)box).En);
 
 			Select(BoxCellOf(network, "AND"));
-			Run("network adden");
+			Host.Run("network adden");
 			box = Boxes(network).Single(b => b.BoxType == "AND");
 			Assert.Empty(box.InputParams.Names);
 			Assert.Contains("fbdOut10 := AND(fbdIn18, fbdIn19);", Snippet());
@@ -210,7 +210,7 @@ namespace NWLEditor.Tests
 		{
 			INetwork network = AddNetwork("fbdOut11 := fbdIn20 AND fbdIn21;");
 			Select(MainOutputOf(network, "fbdOut11"));
-			Run("network insertassign");
+			Host.Run("network insertassign");
 
 			IOperand[] outputs = ((IBoxTreeAssign)Network(network.Id).GetTree(0)).Outputs.List;
 			Assert.Equal(2, outputs.Length);
@@ -223,7 +223,7 @@ namespace NWLEditor.Tests
 		{
 			INetwork network = AddNetwork("fbdOut12 := fbdIn22 AND fbdIn23;");
 			Select(MainOutputOf(network, "fbdOut12"));
-			Run("network insertjump");
+			Host.Run("network insertjump");
 
 			IOperand[] outputs = ((IBoxTreeAssign)Network(network.Id).GetTree(0)).Outputs.List;
 			Assert.Single(outputs, o => o.Flags.Jump);
@@ -235,7 +235,7 @@ namespace NWLEditor.Tests
 		{
 			INetwork network = AddNetwork("fbdOut13 := fbdIn24 AND fbdIn25;");
 			Select(MainOutputOf(network, "fbdOut13"));
-			Run("network insertreturn");
+			Host.Run("network insertreturn");
 
 			IOperand[] outputs = ((IBoxTreeAssign)Network(network.Id).GetTree(0)).Outputs.List;
 			Assert.Single(outputs, o => o.Flags.Return);
@@ -248,7 +248,7 @@ namespace NWLEditor.Tests
 			INetwork network = AddNetwork("fbdOut14 := tonDelay(IN := fbdIn26);");
 			MakeTON(network);
 			Select(BoxCellOf(network, "TON"));
-			Run("network updatefbparams");
+			Host.Run("network updatefbparams");
 
 			IBoxTreeBox ton = Boxes(network).Single(b => b.BoxType == "TON");
 			Assert.Equal("tonDelay", ton.Instance.OperandExpr);
@@ -262,7 +262,7 @@ namespace NWLEditor.Tests
 		{
 			INetwork network = NetworkWithTON("fbdOut15", "fbdIn27");
 			Select(BoxCellOf(network, "TON"));
-			Run("network removeunusedfbparams");
+			Host.Run("network removeunusedfbparams");
 
 			IBoxTreeBox ton = Boxes(network).Single(b => b.BoxType == "TON");
 			Assert.Equal(new[] { "IN" }, ton.InputParams.Names);
@@ -277,7 +277,7 @@ namespace NWLEditor.Tests
 			MakeTON(first);
 			INetwork second = AddNetwork("fbdOut17 := tonDelay(PT := fbdIn29);");
 			MakeTON(second);
-			Run("project updatedallparams");
+			Host.Run("project updatedallparams");
 
 			Assert.Equal(new[] { "IN", "PT" }, Boxes(first).Single(b => b.BoxType == "TON").InputParams.Names);
 			Assert.Equal(new[] { "IN", "PT" }, Boxes(second).Single(b => b.BoxType == "TON").InputParams.Names);
@@ -295,7 +295,7 @@ namespace NWLEditor.Tests
 			INetwork network = AddNetwork("fbdOut18 := tonDelay(IN := fbdIn30);");
 			// The repair acts on call boxes (as IL calls become); a box that misses the pin PT.
 			MakeTON(network, Operator.Call);
-			Run("network repair");
+			Host.Run("network repair");
 
 			// The update adds the pins of the signature (PT, Q, ET), the removal drops the unconnected
 			// ones again (PT, ET).
@@ -311,7 +311,7 @@ namespace NWLEditor.Tests
 			INetwork network = AddNetwork("fbdOut19 := fbdIn32 AND fbdIn33;");
 			Select(OperandOf(network, "fbdIn33"));
 			// A declared name: an undeclared one opens the (modal) auto-declare dialog.
-			Run("network changetext xDone");
+			Host.Run("network changetext xDone");
 
 			Assert.Contains("fbdOut19 := AND(fbdIn32, xDone);", Snippet());
 		}
@@ -340,7 +340,7 @@ namespace NWLEditor.Tests
 		{
 			INetwork network = AddNetwork();
 			Select(network.Id);
-			Run("network insertemptybox");
+			Host.Run("network insertemptybox");
 			network = Network(network.Id);
 			IBoxTreeBox source = (IBoxTreeBox)network.GetTree(0);
 			network.AppendTree(NWLTextParser.ParseStatement("fbdOut21 := fbdIn35 AND fbdIn36;"));
@@ -376,7 +376,7 @@ namespace NWLEditor.Tests
 			INetwork network = AddNetwork("fbdOut24 := fbdIn39 AND fbdIn40;", "fbdStray");
 			Select(network.Id);
 			Assert.True(Command("network normalizenetwork").Enabled);
-			Run("network normalizenetwork");
+			Host.Run("network normalizenetwork");
 
 			Assert.Equal(1, Network(network.Id).NetworkItemCount);
 			Assert.DoesNotContain("fbdStray", Snippet());
@@ -426,11 +426,6 @@ namespace NWLEditor.Tests
 		private static string[] Arguments(string stWords)
 		{
 			return Command(stWords).CreateBatchArguments();
-		}
-
-		private static void Run(string stLine)
-		{
-			Host.Setup.RunBatchLine(stLine);
 		}
 
 		/// <summary>Appends a network with the statements to PLC_PRG (the editor shows it at once).</summary>
@@ -488,21 +483,9 @@ namespace NWLEditor.Tests
 
 		private GfxEdControl Gfx()
 		{
-			return Find<GfxEdControl>(_editor);
+			return Host.Gfx(_editor);
 		}
 
-		private static T Find<T>(Control control) where T : Control
-		{
-			foreach (Control child in control.Controls)
-			{
-				T found = child as T ?? Find<T>(child);
-				if (found != null)
-				{
-					return found;
-				}
-			}
-			return null;
-		}
 
 		/// <summary>Focuses the cell with the tag as the editor's Select does (no length: the cell only).</summary>
 		private void Select(long lTag)

@@ -122,6 +122,18 @@ namespace NWLEditor.Tests
 			}
 		}
 
+		public static IEnumerable<Control> All(Control parent)
+		{
+			foreach (Control c in parent.Controls)
+			{
+				yield return c;
+				foreach (Control sub in All(c))
+				{
+					yield return sub;
+				}
+			}
+		}
+
 		public static void Raise(Control control, string stMethod, EventArgs e)
 		{
 			MethodInfo m = typeof(Control).GetMethod(stMethod, BindingFlags.Instance | BindingFlags.NonPublic);

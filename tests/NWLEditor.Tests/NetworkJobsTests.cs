@@ -139,8 +139,8 @@ namespace NWLEditor.Tests
 				Assert.Equal("Counts every cycle", net.Comment);
 				Assert.Equal("Count", net.Label);
 				// The network is shown once, with the new texts.
-				GfxCell netCell = Canvas(editor).Cells[2];
-				Assert.Single(Descendants(netCell), c => c.Text == "Counting");
+				GfxCell netCell = Gfx(editor).Cells[2];
+				Assert.Single(All(netCell.Cells), c => c.Text == "Counting");
 
 				// A label that is there is never overwritten.
 				SelectNetwork(editor, 2);
@@ -170,7 +170,7 @@ namespace NWLEditor.Tests
 			bool bOkWhileWrong = true;
 			GoTo(dlg =>
 			{
-				ComboBox combo = AllControls(dlg).OfType<ComboBox>().First();
+				ComboBox combo = All(dlg).OfType<ComboBox>().First();
 				combo.Text = (networks.Length + 1).ToString();
 				stOutOfRange = GoToError(dlg, combo);
 				combo.Text = "NoSuchLabel";
@@ -183,7 +183,7 @@ namespace NWLEditor.Tests
 			Assert.False(bOkWhileWrong);
 			Assert.Equal(Networks(editor)[1].Id, FocusedNetworkId(editor));
 
-			GoTo(dlg => AllControls(dlg).OfType<ComboBox>().First().Text = "3");
+			GoTo(dlg => All(dlg).OfType<ComboBox>().First().Text = "3");
 			Assert.Equal(Networks(editor)[2].Id, FocusedNetworkId(editor));
 		}
 
@@ -207,7 +207,7 @@ namespace NWLEditor.Tests
 				// A collapsed network keeps only its header.
 				Assert.True(FirstNetworkCell(editor).Height < nHeight);
 				long lTitle = Networks(editor)[0].Id | Title;
-				Assert.Contains(Descendants(FirstNetworkCell(editor)), c => lTitle.Equals(c.Tag));
+				Assert.Contains(All(FirstNetworkCell(editor).Cells), c => lTitle.Equals(c.Tag));
 
 				Host.Setup.RunBatchLine("network expandallnetwork");
 				Assert.True(collapse.Enabled);
@@ -233,7 +233,7 @@ namespace NWLEditor.Tests
 				Assert.True(Command<ViewAsIL>().Checked);
 				Assert.All(Networks(editor), n => Assert.True(((INetworkWithIL)n).ILActive));
 				// The IL lines replace the graphic cells (LD xStart; OR xMotor; ANDN xStop; ST xMotor).
-				Assert.Single(Descendants(FirstNetworkCell(editor)), c => c.Text == "xStart");
+				Assert.Single(All(FirstNetworkCell(editor).Cells), c => c.Text == "xStart");
 
 				SelectNetwork(editor, 0);
 				int nLines = ((INetworkWithIL)Networks(editor)[0]).ILLineCount;
@@ -268,9 +268,9 @@ namespace NWLEditor.Tests
 			string stStructured = null, stPlain = null;
 			WhileModal<LanguageModelDialog>(dlg =>
 			{
-				TextBox[] boxes = AllControls(dlg).OfType<TextBox>().ToArray();
+				TextBox[] boxes = All(dlg).OfType<TextBox>().ToArray();
 				stStructured = string.Join("\n", boxes.Select(b => b.Text));
-				AllControls(dlg).OfType<CheckBox>().First().Checked = false;
+				All(dlg).OfType<CheckBox>().First().Checked = false;
 				stPlain = string.Join("\n", boxes.Select(b => b.Text));
 				dlg.Close();
 			});
@@ -293,31 +293,15 @@ namespace NWLEditor.Tests
 			return Host.Implementation(editor).NetworkList;
 		}
 
-		private static GfxEdControl Canvas(Editor editor)
-		{
-			return AllControls(editor).OfType<GfxEdControl>().First();
-		}
-
 		private static GfxCell FirstNetworkCell(Editor editor)
 		{
-			return Canvas(editor).Cells[0];
+			return Gfx(editor).Cells[0];
 		}
 
-		private static IEnumerable<GfxCell> Descendants(GfxCell cell)
-		{
-			foreach (GfxCell child in cell.Cells)
-			{
-				yield return child;
-				foreach (GfxCell grandChild in Descendants(child))
-				{
-					yield return grandChild;
-				}
-			}
-		}
 
 		private static long FocusedNetworkId(Editor editor)
 		{
-			GfxCell cell = Canvas(editor).FocusedCell;
+			GfxCell cell = Gfx(editor).FocusedCell;
 			return cell == null ? -1L : (long)cell.TopLevelParent.Tag;
 		}
 
@@ -332,10 +316,10 @@ namespace NWLEditor.Tests
 		private static void EditInPlace(Editor editor, long lPosition, string stText)
 		{
 			editor.Select(PositionHelper.CombinePosition(lPosition, 0), -1);
-			GfxCell cell = Canvas(editor).FocusedCell;
+			GfxCell cell = Gfx(editor).FocusedCell;
 			Assert.Equal(lPosition, cell.Tag);
 			cell.GetType().GetMethod("BeginEdit", Type.EmptyTypes).Invoke(cell, null);
-			TextBoxBase box = AllControls(editor).OfType<TextBoxBase>().First(b => b.Visible);
+			TextBoxBase box = All(editor).OfType<TextBoxBase>().First(b => b.Visible);
 			box.Text = stText;
 			SelectNetwork(editor, 0);
 		}
@@ -354,7 +338,7 @@ namespace NWLEditor.Tests
 
 		private static Button OkButton(Form dlg)
 		{
-			return AllControls(dlg).OfType<Button>().First(b => b.DialogResult == DialogResult.OK);
+			return All(dlg).OfType<Button>().First(b => b.DialogResult == DialogResult.OK);
 		}
 
 		private static string GoToError(GoToDialog dlg, Control combo)
@@ -378,17 +362,6 @@ namespace NWLEditor.Tests
 			options.GetProperty(stName).SetValue(singleton, value);
 		}
 
-		private static IEnumerable<Control> AllControls(Control parent)
-		{
-			foreach (Control c in parent.Controls)
-			{
-				yield return c;
-				foreach (Control child in AllControls(c))
-				{
-					yield return child;
-				}
-			}
-		}
 
 		/// <summary>Runs the action on the modal dialog of type T once it shows (from a timer: the dialog blocks the caller).</summary>
 		private static void WhileModal<T>(Action<T> action) where T : Form

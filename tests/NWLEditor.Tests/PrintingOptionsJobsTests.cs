@@ -26,37 +26,7 @@ namespace NWLEditor.Tests
 			get { return SystemInstances.OptionStorage.GetRootKey(OptionRoot.CurUserNonRoaming).CreateSubKey("{E364D5B6-081C-495e-B183-7B798ACF5144}"); }
 		}
 
-		/// <summary>The cells the editor shows (its canvas and all sub cells).</summary>
-		private static List<GfxCell> Cells(Control editor)
-		{
-			List<GfxCell> result = new List<GfxCell>();
-			foreach (GfxEdControl canvas in Descendants(editor).OfType<GfxEdControl>())
-			{
-				Stack<GfxCell> todo = new Stack<GfxCell>(canvas.Cells.Cast<GfxCell>());
-				while (todo.Count > 0)
-				{
-					GfxCell cell = todo.Pop();
-					result.Add(cell);
-					foreach (GfxCell sub in cell.Cells)
-					{
-						todo.Push(sub);
-					}
-				}
-			}
-			return result;
-		}
 
-		private static IEnumerable<Control> Descendants(Control control)
-		{
-			foreach (Control child in control.Controls)
-			{
-				yield return child;
-				foreach (Control sub in Descendants(child))
-				{
-					yield return sub;
-				}
-			}
-		}
 
 		/// <summary>Opens the plug-in's options page as the start's Tools > Options does, sets the named controls and saves it.</summary>
 		private static void SetOnOptionsPage(params object[] nameValuePairs)
@@ -156,7 +126,7 @@ namespace NWLEditor.Tests
 			Dictionary<string, object> changed = new Dictionary<string, object>();
 			using (Control control = page.CreateControl())
 			{
-				foreach (Control c in Descendants(control))
+				foreach (Control c in Host.All(control))
 				{
 					if (c is CheckBox)
 					{
@@ -219,7 +189,7 @@ namespace NWLEditor.Tests
 			{
 				SetOnOptionsPage("_showNetworkTitleCheckBox", true);
 				Host.Pump();
-				Assert.Contains(Cells(editor), c => c.Text == "Self-holding motor");
+				Assert.Contains(Host.All(Host.Gfx(editor).Cells).ToList(), c => c.Text == "Self-holding motor");
 
 				// FBD: a new network holds an assignment; then its operand or the network is selected.
 				SetOnOptionsPage("_defaultNetworkFBDContentComboBox", (int)FBDNetworkContentValues.Assignment, "_afterInsertionSelectFBDComboBox", 1);
@@ -340,7 +310,7 @@ namespace NWLEditor.Tests
 			// FB_Motor's input xEnable carries {attribute 'pingroup' := 'Control'}; PLC_PRG calls fbMotor.
 			Assert.Empty(Host.Setup.CheckAttributes(Host.Setup.Project.FunctionBlockGuid));
 			var editor = Host.Open(Host.Setup.Project.ProgramGuid);
-			List<GfxCell> cells = Cells(editor);
+			List<GfxCell> cells = Host.All(Host.Gfx(editor).Cells).ToList();
 			GfxCell box = cells.Single(c => c.GetType().Name == "NWLBoxCell" && c.Cells.Cast<GfxCell>().Any(t => t.Text == "FB_Motor"));
 			GfxCell group = cells.Single(c => c.GetType().Name == "NWLPinGroupCell");
 			GfxCell pin = cells.Single(c => c.Text == "xEnable");
