@@ -170,11 +170,14 @@ namespace NWLEditor.Tests
 		}
 
 		[Fact]
-		public void PasteOfANetworkOnAnOperandIsRefused()
+		public void PasteIsRefusedWithNothingCopiedAndForANetworkOnAnOperand()
 		{
 			var editor = OpenProgram();
 			GfxEdControl gfx = Gfx(editor);
+			// An empty clipboard (as on a fresh start) holds nothing to paste.
+			Clipboard.Clear();
 			ClickNetwork(gfx, 0);
+			Assert.False(editor.CanExecuteStandardCommand(Paste));
 			Run(editor, Copy);
 			Click(gfx, TextCell(gfx, "xStart"));
 			Assert.False(Clipboard.ContainsText());

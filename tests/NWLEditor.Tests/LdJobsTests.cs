@@ -411,6 +411,12 @@ namespace NWLEditor.Tests
 		[Fact]
 		public void PasteAboveXStop()
 		{
+			// With nothing copied the paste does nothing.
+			var editor = OpenLD();
+			Clipboard.Clear();
+			Focus(editor, ContactId(editor, 1, "xStop"), ContactCode);
+			Run("network pasteabove");
+			Assert.Equal(Rung, Listing(editor, 1));
 			CopyXStartThenPaste("network pasteabove", "xMotor := AND(OR(xStart, xMotor), OR(xStart, NOT xStop));");
 		}
 

@@ -2335,12 +2335,11 @@ namespace PELTELOR.ElreVia.NWLEditor
         }
 
         /// <summary>
-        /// GetDataObject can return null when the clipboard is empty, and this call does not check
-        /// for it.
+        /// Tells whether the clipboard holds data in this format; an empty clipboard holds none.
         /// </summary>
         public static bool IsFormatInClipboard(string stFormat)
         {
-            return System.Windows.Forms.Clipboard.GetDataObject().GetDataPresent(stFormat);
+            return System.Windows.Forms.Clipboard.ContainsData(stFormat);
         }
 
         /// <summary>

@@ -719,7 +719,7 @@ namespace PELTELOR.ElreVia.NWLEditor
         private object GetObjectFromClipboard(string stFormat)
         {
             // Returns null when the clipboard has no data in this format as a byte array.
-            byte[] data = Clipboard.GetDataObject().GetData(stFormat) as byte[];
+            byte[] data = Clipboard.GetData(stFormat) as byte[];
             if (data == null)
             {
                 return null;
