@@ -192,6 +192,10 @@ namespace NWLEditor.Tests
 				ClickOnline("&Login");
 				Assert.Equal("0", Shown(editor, "nCount"));
 				Assert.Equal("T#2s", Shown(editor, "tDelay"));
+				// the negated contact xStop keeps its "/" and shows its FALSE inverted
+				GfxCell stop = (GfxCell)Get(Host.TextCell(Gfx(editor), "xStop"), "MonitoringCell");
+				Assert.Equal('/', Get(stop, "ContactModifier"));
+				Assert.Equal(Color.Blue, stop.BackColor);
 				GfxCell coilInput = AllCells(Gfx(editor).Cells).Where(c => c.GetType().Name == "NWLMainConnectorCell").OrderBy(c => c.AbsoluteBounds.Y).First();
 				Assert.Equal(0u, ((INWLOnlineValue)Get(coilInput, "Online")).Value);
 

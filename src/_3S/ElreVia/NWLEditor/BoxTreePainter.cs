@@ -514,7 +514,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 							monitoringTextCell.ContactModifier = 'P';
 						} else if (flags2.Ftrig) {
 							monitoringTextCell.ContactModifier = 'N';
-						} else if (flags2.Negation2) {
+						} else if (bNegation) {
 							monitoringTextCell.ContactModifier = '/';
 						}
 					}
