@@ -294,6 +294,14 @@ namespace NWLEditor.Tests
 			Assert.Equal(0, NetworkCells(editor).Sum(BreakpointCount));
 			ClickOnline("&Halt at breakpoint");
 			Assert.All(NetworkCells(editor), c => Assert.False((bool)Get(c, "HasCurrentExecutionPosition")));
+
+			// on a function block call box (it has an instance) as well
+			GfxCell delay = CellOf(editor, Network(editor, "Delay"));
+			Mouse(editor, CellOf(editor, (INWLItem)Box(Network(editor, "Delay"), b => b.BoxType == "TON")), 1);
+			ClickOnline("Toggle &breakpoint");
+			Assert.Equal(1, BreakpointCount(delay));
+			ClickOnline("&Halt at breakpoint");
+			Assert.Equal(new[] { delay }, NetworkCells(editor).Where(c => (bool)Get(c, "HasCurrentExecutionPosition")));
 		}
 
 		[Fact]

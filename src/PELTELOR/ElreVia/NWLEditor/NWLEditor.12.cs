@@ -89,10 +89,9 @@ namespace PELTELOR.ElreVia.NWLEditor
           {
             IBoxTreeBox ibt = item as IBoxTreeBox;
 
-            // A box with an instance operand is mapped to the raw id of the instance item, not to
-            // a combined position.
+            // A box with an instance operand is mapped to the instance item.
             if (ibt.Instance != null && ibt.Instance.OperandExpr != null)
-              nRet = ((INWLItem)(ibt.Instance)).Id;
+              nRet = PositionHelper.CombinePosition(NWLElementPosition.Combine(((INWLItem)(ibt.Instance)).Id, 0), 0);
             else if (ibt.CallType == Operator.RetCall)
               nRet = PositionHelper.CombinePosition(NWLElementPosition.Combine(((INWLItem)(ibt)).Id, 0), 0);
             else if (ibt.CallType == Operator.Load)
@@ -104,9 +103,9 @@ namespace PELTELOR.ElreVia.NWLEditor
           {
             IILStatement stat = item as IILStatement;
             // The operator is compared upper-cased, so "cal" and "CAL" both match. Only CAL, CALC,
-            // CALCN and ST move the breakpoint, and they move it to the operand's id.
+            // CALCN and ST move the breakpoint, and they move it to the operand's position.
             if (stat.Operator.ToUpperInvariant() == "CAL" || stat.Operator.ToUpperInvariant() == "CALC" || stat.Operator.ToUpperInvariant() == "CALCN" || stat.Operator.ToUpperInvariant() == "ST")
-              nRet = stat.Operand.Id;
+              nRet = PositionHelper.CombinePosition(NWLElementPosition.Combine(stat.Operand.Id, 0), 0);
           }
           else if (!(item is IOperand) && item is INetworkWithIL) // networks
           {
