@@ -81,6 +81,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 					GfxCell cell = _gfxEdControl.Cells[value];
 					cell.Selected = true;
 					_gfxEdControl.FocusedCell = cell;
+					_gfxEdControl.EnsureVisible(cell.AbsoluteBounds);
 				}
 			}
 		}
