@@ -192,6 +192,10 @@ namespace NWLEditor.Tests
 				ClickOnline("&Login");
 				Assert.Equal("0", Shown(editor, "nCount"));
 				Assert.Equal("T#2s", Shown(editor, "tDelay"));
+				// the negated contact xStop keeps its "/" and shows its FALSE inverted
+				GfxCell stop = (GfxCell)Get(Host.TextCell(Gfx(editor), "xStop"), "MonitoringCell");
+				Assert.Equal('/', Get(stop, "ContactModifier"));
+				Assert.Equal(Color.Blue, stop.BackColor);
 				GfxCell coilInput = AllCells(Gfx(editor).Cells).Where(c => c.GetType().Name == "NWLMainConnectorCell").OrderBy(c => c.AbsoluteBounds.Y).First();
 				Assert.Equal(0u, ((INWLOnlineValue)Get(coilInput, "Online")).Value);
 
@@ -290,6 +294,14 @@ namespace NWLEditor.Tests
 			Assert.Equal(0, NetworkCells(editor).Sum(BreakpointCount));
 			ClickOnline("&Halt at breakpoint");
 			Assert.All(NetworkCells(editor), c => Assert.False((bool)Get(c, "HasCurrentExecutionPosition")));
+
+			// on a function block call box (it has an instance) as well
+			GfxCell delay = CellOf(editor, Network(editor, "Delay"));
+			Mouse(editor, CellOf(editor, (INWLItem)Box(Network(editor, "Delay"), b => b.BoxType == "TON")), 1);
+			ClickOnline("Toggle &breakpoint");
+			Assert.Equal(1, BreakpointCount(delay));
+			ClickOnline("&Halt at breakpoint");
+			Assert.Equal(new[] { delay }, NetworkCells(editor).Where(c => (bool)Get(c, "HasCurrentExecutionPosition")));
 		}
 
 		[Fact]
