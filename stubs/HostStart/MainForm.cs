@@ -277,6 +277,9 @@ namespace PELTELOR.ElreVia.HostStart
 			view.Editor.Save(true);
 			if (_host.Frame.CloseView(view))
 			{
+				// The focus leaves the page first: mono's TabControl, entered again while the page
+				// goes, reads a selected page that is gone.
+				_editors.Focus();
 				_pageViews.Remove(page);
 				_editors.TabPages.Remove(page);
 				page.Dispose();

@@ -73,18 +73,6 @@ namespace NWLEditor.Tests
 			Host.Pump();
 		}
 
-		private static PELTELOR.ElreVia.HostStart.MainForm MainWindow()
-		{
-			foreach (Form form in Application.OpenForms)
-			{
-				if (form is PELTELOR.ElreVia.HostStart.MainForm)
-				{
-					return (PELTELOR.ElreVia.HostStart.MainForm)form;
-				}
-			}
-			return null;
-		}
-
 		// ---- jobs ----
 
 		[Fact]
@@ -428,26 +416,6 @@ namespace NWLEditor.Tests
 			Assert.Equal(stBefore, SnippetText(editor));
 			MouseDrag(gfx, cell(or.Id | 0x600000000000L), cell(pt.Id | 0x100000000000L), true);
 			Assert.StartsWith("xMotor := AND(OR(xStart, xMotor), NOT xStop);\n | xDone := tonDelay(IN := xMotor, PT := OR(xStart, xMotor)).Q;", SnippetText(editor));
-		}
-
-		private static void ClickMenu(string stMenu, string stItem)
-		{
-			foreach (ToolStripItem menu in MainWindow().MainMenuStrip.Items)
-			{
-				if (menu.Text == stMenu)
-				{
-					foreach (ToolStripItem item in ((ToolStripMenuItem)menu).DropDownItems)
-					{
-						if (item.Text == stItem)
-						{
-							item.PerformClick();
-							Host.Pump();
-							return;
-						}
-					}
-				}
-			}
-			throw new InvalidOperationException("no menu item " + stItem);
 		}
 
 		private static bool HasBookmark(GfxCell networkCell)

@@ -14,7 +14,7 @@ namespace NWLEditor.Tests
 {
 	/// <summary>
 	/// The editor factories of the action, method, property accessor and transition, their icons, and
-	/// the diff viewer in the start's compare window.
+	/// the diff viewer in the start's compare window; closing the start's editors.
 	/// </summary>
 	public class FactoryDiffJobsTests
 	{
@@ -46,6 +46,18 @@ namespace NWLEditor.Tests
 			Assert.True(editor.CanExecuteStandardCommand(Host.Undo));
 			editor.ExecuteStandardCommand(Host.Undo);
 			Assert.Equal(nBefore, Implementation(guid).NetworkList.Length);
+		}
+
+		[Fact]
+		public void ClosingTheLastEditorLeavesTheStartRunningAndOpensAgain()
+		{
+			Host.OpenProgram();
+			for (int i = 0; i < 10 && Host.Setup.Frame.EditorViewInFront != null; i++)
+			{
+				Host.ClickMenu("&File", "&Close editor");
+			}
+			Assert.Null(Host.Setup.Frame.EditorViewInFront);
+			Assert.NotNull(Host.OpenProgram());
 		}
 
 		[Fact]

@@ -82,6 +82,33 @@ namespace NWLEditor.Tests
 			return (INWLImplementationObject)((PELTELOR.ElreVia.POUObject.IPOUObject)mo.Object).Implementation;
 		}
 
+		// ---- the start's window: its menus ----
+
+		public static MainForm MainWindow()
+		{
+			return s_form;
+		}
+
+		public static void ClickMenu(string stMenu, string stItem)
+		{
+			foreach (ToolStripItem menu in MainWindow().MainMenuStrip.Items)
+			{
+				if (menu.Text == stMenu)
+				{
+					foreach (ToolStripItem item in ((ToolStripMenuItem)menu).DropDownItems)
+					{
+						if (item.Text == stItem)
+						{
+							item.PerformClick();
+							Host.Pump();
+							return;
+						}
+					}
+				}
+			}
+			throw new InvalidOperationException("no menu item " + stItem);
+		}
+
 		// ---- the editor's window parts, and Windows Forms' way of calling them ----
 
 		public static GfxEdControl Gfx(Control parent)
