@@ -455,13 +455,32 @@ namespace PELTELOR.ElreVia.HostStart
 			// click does (the arguments of CreateBatchArguments); null means the command declined.
 			if (arguments.Length == 0)
 			{
-				arguments = command.CreateBatchArguments();
+				arguments = CreateBatchArguments(command);
 				if (arguments == null)
 				{
 					return;
 				}
 			}
 			CommandManager.ExecuteCommand(TypeGuidAttribute.FromObject(command).Guid, arguments);
+		}
+
+		/// <summary>
+		/// The arguments of a command on the current selection (CreateBatchArguments, null when the
+		/// command declines). A command may ask for them in a dialog: the focus then goes back to the
+		/// editor in front, as the host's frame gives it back, since the commands act on the focused editor.
+		/// </summary>
+		public string[] CreateBatchArguments(IStandardCommand command)
+		{
+			string[] arguments = command.CreateBatchArguments();
+			PELTELOR.ElreVia.NWLEditor.NWLEditor editor = GetNWLEditor(Frame.EditorViewInFront);
+			Form form = editor != null ? editor.FindForm() : null;
+			if (form != null)
+			{
+				form.Activate();
+				form.ActiveControl = editor;
+				editor.Focus();
+			}
+			return arguments;
 		}
 
 		/// <summary>Runs the lines of a batch file; empty lines and lines starting with '#' are skipped.</summary>

@@ -492,7 +492,7 @@ namespace PELTELOR.ElreVia.HostStart
 			FocusEditor(_host.Frame.EditorViewInFront);
 			try
 			{
-				string[] arguments = standard.CreateBatchArguments();
+				string[] arguments = _host.CreateBatchArguments(standard);
 				if (arguments == null)
 				{
 					return;

@@ -41,13 +41,14 @@ namespace NWLEditor.Tests
 		{
 			INetwork network = AddNetwork("fbdOut1 := fbdIn1 AND fbdIn2;");
 			Select(InputPinOf(network, "fbdIn1"));
-			// The input assistant answers "TON": the command's arguments are the chosen type, an empty
-			// instance, -1 and the position, then the selection (as the empty box command builds them).
-			string[] arguments = Arguments("network insertemptybox");
-			arguments[0] = "TON";
-			arguments[1] = string.Empty;
-			arguments[2] = "-1";
-			Command("network insertbox").ExecuteBatch(arguments);
+			// The user picks TON in the input assistant; the command runs on the editor in front after the dialog.
+			Host.WhileModal<Form>(dlg =>
+			{
+				dlg.Controls.OfType<TextBox>().Single().Text = "TON";
+				dlg.Controls.OfType<ListView>().Single().Items[0].Selected = true;
+				dlg.AcceptButton.PerformClick();
+			});
+			Host.Setup.RunBatchLine("network insertbox");
 
 			IBoxTreeBox ton = Boxes(network).Single(b => b.BoxType == "TON");
 			Assert.Equal(new[] { "IN", "PT" }, ton.InputParams.Names);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.Controls.Controls;
@@ -82,7 +83,7 @@ namespace NWLEditor.Tests
 			return (INWLImplementationObject)((PELTELOR.ElreVia.POUObject.IPOUObject)mo.Object).Implementation;
 		}
 
-		// ---- the start's window: its menus ----
+		// ---- the start's window: its menus and the modal dialogs ----
 
 		public static MainForm MainWindow()
 		{
@@ -107,6 +108,23 @@ namespace NWLEditor.Tests
 				}
 			}
 			throw new InvalidOperationException("no menu item " + stItem);
+		}
+
+		/// <summary>Runs the action on the modal dialog of type T once it shows (from a timer: the dialog blocks the caller).</summary>
+		public static void WhileModal<T>(Action<T> action) where T : Form
+		{
+			Timer timer = new Timer { Interval = 100 };
+			timer.Tick += (s, e) =>
+			{
+				T dlg = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Modal);
+				if (dlg != null && dlg.Visible)
+				{
+					timer.Stop();
+					timer.Dispose();
+					action(dlg);
+				}
+			};
+			timer.Start();
 		}
 
 		// ---- the editor's window parts, and Windows Forms' way of calling them ----

@@ -361,23 +361,5 @@ namespace NWLEditor.Tests
 			object singleton = options.GetProperty("Singleton", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
 			options.GetProperty(stName).SetValue(singleton, value);
 		}
-
-
-		/// <summary>Runs the action on the modal dialog of type T once it shows (from a timer: the dialog blocks the caller).</summary>
-		private static void WhileModal<T>(Action<T> action) where T : Form
-		{
-			Timer timer = new Timer { Interval = 100 };
-			timer.Tick += (s, e) =>
-			{
-				T dlg = Application.OpenForms.OfType<T>().FirstOrDefault();
-				if (dlg != null && dlg.Visible)
-				{
-					timer.Stop();
-					timer.Dispose();
-					action(dlg);
-				}
-			};
-			timer.Start();
-		}
 	}
 }
