@@ -93,6 +93,7 @@ namespace PELTELOR.ElreVia.HostStart
 			FillTree();
 			_host.ObjectManager.ObjectModified += (s, e) => UpdateTreeIcons(_tree.Nodes);
 			BuildMenus();
+			Application.Idle += (s, e) => AskStandardCommandStates();
 		}
 
 		public HostSetup Host
@@ -632,6 +633,25 @@ namespace PELTELOR.ElreVia.HostStart
 			long nBookmark = ((PELTELOR.ElreVia.Bookmarks.IHasBookmarks)editor).ModifyPositionForBookmark(nPosition);
 			PELTELOR.ElreVia.Bookmarks.BookmarkManager bookmarks = (PELTELOR.ElreVia.Bookmarks.BookmarkManager)PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(PELTELOR.ElreVia.Bookmarks.IBookmarkManager3), false);
 			bookmarks.ToggleBookmark(_host.ProjectHandle, editor.ObjectGuid, nBookmark);
+		}
+
+		// ---- idle ----
+
+		/// <summary>
+		/// Asks the editor in front for the state of its standard commands, as a host's toolbar does
+		/// whenever the application is idle (the editor builds its current selection then). Paste,
+		/// which reads the clipboard, is asked for when the Edit menu opens.
+		/// </summary>
+		private void AskStandardCommandStates()
+		{
+			PELTELOR.ElreVia.NWLEditor.NWLEditor editor = EditorInFront;
+			if (editor != null)
+			{
+				foreach (Guid commandGuid in new Guid[] { GUID_EDITUNDO, GUID_EDITREDO, GUID_EDITCUT, GUID_EDITCOPY, GUID_EDITDELETE })
+				{
+					editor.CanExecuteStandardCommand(commandGuid);
+				}
+			}
 		}
 
 		// ---- print ----

@@ -95,6 +95,8 @@ namespace NWLEditor.Tests
 			for (int i = 0; i < nClicks; i++)
 			{
 				Raise(gfx, "OnMouseDown", e);
+				// the message loop idles while the button is down
+				Application.RaiseIdle(EventArgs.Empty);
 				Raise(gfx, i == 0 ? "OnClick" : "OnDoubleClick", e);
 				Raise(gfx, "OnMouseUp", e);
 			}
@@ -336,6 +338,19 @@ namespace NWLEditor.Tests
 			Editor fb = Host.Open(Host.Setup.Project.FunctionBlockGuid);
 			Assert.Equal("Application.FB_Motor", fb.OnlineState.InstancePath);
 			Assert.Equal("FALSE", Shown(fb, "xEnable"));
+		}
+
+		[Fact]
+		public void DoubleClickOnAFunctionBlockBoxOpensItAtItsInstance()
+		{
+			// FB_Motor's editor is closed first: an editor already open keeps its online state.
+			Host.Open(Host.Setup.Project.FunctionBlockGuid);
+			Host.ClickMenu("&File", "&Close editor");
+			Editor editor = OpenOnline();
+			Mouse(editor, CellOf(editor, (INWLItem)Box(Network(editor, "Motor block"), b => b.BoxType == "FB_Motor")), 2);
+			Editor fb = HostSetup.GetNWLEditor(Host.Setup.Frame.EditorViewInFront);
+			Assert.Equal(Host.Setup.Project.FunctionBlockGuid, fb.ObjectGuid);
+			Assert.Equal("Application.PLC_PRG.fbMotor", fb.OnlineState.InstancePath);
 		}
 
 		[Fact]
