@@ -904,7 +904,15 @@ namespace PELTELOR.ElreVia.HostStart
 				dlg.Filter = "Options (*.xml)|*.xml";
 				if (dlg.ShowDialog(this) == DialogResult.OK)
 				{
-					_host.ImportOptions(System.Xml.Linq.XElement.Load(dlg.FileName));
+					try
+					{
+						_host.ImportOptions(System.Xml.Linq.XElement.Load(dlg.FileName));
+					}
+					catch (System.Xml.XmlException ex)
+					{
+						// A file that is no XML: the host tells the user through its message service and goes on.
+						_host.MessageService.Error(dlg.FileName + ": " + ex.Message);
+					}
 				}
 			}
 		}
