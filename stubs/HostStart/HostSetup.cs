@@ -550,6 +550,74 @@ namespace PELTELOR.ElreVia.HostStart
 			return errors;
 		}
 
+		// ---- build ----
+
+		/// <summary>The category of the build's messages (the editor marks the messages of this category, known by its type GUID).</summary>
+		[TypeGuid("{97F48D64-A2A3-4856-B640-75C046E37EA9}")]
+		private class BuildMessageCategory : IMessageCategory
+		{
+			public string Text
+			{
+				get { return "Build"; }
+			}
+		}
+
+		private readonly BuildMessageCategory _buildCategory = new BuildMessageCategory();
+
+		/// <summary>
+		/// The host's build in its plainest form: checks the object of the editor in front (saved
+		/// first) and reports into the message storage, the previous build's messages cleared first.
+		/// Each operand of its networks that is neither declared (the POU's variables, the library's)
+		/// nor a literal, and each ??? placeholder, gives an error at that element. Returns the errors.
+		/// </summary>
+		public List<string> Build()
+		{
+			List<string> errors = new List<string>();
+			MessageStorage storage = (MessageStorage)CM.Singleton.GetSharedInstance(typeof(IMessageStorage2), false);
+			storage.ClearMessages(_buildCategory);
+			IEditorView view = Frame.EditorViewInFront;
+			if (view == null)
+			{
+				return errors;
+			}
+			view.Editor.Save(true);
+			IMetaObject mo = ObjectManager.GetObjectToRead(ProjectHandle, view.Editor.ObjectGuid);
+			PELTELOR.ElreVia.POUObject.DeclaredObject obj = mo.Object as PELTELOR.ElreVia.POUObject.DeclaredObject;
+			INWLImplementationObject impl = obj != null ? obj.Implementation as INWLImplementationObject : null;
+			// actions and transitions have no declaration of their own: their POU's is in force
+			Signature pou = LanguageModel.GetSignature(mo.ObjectGuid) ?? LanguageModel.GetSignature(mo.ParentObjectGuid);
+			if (impl == null || pou == null)
+			{
+				return errors;
+			}
+			IPreCompileContext4 pcc = (IPreCompileContext4)LanguageModel.GetPrecompileContext(HostProject.ActiveApplication);
+			foreach (INetwork network in impl.NetworkList)
+			{
+				foreach (INWLItem item in ((NWLItem)network).GetAllItems())
+				{
+					IOperand operand = item as IOperand;
+					IBoxTreeBox box = item as IBoxTreeBox;
+					string stText = operand != null ? operand.OperandExpr : box != null ? box.BoxType : null;
+					string stError = null;
+					if (stText == "???")
+					{
+						stError = "Placeholder ??? to be filled in";
+					}
+					else if (operand != null && pcc.ParseForUnknownIdentifiers(stText, pou.OrgName, null).Length > 0)
+					{
+						stError = "'" + stText + "' is not declared";
+					}
+					if (stError != null)
+					{
+						storage.AddMessage(_buildCategory, new global::PELTELOR.ElreVia.Core.Messages.Message(stError, Severity.Error, ProjectHandle, mo.ObjectGuid,
+							PELTELOR.ElreVia.Utilities.PositionHelper.CombinePosition(item.Id, 0), 0, 0));
+						errors.Add(mo.Name + ": " + stError);
+					}
+				}
+			}
+			return errors;
+		}
+
 		// ---- option export ----
 
 		/// <summary>The key of an exportable option: its path below its root.</summary>

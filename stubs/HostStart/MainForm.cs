@@ -362,6 +362,13 @@ namespace PELTELOR.ElreVia.HostStart
 				_menu.Items.Add(menu);
 			}
 
+			// The host's build of the object in front; the editor marks the elements its errors name.
+			ToolStripMenuItem build = new ToolStripMenuItem("&Build");
+			ToolStripMenuItem buildObject = new ToolStripMenuItem("&Build", null, (s, e) => Build());
+			buildObject.ShortcutKeys = Keys.F11;
+			build.DropDownItems.Add(buildObject);
+			_menu.Items.Add(build);
+
 			ToolStripMenuItem online = new ToolStripMenuItem("&Online");
 			ToolStripMenuItem login = new ToolStripMenuItem("&Login", null, (s, e) => SetOnline(true));
 			ToolStripMenuItem logout = new ToolStripMenuItem("Log&out", null, (s, e) => SetOnline(false));
@@ -633,6 +640,15 @@ namespace PELTELOR.ElreVia.HostStart
 			long nBookmark = ((PELTELOR.ElreVia.Bookmarks.IHasBookmarks)editor).ModifyPositionForBookmark(nPosition);
 			PELTELOR.ElreVia.Bookmarks.BookmarkManager bookmarks = (PELTELOR.ElreVia.Bookmarks.BookmarkManager)PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(PELTELOR.ElreVia.Bookmarks.IBookmarkManager3), false);
 			bookmarks.ToggleBookmark(_host.ProjectHandle, editor.ObjectGuid, nBookmark);
+		}
+
+		// ---- build ----
+
+		/// <summary>Builds the object in front (the host's build); the status bar shows the errors.</summary>
+		private void Build()
+		{
+			List<string> errors = _host.Build();
+			_statusText.Text = errors.Count == 0 ? "Build: no errors" : "Build: " + string.Join("; ", errors);
 		}
 
 		// ---- idle ----

@@ -120,41 +120,26 @@ namespace NWLEditor.Tests
 			return All(gfx.Cells).Any(c => c.Text == stPin && c.GetType().Name == "NWLUnselectableTextCell" && c.Visible);
 		}
 
-		/// <summary>The category a host's compiler puts its messages in (the editor knows it by this type GUID).</summary>
-		[PELTELOR.ElreVia.Core.Components.TypeGuid("{97F48D64-A2A3-4856-B640-75C046E37EA9}")]
-		private class CompileCategory : PELTELOR.ElreVia.Core.Messages.IMessageCategory
-		{
-			public string Text
-			{
-				get { return "Build"; }
-			}
-		}
-
 		[Fact]
-		public void CompileMessageOnAnElementShowsAMark()
+		public void TheBuildMarksUndeclaredOperandsAndPlaceholders()
 		{
 			var editor = OpenProgram();
 			GfxEdControl gfx = Gfx(editor);
-			long nTag = (long)TextCell(gfx, "tDelay").Tag;
-			// The storage the plug-in reads (the host's shared message storage).
-			var storage = (PELTELOR.ElreVia.Core.Messages.MessageStorage)PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(PELTELOR.ElreVia.Core.Messages.IMessageStorage2), false);
-			var category = new CompileCategory();
-			storage.AddMessage(category, new PELTELOR.ElreVia.Core.Messages.Message("Type mismatch", PELTELOR.ElreVia.Core.Messages.Severity.Error,
-				Host.Setup.ProjectHandle, Host.Setup.Project.ProgramGuid, PELTELOR.ElreVia.Utilities.PositionHelper.CombinePosition(nTag, 0), 0, 0));
-			// A message of another object marks nothing here.
-			storage.AddMessage(category, new PELTELOR.ElreVia.Core.Messages.Message("Other", PELTELOR.ElreVia.Core.Messages.Severity.Error,
-				Host.Setup.ProjectHandle, Host.Setup.Project.FunctionBlockGuid, PELTELOR.ElreVia.Utilities.PositionHelper.CombinePosition(nTag, 0), 0, 0));
-			try
+			// tDelay is declared no more, and an empty box (type and instance ???) ends network 1.
+			string stDeclaration = PELTELOR.ElreVia.VarDeclObject.DeclarationAccess.Read(Host.Setup.ProjectHandle, Host.Setup.Project.ProgramGuid);
+			PELTELOR.ElreVia.VarDeclObject.DeclarationAccess.Write(Host.Setup.ProjectHandle, Host.Setup.Project.ProgramGuid, stDeclaration.Replace("tDelay :", "tPause :"));
+			FocusCell(editor, "NWLNetworkCell", -1, false);
+			Host.Run("network insertemptybox");
+			// A second build clears the first one's messages.
+			for (int i = 0; i < 2; i++)
 			{
-				Host.Pump();
-				Assert.Single(editor.MessageIndicationController.GetMessageIndications(null));
-				Assert.Single(editor.MessageIndicationController.GetMessageIndications(p => p.ItemId == nTag));
-				Assert.Empty(editor.MessageIndicationController.GetMessageIndications(p => p.ItemId == (long)TextCell(gfx, "xStart").Tag));
+				ClickMenu("&Build", "&Build");
+				Assert.Equal(3, editor.MessageIndicationController.GetMessageIndications(null).Count());
+				Assert.Single(editor.MessageIndicationController.GetMessageIndications(p => p.ItemId == (long)TextCell(gfx, "tDelay").Tag));
+				Assert.Single(editor.MessageIndicationController.GetMessageIndications(p => p.ItemId == (long)TextCell(gfx, "???").Tag));
 			}
-			finally
-			{
-				storage.ClearMessages(category);
-			}
+			Host.Reset();
+			ClickMenu("&Build", "&Build");
 			Assert.Empty(editor.MessageIndicationController.GetMessageIndications(null));
 		}
 
