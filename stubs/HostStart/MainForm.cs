@@ -93,6 +93,7 @@ namespace PELTELOR.ElreVia.HostStart
 			FillTree();
 			_host.ObjectManager.ObjectModified += (s, e) => UpdateTreeIcons(_tree.Nodes);
 			BuildMenus();
+			Application.Idle += (s, e) => AskStandardCommandStates();
 		}
 
 		public HostSetup Host
@@ -277,6 +278,9 @@ namespace PELTELOR.ElreVia.HostStart
 			view.Editor.Save(true);
 			if (_host.Frame.CloseView(view))
 			{
+				// The focus leaves the page first: mono's TabControl, entered again while the page
+				// goes, reads a selected page that is gone.
+				_editors.Focus();
 				_pageViews.Remove(page);
 				_editors.TabPages.Remove(page);
 				page.Dispose();
@@ -357,6 +361,13 @@ namespace PELTELOR.ElreVia.HostStart
 				menu.DropDownOpening += (s, e) => UpdateCommandItems((ToolStripMenuItem)s);
 				_menu.Items.Add(menu);
 			}
+
+			// The host's build of the object in front; the editor marks the elements its errors name.
+			ToolStripMenuItem build = new ToolStripMenuItem("&Build");
+			ToolStripMenuItem buildObject = new ToolStripMenuItem("&Build", null, (s, e) => Build());
+			buildObject.ShortcutKeys = Keys.F11;
+			build.DropDownItems.Add(buildObject);
+			_menu.Items.Add(build);
 
 			ToolStripMenuItem online = new ToolStripMenuItem("&Online");
 			ToolStripMenuItem login = new ToolStripMenuItem("&Login", null, (s, e) => SetOnline(true));
@@ -489,7 +500,7 @@ namespace PELTELOR.ElreVia.HostStart
 			FocusEditor(_host.Frame.EditorViewInFront);
 			try
 			{
-				string[] arguments = standard.CreateBatchArguments();
+				string[] arguments = _host.CreateBatchArguments(standard);
 				if (arguments == null)
 				{
 					return;
@@ -629,6 +640,34 @@ namespace PELTELOR.ElreVia.HostStart
 			long nBookmark = ((PELTELOR.ElreVia.Bookmarks.IHasBookmarks)editor).ModifyPositionForBookmark(nPosition);
 			PELTELOR.ElreVia.Bookmarks.BookmarkManager bookmarks = (PELTELOR.ElreVia.Bookmarks.BookmarkManager)PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(PELTELOR.ElreVia.Bookmarks.IBookmarkManager3), false);
 			bookmarks.ToggleBookmark(_host.ProjectHandle, editor.ObjectGuid, nBookmark);
+		}
+
+		// ---- build ----
+
+		/// <summary>Builds the object in front (the host's build); the status bar shows the errors.</summary>
+		private void Build()
+		{
+			List<string> errors = _host.Build();
+			_statusText.Text = errors.Count == 0 ? "Build: no errors" : "Build: " + string.Join("; ", errors);
+		}
+
+		// ---- idle ----
+
+		/// <summary>
+		/// Asks the editor in front for the state of its standard commands, as a host's toolbar does
+		/// whenever the application is idle (the editor builds its current selection then). Paste,
+		/// which reads the clipboard, is asked for when the Edit menu opens.
+		/// </summary>
+		private void AskStandardCommandStates()
+		{
+			PELTELOR.ElreVia.NWLEditor.NWLEditor editor = EditorInFront;
+			if (editor != null)
+			{
+				foreach (Guid commandGuid in new Guid[] { GUID_EDITUNDO, GUID_EDITREDO, GUID_EDITCUT, GUID_EDITCOPY, GUID_EDITDELETE })
+				{
+					editor.CanExecuteStandardCommand(commandGuid);
+				}
+			}
 		}
 
 		// ---- print ----
@@ -881,7 +920,15 @@ namespace PELTELOR.ElreVia.HostStart
 				dlg.Filter = "Options (*.xml)|*.xml";
 				if (dlg.ShowDialog(this) == DialogResult.OK)
 				{
-					_host.ImportOptions(System.Xml.Linq.XElement.Load(dlg.FileName));
+					try
+					{
+						_host.ImportOptions(System.Xml.Linq.XElement.Load(dlg.FileName));
+					}
+					catch (System.Xml.XmlException ex)
+					{
+						// A file that is no XML: the host tells the user through its message service and goes on.
+						_host.MessageService.Error(dlg.FileName + ": " + ex.Message);
+					}
 				}
 			}
 		}

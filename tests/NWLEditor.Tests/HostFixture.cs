@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.Controls.Controls;
@@ -80,6 +81,50 @@ namespace NWLEditor.Tests
 		{
 			IMetaObject mo = editor.GetObjectToRead();
 			return (INWLImplementationObject)((PELTELOR.ElreVia.POUObject.IPOUObject)mo.Object).Implementation;
+		}
+
+		// ---- the start's window: its menus and the modal dialogs ----
+
+		public static MainForm MainWindow()
+		{
+			return s_form;
+		}
+
+		public static void ClickMenu(string stMenu, string stItem)
+		{
+			foreach (ToolStripItem menu in MainWindow().MainMenuStrip.Items)
+			{
+				if (menu.Text == stMenu)
+				{
+					foreach (ToolStripItem item in ((ToolStripMenuItem)menu).DropDownItems)
+					{
+						if (item.Text == stItem)
+						{
+							item.PerformClick();
+							Host.Pump();
+							return;
+						}
+					}
+				}
+			}
+			throw new InvalidOperationException("no menu item " + stItem);
+		}
+
+		/// <summary>Runs the action on the modal dialog of type T once it shows (from a timer: the dialog blocks the caller).</summary>
+		public static void WhileModal<T>(Action<T> action) where T : Form
+		{
+			Timer timer = new Timer { Interval = 100 };
+			timer.Tick += (s, e) =>
+			{
+				T dlg = Application.OpenForms.OfType<T>().FirstOrDefault(f => f.Modal);
+				if (dlg != null && dlg.Visible)
+				{
+					timer.Stop();
+					timer.Dispose();
+					action(dlg);
+				}
+			};
+			timer.Start();
 		}
 
 		// ---- the editor's window parts, and Windows Forms' way of calling them ----
