@@ -391,24 +391,12 @@ namespace NWLEditor.Tests
 		private static void MouseDrag(GfxEdControl gfx, GfxCell source, GfxCell target, bool bCopy)
 		{
 			Func<GfxCell, Point> onScreen = cell => gfx.PointToScreen(gfx.RectangleToControl(cell.AbsoluteBounds).Location + new Size(cell.AbsoluteBounds.Width / 2, cell.AbsoluteBounds.Height / 2));
-			// Windows that other tests left open must not lie over the editor.
-			foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-				if (form != gfx.FindForm())
-					form.Hide();
-			gfx.FindForm().Activate();
 			// Both cells lie in the first networks: the view may be left scrolled below them.
 			gfx.AutoScrollPosition = Point.Empty;
 			Host.Pump();
 			Point a = onScreen(source), b = onScreen(target);
-			string stScript = string.Format("mousemove {0} {1} sleep 0.3 {4}mousedown 1 sleep 0.3 mousemove {5} {6} sleep 0.3 mousemove {7} {8} sleep 0.5 mousemove {2} {3} sleep 0.5 mouseup 1{9}",
-				a.X, a.Y, b.X, b.Y, bCopy ? "keydown ctrl sleep 0.3 " : "", a.X + 10, a.Y + 10, (a.X + b.X) / 2, (a.Y + b.Y) / 2, bCopy ? " keyup ctrl" : "");
-			System.Diagnostics.Process xdotool = System.Diagnostics.Process.Start("xdotool", stScript);
-			while (!xdotool.HasExited)
-			{
-				Application.DoEvents();
-				System.Threading.Thread.Sleep(10);
-			}
-			Host.Pump();
+			Xdotool(gfx, string.Format("mousemove {0} {1} sleep 0.3 {4}mousedown 1 sleep 0.3 mousemove {5} {6} sleep 0.3 mousemove {7} {8} sleep 0.5 mousemove {2} {3} sleep 0.5 mouseup 1{9}",
+				a.X, a.Y, b.X, b.Y, bCopy ? "keydown ctrl sleep 0.3 " : "", a.X + 10, a.Y + 10, (a.X + b.X) / 2, (a.Y + b.Y) / 2, bCopy ? " keyup ctrl" : ""));
 		}
 
 		[Fact]

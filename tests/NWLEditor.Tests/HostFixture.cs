@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.Controls.Controls;
@@ -11,6 +12,7 @@ using PELTELOR.ElreVia.HostStart;
 using PELTELOR.ElreVia.NWLObject;
 using PELTELOR.ElreVia.Utilities;
 using Xunit;
+using Timer = System.Windows.Forms.Timer;
 
 // The host's services are singletons of one process: the tests run one after the other.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -156,6 +158,30 @@ namespace NWLEditor.Tests
 		{
 			Rectangle r = cell.AbsoluteBounds;
 			Click(gfx, new Point(r.Left + r.Width / 2, r.Top + r.Height / 2));
+		}
+
+		/// <summary>
+		/// Real mouse and key events as a user gives them: xdotool sends them to the X server while the
+		/// message loop runs, the control's window in front.
+		/// </summary>
+		public static void Xdotool(Control control, string stScript)
+		{
+			// Windows that other tests left open must not lie over the control.
+			foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+				if (form != control.FindForm())
+					form.Hide();
+			control.FindForm().Activate();
+			Pump();
+			// A message loop of its own, not DoEvents: only the loop hands the keys to the menus' shortcuts and the dialog keys.
+			System.Diagnostics.Process xdotool = System.Diagnostics.Process.Start("xdotool", stScript);
+			using (ApplicationContext loop = new ApplicationContext())
+			using (Timer timer = new Timer { Interval = 50 })
+			{
+				timer.Tick += (s, e) => { if (xdotool.HasExited) loop.ExitThread(); };
+				timer.Start();
+				Application.Run(loop);
+			}
+			Pump();
 		}
 
 		// ---- batch lines and the focus, as the start's batch, a find and a click set them ----
