@@ -103,9 +103,10 @@ namespace NWLEditor.Tests
 			Assert.NotSame(first, gfx.FocusedCell);
 			Assert.Equal(0, NetworkIndexOfFocus(editor, gfx));
 			GfxCell second = gfx.FocusedCell;
-			Key(gfx, Keys.Tab);
+			// Tab and Shift+Tab, typed as a user does, move within the editor.
+			Xdotool(gfx, "key Tab");
 			Assert.NotSame(second, gfx.FocusedCell);
-			Key(gfx, Keys.Shift | Keys.Tab);
+			Xdotool(gfx, "key shift+Tab");
 			Assert.Same(second, gfx.FocusedCell);
 			Key(gfx, Keys.End);
 			GfxCell last = gfx.FocusedCell;

@@ -712,6 +712,7 @@ namespace PELTELOR.ElreVia.Controls.Controls
 				case Keys.Right:
 				case Keys.Up:
 				case Keys.Down:
+				case Keys.Tab:
 					return true;
 			}
 			return base.IsInputKey(keyData);
