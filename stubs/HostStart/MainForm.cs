@@ -309,14 +309,14 @@ namespace PELTELOR.ElreVia.HostStart
 			_menu.Items.Add(file);
 
 			ToolStripMenuItem edit = new ToolStripMenuItem("&Edit");
-			AddStandardCommand(edit, "&Undo", GUID_EDITUNDO, Keys.Control | Keys.Z);
-			AddStandardCommand(edit, "&Redo", GUID_EDITREDO, Keys.Control | Keys.Y);
+			AddStandardCommand(edit, "&Undo", GUID_EDITUNDO, Keys.Control | Keys.Z, text => text.Undo());
+			AddStandardCommand(edit, "&Redo", GUID_EDITREDO, Keys.Control | Keys.Y, null);
 			edit.DropDownItems.Add(new ToolStripSeparator());
-			AddStandardCommand(edit, "Cu&t", GUID_EDITCUT, Keys.Control | Keys.X);
-			AddStandardCommand(edit, "&Copy", GUID_EDITCOPY, Keys.Control | Keys.C);
-			AddStandardCommand(edit, "&Paste", GUID_EDITPASTE, Keys.Control | Keys.V);
-			AddStandardCommand(edit, "&Delete", GUID_EDITDELETE, Keys.None);
-			AddStandardCommand(edit, "Select &all", GUID_EDITSELECTALL, Keys.Control | Keys.A);
+			AddStandardCommand(edit, "Cu&t", GUID_EDITCUT, Keys.Control | Keys.X, text => text.Cut());
+			AddStandardCommand(edit, "&Copy", GUID_EDITCOPY, Keys.Control | Keys.C, text => text.Copy());
+			AddStandardCommand(edit, "&Paste", GUID_EDITPASTE, Keys.Control | Keys.V, text => text.Paste());
+			AddStandardCommand(edit, "&Delete", GUID_EDITDELETE, Keys.Delete, text => text.SelectedText = string.Empty);
+			AddStandardCommand(edit, "Select &all", GUID_EDITSELECTALL, Keys.Control | Keys.A, text => text.SelectAll());
 			edit.DropDownItems.Add(new ToolStripSeparator());
 			ToolStripMenuItem find = new ToolStripMenuItem("&Find/Replace...", null, (s, e) => ShowFind());
 			find.ShortcutKeys = Keys.Control | Keys.F;
@@ -531,17 +531,62 @@ namespace PELTELOR.ElreVia.HostStart
 			}
 		}
 
-		private void AddStandardCommand(ToolStripMenuItem menu, string stText, Guid commandGuid, Keys shortcut)
+		/// <summary>An Edit menu item: it acts on the declaration text by textCommand when that has the focus, else on the editor in front.</summary>
+		private void AddStandardCommand(ToolStripMenuItem menu, string stText, Guid commandGuid, Keys shortcut, Action<TextBoxBase> textCommand)
 		{
-			ToolStripMenuItem item = new ToolStripMenuItem(stText);
+			ToolStripMenuItem item = new StandardCommandItem(this, stText);
 			item.ShortcutKeys = shortcut;
-			item.Click += (s, e) => ExecuteStandardCommand(commandGuid, stText);
+			item.Click += (s, e) =>
+			{
+				TextBoxBase text = FocusedText;
+				if (text == null)
+				{
+					ExecuteStandardCommand(commandGuid, stText);
+				}
+				else if (textCommand != null)
+				{
+					textCommand(text);
+				}
+			};
 			menu.DropDownItems.Add(item);
 			menu.DropDownOpening += (s, e) =>
 			{
 				PELTELOR.ElreVia.NWLEditor.NWLEditor editor = EditorInFront;
-				item.Enabled = editor != null && editor.CanExecuteStandardCommand(commandGuid);
+				item.Enabled = FocusedText != null ? textCommand != null : editor != null && editor.CanExecuteStandardCommand(commandGuid);
 			};
+		}
+
+		/// <summary>The text box pane of the editor in front (the declaration text) when it has the focus, else null.</summary>
+		private TextBoxBase FocusedText
+		{
+			get
+			{
+				IEditorView view = _host.Frame.EditorViewInFront;
+				foreach (Control pane in view != null ? view.Panes : new Control[0])
+				{
+					if (pane is TextBoxBase && pane.Focused)
+					{
+						return (TextBoxBase)pane;
+					}
+				}
+				return null;
+			}
+		}
+
+		/// <summary>An Edit menu item whose shortcut key the declaration text keeps for itself when it has the focus.</summary>
+		private class StandardCommandItem : ToolStripMenuItem
+		{
+			private readonly MainForm _form;
+
+			public StandardCommandItem(MainForm form, string stText) : base(stText)
+			{
+				_form = form;
+			}
+
+			protected override bool ProcessCmdKey(ref Message m, Keys keyData)
+			{
+				return _form.FocusedText == null && base.ProcessCmdKey(ref m, keyData);
+			}
 		}
 
 		// ---- find / replace ----

@@ -539,6 +539,30 @@ namespace NWLEditor.Tests
 		}
 
 		[Fact]
+		public void EditKeysActOnThePartThatHasTheFocus()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			int nNetworks = Networks(editor);
+			// Del is Edit > Delete.
+			ClickNetwork(gfx, 1);
+			Xdotool(gfx, "key Delete");
+			Assert.Equal(nNetworks - 1, Networks(editor));
+			// The declaration text keeps its own keys (Del deletes a character) and Edit > Cut cuts its text, not the network.
+			TextBox declaration = (TextBox)Host.Setup.Frame.EditorViewInFront.Panes[0];
+			int nLength = declaration.Text.Length;
+			Point pt = declaration.PointToScreen(new Point(10, 8));
+			Xdotool(gfx, string.Format("mousemove {0} {1} click 1 sleep 0.3 key Delete ctrl+a", pt.X, pt.Y));
+			Assert.Equal(nLength - 1, declaration.Text.Length);
+			ClickMenu("&Edit", "Cu&t");
+			Assert.Equal(string.Empty, declaration.Text);
+			Assert.Equal(nNetworks - 1, Networks(editor));
+			// Leaving the text stores it now, not after the next test has restored the project.
+			MainWindow().FocusEditorInFront();
+			Host.Pump();
+		}
+
+		[Fact]
 		public void FindAndReplaceFromTheEditMenu()
 		{
 			var editor = OpenProgram();
