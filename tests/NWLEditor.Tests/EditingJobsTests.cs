@@ -416,7 +416,13 @@ namespace NWLEditor.Tests
 			Run(editor, Undo);
 			Assert.Equal(stBefore, SnippetText(editor));
 			MouseDrag(gfx, cell(or.Id | 0x600000000000L), cell(pt.Id | 0x100000000000L), true);
-			Assert.StartsWith("xMotor := AND(OR(xStart, xMotor), NOT xStop);\n | xDone := tonDelay(IN := xMotor, PT := OR(xStart, xMotor)).Q;", SnippetText(editor));
+			string stCopied = "xMotor := AND(OR(xStart, xMotor), NOT xStop);\n | xDone := tonDelay(IN := xMotor, PT := OR(xStart, xMotor)).Q;";
+			Assert.StartsWith(stCopied, SnippetText(editor));
+			// A box selected before the Ctrl press is copied too.
+			Run(editor, Undo);
+			Click(gfx, cell(or.Id | 0x600000000000L));
+			MouseDrag(gfx, cell(or.Id | 0x600000000000L), cell(pt.Id | 0x100000000000L), true);
+			Assert.StartsWith(stCopied, SnippetText(editor));
 		}
 
 		private static void ClickMenu(string stMenu, string stItem)

@@ -20,6 +20,8 @@ namespace PELTELOR.ElreVia.Controls.Controls
 		private GfxCell _hoveredCell;
 		private GfxCell _mouseDownCell;
 		private GfxCell _clickedCellWasFocused;
+		// A selected cell pressed with Ctrl: it stays selected for a drag (a copy); the click takes it out.
+		private GfxCell _cellToDeselectOnClick;
 		private int _nUpdate;
 		private int _nSelectionEventsSuppressed;
 		// The modifier keys held as the last key event delivered them (Ctrl/Shift down before a click).
@@ -436,7 +438,8 @@ namespace PELTELOR.ElreVia.Controls.Controls
 
 		/// <summary>
 		/// Mouse selection: the editor's handler may take it over; otherwise a plain click selects only
-		/// the cell, Ctrl toggles it and Shift adds it, and the cell gets the focus.
+		/// the cell, Ctrl toggles it (a selected cell leaves the selection on the click, see OnClick) and
+		/// Shift adds it, and the cell gets the focus.
 		/// </summary>
 		private void SelectByMouse(GfxCell cell)
 		{
@@ -461,7 +464,8 @@ namespace PELTELOR.ElreVia.Controls.Controls
 				}
 				if (bCtrl)
 				{
-					cell.Selected = !cell.Selected;
+					_cellToDeselectOnClick = cell.Selected ? cell : null;
+					cell.Selected = true;
 				}
 				else if (bShift)
 				{
@@ -765,6 +769,7 @@ namespace PELTELOR.ElreVia.Controls.Controls
 			_mouseDownCell = hit;
 			GfxCell selectable = SelectableCell(hit);
 			_clickedCellWasFocused = selectable != null && selectable == _focusedCell ? selectable : null;
+			_cellToDeselectOnClick = null;
 			if (e.Button == MouseButtons.Left || e.Button == MouseButtons.Right)
 			{
 				if (!(e.Button == MouseButtons.Right && selectable != null && selectable.Selected))
@@ -826,6 +831,10 @@ namespace PELTELOR.ElreVia.Controls.Controls
 		protected override void OnClick(EventArgs e)
 		{
 			GfxCell cell = CellOfClick(e);
+			if (_cellToDeselectOnClick != null && SelectableCell(cell) == _cellToDeselectOnClick)
+			{
+				_cellToDeselectOnClick.Selected = false;
+			}
 			if (cell != null)
 			{
 				cell.RaiseClick(e);
