@@ -91,9 +91,10 @@ namespace NWLEditor.Tests
 			Assert.NotSame(first, gfx.FocusedCell);
 			Assert.Equal(0, NetworkIndexOfFocus(editor, gfx));
 			GfxCell second = gfx.FocusedCell;
-			Key(gfx, Keys.Tab);
+			// Tab and Shift+Tab, typed as a user does, move within the editor.
+			Xdotool(gfx, "key Tab");
 			Assert.NotSame(second, gfx.FocusedCell);
-			Key(gfx, Keys.Shift | Keys.Tab);
+			Xdotool(gfx, "key shift+Tab");
 			Assert.Same(second, gfx.FocusedCell);
 			Key(gfx, Keys.End);
 			GfxCell last = gfx.FocusedCell;
@@ -382,24 +383,12 @@ namespace NWLEditor.Tests
 		private static void MouseDrag(GfxEdControl gfx, GfxCell source, GfxCell target, bool bCopy)
 		{
 			Func<GfxCell, Point> onScreen = cell => gfx.PointToScreen(gfx.RectangleToControl(cell.AbsoluteBounds).Location + new Size(cell.AbsoluteBounds.Width / 2, cell.AbsoluteBounds.Height / 2));
-			// Windows that other tests left open must not lie over the editor.
-			foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
-				if (form != gfx.FindForm())
-					form.Hide();
-			gfx.FindForm().Activate();
 			// Both cells lie in the first networks: the view may be left scrolled below them.
 			gfx.AutoScrollPosition = Point.Empty;
 			Host.Pump();
 			Point a = onScreen(source), b = onScreen(target);
-			string stScript = string.Format("mousemove {0} {1} sleep 0.3 {4}mousedown 1 sleep 0.3 mousemove {5} {6} sleep 0.3 mousemove {7} {8} sleep 0.5 mousemove {2} {3} sleep 0.5 mouseup 1{9}",
-				a.X, a.Y, b.X, b.Y, bCopy ? "keydown ctrl sleep 0.3 " : "", a.X + 10, a.Y + 10, (a.X + b.X) / 2, (a.Y + b.Y) / 2, bCopy ? " keyup ctrl" : "");
-			System.Diagnostics.Process xdotool = System.Diagnostics.Process.Start("xdotool", stScript);
-			while (!xdotool.HasExited)
-			{
-				Application.DoEvents();
-				System.Threading.Thread.Sleep(10);
-			}
-			Host.Pump();
+			Xdotool(gfx, string.Format("mousemove {0} {1} sleep 0.3 {4}mousedown 1 sleep 0.3 mousemove {5} {6} sleep 0.3 mousemove {7} {8} sleep 0.5 mousemove {2} {3} sleep 0.5 mouseup 1{9}",
+				a.X, a.Y, b.X, b.Y, bCopy ? "keydown ctrl sleep 0.3 " : "", a.X + 10, a.Y + 10, (a.X + b.X) / 2, (a.Y + b.Y) / 2, bCopy ? " keyup ctrl" : ""));
 		}
 
 		[Fact]
@@ -418,7 +407,13 @@ namespace NWLEditor.Tests
 			Run(editor, Undo);
 			Assert.Equal(stBefore, SnippetText(editor));
 			MouseDrag(gfx, cell(or.Id | 0x600000000000L), cell(pt.Id | 0x100000000000L), true);
-			Assert.StartsWith("xMotor := AND(OR(xStart, xMotor), NOT xStop);\n | xDone := tonDelay(IN := xMotor, PT := OR(xStart, xMotor)).Q;", SnippetText(editor));
+			string stCopied = "xMotor := AND(OR(xStart, xMotor), NOT xStop);\n | xDone := tonDelay(IN := xMotor, PT := OR(xStart, xMotor)).Q;";
+			Assert.StartsWith(stCopied, SnippetText(editor));
+			// A box selected before the Ctrl press is copied too.
+			Run(editor, Undo);
+			Click(gfx, cell(or.Id | 0x600000000000L));
+			MouseDrag(gfx, cell(or.Id | 0x600000000000L), cell(pt.Id | 0x100000000000L), true);
+			Assert.StartsWith(stCopied, SnippetText(editor));
 		}
 
 		private static bool HasBookmark(GfxCell networkCell)
@@ -518,6 +513,30 @@ namespace NWLEditor.Tests
 			Assert.Equal(Count(stBefore, "tDelay") - 1, Count(Text(editor), "tDelay"));
 			Run(editor, Undo);
 			Assert.Equal(stBefore, Text(editor));
+		}
+
+		[Fact]
+		public void EditKeysActOnThePartThatHasTheFocus()
+		{
+			var editor = OpenProgram();
+			GfxEdControl gfx = Gfx(editor);
+			int nNetworks = Networks(editor);
+			// Del is Edit > Delete.
+			ClickNetwork(gfx, 1);
+			Xdotool(gfx, "key Delete");
+			Assert.Equal(nNetworks - 1, Networks(editor));
+			// The declaration text keeps its own keys (Del deletes a character) and Edit > Cut cuts its text, not the network.
+			TextBox declaration = (TextBox)Host.Setup.Frame.EditorViewInFront.Panes[0];
+			int nLength = declaration.Text.Length;
+			Point pt = declaration.PointToScreen(new Point(10, 8));
+			Xdotool(gfx, string.Format("mousemove {0} {1} click 1 sleep 0.3 key Delete ctrl+a", pt.X, pt.Y));
+			Assert.Equal(nLength - 1, declaration.Text.Length);
+			ClickMenu("&Edit", "Cu&t");
+			Assert.Equal(string.Empty, declaration.Text);
+			Assert.Equal(nNetworks - 1, Networks(editor));
+			// Leaving the text stores it now, not after the next test has restored the project.
+			MainWindow().FocusEditorInFront();
+			Host.Pump();
 		}
 
 		[Fact]
