@@ -545,7 +545,7 @@ namespace PELTELOR.ElreVia.HostStart
 		/// <summary>An Edit menu item: it acts on the declaration text by textCommand when that has the focus, else on the editor in front.</summary>
 		private void AddStandardCommand(ToolStripMenuItem menu, string stText, Guid commandGuid, Keys shortcut, Action<TextBoxBase> textCommand)
 		{
-			ToolStripMenuItem item = new StandardCommandItem(this, stText);
+			StandardCommandItem item = new StandardCommandItem(this, stText);
 			item.ShortcutKeys = shortcut;
 			item.Click += (s, e) =>
 			{
@@ -560,11 +560,12 @@ namespace PELTELOR.ElreVia.HostStart
 				}
 			};
 			menu.DropDownItems.Add(item);
-			menu.DropDownOpening += (s, e) =>
+			item.UpdateEnabled = () =>
 			{
 				PELTELOR.ElreVia.NWLEditor.NWLEditor editor = EditorInFront;
 				item.Enabled = FocusedText != null ? textCommand != null : editor != null && editor.CanExecuteStandardCommand(commandGuid);
 			};
+			menu.DropDownOpening += (s, e) => item.UpdateEnabled();
 		}
 
 		/// <summary>The text box pane of the editor in front (the declaration text) when it has the focus, else null.</summary>
@@ -584,10 +585,14 @@ namespace PELTELOR.ElreVia.HostStart
 			}
 		}
 
-		/// <summary>An Edit menu item whose shortcut key the declaration text keeps for itself when it has the focus.</summary>
+		/// <summary>
+		/// An Edit menu item whose shortcut key the declaration text keeps for itself when it has the
+		/// focus; its Enabled state is read anew when its key is pressed, as when the menu opens.
+		/// </summary>
 		private class StandardCommandItem : ToolStripMenuItem
 		{
 			private readonly MainForm _form;
+			public Action UpdateEnabled;
 
 			public StandardCommandItem(MainForm form, string stText) : base(stText)
 			{
@@ -596,7 +601,15 @@ namespace PELTELOR.ElreVia.HostStart
 
 			protected override bool ProcessCmdKey(ref Message m, Keys keyData)
 			{
-				return _form.FocusedText == null && base.ProcessCmdKey(ref m, keyData);
+				if (_form.FocusedText != null)
+				{
+					return false;
+				}
+				if (keyData == ShortcutKeys)
+				{
+					UpdateEnabled();
+				}
+				return base.ProcessCmdKey(ref m, keyData);
 			}
 		}
 
