@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.BasicNWLEditor;
 using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.NWLEditor;
 using PELTELOR.ElreVia.NWLObject;
 using PELTELOR.ElreVia.Utilities;
@@ -111,9 +112,21 @@ namespace NWLEditor.Tests
 			bool bBefore = Networks(editor)[0].OutCommented;
 			Host.Setup.RunBatchLine("network togglenetworkoutcomment");
 			Assert.Equal(!bBefore, Networks(editor)[0].OutCommented);
+			// A commented-out network gives no code to the language model.
+			Assert.DoesNotContain(Rung1, Model(editor));
 			// The network stays selected, so the same command turns it back.
 			Host.Setup.RunBatchLine("network togglenetworkoutcomment");
 			Assert.Equal(bBefore, Networks(editor)[0].OutCommented);
+			Assert.Contains(Rung1, Model(editor));
+		}
+
+		private const string Rung1 = "xMotor := AND(OR(xStart, xMotor), NOT xStop);";
+
+		/// <summary>The implementation's language model, plain and structured, as the language model dialog shows it.</summary>
+		private static string Model(Editor editor)
+		{
+			INWLImplementationObject impl = Host.Implementation(editor);
+			return ((ILanguageModelSnippetProvider)impl).GetImplementationSnippet() + "\n" + ((IStructuredLanguageModelSnippetProvider)impl).GetStructuredImplementationSnippet(null);
 		}
 
 		[Fact]

@@ -440,14 +440,17 @@ namespace PELTELOR.ElreVia.NWLObject
 			return string.Empty;
 		}
 
-		/// <summary>A listing of all networks with their elements.</summary>
+		/// <summary>A listing of all networks with their elements (a commented-out network gives no code).</summary>
 		public string GetImplementationSnippet()
 		{
 			NWLTextBuilder builder = new NWLTextBuilder(false);
 			for (int i = 0; i < _networks.Count; i++)
 			{
 				builder.AppendLine("(* Network " + (i + 1) + " *)");
-				builder.AppendNetwork(_networks[i]);
+				if (!_networks[i].OutCommented)
+				{
+					builder.AppendNetwork(_networks[i]);
+				}
 			}
 			return builder.ToString();
 		}
@@ -459,12 +462,16 @@ namespace PELTELOR.ElreVia.NWLObject
 			return new SequenceStatement(new IStatement[0], 0);
 		}
 
-		/// <summary>One statement per network, each holding the network's listing and positioned at the network.</summary>
+		/// <summary>One statement per network that is not commented out, each holding the network's listing and positioned at the network.</summary>
 		public ISequenceStatement GetStructuredImplementationSnippet(ILanguageModelBuilder builder)
 		{
 			List<IStatement> statements = new List<IStatement>();
 			foreach (INetwork inw in _networks)
 			{
+				if (inw.OutCommented)
+				{
+					continue;
+				}
 				NWLTextBuilder text = new NWLTextBuilder(false);
 				text.AppendNetwork(inw);
 				statements.Add(NWLModelHelper.MakeStatement(text.ToString(), NWLTextBuilder.PositionOfItem(inw.Id)));
