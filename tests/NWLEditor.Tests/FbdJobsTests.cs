@@ -293,8 +293,8 @@ namespace NWLEditor.Tests
 		public void RepairUpdatesAndCleansTheCallBoxes()
 		{
 			INetwork network = AddNetwork("fbdOut18 := tonDelay(IN := fbdIn30);");
-			// The repair acts on call boxes (as IL calls become); a box that misses the pin PT.
-			MakeTON(network, Operator.Call);
+			// The repair acts on function block call boxes as the text parser builds them; a box that misses the pin PT.
+			MakeTON(network);
 			Host.Run("network repair");
 
 			// The update adds the pins of the signature (PT, Q, ET), the removal drops the unconnected
@@ -468,11 +468,10 @@ namespace NWLEditor.Tests
 		}
 
 		/// <summary>The parsed call "tonDelay(...)" becomes a TON call box (its type from the declaration).</summary>
-		private void MakeTON(INetwork network, Operator callType = Operator.FuncBlockCall)
+		private void MakeTON(INetwork network)
 		{
 			IBoxTreeBox box = Boxes(network).Single(b => b.Instance.OperandExpr == "tonDelay");
 			box.BoxType = "TON";
-			box.CallType = callType;
 			ReplaceNetwork(network);
 		}
 

@@ -54,7 +54,7 @@ namespace PELTELOR.ElreVia.Core.LanguageModel
 		StdFunctionBlock = 14,
 
 		// IL operators
-		Call = 20,
+		Call = FuncBlockCall, // CAL: the call type the plug-in gives (and looks for on) a function block call box
 		CallIfAssign = 21,
 		CallReference = 22,
 		RetCall = 23,
