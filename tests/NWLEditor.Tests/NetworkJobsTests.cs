@@ -238,6 +238,7 @@ namespace NWLEditor.Tests
 		public void ViewAsILAndBackWithILLines()
 		{
 			Editor editor = OpenProgram();
+			string stBefore = Shape(editor);
 			try
 			{
 				Host.Setup.RunBatchLine("network viewasil");
@@ -261,6 +262,8 @@ namespace NWLEditor.Tests
 				Assert.True(Command<ViewAsLD>().Checked);
 				Assert.False(Command<ViewAsIL>().Checked);
 				Assert.All(Networks(editor), n => Assert.False(((INetworkWithIL)n).ILActive));
+				// Back from IL the networks are as before: the TON call feeding xDone, the boxes' pins.
+				Assert.Equal(stBefore, Shape(editor));
 
 				Host.Setup.RunBatchLine("network viewasfbd");
 				Host.Pump();
@@ -304,6 +307,14 @@ namespace NWLEditor.Tests
 		private static INetwork[] Networks(Editor editor)
 		{
 			return Host.Implementation(editor).NetworkList;
+		}
+
+		/// <summary>The listing and each box's type, output pins and output operands ("main" where the tree goes on).</summary>
+		private static string Shape(Editor editor)
+		{
+			var boxes = Networks(editor).SelectMany(n => Enumerable.Range(0, n.NetworkItemCount).SelectMany(i => Trees(n.GetTree(i)))).OfType<IBoxTreeBox>();
+			return ((ILanguageModelSnippetProvider)Host.Implementation(editor)).GetImplementationSnippet() + string.Join(" ", boxes.Select(b =>
+				b.BoxType + "(" + string.Join(",", b.OutputParams.Names) + " => " + string.Join(",", b.Outputs.List.Select(o => o == null ? "main" : o.OperandExpr)) + ")"));
 		}
 
 		private static GfxCell FirstNetworkCell(Editor editor)

@@ -230,7 +230,7 @@ namespace PELTELOR.ElreVia.NWLObject
 			{
 				return;
 			}
-			List<IBoxTree> trees = ILConverter.ILToTrees(_ilLines);
+			List<IBoxTree> trees = ILConverter.ILToTrees(_ilLines, objectGuid);
 			if (trees == null)
 			{
 				return;

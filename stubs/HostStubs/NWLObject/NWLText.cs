@@ -896,8 +896,8 @@ namespace PELTELOR.ElreVia.NWLObject
 			return copy;
 		}
 
-		/// <summary>The trees the IL lines stand for; null if a line has no plain tree form.</summary>
-		public static List<IBoxTree> ILToTrees(IList<IILStatement> lines)
+		/// <summary>The trees the IL lines stand for (a CAL box of the instance's function block, as declared in the object); null if a line has no plain tree form.</summary>
+		public static List<IBoxTree> ILToTrees(IList<IILStatement> lines, Guid objectGuid)
 		{
 			List<IBoxTree> trees = new List<IBoxTree>();
 			IBoxTree acc = null;
@@ -919,6 +919,17 @@ namespace PELTELOR.ElreVia.NWLObject
 					if (acc != null && assign == null)
 					{
 						return null;
+					}
+					// "LD inst.Q" right after "CAL inst": the call feeds the assignment from its output Q (the box's main output).
+					BoxTreeBox call = acc == null && assign == null && trees.Count > 0 ? trees[trees.Count - 1] as BoxTreeBox : null;
+					int nMain = call != null && stOp == "LD" && stOperand.StartsWith(call.Instance.OperandExpr + ".") ? Array.IndexOf(call.OutputParams.Names, stOperand.Substring(call.Instance.OperandExpr.Length + 1)) : -1;
+					if (nMain >= 0)
+					{
+						call.Outputs.RemoveOutputItem(nMain);
+						call.Outputs.InsertOutputItem(nMain, null);
+						trees.RemoveAt(trees.Count - 1);
+						acc = call;
+						continue;
 					}
 					assign = null;
 					acc = MakeTreeOperand(line.Operand, stOp == "LDN");
@@ -952,9 +963,13 @@ namespace PELTELOR.ElreVia.NWLObject
 					acc = null;
 					assign = null;
 					BoxTreeBox call = new BoxTreeBox();
-					call.BoxType = stOperand;
+					Signature fb = FunctionBlockOf(objectGuid, stOperand);
+					call.BoxType = fb != null ? fb.OrgName : stOperand;
 					call.CallType = Operator.FuncBlockCall;
 					call.Instance.OperandExpr = stOperand;
+					((IOperand4)call.Instance).IsInstance = fb != null;
+					List<string> outNames = new List<string>();
+					List<IOperand> outOperands = new List<IOperand>();
 					string stArgs = (line.PostFix ?? string.Empty).Trim();
 					if (stArgs.StartsWith("(") && stArgs.EndsWith(")"))
 					{
@@ -963,10 +978,10 @@ namespace PELTELOR.ElreVia.NWLObject
 							int nOut = stArg.IndexOf("=>");
 							if (nOut > 0)
 							{
-								call.OutputParams.AppendParam(stArg.Substring(0, nOut).Trim(), string.Empty);
+								outNames.Add(stArg.Substring(0, nOut).Trim());
 								NWLOperand output = new NWLOperand();
 								output.OperandExpr = stArg.Substring(nOut + 2).Trim();
-								call.Outputs.AppendOutputItem(output);
+								outOperands.Add(output);
 								continue;
 							}
 							int n = stArg.IndexOf(":=");
@@ -978,11 +993,21 @@ namespace PELTELOR.ElreVia.NWLObject
 								}
 								return null;
 							}
-							call.InputParams.AppendParam(stArg.Substring(0, n).Trim(), string.Empty);
+							call.InputParams.AppendParam(stArg.Substring(0, n).Trim(), TypeOf(fb != null ? fb.AllInputs : new IVariable[0], stArg.Substring(0, n).Trim()));
 							BoxTreeOperand arg = new BoxTreeOperand();
 							arg.Operand.OperandExpr = stArg.Substring(n + 2).Trim();
 							call.AppendInputItem(arg);
 						}
+					}
+					// The outputs of the function block in its order (without it, those the line names), each with
+					// the operand the line gives it ("Q => x") or an empty one.
+					IVariable[] outputs = fb != null ? fb.Outputs : null;
+					for (int i = 0; i < (outputs != null ? outputs.Length : outNames.Count); i++)
+					{
+						string stName = outputs != null ? outputs[i].OrgName : outNames[i];
+						int nGiven = outNames.FindIndex(st => string.Equals(st, stName, StringComparison.OrdinalIgnoreCase));
+						call.OutputParams.AppendParam(stName, outputs != null ? ((Variable)outputs[i]).TypeText : string.Empty);
+						call.Outputs.AppendOutputItem(nGiven >= 0 ? outOperands[nGiven] : new NWLOperand());
 					}
 					trees.Add(call);
 				}
@@ -1002,7 +1027,9 @@ namespace PELTELOR.ElreVia.NWLObject
 						box.CallType = Operator.Undefined;
 						box.Instance.OperandExpr = null;
 						box.AppendInputItem(acc);
-						box.Outputs.AppendOutputItem(new NWLOperand());
+						// The main output (null: the tree goes on there), an output without a name, as the text parser gives it.
+						box.Outputs.AppendOutputItem(null);
+						box.OutputParams.AppendParam(string.Empty, string.Empty);
 					}
 					box.AppendInputItem(MakeTreeOperand(line.Operand, bNeg));
 					acc = box;
@@ -1013,6 +1040,31 @@ namespace PELTELOR.ElreVia.NWLObject
 				return null;
 			}
 			return trees;
+		}
+
+		/// <summary>The function block of which the name is an instance in the object (null if it is none).</summary>
+		private static Signature FunctionBlockOf(Guid objectGuid, string stInstance)
+		{
+			LanguageModelManager model = global::PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(ILanguageModelManager27), true) as LanguageModelManager;
+			Variable variable;
+			Signature declaring;
+			Signature signature;
+			if (!model.ResolveName(objectGuid, stInstance, out variable, out declaring, out signature) || variable == null)
+			{
+				return null;
+			}
+			foreach (Signature type in model.FindByName(variable.TypeText))
+			{
+				return type.POUType == Operator.FuncBlockCall ? type : null;
+			}
+			return null;
+		}
+
+		/// <summary>The declared type of the variable of the name (empty if none).</summary>
+		private static string TypeOf(IVariable[] variables, string stName)
+		{
+			IVariable variable = Array.Find(variables, v => string.Equals(v.OrgName, stName, StringComparison.OrdinalIgnoreCase));
+			return variable != null ? ((Variable)variable).TypeText : string.Empty;
 		}
 
 		private static IBoxTree MakeTreeOperand(IOperand operand, bool bNegated)
