@@ -234,8 +234,8 @@ namespace NWLEditor.Tests
 			return null;
 		}
 
-		/// <summary>Answers the next modal dialog with the button of the text, as the user would (for 5 s at most).</summary>
-		private static void AnswerNextDialog(string stButton, List<string> titles)
+		/// <summary>Answers the next modal dialog with the button of the text, as the user would (for 5 s at most, or until the timer is disposed).</summary>
+		private static Timer AnswerNextDialog(string stButton, List<string> titles)
 		{
 			Timer timer = new Timer { Interval = 200 };
 			DateTime end = DateTime.Now.AddSeconds(5);
@@ -263,6 +263,7 @@ namespace NWLEditor.Tests
 				}
 			};
 			timer.Start();
+			return timer;
 		}
 
 		[Fact]
@@ -290,6 +291,18 @@ namespace NWLEditor.Tests
 			Run(editor, Undo);
 			Run(editor, Undo);
 			Assert.Equal(stBefore, Text(editor));
+
+			// A literal is no name to declare: editing the 1 of nCount := ADD(nCount, 1) into 2 asks nothing.
+			Click(gfx, TextCell(gfx, "1"));
+			Raise(gfx, "OnKeyPress", new KeyPressEventArgs('2'));
+			InlineEditor(gfx).Text = "2";
+			using (AnswerNextDialog("Cancel", dialogs))
+			{
+				Raise(InlineEditor(gfx), "OnKeyPress", new KeyPressEventArgs('\r'));
+				Host.Pump();
+			}
+			Assert.Equal(new[] { "Auto Declare" }, dialogs);
+			Assert.Equal(1, Count(Text(editor), "2"));
 		}
 
 		/// <summary>Drags the toolbox item (as the start's toolbox puts it in the data object) onto the canvas point and drops it.</summary>

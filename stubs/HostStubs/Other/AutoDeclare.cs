@@ -60,7 +60,7 @@ namespace PELTELOR.ElreVia.AutoDeclare
 	}
 
 	/// <summary>
-	/// For each undeclared name (the one given, or the identifiers of the snippet that the declaration
+	/// For each undeclared name (the one given when it is an identifier, or the identifiers of the snippet that the declaration
 	/// does not contain) a dialog proposes `name : TYPE;`; confirmed lines go into the first plain VAR
 	/// section of the declaration (a new VAR section after the header line when there is none).
 	/// </summary>
@@ -88,7 +88,11 @@ namespace PELTELOR.ElreVia.AutoDeclare
 			List<string> names = new List<string>();
 			if (!string.IsNullOrEmpty(stName))
 			{
-				names.Add(stName);
+				// Only an identifier is a name to declare: a literal (2, TRUE, T#2S, INT#5, 'text') is none.
+				if (Regex.IsMatch(stName, @"^[A-Za-z_]\w*$") && !KEYWORDS.Contains(stName))
+				{
+					names.Add(stName);
+				}
 			}
 			else
 			{
