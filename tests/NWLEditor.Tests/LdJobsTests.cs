@@ -49,6 +49,15 @@ namespace NWLEditor.Tests
 			return st.Substring(nStart, st.IndexOf("(* Network ", nStart) - nStart).Trim().Replace("\n", " ");
 		}
 
+		/// <summary>The language model's declarations, plain and structured.</summary>
+		private static string Declarations(PELTELOR.ElreVia.NWLEditor.NWLEditor editor)
+		{
+			INWLImplementationObject impl = Host.Implementation(editor);
+			Operator op;
+			string stFormat;
+			return (((ILanguageModelSnippetProvider)impl).GetDeclarationSnippet() + " " + ((IStructuredLanguageModelSnippetProvider)impl).GetStructuredDeclarationSnippet(null, out op, out stFormat)).Trim();
+		}
+
 		private static long ContactId(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, int nNetwork, string stName)
 		{
 			INetwork nw = Host.Implementation(editor).NetworkList[nNetwork - 1];
@@ -199,11 +208,14 @@ namespace NWLEditor.Tests
 				Focus(editor, ContactId(editor, 1, "xStop"), ContactCode);
 				Assert.True(Command("network insertbranch").Enabled);
 				int nItems = Host.Implementation(editor).NetworkList[0].NetworkItemCount;
+				Assert.Equal(string.Empty, Declarations(editor));
 				Run("network insertbranch");
 				INetwork nw = Host.Implementation(editor).NetworkList[0];
 				Assert.Equal(nItems + 2, nw.NetworkItemCount);
 				IBoxTreeDemux source = (IBoxTreeDemux)nw.GetTree(0);
 				Assert.StartsWith("__BRANCH" + source.VarId + " := AND(OR(xStart, xMotor), NOT xStop); xMotor := __BRANCH" + source.VarId + ";", Listing(editor, 1));
+				// The language model declares the variable the listing introduces.
+				Assert.Equal("__BRANCH" + source.VarId + " : BOOL; __BRANCH" + source.VarId + " : BOOL;", Declarations(editor));
 			}
 			finally
 			{

@@ -434,10 +434,12 @@ namespace PELTELOR.ElreVia.NWLObject
 
 		#region Language model snippets
 
-		/// <summary>The implementation object declares nothing itself.</summary>
+		/// <summary>The variables the implementation listing introduces, one declaration a line.</summary>
 		public string GetDeclarationSnippet()
 		{
-			return string.Empty;
+			Operator declarationsOperator;
+			string stDateAndTimeFormat;
+			return GetStructuredDeclarationSnippet(null, out declarationsOperator, out stDateAndTimeFormat).ToString();
 		}
 
 		/// <summary>A listing of all networks with their elements (a commented-out network gives no code).</summary>
@@ -455,11 +457,28 @@ namespace PELTELOR.ElreVia.NWLObject
 			return builder.ToString();
 		}
 
+		/// <summary>The variables the implementation listing introduces: the value of each branch source of a network that is not commented out, of its input's type (BOOL where the language model knows none).</summary>
 		public ISequenceStatement GetStructuredDeclarationSnippet(ILanguageModelBuilder builder, out Operator declarationsOperator, out string stDateAndTimeFormat)
 		{
 			declarationsOperator = Operator.None;
 			stDateAndTimeFormat = string.Empty;
-			return new SequenceStatement(new IStatement[0], 0);
+			LanguageModelManager model = global::PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(ILanguageModelManager27), true) as LanguageModelManager;
+			List<IStatement> declarations = new List<IStatement>();
+			foreach (INetwork inw in _networks)
+			{
+				for (int i = 0; !inw.OutCommented && i < inw.NetworkItemCount; i++)
+				{
+					IBoxTreeDemux demux = inw.GetTree(i) as IBoxTreeDemux;
+					if (demux != null && demux.Input != null)
+					{
+						NWLTextBuilder text = new NWLTextBuilder(false);
+						text.AppendExpression(demux.Input, null);
+						ICompiledType type = model.ExpressionType(MetaObject != null ? MetaObject.ObjectGuid : Guid.Empty, text.ToString()) ?? model.ParseType("BOOL");
+						declarations.Add(new VariableDeclarationStatement(new IExpression[] { new VariableExpression(NWLTextBuilder.BranchName(demux), type) }, type, NWLTextBuilder.PositionOfItem(demux.Id)));
+					}
+				}
+			}
+			return new SequenceStatement(declarations.ToArray(), 0);
 		}
 
 		/// <summary>One statement per network that is not commented out, each holding the network's listing and positioned at the network.</summary>

@@ -353,7 +353,7 @@ namespace PELTELOR.ElreVia.NWLObject
 			End(span);
 		}
 
-		private static string BranchName(IBoxTreeDemux demux)
+		internal static string BranchName(IBoxTreeDemux demux)
 		{
 			return "__BRANCH" + demux.VarId;
 		}
