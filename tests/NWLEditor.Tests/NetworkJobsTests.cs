@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.BasicNWLEditor;
 using PELTELOR.ElreVia.Controls.Controls;
+using PELTELOR.ElreVia.Core.LanguageModel;
 using PELTELOR.ElreVia.NWLEditor;
 using PELTELOR.ElreVia.NWLObject;
 using PELTELOR.ElreVia.Utilities;
@@ -111,9 +112,21 @@ namespace NWLEditor.Tests
 			bool bBefore = Networks(editor)[0].OutCommented;
 			Host.Setup.RunBatchLine("network togglenetworkoutcomment");
 			Assert.Equal(!bBefore, Networks(editor)[0].OutCommented);
+			// A commented-out network gives no code to the language model.
+			Assert.DoesNotContain(Rung1, Model(editor));
 			// The network stays selected, so the same command turns it back.
 			Host.Setup.RunBatchLine("network togglenetworkoutcomment");
 			Assert.Equal(bBefore, Networks(editor)[0].OutCommented);
+			Assert.Contains(Rung1, Model(editor));
+		}
+
+		private const string Rung1 = "xMotor := AND(OR(xStart, xMotor), NOT xStop);";
+
+		/// <summary>The implementation's language model, plain and structured, as the language model dialog shows it.</summary>
+		private static string Model(Editor editor)
+		{
+			INWLImplementationObject impl = Host.Implementation(editor);
+			return ((ILanguageModelSnippetProvider)impl).GetImplementationSnippet() + "\n" + ((IStructuredLanguageModelSnippetProvider)impl).GetStructuredImplementationSnippet(null);
 		}
 
 		[Fact]
@@ -225,6 +238,7 @@ namespace NWLEditor.Tests
 		public void ViewAsILAndBackWithILLines()
 		{
 			Editor editor = OpenProgram();
+			string stBefore = Shape(editor);
 			try
 			{
 				Host.Setup.RunBatchLine("network viewasil");
@@ -248,6 +262,8 @@ namespace NWLEditor.Tests
 				Assert.True(Command<ViewAsLD>().Checked);
 				Assert.False(Command<ViewAsIL>().Checked);
 				Assert.All(Networks(editor), n => Assert.False(((INetworkWithIL)n).ILActive));
+				// Back from IL the networks are as before: the TON call feeding xDone, the boxes' pins.
+				Assert.Equal(stBefore, Shape(editor));
 
 				Host.Setup.RunBatchLine("network viewasfbd");
 				Host.Pump();
@@ -291,6 +307,14 @@ namespace NWLEditor.Tests
 		private static INetwork[] Networks(Editor editor)
 		{
 			return Host.Implementation(editor).NetworkList;
+		}
+
+		/// <summary>The listing and each box's type, output pins and output operands ("main" where the tree goes on).</summary>
+		private static string Shape(Editor editor)
+		{
+			var boxes = Networks(editor).SelectMany(n => Enumerable.Range(0, n.NetworkItemCount).SelectMany(i => Trees(n.GetTree(i)))).OfType<IBoxTreeBox>();
+			return ((ILanguageModelSnippetProvider)Host.Implementation(editor)).GetImplementationSnippet() + string.Join(" ", boxes.Select(b =>
+				b.BoxType + "(" + string.Join(",", b.OutputParams.Names) + " => " + string.Join(",", b.Outputs.List.Select(o => o == null ? "main" : o.OperandExpr)) + ")"));
 		}
 
 		private static GfxCell FirstNetworkCell(Editor editor)
