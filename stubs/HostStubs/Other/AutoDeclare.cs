@@ -88,8 +88,8 @@ namespace PELTELOR.ElreVia.AutoDeclare
 			List<string> names = new List<string>();
 			if (!string.IsNullOrEmpty(stName))
 			{
-				// Only an identifier is a name to declare: a literal (2, TRUE, T#2S, INT#5, 'text') is none.
-				if (Regex.IsMatch(stName, @"^[A-Za-z_]\w*$") && !KEYWORDS.Contains(stName))
+				// Only an undeclared identifier is a name to declare: a literal (2, TRUE, T#2S, INT#5, 'text') is none.
+				if (Regex.IsMatch(stName, @"^[A-Za-z_]\w*$") && !KEYWORDS.Contains(stName) && !IsDeclared(stDeclaration, stName))
 				{
 					names.Add(stName);
 				}
