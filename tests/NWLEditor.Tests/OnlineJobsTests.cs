@@ -304,6 +304,8 @@ namespace NWLEditor.Tests
 			Assert.Equal(1, BreakpointCount(delay));
 			ClickOnline("&Halt at breakpoint");
 			Assert.Equal(new[] { delay }, NetworkCells(editor).Where(c => (bool)Get(c, "HasCurrentExecutionPosition")));
+			// the halt is marked on the box (a rectangle around it), not on the whole network
+			Assert.True(((Rectangle)delay.GetType().GetField("_rCurrentExecution", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(delay)).Width > 0);
 		}
 
 		[Fact]

@@ -360,7 +360,15 @@ namespace PELTELOR.ElreVia.NWLObject
 
 		private void AppendCall(IBoxTreeBox box, IBoxTree parallelInput, bool bStatement)
 		{
-			_sb.Append(HasInstance(box) ? box.Instance.OperandExpr : (string.IsNullOrEmpty(box.BoxType) ? "???" : box.BoxType));
+			// the instance as an operand of its own (its span: a breakpoint on the call box is on the instance)
+			if (HasInstance(box))
+			{
+				AppendOperand(box.Instance);
+			}
+			else
+			{
+				_sb.Append(string.IsNullOrEmpty(box.BoxType) ? "???" : box.BoxType);
+			}
 			_sb.Append('(');
 			IBoxTree[] inputs = box.InputItemList;
 			string[] names = box.InputParams != null ? box.InputParams.Names : new string[0];
