@@ -467,18 +467,20 @@ namespace PELTELOR.ElreVia.HostStart
 		/// <summary>
 		/// The arguments of a command on the current selection (CreateBatchArguments, null when the
 		/// command declines). A command may ask for them in a dialog: the focus then goes back to the
-		/// editor in front, as the host's frame gives it back, since the commands act on the focused editor.
+		/// editor in front, as the host's frame gives it back, since the commands act on the focused editor,
+		/// and what the focus change set off runs before the command.
 		/// </summary>
 		public string[] CreateBatchArguments(IStandardCommand command)
 		{
 			string[] arguments = command.CreateBatchArguments();
 			PELTELOR.ElreVia.NWLEditor.NWLEditor editor = GetNWLEditor(Frame.EditorViewInFront);
 			Form form = editor != null ? editor.FindForm() : null;
-			if (form != null)
+			if (form != null && !editor.ContainsFocus)
 			{
 				form.Activate();
 				form.ActiveControl = editor;
 				editor.Focus();
+				Application.DoEvents();
 			}
 			return arguments;
 		}

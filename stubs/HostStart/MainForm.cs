@@ -218,10 +218,11 @@ namespace PELTELOR.ElreVia.HostStart
 			FocusEditor(_host.Frame.EditorViewInFront);
 		}
 
+		/// <summary>Moves the focus only from outside the editor: the editor ends its edits (e.g. a proposed instance name) when its control loses the focus.</summary>
 		private void FocusEditor(IEditorView view)
 		{
 			Control editor = HostSetup.GetNWLEditor(view);
-			if (editor != null)
+			if (editor != null && !editor.ContainsFocus)
 			{
 				Activate();
 				ActiveControl = editor;

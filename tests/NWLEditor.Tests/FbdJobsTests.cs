@@ -49,12 +49,16 @@ namespace NWLEditor.Tests
 				dlg.AcceptButton.PerformClick();
 			});
 			Host.Setup.RunBatchLine("network insertbox");
+			Host.Pump();
 
 			IBoxTreeBox ton = Boxes(network).Single(b => b.BoxType == "TON");
 			Assert.Equal(new[] { "IN", "PT" }, ton.InputParams.Names);
 			Assert.Equal(new[] { "Q", "ET" }, ton.OutputParams.Names);
 			Assert.NotEqual("???", ton.Instance.OperandExpr);
 			Assert.Contains(ton.Instance.OperandExpr + "(IN := fbdIn1, PT := ).Q", Snippet());
+			// The proposed instance name stays open in its cell (giving back the focus ends no edit of the editor's).
+			Host.TextCell(Host.Gfx(_editor), ton.Instance.OperandExpr);
+			_editor.GeneralActionsBeforeCommand(true);
 		}
 
 		[Fact]
