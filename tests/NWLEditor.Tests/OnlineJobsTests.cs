@@ -95,10 +95,10 @@ namespace NWLEditor.Tests
 			for (int i = 0; i < nClicks; i++)
 			{
 				Raise(gfx, "OnMouseDown", e);
-				// the message loop idles while the button is down
-				Application.RaiseIdle(EventArgs.Empty);
 				Raise(gfx, i == 0 ? "OnClick" : "OnDoubleClick", e);
 				Raise(gfx, "OnMouseUp", e);
+				// the message loop idles between the clicks
+				Application.RaiseIdle(EventArgs.Empty);
 			}
 			Host.Pump();
 		}

@@ -473,7 +473,11 @@ namespace PELTELOR.ElreVia.Controls.Controls
 				}
 				else
 				{
-					DeselectAll();
+					// the others leave the selection: a click on the only selected cell changes nothing
+					foreach (GfxCell selected in SelectedCells)
+					{
+						selected.Selected = selected == cell;
+					}
 					cell.Selected = true;
 				}
 				FocusedCell = cell;
