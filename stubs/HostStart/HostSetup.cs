@@ -473,16 +473,30 @@ namespace PELTELOR.ElreVia.HostStart
 		public string[] CreateBatchArguments(IStandardCommand command)
 		{
 			string[] arguments = command.CreateBatchArguments();
-			PELTELOR.ElreVia.NWLEditor.NWLEditor editor = GetNWLEditor(Frame.EditorViewInFront);
-			Form form = editor != null ? editor.FindForm() : null;
-			if (form != null && !editor.ContainsFocus)
+			if (FocusEditor(Frame.EditorViewInFront))
 			{
-				form.Activate();
-				form.ActiveControl = editor;
-				editor.Focus();
 				Application.DoEvents();
 			}
 			return arguments;
+		}
+
+		/// <summary>
+		/// Gives the focus to the network editor of the view (the commands act on the focused editor);
+		/// only from outside the editor, since the editor ends its edits (e.g. a proposed instance name)
+		/// when its control loses the focus. True if the focus moved.
+		/// </summary>
+		public static bool FocusEditor(IEditorView view)
+		{
+			PELTELOR.ElreVia.NWLEditor.NWLEditor editor = GetNWLEditor(view);
+			Form form = editor != null ? editor.FindForm() : null;
+			if (form == null || editor.ContainsFocus)
+			{
+				return false;
+			}
+			form.Activate();
+			form.ActiveControl = editor;
+			editor.Focus();
+			return true;
 		}
 
 		/// <summary>Runs the lines of a batch file; empty lines and lines starting with '#' are skipped.</summary>

@@ -208,26 +208,14 @@ namespace PELTELOR.ElreVia.HostStart
 			{
 				_statusText.Text = string.Join("; ", errors);
 			}
-			FocusEditor(view);
+			HostSetup.FocusEditor(view);
 			return view;
 		}
 
 		/// <summary>Gives the focus to the network editor of the view in front (the commands act on the focused editor).</summary>
 		public void FocusEditorInFront()
 		{
-			FocusEditor(_host.Frame.EditorViewInFront);
-		}
-
-		/// <summary>Moves the focus only from outside the editor: the editor ends its edits (e.g. a proposed instance name) when its control loses the focus.</summary>
-		private void FocusEditor(IEditorView view)
-		{
-			Control editor = HostSetup.GetNWLEditor(view);
-			if (editor != null && !editor.ContainsFocus)
-			{
-				Activate();
-				ActiveControl = editor;
-				editor.Focus();
-			}
+			HostSetup.FocusEditor(_host.Frame.EditorViewInFront);
 		}
 
 		// ---- views ----
@@ -498,7 +486,7 @@ namespace PELTELOR.ElreVia.HostStart
 			{
 				return;
 			}
-			FocusEditor(_host.Frame.EditorViewInFront);
+			HostSetup.FocusEditor(_host.Frame.EditorViewInFront);
 			try
 			{
 				string[] arguments = _host.CreateBatchArguments(standard);

@@ -273,62 +273,7 @@ namespace PELTELOR.ElreVia.HostStart
 			{
 				CompleteCalls(objectGuid, input, true);
 			}
-			Variable variable;
-			Signature declaring;
-			Signature signature;
-			if (box.Instance == null || string.IsNullOrEmpty(box.Instance.OperandExpr)
-				|| !_host.LanguageModel.ResolveName(objectGuid, box.Instance.OperandExpr, out variable, out declaring, out signature)
-				|| variable == null)
-			{
-				return;
-			}
-			signature = _host.LanguageModel.FindByName(variable.TypeText).FirstOrDefault();
-			if (signature == null || signature.POUType != Operator.FuncBlockCall)
-			{
-				return;
-			}
-			box.BoxType = signature.OrgName;
-			box.CallType = Operator.FuncBlockCall;
-			IOperand4 instance = box.Instance as IOperand4;
-			if (instance != null)
-			{
-				instance.IsInstance = true;
-			}
-			string[] inputNames = box.InputParams.Names;
-			foreach (IVariable input in signature.AllInputs)
-			{
-				int nIndex = Array.FindIndex(inputNames, st => string.Equals(st, input.OrgName, StringComparison.OrdinalIgnoreCase));
-				if (nIndex >= 0)
-				{
-					box.InputParams.SetType(inputNames[nIndex], ((Variable)input).TypeText);
-				}
-			}
-			// The outputs: the first is the main output (null where the tree goes on), the others keep
-			// their operands from the text ("Q => x") or get an empty one.
-			string[] givenNames = box.OutputParams.Names;
-			IOperand[] given = box.Outputs.List;
-			while (box.Outputs.List.Length > 0)
-			{
-				box.Outputs.RemoveOutputItem(0);
-			}
-			for (int i = givenNames.Length - 1; i >= 0; i--)
-			{
-				box.OutputParams.RemoveParam(i);
-			}
-			IVariable[] outputs = signature.Outputs;
-			for (int i = 0; i < outputs.Length; i++)
-			{
-				box.OutputParams.AppendParam(outputs[i].OrgName, ((Variable)outputs[i]).TypeText);
-				int nGiven = Array.FindIndex(givenNames, st => string.Equals(st, outputs[i].OrgName, StringComparison.OrdinalIgnoreCase));
-				if (i == 0 && bConnected)
-				{
-					box.Outputs.AppendOutputItem(null);
-				}
-				else
-				{
-					box.Outputs.AppendOutputItem(nGiven >= 0 && nGiven < given.Length ? given[nGiven] : new NWLOperand());
-				}
-			}
+			ILConverter.CompleteCall(objectGuid, box, bConnected);
 		}
 
 		/// <summary>Keeps a copy of the object, as it is now, in the compare project (once per object).</summary>

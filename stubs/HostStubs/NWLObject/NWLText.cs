@@ -1,6 +1,7 @@
 // Stand-in for the host's network object model (NWLObject): text forms of networks (ST-like listing with positions), parsing of statements and the IL <-> tree conversion.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Text;
 using PELTELOR.ElreVia.Controls.Controls;
 using PELTELOR.ElreVia.Core.LanguageModel;
@@ -904,7 +905,7 @@ namespace PELTELOR.ElreVia.NWLObject
 			return copy;
 		}
 
-		/// <summary>The trees the IL lines stand for (a CAL box of the instance's function block, as declared in the object); null if a line has no plain tree form.</summary>
+		/// <summary>The trees the IL lines stand for (a CAL box completed from its instance's declaration in the object); null if a line has no plain tree form.</summary>
 		public static List<IBoxTree> ILToTrees(IList<IILStatement> lines, Guid objectGuid)
 		{
 			List<IBoxTree> trees = new List<IBoxTree>();
@@ -971,13 +972,9 @@ namespace PELTELOR.ElreVia.NWLObject
 					acc = null;
 					assign = null;
 					BoxTreeBox call = new BoxTreeBox();
-					Signature fb = FunctionBlockOf(objectGuid, stOperand);
-					call.BoxType = fb != null ? fb.OrgName : stOperand;
+					call.BoxType = stOperand;
 					call.CallType = Operator.FuncBlockCall;
 					call.Instance.OperandExpr = stOperand;
-					((IOperand4)call.Instance).IsInstance = fb != null;
-					List<string> outNames = new List<string>();
-					List<IOperand> outOperands = new List<IOperand>();
 					string stArgs = (line.PostFix ?? string.Empty).Trim();
 					if (stArgs.StartsWith("(") && stArgs.EndsWith(")"))
 					{
@@ -986,10 +983,10 @@ namespace PELTELOR.ElreVia.NWLObject
 							int nOut = stArg.IndexOf("=>");
 							if (nOut > 0)
 							{
-								outNames.Add(stArg.Substring(0, nOut).Trim());
+								call.OutputParams.AppendParam(stArg.Substring(0, nOut).Trim(), string.Empty);
 								NWLOperand output = new NWLOperand();
 								output.OperandExpr = stArg.Substring(nOut + 2).Trim();
-								outOperands.Add(output);
+								call.Outputs.AppendOutputItem(output);
 								continue;
 							}
 							int n = stArg.IndexOf(":=");
@@ -1001,22 +998,13 @@ namespace PELTELOR.ElreVia.NWLObject
 								}
 								return null;
 							}
-							call.InputParams.AppendParam(stArg.Substring(0, n).Trim(), TypeOf(fb != null ? fb.AllInputs : new IVariable[0], stArg.Substring(0, n).Trim()));
+							call.InputParams.AppendParam(stArg.Substring(0, n).Trim(), string.Empty);
 							BoxTreeOperand arg = new BoxTreeOperand();
 							arg.Operand.OperandExpr = stArg.Substring(n + 2).Trim();
 							call.AppendInputItem(arg);
 						}
 					}
-					// The outputs of the function block in its order (without it, those the line names), each with
-					// the operand the line gives it ("Q => x") or an empty one.
-					IVariable[] outputs = fb != null ? fb.Outputs : null;
-					for (int i = 0; i < (outputs != null ? outputs.Length : outNames.Count); i++)
-					{
-						string stName = outputs != null ? outputs[i].OrgName : outNames[i];
-						int nGiven = outNames.FindIndex(st => string.Equals(st, stName, StringComparison.OrdinalIgnoreCase));
-						call.OutputParams.AppendParam(stName, outputs != null ? ((Variable)outputs[i]).TypeText : string.Empty);
-						call.Outputs.AppendOutputItem(nGiven >= 0 ? outOperands[nGiven] : new NWLOperand());
-					}
+					CompleteCall(objectGuid, call, false);
 					trees.Add(call);
 				}
 				else
@@ -1050,29 +1038,69 @@ namespace PELTELOR.ElreVia.NWLObject
 			return trees;
 		}
 
-		/// <summary>The function block of which the name is an instance in the object (null if it is none).</summary>
-		private static Signature FunctionBlockOf(Guid objectGuid, string stInstance)
+		/// <summary>
+		/// Completes a call box from its instance's declaration in the object, as the host's parser does
+		/// with the declarations: the function block's type, the types of its inputs, and its outputs in
+		/// its order (the first null where the tree goes on from the call, the others with the operands
+		/// they had by name, or empty ones). A box whose instance is no function block stays as it is.
+		/// </summary>
+		public static void CompleteCall(Guid objectGuid, IBoxTreeBox box, bool bConnected)
 		{
 			LanguageModelManager model = global::PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(ILanguageModelManager27), true) as LanguageModelManager;
 			Variable variable;
 			Signature declaring;
 			Signature signature;
-			if (!model.ResolveName(objectGuid, stInstance, out variable, out declaring, out signature) || variable == null)
+			if (box.Instance == null || string.IsNullOrEmpty(box.Instance.OperandExpr)
+				|| !model.ResolveName(objectGuid, box.Instance.OperandExpr, out variable, out declaring, out signature)
+				|| variable == null)
 			{
-				return null;
+				return;
 			}
-			foreach (Signature type in model.FindByName(variable.TypeText))
+			signature = model.FindByName(variable.TypeText).FirstOrDefault();
+			if (signature == null || signature.POUType != Operator.FuncBlockCall)
 			{
-				return type.POUType == Operator.FuncBlockCall ? type : null;
+				return;
 			}
-			return null;
-		}
-
-		/// <summary>The declared type of the variable of the name (empty if none).</summary>
-		private static string TypeOf(IVariable[] variables, string stName)
-		{
-			IVariable variable = Array.Find(variables, v => string.Equals(v.OrgName, stName, StringComparison.OrdinalIgnoreCase));
-			return variable != null ? ((Variable)variable).TypeText : string.Empty;
+			box.BoxType = signature.OrgName;
+			box.CallType = Operator.FuncBlockCall;
+			IOperand4 instance = box.Instance as IOperand4;
+			if (instance != null)
+			{
+				instance.IsInstance = true;
+			}
+			string[] inputNames = box.InputParams.Names;
+			foreach (IVariable input in signature.AllInputs)
+			{
+				int nIndex = Array.FindIndex(inputNames, st => string.Equals(st, input.OrgName, StringComparison.OrdinalIgnoreCase));
+				if (nIndex >= 0)
+				{
+					box.InputParams.SetType(inputNames[nIndex], ((Variable)input).TypeText);
+				}
+			}
+			string[] givenNames = box.OutputParams.Names;
+			IOperand[] given = box.Outputs.List;
+			while (box.Outputs.List.Length > 0)
+			{
+				box.Outputs.RemoveOutputItem(0);
+			}
+			for (int i = givenNames.Length - 1; i >= 0; i--)
+			{
+				box.OutputParams.RemoveParam(i);
+			}
+			IVariable[] outputs = signature.Outputs;
+			for (int i = 0; i < outputs.Length; i++)
+			{
+				box.OutputParams.AppendParam(outputs[i].OrgName, ((Variable)outputs[i]).TypeText);
+				int nGiven = Array.FindIndex(givenNames, st => string.Equals(st, outputs[i].OrgName, StringComparison.OrdinalIgnoreCase));
+				if (i == 0 && bConnected)
+				{
+					box.Outputs.AppendOutputItem(null);
+				}
+				else
+				{
+					box.Outputs.AppendOutputItem(nGiven >= 0 && nGiven < given.Length ? given[nGiven] : new NWLOperand());
+				}
+			}
 		}
 
 		private static IBoxTree MakeTreeOperand(IOperand operand, bool bNegated)
