@@ -92,9 +92,9 @@ namespace NWLEditor.Tests
 			Assert.Equal(0, NetworkIndexOfFocus(editor, gfx));
 			GfxCell second = gfx.FocusedCell;
 			// Tab and Shift+Tab, typed as a user does, move within the editor.
-			Xdotool(gfx, "key Tab");
+			Xdotool(gfx, "key Tab", () => gfx.FocusedCell != second);
 			Assert.NotSame(second, gfx.FocusedCell);
-			Xdotool(gfx, "key shift+Tab");
+			Xdotool(gfx, "key shift+Tab", () => gfx.FocusedCell == second);
 			Assert.Same(second, gfx.FocusedCell);
 			Key(gfx, Keys.End);
 			GfxCell last = gfx.FocusedCell;
@@ -391,17 +391,34 @@ namespace NWLEditor.Tests
 
 		/// <summary>
 		/// Drags with the mouse as a user does: xdotool sends the X events (Ctrl held from before the press
-		/// for a copy) while the editor's drag runs mono's drag-and-drop loop.
+		/// for a copy) while the editor's drag runs mono's drag-and-drop loop, until the drop changed the networks.
 		/// </summary>
-		private static void MouseDrag(GfxEdControl gfx, GfxCell source, GfxCell target, bool bCopy)
+		private static void MouseDrag(PELTELOR.ElreVia.NWLEditor.NWLEditor editor, GfxCell source, GfxCell target, bool bCopy)
 		{
+			GfxEdControl gfx = Gfx(editor);
 			Func<GfxCell, Point> onScreen = cell => gfx.PointToScreen(gfx.RectangleToControl(cell.AbsoluteBounds).Location + new Size(cell.AbsoluteBounds.Width / 2, cell.AbsoluteBounds.Height / 2));
-			// Both cells lie in the first networks: the view may be left scrolled below them.
+			// Both cells lie in the first networks: an undo may have scrolled the view below them.
 			gfx.AutoScrollPosition = Point.Empty;
 			Host.Pump();
 			Point a = onScreen(source), b = onScreen(target);
-			Xdotool(gfx, string.Format("mousemove {0} {1} sleep 0.3 {4}mousedown 1 sleep 0.3 mousemove {5} {6} sleep 0.3 mousemove {7} {8} sleep 0.5 mousemove {2} {3} sleep 0.5 mouseup 1{9}",
-				a.X, a.Y, b.X, b.Y, bCopy ? "keydown ctrl sleep 0.3 " : "", a.X + 10, a.Y + 10, (a.X + b.X) / 2, (a.Y + b.Y) / 2, bCopy ? " keyup ctrl" : ""));
+			// The mouse lands on the source cell, as the editor sees it, before the press.
+			Point? landed = null;
+			MouseEventHandler moved = (s, e) => landed = e.Location;
+			gfx.MouseMove += moved;
+			Xdotool(gfx, string.Format("mousemove {0} {1} mousemove {2} {1}", a.X - 1, a.Y, a.X), () => landed == gfx.PointToClient(a));
+			gfx.MouseMove -= moved;
+			Assert.True(source.AbsoluteBounds.Contains(gfx.PointToCanvas(landed.Value)), "the mouse is on the dragged cell");
+			if (bCopy)
+			{
+				Xdotool(gfx, "keydown ctrl", () => (Control.ModifierKeys & Keys.Control) != 0);
+			}
+			string stBefore = SnippetText(editor);
+			Xdotool(gfx, string.Format("mousedown 1 sleep 0.3 mousemove {0} {1} sleep 0.3 mousemove {2} {3} sleep 0.5 mousemove {4} {5} sleep 0.5 mouseup 1",
+				a.X + 10, a.Y + 10, (a.X + b.X) / 2, (a.Y + b.Y) / 2, b.X, b.Y), () => SnippetText(editor) != stBefore);
+			if (bCopy)
+			{
+				Xdotool(gfx, "keyup ctrl", () => (Control.ModifierKeys & Keys.Control) == 0);
+			}
 		}
 
 		[Fact]
@@ -415,17 +432,17 @@ namespace NWLEditor.Tests
 			IBoxTree pt = ((IBoxTreeBox)((IBoxTreeAssign)networks[1].GetTree(0)).RValue).InputItemList[1];
 			Func<long, GfxCell> cell = tag => All(gfx.Cells).First(c => c.Tag is long && (long)c.Tag == tag);
 			// The OR box onto the timer's PT input: it leaves its place, and one undo puts it back.
-			MouseDrag(gfx, cell(or.Id | 0x600000000000L), cell(pt.Id | 0x100000000000L), false);
+			MouseDrag(editor, cell(or.Id | 0x600000000000L), cell(pt.Id | 0x100000000000L), false);
 			Assert.StartsWith("xMotor := AND(, NOT xStop);\n | xDone := tonDelay(IN := xMotor, PT := OR(xStart, xMotor)).Q;", SnippetText(editor));
 			Run(editor, Undo);
 			Assert.Equal(stBefore, SnippetText(editor));
-			MouseDrag(gfx, cell(or.Id | 0x600000000000L), cell(pt.Id | 0x100000000000L), true);
+			MouseDrag(editor, cell(or.Id | 0x600000000000L), cell(pt.Id | 0x100000000000L), true);
 			string stCopied = "xMotor := AND(OR(xStart, xMotor), NOT xStop);\n | xDone := tonDelay(IN := xMotor, PT := OR(xStart, xMotor)).Q;";
 			Assert.StartsWith(stCopied, SnippetText(editor));
 			// A box selected before the Ctrl press is copied too.
 			Run(editor, Undo);
 			Click(gfx, cell(or.Id | 0x600000000000L));
-			MouseDrag(gfx, cell(or.Id | 0x600000000000L), cell(pt.Id | 0x100000000000L), true);
+			MouseDrag(editor, cell(or.Id | 0x600000000000L), cell(pt.Id | 0x100000000000L), true);
 			Assert.StartsWith(stCopied, SnippetText(editor));
 		}
 
@@ -536,13 +553,13 @@ namespace NWLEditor.Tests
 			int nNetworks = Networks(editor);
 			// Del is Edit > Delete.
 			ClickNetwork(gfx, 1);
-			Xdotool(gfx, "key Delete");
+			Xdotool(gfx, "key Delete", () => Networks(editor) == nNetworks - 1);
 			Assert.Equal(nNetworks - 1, Networks(editor));
 			// The declaration text keeps its own keys (Del deletes a character) and Edit > Cut cuts its text, not the network.
 			TextBox declaration = (TextBox)Host.Setup.Frame.EditorViewInFront.Panes[0];
 			int nLength = declaration.Text.Length;
 			Point pt = declaration.PointToScreen(new Point(10, 8));
-			Xdotool(gfx, string.Format("mousemove {0} {1} click 1 sleep 0.3 key Delete ctrl+a", pt.X, pt.Y));
+			Xdotool(gfx, string.Format("mousemove {0} {1} click 1 sleep 0.3 key Delete ctrl+a", pt.X, pt.Y), () => declaration.Text.Length == nLength - 1 && declaration.SelectionLength > 0);
 			Assert.Equal(nLength - 1, declaration.Text.Length);
 			ClickMenu("&Edit", "Cu&t");
 			Assert.Equal(string.Empty, declaration.Text);

@@ -138,7 +138,8 @@ namespace NWLEditor.Tests
 				Assert.Single(editor.MessageIndicationController.GetMessageIndications(p => p.ItemId == (long)TextCell(gfx, "tDelay").Tag));
 				Assert.Single(editor.MessageIndicationController.GetMessageIndications(p => p.ItemId == (long)TextCell(gfx, "???").Tag));
 			}
-			Host.Reset();
+			Host.Setup.Project.Restore();
+			Host.Pump();
 			ClickMenu("&Build", "&Build");
 			Assert.Empty(editor.MessageIndicationController.GetMessageIndications(null));
 		}

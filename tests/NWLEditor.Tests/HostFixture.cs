@@ -56,21 +56,79 @@ namespace NWLEditor.Tests
 			return Open(Setup.Project.ProgramGuid);
 		}
 
-		/// <summary>Each test starts on the project as loaded: offline, objects as first built (open editors reload them).</summary>
+		/// <summary>
+		/// Each test starts on the project as loaded, whatever the tests before it did or how they ended:
+		/// no dialog open, no key or button held, offline, no editor open (one opened anew is at zoom
+		/// 100 % and scrolled to the top), the options as at start and the objects as first built.
+		/// </summary>
 		public static void Reset()
 		{
-			if (Setup.IsLoggedIn)
+			// A dialog left open, or one that closing an editor asks, is cancelled.
+			using (Timer timer = new Timer { Interval = 100 })
 			{
-				Setup.Logout();
+				timer.Tick += (s, e) => CloseForms();
+				timer.Start();
+				CloseForms();
+				string stHeld = ((Control.ModifierKeys & Keys.Control) != 0 ? " keyup ctrl" : "") + ((Control.ModifierKeys & Keys.Shift) != 0 ? " keyup shift" : "")
+					+ ((Control.ModifierKeys & Keys.Alt) != 0 ? " keyup alt" : "") + (Control.MouseButtons != MouseButtons.None ? " mouseup 1" : "");
+				if (stHeld.Length > 0)
+				{
+					System.Diagnostics.Process.Start("xdotool", stHeld).WaitForExit();
+				}
+				if (Setup.IsLoggedIn)
+				{
+					Setup.Logout();
+				}
+				for (int i = 0; s_form != null && i < 20 && Setup.Frame.Views.Any(v => v is IEditorView); i++)
+				{
+					((ToolStripMenuItem)s_form.MainMenuStrip.Items[0]).DropDownItems[0].PerformClick();
+					Application.DoEvents();
+				}
+				foreach (PELTELOR.ElreVia.Core.Options.OptionRoot root in Enum.GetValues(typeof(PELTELOR.ElreVia.Core.Options.OptionRoot)))
+				{
+					ClearOptions(PELTELOR.ElreVia.Core.SystemInstances.OptionStorage.GetRootKey(root));
+				}
+				Setup.Project.Restore();
 			}
-			Setup.Project.Restore();
 		}
 
-		/// <summary>Lets the window and the editor's update timer run, as the message loop would.</summary>
+		private static void CloseForms()
+		{
+			foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+			{
+				if (form.Modal)
+				{
+					form.DialogResult = DialogResult.Cancel;
+				}
+				else if (form != s_form && form.Visible)
+				{
+					form.Close();
+				}
+			}
+		}
+
+		private static void ClearOptions(PELTELOR.ElreVia.Core.Options.IOptionKey key)
+		{
+			foreach (string stValue in key.ValueNames)
+			{
+				key.DeleteValue(stValue);
+			}
+			foreach (string stSubKey in key.SubKeyNames)
+			{
+				ClearOptions(key.CreateSubKey(stSubKey));
+			}
+		}
+
+		/// <summary>
+		/// Lets the window and the editor's update timer run, as the message loop would: at least 0.7 s,
+		/// and until the editors shown have no update pending (for 20 s at most).
+		/// </summary>
 		public static void Pump()
 		{
 			DateTime end = DateTime.Now.AddMilliseconds(700);
-			while (DateTime.Now < end)
+			DateTime limit = DateTime.Now.AddSeconds(20);
+			while (DateTime.Now < end || DateTime.Now < limit && s_form != null
+				&& All(s_form).OfType<PELTELOR.ElreVia.NWLEditor.NWLEditor>().Any(e => e.Visible && (e.State.Update || e.State.UpdateSymbols)))
 			{
 				Application.DoEvents();
 				System.Threading.Thread.Sleep(10);
@@ -206,9 +264,10 @@ namespace NWLEditor.Tests
 
 		/// <summary>
 		/// Real mouse and key events as a user gives them: xdotool sends them to the X server while the
-		/// message loop runs, the control's window in front.
+		/// message loop runs, the control's window in front, until they are sent and have done what the
+		/// caller waits for.
 		/// </summary>
-		public static void Xdotool(Control control, string stScript)
+		public static void Xdotool(Control control, string stScript, Func<bool> done = null)
 		{
 			// Windows that other tests left open must not lie over the control.
 			foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
@@ -217,11 +276,13 @@ namespace NWLEditor.Tests
 			control.FindForm().Activate();
 			Pump();
 			// A message loop of its own, not DoEvents: only the loop hands the keys to the menus' shortcuts and the dialog keys.
+			// It runs until the events have done what they are for (for 20 s at most).
 			System.Diagnostics.Process xdotool = System.Diagnostics.Process.Start("xdotool", stScript);
+			DateTime limit = DateTime.Now.AddSeconds(20);
 			using (ApplicationContext loop = new ApplicationContext())
 			using (Timer timer = new Timer { Interval = 50 })
 			{
-				timer.Tick += (s, e) => { if (xdotool.HasExited) loop.ExitThread(); };
+				timer.Tick += (s, e) => { if (xdotool.HasExited && (done == null || done() || DateTime.Now > limit)) loop.ExitThread(); };
 				timer.Start();
 				Application.Run(loop);
 			}
