@@ -457,12 +457,11 @@ namespace PELTELOR.ElreVia.NWLObject
 			return builder.ToString();
 		}
 
-		/// <summary>The variables the implementation listing introduces: the value of each branch source of a network that is not commented out, of its input's type (BOOL where the language model knows none).</summary>
+		/// <summary>The variables the implementation listing introduces: the value of each branch source of a network that is not commented out, and of each assignment inside a tree that keeps it in a variable of its own, of its expression's type (BOOL where the language model knows none).</summary>
 		public ISequenceStatement GetStructuredDeclarationSnippet(ILanguageModelBuilder builder, out Operator declarationsOperator, out string stDateAndTimeFormat)
 		{
 			declarationsOperator = Operator.None;
 			stDateAndTimeFormat = string.Empty;
-			LanguageModelManager model = global::PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(ILanguageModelManager27), true) as LanguageModelManager;
 			List<IStatement> declarations = new List<IStatement>();
 			foreach (INetwork inw in _networks)
 			{
@@ -471,14 +470,29 @@ namespace PELTELOR.ElreVia.NWLObject
 					IBoxTreeDemux demux = inw.GetTree(i) as IBoxTreeDemux;
 					if (demux != null && demux.Input != null)
 					{
-						NWLTextBuilder text = new NWLTextBuilder(false);
-						text.AppendExpression(demux.Input, null);
-						ICompiledType type = model.ExpressionType(MetaObject != null ? MetaObject.ObjectGuid : Guid.Empty, text.ToString()) ?? model.ParseType("BOOL");
-						declarations.Add(new VariableDeclarationStatement(new IExpression[] { new VariableExpression(NWLTextBuilder.BranchName(demux), type) }, type, NWLTextBuilder.PositionOfItem(demux.Id)));
+						declarations.Add(Declaration(NWLTextBuilder.BranchName(demux), demux.Input, demux.Id));
 					}
+				}
+				NWLTextBuilder listing = new NWLTextBuilder(false);
+				if (!inw.OutCommented)
+				{
+					listing.AppendNetwork(inw);
+				}
+				foreach (IBoxTreeAssign assign in listing.ValueAssignments)
+				{
+					declarations.Add(Declaration(NWLTextBuilder.ValueName(assign), assign.RValue, assign.Id));
 				}
 			}
 			return new SequenceStatement(declarations.ToArray(), 0);
+		}
+
+		private IStatement Declaration(string stName, IBoxTree value, long lId)
+		{
+			LanguageModelManager model = global::PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(ILanguageModelManager27), true) as LanguageModelManager;
+			NWLTextBuilder text = new NWLTextBuilder(false);
+			text.AppendExpression(value, null);
+			ICompiledType type = model.ExpressionType(MetaObject != null ? MetaObject.ObjectGuid : Guid.Empty, text.ToString()) ?? model.ParseType("BOOL");
+			return new VariableDeclarationStatement(new IExpression[] { new VariableExpression(stName, type) }, type, NWLTextBuilder.PositionOfItem(lId));
 		}
 
 		/// <summary>One statement per network that is not commented out, each holding the network's listing and positioned at the network.</summary>

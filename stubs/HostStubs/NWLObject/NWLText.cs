@@ -21,6 +21,9 @@ namespace PELTELOR.ElreVia.NWLObject
 		private readonly StringBuilder _sb = new StringBuilder();
 		private readonly List<Span> _spans = new List<Span>();
 		private readonly bool _bPositions;
+		// The listing's builder while this one writes a statement of it: the assignments inside the statement go there first.
+		private NWLTextBuilder _listing;
+		private readonly List<IBoxTreeAssign> _values = new List<IBoxTreeAssign>();
 
 		/// <param name="bPositions">Writes a "{p N}" marker (N = position of the element) before each element.</param>
 		public NWLTextBuilder(bool bPositions)
@@ -48,6 +51,12 @@ namespace PELTELOR.ElreVia.NWLObject
 		public void AppendLine(string st)
 		{
 			_sb.Append(st).Append('\n');
+		}
+
+		/// <summary>The assignments inside the trees written whose value is kept in a variable of its own (ValueName), as no output of theirs is a plain one.</summary>
+		public IBoxTreeAssign[] ValueAssignments
+		{
+			get { return _values.ToArray(); }
 		}
 
 		public Span FindSpan(long lId)
@@ -84,6 +93,16 @@ namespace PELTELOR.ElreVia.NWLObject
 			{
 				span.End = _sb.Length;
 			}
+		}
+
+		/// <summary>Appends the text of another builder with its elements.</summary>
+		private void Append(NWLTextBuilder text)
+		{
+			foreach (Span span in text._spans)
+			{
+				_spans.Add(new Span { Id = span.Id, Start = span.Start + _sb.Length, End = span.End + _sb.Length });
+			}
+			_sb.Append(text._sb);
 		}
 
 		public void AppendNetwork(INetwork inw)
@@ -139,10 +158,20 @@ namespace PELTELOR.ElreVia.NWLObject
 			End(span);
 		}
 
-		/// <summary>A tree as one statement: an assignment per output, a call, or an expression statement.</summary>
+		/// <summary>A tree as one statement: an assignment per output, a call, or an expression statement, after the assignments inside the tree.</summary>
 		public void AppendStatement(IBoxTree tree)
 		{
 			Span span = Begin(tree);
+			// written apart, so that the assignments inside the tree (AppendInnerAssignment) go before it
+			NWLTextBuilder statement = new NWLTextBuilder(_bPositions);
+			statement._listing = this;
+			statement.AppendStatementText(tree);
+			Append(statement);
+			End(span);
+		}
+
+		private void AppendStatementText(IBoxTree tree)
+		{
 			IBoxTreeAssign assign = tree as IBoxTreeAssign;
 			IBoxTreeBox box = tree as IBoxTreeBox;
 			if (assign != null)
@@ -159,7 +188,7 @@ namespace PELTELOR.ElreVia.NWLObject
 					{
 						_sb.Append(' ');
 					}
-					AppendAssignment(output, assign.RValue);
+					AppendAssignment(output, assign.RValue, null);
 				}
 				if (nWritten == 0)
 				{
@@ -184,17 +213,17 @@ namespace PELTELOR.ElreVia.NWLObject
 				AppendExpression(tree, null);
 				_sb.Append(';');
 			}
-			End(span);
 		}
 
-		private void AppendAssignment(IOperand output, IBoxTree rvalue)
+		/// <param name="stValue">The variable that holds the value (null: the value is the expression rvalue).</param>
+		private void AppendAssignment(IOperand output, IBoxTree rvalue, string stValue)
 		{
 			IFlags flags = output.Flags;
 			IFlags2 flags2 = flags as IFlags2;
 			if (flags != null && flags.Jump)
 			{
 				_sb.Append("IF ");
-				AppendExpression(rvalue, null);
+				AppendValue(rvalue, stValue);
 				_sb.Append(" THEN JMP ");
 				AppendOperand(output);
 				_sb.Append("; END_IF;");
@@ -203,7 +232,7 @@ namespace PELTELOR.ElreVia.NWLObject
 			if (flags != null && flags.Return)
 			{
 				_sb.Append("IF ");
-				AppendExpression(rvalue, null);
+				AppendValue(rvalue, stValue);
 				_sb.Append(" THEN RETURN; END_IF;");
 				return;
 			}
@@ -224,8 +253,20 @@ namespace PELTELOR.ElreVia.NWLObject
 					_sb.Append("NOT ");
 				}
 			}
-			AppendExpression(rvalue, null);
+			AppendValue(rvalue, stValue);
 			_sb.Append(';');
+		}
+
+		private void AppendValue(IBoxTree rvalue, string stValue)
+		{
+			if (stValue != null)
+			{
+				_sb.Append(stValue);
+			}
+			else
+			{
+				AppendExpression(rvalue, null);
+			}
 		}
 
 		private void AppendOperand(IOperand iop)
@@ -303,8 +344,13 @@ namespace PELTELOR.ElreVia.NWLObject
 			{
 				AppendCall((IBoxTreeBox)tree, parallelInput, false);
 			}
+			else if (tree is IBoxTreeAssign && _listing != null)
+			{
+				AppendInnerAssignment((IBoxTreeAssign)tree, parallelInput);
+			}
 			else if (tree is IBoxTreeAssign)
 			{
+				// the text of an element on its own (no statement): the value
 				AppendExpression(((IBoxTreeAssign)tree).RValue, parallelInput);
 			}
 			else if (tree is IBoxTreeParallel)
@@ -352,6 +398,48 @@ namespace PELTELOR.ElreVia.NWLObject
 				}
 			}
 			End(span);
+		}
+
+		/// <summary>
+		/// An assignment that another element follows: its statements go before the statement. The first
+		/// plain output (named, := without negation) or, with none, a variable of its own (ValueName)
+		/// gets the value, the other outputs theirs from it, and here the element reads it.
+		/// </summary>
+		private void AppendInnerAssignment(IBoxTreeAssign assign, IBoxTree parallelInput)
+		{
+			IOperand value = Array.Find(assign.Outputs.List, o => o != null && !string.IsNullOrEmpty(o.OperandExpr) && o.OperandExpr != "???"
+				&& (o.Flags == null || !(o.Flags.Jump || o.Flags.Return || o.Flags.Set || o.Flags.Negation)));
+			string stValue = value != null ? value.OperandExpr : ValueName(assign);
+			NWLTextBuilder text = new NWLTextBuilder(_bPositions);
+			text._listing = _listing;
+			if (value != null)
+			{
+				text.AppendOperand(value);
+			}
+			else
+			{
+				text._sb.Append(stValue);
+				_listing._values.Add(assign);
+			}
+			text._sb.Append(" := ");
+			text.AppendExpression(assign.RValue, parallelInput);
+			text._sb.Append(';');
+			foreach (IOperand output in assign.Outputs.List)
+			{
+				if (output != null && output != value)
+				{
+					text._sb.Append(' ');
+					text.AppendAssignment(output, null, stValue);
+				}
+			}
+			_listing.Append(text);
+			_listing._sb.Append(' ');
+			_sb.Append(stValue);
+		}
+
+		internal static string ValueName(IBoxTreeAssign assign)
+		{
+			return "__VALUE" + assign.Id;
 		}
 
 		internal static string BranchName(IBoxTreeDemux demux)
