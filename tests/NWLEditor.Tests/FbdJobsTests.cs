@@ -388,6 +388,22 @@ namespace NWLEditor.Tests
 			Assert.Contains("fbdOut24 := AND(fbdIn39, fbdIn40);", Snippet());
 		}
 
+		[Fact]
+		public void InsertBoxOnTheNetworkKeepsTheOutputItFollows()
+		{
+			INetwork network = AddNetwork("fbdOut25 := fbdIn41 AND fbdIn42;");
+			Select(network.Id);
+			string[] arguments = Arguments("network insertemptybox");
+			arguments[0] = "TON";
+			arguments[1] = string.Empty;
+			arguments[2] = "-1";
+			Command("network insertbox").ExecuteBatch(arguments);
+
+			// The box follows the output (a branch): the assignment stays and the box gets the output's value.
+			IBoxTreeBox ton = Boxes(network).Single(b => b.BoxType == "TON");
+			Assert.Contains("fbdOut25 := AND(fbdIn41, fbdIn42); " + ton.Instance.OperandExpr + "(IN := fbdOut25, PT := );", Snippet());
+		}
+
 		// ---- rules ----
 
 		[Fact]
