@@ -194,13 +194,6 @@ namespace PELTELOR.ElreVia.HostStart
 				_statusText.Text = "No editor for " + (mos != null ? mos.Name : objectGuid.ToString());
 				return null;
 			}
-			foreach (KeyValuePair<TabPage, IEditorView> pair in _pageViews)
-			{
-				if (pair.Value == view)
-				{
-					_editors.SelectedTab = pair.Key;
-				}
-			}
 			BringSelectedToFront();
 			// The host checks the attribute pragmas of the declaration it opens.
 			List<string> errors = _host.CheckAttributes(objectGuid);
@@ -227,17 +220,32 @@ namespace PELTELOR.ElreVia.HostStart
 			{
 				return;
 			}
-			TabPage page = new TabPage(editorView.Caption);
-			Control control = editorView.Control;
-			control.Dock = DockStyle.Fill;
-			page.Controls.Add(control);
-			_pageViews[page] = editorView;
-			_editors.TabPages.Add(page);
+			// An editor that is open already is brought to the front: its page is selected.
+			TabPage page = null;
+			foreach (KeyValuePair<TabPage, IEditorView> pair in _pageViews)
+			{
+				if (pair.Value == editorView)
+				{
+					page = pair.Key;
+				}
+			}
+			bool bOpen = page != null;
+			if (!bOpen)
+			{
+				page = new TabPage(editorView.Caption);
+				Control control = editorView.Control;
+				control.Dock = DockStyle.Fill;
+				page.Controls.Add(control);
+				_pageViews[page] = editorView;
+				_editors.TabPages.Add(page);
+			}
 			_editors.SelectedTab = page;
-			// An editor opened while logged in is online too, in the state the online UI chooses (a preselected instance, if any).
+			// An editor opened while logged in is online too, in the state the online UI chooses (a preselected instance, if any);
+			// an open editor takes only a preselected instance.
 			IHasOnlineMode2 online = HostSetup.GetNWLEditor(editorView);
+			OnlineUIServices uiServices = (OnlineUIServices)PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(IOnlineUIServices5), false);
 			OnlineState state;
-			if (_host.IsLoggedIn && online != null && online.SelectOnlineState((IOnlineUIServices)PELTELOR.ElreVia.Core.ComponentModel.ComponentModel.Singleton.GetSharedInstance(typeof(IOnlineUIServices5), false), out state))
+			if (_host.IsLoggedIn && online != null && (!bOpen || uiServices.IsPreselecting) && online.SelectOnlineState(uiServices, out state))
 			{
 				online.OnlineState = state;
 			}

@@ -357,7 +357,7 @@ namespace NWLEditor.Tests
 		[Fact]
 		public void DoubleClickOnAFunctionBlockBoxOpensItAtItsInstance()
 		{
-			// FB_Motor's editor is closed first: an editor already open keeps its online state.
+			// FB_Motor's editor is closed first, so that the double-click opens it anew.
 			Host.Open(Host.Setup.Project.FunctionBlockGuid);
 			Host.ClickMenu("&File", "&Close editor");
 			Editor editor = OpenOnline();
@@ -365,6 +365,26 @@ namespace NWLEditor.Tests
 			Editor fb = HostSetup.GetNWLEditor(Host.Setup.Frame.EditorViewInFront);
 			Assert.Equal(Host.Setup.Project.FunctionBlockGuid, fb.ObjectGuid);
 			Assert.Equal("Application.PLC_PRG.fbMotor", fb.OnlineState.InstancePath);
+		}
+
+		[Fact]
+		public void DoubleClickOnABoxWhoseEditorIsOpenBringsItToTheFrontAtItsInstance()
+		{
+			// FB_Motor's editor is open, at Application.FB_Motor, behind PLC_PRG's.
+			Editor editor = OpenOnline();
+			Editor fb = Host.Open(Host.Setup.Project.FunctionBlockGuid);
+			Host.Open(Host.Setup.Project.ProgramGuid);
+			try
+			{
+				Mouse(editor, CellOf(editor, (INWLItem)Box(Network(editor, "Motor block"), b => b.BoxType == "FB_Motor")), 2);
+				Assert.Same(fb, HostSetup.GetNWLEditor(Host.Setup.Frame.EditorViewInFront));
+				Assert.Contains(fb, Host.All(Host.All(Form).OfType<TabControl>().First().SelectedTab));
+				Assert.Equal("Application.PLC_PRG.fbMotor", fb.OnlineState.InstancePath);
+			}
+			finally
+			{
+				Host.Open(Host.Setup.Project.ProgramGuid);
+			}
 		}
 
 		[Fact]

@@ -250,7 +250,7 @@ namespace PELTELOR.ElreVia.Core
 
 		public IMessageService MessageService { get; set; }
 
-		/// <summary>Puts a view into the main window (set by the start).</summary>
+		/// <summary>Puts a view into the main window, or brings one that is open there to the front (set by the start).</summary>
 		public Action<IView> ShowView { get; set; }
 
 		/// <summary>Shows a context menu (set by the start).</summary>
@@ -294,6 +294,8 @@ namespace PELTELOR.ElreVia.Core
 				if (ev != null && ev.Editor != null && ev.Editor.ProjectHandle == mos.ProjectHandle && ev.Editor.ObjectGuid == mos.ObjectGuid)
 				{
 					EditorViewInFront = ev;
+					if (ShowView != null)
+						ShowView(ev);
 					return ev;
 				}
 			}

@@ -68,6 +68,12 @@ namespace PELTELOR.ElreVia.OnlineUI
 			_preselected = null;
 		}
 
+		/// <summary>True while a preselected state is pending (between BeginPreselectOnlineState and EndPreselectOnlineState).</summary>
+		public bool IsPreselecting
+		{
+			get { return _preselected.HasValue; }
+		}
+
 		public bool SelectOnlineState(int nProjectHandle, Guid objectGuid, out OnlineState onlineState)
 		{
 			if (_preselected.HasValue)
