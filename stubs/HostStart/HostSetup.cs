@@ -666,7 +666,10 @@ namespace PELTELOR.ElreVia.HostStart
 			return root;
 		}
 
-		/// <summary>Sets the values of an export in the plug-in's exportable options (by their root and path).</summary>
+		/// <summary>
+		/// Makes the plug-in's exportable options (by their root and path) as the export holds them:
+		/// an option's key is cleared, so what the export lacks goes back to its default, then the export's values are set.
+		/// </summary>
 		public void ImportOptions(XElement export)
 		{
 			foreach (XElement element in export.Elements("Option"))
@@ -675,7 +678,16 @@ namespace PELTELOR.ElreVia.HostStart
 				{
 					if (GetOptionPath(option) == (string)element.Attribute("path"))
 					{
-						ReadOptionKey(element, GetOptionKey(option));
+						IOptionKey key = GetOptionKey(option);
+						foreach (string stValueName in key.ValueNames)
+						{
+							key.DeleteValue(stValueName);
+						}
+						foreach (string stSubKey in key.SubKeyNames)
+						{
+							key.DeleteSubKey(stSubKey);
+						}
+						ReadOptionKey(element, key);
 					}
 				}
 			}
