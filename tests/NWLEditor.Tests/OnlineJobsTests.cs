@@ -374,17 +374,10 @@ namespace NWLEditor.Tests
 			Editor editor = OpenOnline();
 			Editor fb = Host.Open(Host.Setup.Project.FunctionBlockGuid);
 			Host.Open(Host.Setup.Project.ProgramGuid);
-			try
-			{
-				Mouse(editor, CellOf(editor, (INWLItem)Box(Network(editor, "Motor block"), b => b.BoxType == "FB_Motor")), 2);
-				Assert.Same(fb, HostSetup.GetNWLEditor(Host.Setup.Frame.EditorViewInFront));
-				Assert.Contains(fb, Host.All(Host.All(Form).OfType<TabControl>().First().SelectedTab));
-				Assert.Equal("Application.PLC_PRG.fbMotor", fb.OnlineState.InstancePath);
-			}
-			finally
-			{
-				Host.Open(Host.Setup.Project.ProgramGuid);
-			}
+			Mouse(editor, CellOf(editor, (INWLItem)Box(Network(editor, "Motor block"), b => b.BoxType == "FB_Motor")), 2);
+			Assert.Same(fb, HostSetup.GetNWLEditor(Host.Setup.Frame.EditorViewInFront));
+			Assert.Contains(fb, Host.All(Host.All(Form).OfType<TabControl>().First().SelectedTab));
+			Assert.Equal("Application.PLC_PRG.fbMotor", fb.OnlineState.InstancePath);
 		}
 
 		[Fact]

@@ -307,30 +307,13 @@ namespace NWLEditor.Tests
 		[Fact]
 		public void ImportingBringsBackAnOptionThatWasAtItsDefaultWhenExported()
 		{
-			IOptionKey nwl = SystemInstances.OptionStorage.GetRootKey(OptionRoot.CurUserNonRoaming).CreateSubKey("{290A2CC1-D3C0-4932-AA7B-E33E0DEC7058}");
-			object original = nwl["ShowNetworkSeparators"];
-			try
+			// Separators at their default (shown) when exported: the export holds no value for them.
+			System.Xml.Linq.XElement export = Host.Setup.ExportOptions();
+			SetOnOptionsPage("_showNetworkSeparatorsCheckBox", false);
+			Host.Setup.ImportOptions(export);
+			using (Control control = new PELTELOR.ElreVia.NWLEditor.OptionEditor().CreateControl())
 			{
-				// Separators at their default (shown) when exported: the export holds no value for them.
-				nwl.DeleteValue("ShowNetworkSeparators");
-				System.Xml.Linq.XElement export = Host.Setup.ExportOptions();
-				SetOnOptionsPage("_showNetworkSeparatorsCheckBox", false);
-				Host.Setup.ImportOptions(export);
-				using (Control control = new PELTELOR.ElreVia.NWLEditor.OptionEditor().CreateControl())
-				{
-					Assert.True(((CheckBox)control.Controls.Find("_showNetworkSeparatorsCheckBox", true).Single()).Checked);
-				}
-			}
-			finally
-			{
-				if (original == null)
-				{
-					nwl.DeleteValue("ShowNetworkSeparators");
-				}
-				else
-				{
-					nwl["ShowNetworkSeparators"] = original;
-				}
+				Assert.True(((CheckBox)control.Controls.Find("_showNetworkSeparatorsCheckBox", true).Single()).Checked);
 			}
 		}
 
