@@ -393,11 +393,7 @@ namespace NWLEditor.Tests
 		{
 			INetwork network = AddNetwork("fbdOut25 := fbdIn41 AND fbdIn42;");
 			Select(network.Id);
-			string[] arguments = Arguments("network insertemptybox");
-			arguments[0] = "TON";
-			arguments[1] = string.Empty;
-			arguments[2] = "-1";
-			Command("network insertbox").ExecuteBatch(arguments);
+			InsertTON();
 
 			// The box follows the output (a branch): the assignment stays and the box gets the output's value.
 			IBoxTreeBox ton = Boxes(network).Single(b => b.BoxType == "TON");
@@ -480,12 +476,18 @@ namespace NWLEditor.Tests
 		{
 			INetwork network = AddNetwork(stOut + " := " + stIn + " AND fbdOn;");
 			Select(InputPinOf(network, stIn));
+			InsertTON();
+			return Network(network.Id);
+		}
+
+		/// <summary>Inserts a TON box at the selection, as the batch gives the insert box command its type.</summary>
+		private static void InsertTON()
+		{
 			string[] arguments = Arguments("network insertemptybox");
 			arguments[0] = "TON";
 			arguments[1] = string.Empty;
 			arguments[2] = "-1";
 			Command("network insertbox").ExecuteBatch(arguments);
-			return Network(network.Id);
 		}
 
 		/// <summary>The parsed call "tonDelay(...)" becomes a TON call box (its type from the declaration).</summary>
