@@ -81,9 +81,12 @@ namespace PELTELOR.ElreVia.BasicNWLEditor
 				{
 					currentId = (long)stCell.Tag;
 					RegisterSTCell(cell);
-					// Overwrites any earlier control for this tag, which may also store a null
-					// control if the cell has not created one yet.
-					stControls[currentId] = stCell.STSnippetControl;
+					// Overwrites any earlier control for this tag once the cell has created its
+					// control.
+					if (stCell.STSnippetControl != null)
+					{
+						stControls[currentId] = stCell.STSnippetControl;
+					}
 				}
 			}
 		}
