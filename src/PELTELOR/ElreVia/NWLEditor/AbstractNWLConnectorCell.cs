@@ -499,7 +499,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 		{
 			Color backColor = Selected ? Color.FromArgb(247, 226, 234) : BackColor;
 			Color foreColor = Selected ? ControlPaint.Dark(backColor) : ForeColor;
-			Color layerColor = (BackColor == Color.Transparent ? Color.White : ForeColor);
+			Color layerColor = (BackColor == Color.Transparent ? Color.White : BackColor);
 			Rectangle rect = AbsoluteBounds;
 			Pen pen1 = PaintObjects.GetAnyPen(foreColor, 1);
 			int nOffY = rect.Top + rect.Height / 2;
