@@ -195,9 +195,9 @@ namespace PELTELOR.ElreVia.NWLEditor
 
         public int GetHashCode(AbstractPin obj)
         {
-            // Hashes the name case-sensitively while Equals ignores case, so "En" and "EN" can get
-            // different hashes and a hash-based set may treat them as distinct.
-            return obj.Name.GetHashCode() ^ obj.Input.GetHashCode();
+            // Hashes the name case-insensitively to match Equals, so "En" and "EN" get the same
+            // hash.
+            return System.StringComparer.OrdinalIgnoreCase.GetHashCode(obj.Name) ^ obj.Input.GetHashCode();
         }
     }
 }
