@@ -455,7 +455,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 		/// <summary>
 		/// Boxes can only be inserted in LD or FBD. The focused cell must be one of: a network
-		/// whose hidden insertion flags lack Pos.End, a contact flagged NoDropBoxes, or a connector
+		/// whose hidden insertion flags lack Pos.End, a contact not flagged NoDropBoxes, or a connector
 		/// that accepts boxes.
 		/// </summary>
 		public override bool Enabled
@@ -468,7 +468,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 					if (mode == NWLDisplayMode.LD || mode == NWLDisplayMode.FBD)
 					{	
 						if (((Cell is NWLNetworkCell) && (((NWLNetworkCell)Cell).HiddenInsertion & Pos.End) == 0)
-							|| ((Cell is NWLContactCell) && ((NWLContactCell)Cell).NoDropBoxes)
+							|| ((Cell is NWLContactCell) && !((NWLContactCell)Cell).NoDropBoxes)
 							|| (Cell is AbstractNWLConnectorCell && ((AbstractNWLConnectorCell)Cell).AcceptsBox))
 						{
 							return true;
