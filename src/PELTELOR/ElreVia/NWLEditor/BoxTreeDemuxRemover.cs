@@ -48,9 +48,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 
         public void VisitBox(IBoxTreeBox ibtb)
         {
-            // Walks inputs from the back down to index 1; the post-decrement means index 0 and the
-            // last entry are never visited.
-            for (int i = ibtb.InputItemList.Length - 1; i-- > 0; )
+            // Walks all inputs from the back down to index 0.
+            for (int i = ibtb.InputItemList.Length; i-- > 0; )
             {
                 IBoxTree inputTree = ibtb.InputItemList[i];
                 if (inputTree is IBoxTreeDemux)
