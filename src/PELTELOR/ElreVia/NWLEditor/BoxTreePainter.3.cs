@@ -298,7 +298,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 // Under a conjunction box in ladder, the last input is the one drawn nearest the
                 // output. So "first" here means the rightmost contact, which receives the trailing
                 // drop target.
-                if (_ibt is T.IBoxTreeBox && (_ibt as T.IBoxTreeBox).CallType == Core.LanguageModel.Operator.NONE && _bInLadder)
+                if (_ibt is T.IBoxTreeBox && (_ibt as T.IBoxTreeBox).BoxType.ToUpperInvariant().Trim() == "AND" && _bInLadder)
                 {   // contact level, i.e. the operand is the last of the (conjunction) box's inputs; this is how a formula will look on contact level
                     T.IBoxTreeBox box = _ibt as T.IBoxTreeBox;
                     T.IBoxTreeOperand opFirst = box.InputItemList[box.InputItemList.Length - 1] as T.IBoxTreeOperand;
