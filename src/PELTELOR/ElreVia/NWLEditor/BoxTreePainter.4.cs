@@ -886,7 +886,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 modFormation.AddElement(modAtom);
                 // artificial! both should definitely span the same space
                 modAtom.Output = Point.Subtract(Point.Add(outConnectionStraight2.Location, new Size(outConnectionStraight2.Width, outConnectionStraight2.Height)), new Size(modAtom.BoundingBox.Location));
-                modAtom.Input = Point.Subtract(Point.Subtract(outConnectionStraight2.Location, new Size(outConnectionStraight2.Width, outConnectionStraight2.Height)), new Size(modAtom.BoundingBox.Location));
+                modAtom.Input = Point.Subtract(outConnectionStraight2.Location, new Size(modAtom.BoundingBox.Location));
                 // The atom's offset inside the formation converts the atom-relative points into
                 // formation-relative points.
                 Point input = Point.Subtract(modAtom.BoundingBox.Location, new Size(modFormation.BoundingBox.Location));
