@@ -592,7 +592,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 							if (onlineVarRef != null)
 							{
 								var calc = new NWLCalculatedOnlineValue(2, "AND", ibtp.Id, _ovTable, _bFlowControlEnabled);
-								calc.SetInput(0, _onlinePredecessor);
+								calc.SetInput(0, braceInputOnline);
 								calc.SetInput(1, new NWLVarRefOnlineValue(varRef, onlineVarRef));
 								onlineValue = calc;
 							}
@@ -674,11 +674,20 @@ namespace PELTELOR.ElreVia.NWLEditor
 				if (firstInput != null && Common.GetEnoByPropertyOrParam(firstInput))
 				{
 					// EN/ENO gefunden...					
-					string enoName = "__ENENO";
-					if (_stActionName != null)
-						enoName += firstInput.Id.ToString() + "_" + _stActionName;
+					string enoName;
+					if (APEnvironment.CompilerVersionMgr.CompilerVersionGreaterEq(3, 5, 11, 0))
+						enoName = string.Format("__{0}ENENO{1}", _stActionName, firstInput.Id.ToString());
 					else
-						enoName += firstInput.Id.ToString();
+					{
+						if (APEnvironment.CompilerVersionMgr.CompilerVersionGreaterEq(3, 4, 4, 0))
+							enoName = "__ENENO";
+						else
+							enoName = "_ENENO";
+						if (_stActionName != null)
+							enoName += firstInput.Id.ToString() + "_" + _stActionName;
+						else
+							enoName += firstInput.Id.ToString();
+					}
 					if (Common.IsNegated(firstInput.Flags))
 						return "NOT(" + enoName + ")";
 					else
