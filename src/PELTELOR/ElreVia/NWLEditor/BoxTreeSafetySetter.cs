@@ -56,7 +56,6 @@ namespace PELTELOR.ElreVia.NWLEditor
 		}
 		public void VisitBox(IBoxTreeBox ibtb)
 		{
-			_bSafeFeedback=true;
 			string[] inputTypes=ibtb.InputParams.Types;
 			string[] outputTypes=ibtb.OutputParams.Types;
 			bool bInstance= ibtb.Instance!=null && ibtb.Instance.OperandExpr!=null;
@@ -64,6 +63,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			bool bAllSafeIn=true;
 			bool bOneSafeIn=false;
 			bool bCumulatedFeedback=_bSafeFeedback;
+			_bSafeFeedback=true;
 			IBoxTree[] inputs=ibtb.InputItemList;
 			IOperand[] outputs=ibtb.Outputs.List;
 			int nReturnVariable=-1;
@@ -117,8 +117,9 @@ namespace PELTELOR.ElreVia.NWLEditor
 		}
 		public void VisitAssign(IBoxTreeAssign ibta)
 		{
+			bool bCallerFeedback=_bSafeFeedback;
 			_bSafeFeedback=true;
-			bool bFeedback=true;
+			bool bFeedback=false;
 			IOperand[] outputs=ibta.Outputs.List;
 			for(int n=0;n<outputs.Length;n++)
 			{
@@ -130,7 +131,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			// Below the top level the feedback from the enclosing box is kept, because the assign
 			// is not just an output assign.
 			if(!_bTopLevel)
-				bFeedback=bFeedback || _bSafeFeedback; // asign is not just an output assign
+				bFeedback=bFeedback || bCallerFeedback; // asign is not just an output assign
 			_bSafeFeedback=bFeedback;
 			_bTopLevel=false;
 			ibta.RValue.Visit(this);
@@ -191,8 +192,11 @@ namespace PELTELOR.ElreVia.NWLEditor
 				if(be.Branches!=null)
 				{
 					BranchInformation bi = Common.GetInputBranchBySource(be.Branches, _iSubNetworkIndex);
-					IBoxTree ibt=_inw.GetTree(bi.Source);
-					(ibtdm as ISafetyNWLItem).Safe=(ibt as ISafetyNWLItem).Safe;
+					if(bi!=null)
+					{
+						IBoxTree ibt=_inw.GetTree(bi.Source);
+						(ibtdm as ISafetyNWLItem).Safe=(ibt as ISafetyNWLItem).Safe;
+					}
 				}
 			}
 		}
