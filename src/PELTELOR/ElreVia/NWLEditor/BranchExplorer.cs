@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using PELTELOR.ElreVia.NWLObject;
 using PELTELOR.ElreVia.Utilities;
 
@@ -114,12 +115,20 @@ namespace PELTELOR.ElreVia.NWLEditor
         /// </summary>
         private void CollectInputs(LDictionary<int, BranchInformation> branches, int nSubnetwork, LList<int> list)
         {
+            List<int> visited = new List<int>();
+            visited.Add(nSubnetwork);
+            CollectInputs(branches, nSubnetwork, list, visited);
+        }
+
+        private void CollectInputs(LDictionary<int, BranchInformation> branches, int nSubnetwork, LList<int> list, List<int> visited)
+        {
             //works with Branches
             BranchInformation bi = Common.GetInputBranchBySource(branches, nSubnetwork);
-            if (bi != null)
+            if (bi != null && !visited.Contains(bi.Source))
             {
                 int nDestinationNetwork = bi.Source;
-                    CollectInputs(branches, nDestinationNetwork, list);
+                    visited.Add(nDestinationNetwork);
+                    CollectInputs(branches, nDestinationNetwork, list, visited);
                     list.Add(nDestinationNetwork);
             }
         }
@@ -241,18 +250,25 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 		void AddDestinations(LList<BranchInformation> list, BranchInformation branch)
 		{
+			AddDestinations(list, branch, new List<BranchInformation>());
+		}
+
+		private void AddDestinations(LList<BranchInformation> list, BranchInformation branch, List<BranchInformation> path)
+		{
 			// Depth first in destination order. A branch reachable from two destinations is added
-			// once for each path.
+			// once for each path. A branch already on the current path is not followed again.
+			path.Add(branch);
 			foreach (int nDestinationNetwork in branch.Destinations)
 			{
 				int nNextBranch = Common.GetOutputBranch(_BranchInformations, nDestinationNetwork);
-				if (nNextBranch != -1)
+				if (nNextBranch != -1 && !path.Contains(_BranchInformations[nNextBranch]))
 				{
 					BranchInformation bi = _BranchInformations[nNextBranch];
 						list.Add(bi);
-					AddDestinations(list, bi);
+					AddDestinations(list, bi, path);
 				}
 			}
+			path.Remove(branch);
 		}
 		#endregion
 
@@ -320,8 +336,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 					if (!sources.Contains(bi.Source))
 					{
 						sources.Add(bi.Source);
+						CollectSources(branches, bi.Source, sources);
 					}
-					CollectSources(branches, bi.Source, sources);
 				}
 			}
 		}
