@@ -193,8 +193,8 @@ namespace PELTELOR.ElreVia.NWLEditor
                 if (ms != null && ms.Length >= 1 && ms[0] != null && ms[0].Type != null)
                 {
                     stType = ms[0].Type.ToString();
-                    stSymbolComment = ms[0].Comment;
-                    stAddress = ms[0].Variable != null && ms[0].Variable.Address != null ? ms[0].Variable.Address.ToString() : String.Empty;
+                    string stNewComment = ms[0].Comment;
+                    string stNewAddress = ms[0].Variable != null && ms[0].Variable.Address != null ? ms[0].Variable.Address.ToString() : String.Empty;
 
 
                     // Only in LD display mode, a switch between BOOL and a non-BOOL type
@@ -210,20 +210,20 @@ namespace PELTELOR.ElreVia.NWLEditor
 
                     if (op5 != null)
                     {
-                        op5.TheSymbolComment = stSymbolComment;
-                        op5.TheAddress = stAddress;
+                        op5.TheSymbolComment = stNewComment;
+                        op5.TheAddress = stNewAddress;
                     }
                     else
                     {
-                        iop.SymbolComment = stSymbolComment;
-                        iop.Address = stAddress;
+                        iop.SymbolComment = stNewComment;
+                        iop.Address = stNewAddress;
                     }
 
-                    _bAttributeChanged |= ((op5 != null ? op5.TheAddress : iop.Address) != stAddress || (op5 != null ? op5.TheSymbolComment : iop.SymbolComment) != stSymbolComment) || _bTypeChanged;
+                    _bAttributeChanged |= (stNewAddress != stAddress || stNewComment != stSymbolComment) || _bTypeChanged;
 
-                    // The size flag is only raised when the new text is shorter than the old text
+                    // The size flag is raised when the length of the address or comment changed
                     // or the BOOL state flipped.
-                    _bSizeChanged |= (((op5 != null ? op5.TheAddress : iop.Address).Length > stAddress.Length || (op5 != null ? op5.TheSymbolComment : iop.SymbolComment).Length > stSymbolComment.Length))
+                    _bSizeChanged |= ((stNewAddress.Length != (stAddress ?? "").Length || stNewComment.Length != (stSymbolComment ?? "").Length))
                         || iTypeChanged;
 
                     return;
@@ -245,7 +245,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     }
                     // A declaration exists but its type could not be resolved, so the guess is
                     // used instead.
-                    if (ms != null && ms.Length != 0 && ms[0].Type == null)
+                    if (ms != null && ms.Length != 0 && ms[0] != null && ms[0].Type == null)
                     {
                         if (_stGuessType != null)
                         {
@@ -632,7 +632,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
             // The first target's type, which may have just been set, becomes the expected type of
             // the right-hand side.
-            if (ios.Length > 0)
+            if (ios.Length > 0 && ios[0] != null)
             {
                 _stGuessType = ios[0].Type;
             }
@@ -874,7 +874,12 @@ namespace PELTELOR.ElreVia.NWLEditor
                 IBoxTree ibt = _inw.GetTree(_iSubNetwork);
                 if (ibt != null)
                 {
+                    int nCountBefore = _inw.NetworkItemCount;
                     ibt.Visit(this);
+                    if (_inw.NetworkItemCount < nCountBefore)
+                    {
+                        _iSubNetwork--;
+                    }
                 }
             }
         }
