@@ -379,6 +379,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				{
 					_ibtParent = ibtp;
 					_ibtParentParent = ibtParentTemp;
+					_iIndexInParentParent = iIndexInParentTemp;
 					_iIndexInParent = i;
 				}
 				ibt.Visit(this);
