@@ -49,7 +49,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			base.OnPaintCellLayer (e);
 			Color back = this.Selected ? System.Drawing.Color.FromArgb(247, 226, 234) : this.BackColor;
 			Color fore = this.Selected ? ControlPaint.Dark(back) : this.ForeColor;
-			Color fillColor = this.BackColor == Color.Transparent ? Color.White : this.ForeColor;
+			Color fillColor = this.BackColor == Color.Transparent ? Color.White : this.BackColor;
 			Color trolineColor = this.Selected ? ControlPaint.Dark(back) : this.ForeColor;
 			bool leftConn = false;
 			// Cells whose position id is 0x500000000000L get the left-connector drawing and drop
