@@ -531,6 +531,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 					// its old value.
 					if (args.Cancel)
 					{
+						ec.AutoScroll = true;
+						ec.ResumeLayout();
 						BeginEdit();
 						return false;
 					}
