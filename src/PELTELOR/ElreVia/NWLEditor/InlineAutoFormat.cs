@@ -45,21 +45,21 @@ namespace PELTELOR.ElreVia.NWLEditor
                                 {
                                     bool bAttributeFormat = stTokenText.EndsWith("}");
                                     IToken tokenAttrib;
-                                    while ((scanner.GetNext(out tokenAttrib) != TokenType.NIL) && ((tokenAttrib.Type == TokenType.Pragma2) || (tokenAttrib.Type == TokenType.Pragma)) && !bAttributeFormat)
+                                    TokenType typeAttrib;
+                                    while (((typeAttrib = scanner.GetNext(out tokenAttrib)) != TokenType.NIL) && ((tokenAttrib.Type == TokenType.Pragma2) || (tokenAttrib.Type == TokenType.Pragma)) && !bAttributeFormat)
                                     {
                                         token = tokenAttrib;
                                         string stTokenAttribText = scanner.GetTokenText(token);
                                         bAttributeFormat = stTokenAttribText == "}";
-                                        sb.Append(stTokenAttribText);
+                                        stTokenText += stTokenAttribText;
                                     }
                                     bool bRemovePragma = false;
                                     bool bUpperCaseAll = false;
                                     if (stTokenText.StartsWith("{") && stTokenText.Substring(1).Trim().StartsWith("attribute", StringComparison.OrdinalIgnoreCase))
                                         bRemovePragma = true;
                                     
-                                    // Only the first token's text, stripped of its braces, is
-                                    // rescanned here. Text from the continuation tokens was
-                                    // already appended unchanged.
+                                    // The pragma text, including the continuation tokens and
+                                    // stripped of its braces, is rescanned here.
                                     string stPragmaText = stTokenText.Trim(new char[] { '{', '}' });
 
                                     if (!string.IsNullOrEmpty(stPragmaText))
@@ -118,6 +118,10 @@ namespace PELTELOR.ElreVia.NWLEditor
                                         string stPragma = sbPragma.ToString();
                                         sb.Append(stPragma);
                                     }
+
+                                    // The token that ended the loop is scanned again by the main loop.
+                                    if (typeAttrib != TokenType.NIL)
+                                        scanner.SetPosition(tokenAttrib);
 
                                     break;
                                 }
