@@ -338,9 +338,9 @@ namespace PELTELOR.ElreVia.NWLEditor {
             IBoxTreeBox ibtb = CurSel.WorkObject as IBoxTreeBox;
             IBoxTreeDemux adt = CurSel.Parent as IBoxTreeDemux;
 
-            // The former box is rewired only when the new box has at least two inputs. With one or
-            // none, the new box alone takes the demux input.
-            if (ibtbToInsert.InputItemList.Length > 1) {
+            // The former box is rewired only when the new box has at least one input. With none,
+            // the new box alone takes the demux input.
+            if (ibtbToInsert.InputItemList.Length > 0) {
                 int inputindex, mainoutputindex;
                 Common.GetIndicesToConnect(ibtbToInsert, null, Editor.ProjectHandle, Editor.ObjectGuid, Editor.GetImplementationObject(false), out inputindex, out mainoutputindex);
                 Common.ReplaceBoxInput(ibtbToInsert, inputindex, ibtb);
@@ -622,15 +622,12 @@ namespace PELTELOR.ElreVia.NWLEditor {
         private IOperand LegacyBranchGenerateSplitPoint(IBoxTreeBox ibtb, int i, INWLImplementationObject implObjModify) {
             System.Diagnostics.Debug.Assert(implObjModify != null);
             int iCount = 0;
-            // Only i == 0 takes the real counter value. For later pins iCount stays 1 and the
-            // counter is advanced anyway, so the split points after the first all share the name
-            // "_B0001".
+            // Every pin takes the next counter value, so each split point gets its own name.
             if (i == 0) {
                 iCount = implObjModify.GetNextBranchCounter();
             }
             else {
-                ++iCount;
-                implObjModify.GetNextBranchCounter();
+                iCount = implObjModify.GetNextBranchCounter();
             }
             // The custom format gives "_B" plus a four-digit zero-padded counter, for example 7
             // becomes "_B0007".
