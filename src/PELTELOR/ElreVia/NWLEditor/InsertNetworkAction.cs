@@ -53,9 +53,9 @@ namespace PELTELOR.ElreVia.NWLEditor
             INWLImplementationObject iimplobj = GetModifiableImplObj();
             if (iimplobj != null)
             {
-                // A negative index means the network was appended, so undo removes the last
+                // A negative or out-of-range index means the network was appended, so undo removes the last
                 // network.
-                if (IndexNW < 0)
+                if (IndexNW < 0 || iimplobj.NetworkList.Length <= IndexNW)
                 {
                     iimplobj.RemoveNetwork(iimplobj.NetworkList.Length - 1);
                 }
