@@ -174,10 +174,12 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 		/// <summary>
 		/// Fills both text boxes from _implObj according to the check box. Runs on load and on
-		/// every toggle, so the text set through Initialize(string, string) is replaced once the
-		/// form loads.
+		/// every toggle. Without an _implObj the text set through Initialize(string, string) is kept.
 		/// </summary>
 		private void UpdateContents() {
+			if (_implObj == null) {
+				return;
+			}
 			if (_structuredLanguageModelCheckBox.Checked) {
 				// Structured output needs the optional provider interface; other objects get a
 				// notice in the declarations box and an empty implementation box.
@@ -208,11 +210,13 @@ namespace PELTELOR.ElreVia.NWLEditor
 					_declarationsTextBox.Text = "Structured language model provision not supported.";
 					_implementationTextBox.Text = string.Empty;
 				}
-			} else {
-				// The plain mode casts without a type check, so _implObj must implement
-				// ILanguageModelSnippetProvider.
+			} else if (_implObj is ILanguageModelSnippetProvider) {
+				// The plain mode needs _implObj to implement ILanguageModelSnippetProvider.
 				_declarationsTextBox.Text = ((ILanguageModelSnippetProvider)_implObj).GetDeclarationSnippet();
 				_implementationTextBox.Text = ((ILanguageModelSnippetProvider)_implObj).GetImplementationSnippet();
+			} else {
+				_declarationsTextBox.Text = "Language model provision not supported.";
+				_implementationTextBox.Text = string.Empty;
 			}
 		}
 
