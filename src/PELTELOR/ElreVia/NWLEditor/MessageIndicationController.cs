@@ -33,10 +33,10 @@ namespace PELTELOR.ElreVia.NWLEditor
         /// </summary>
         private static Timer s_timer = new Timer();
         /// <summary>
-        /// DateTime ticks are 100 ns, so 1,000,000 ticks is one second of allowed save time per
+        /// DateTime ticks are 100 ns, so 10,000,000 ticks is one second of allowed save time per
         /// editor.
         /// </summary>
-        private const long EDITOR_TIMESPAN = 1000 * 1000L;
+        private const long EDITOR_TIMESPAN = 10 * 1000 * 1000L;
 
         public static readonly Guid GUID_COMPILEMESSAGECATEGORY = new Guid("{97F48D64-A2A3-4856-B640-75C046E37EA9}");
         public static readonly Guid GUID_PRECOMPILEMESSAGECATEGORY = new Guid("{217bc73e-759b-4a3c-bfa1-991c938a6541}");
