@@ -468,7 +468,9 @@ namespace PELTELOR.ElreVia.NWLEditor
 							}
 							newParallelTree.SetInputTree ( 0, newBox );
 							// --- 2.Parallel-Tree erstellen
-							Common.ReplaceBoxInput ( parentBox, 0, newParallelTree );
+							parentBox.InsertInputItem ( indexInParent, ( IBoxTree ) newParallelTree );
+							for ( int ia = indexInParent; ia-- > 0; )
+								parentBox.RemoveInputItem ( ia );
 
 							PerformAction ( new ReplaceNetworkAction ( this, selection.IndexCurrentNetwork, selection.CurrentNetwork ) );
 						}
