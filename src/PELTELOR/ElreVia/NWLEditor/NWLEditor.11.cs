@@ -586,7 +586,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 {
                     if (rightTreeTail != null)
                     {
-                        rightTreeHead.SetInputTree(0, parallel);
+                        rightTreeHead.SetInputTree(cut.RightHeadConnectionIndex, parallel);
                         cut.CurrentParallelBranch.Set(cut.TreeIndexOfCurrentParallelBranch, rightTreeTail);
                     }
                     else
@@ -853,6 +853,11 @@ namespace PELTELOR.ElreVia.NWLEditor
                     newXref = sel2.WorkObject as IOperand;
                     if (newXref == null)
                         return;
+                }
+
+                if (newXref == null)
+                {
+                    return;
                 }
 
                 String name = null;
