@@ -628,6 +628,8 @@ namespace PELTELOR.ElreVia.NWLEditor
                                     d = new DataObject("AP_EditorSelectionData", CreateEditorSelectionDataObjectString());
 
                                     _gfxEdControl.DoDragDrop(d, DragDropEffects.All);
+
+                                    return;
                                 }
                             }
                             else if (selection.Parent is IBoxTreeAssign && selection.TypeOfFocusedElement == NWLElementPosition.Box)
