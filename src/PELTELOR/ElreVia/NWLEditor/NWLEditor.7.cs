@@ -352,6 +352,9 @@ namespace PELTELOR.ElreVia.NWLEditor
                     IBoxTreeParallel Parent = nwlcursel.Parent as IBoxTreeParallel;
 
                     IBoxTreeBox newbox = APEnvironment.CreateBoxTreeBox();
+                    newbox.BoxType = (pos == Pos.Up || pos == Pos.Down) ? "OR" : "AND";
+                    newbox.CallType = (pos == Pos.Up || pos == Pos.Down) ? Operator.Or : Operator.And;
+                    newbox.Instance.OperandExpr = null;
                     if (pos == Pos.Left || pos == Pos.Up)
                     {
                         newbox.AppendInputItem(ibt);
@@ -372,6 +375,8 @@ namespace PELTELOR.ElreVia.NWLEditor
                     {
                         Parent.Set(nwlcursel.IndexInParent, newbox);
                     }
+                    NormalizeBoxTree(nwlcursel.CurrentNetwork.GetTree(nwlcursel.IndexNetworkItem), false);
+                    PerformAction(new ReplaceNetworkAction(this, nwlcursel.IndexCurrentNetwork, nwlcursel.CurrentNetwork));
                     return true;
                 }
                 else if (ibt is IBoxTreeOperand && _dmView == NWLDisplayMode.IL)
@@ -594,7 +599,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                             }
                             else
                             {
-                                expl.Result.AppendInputItem(oldInputs[i - 1]);
+                                expl.Result.AppendInputItem(oldInputs[i < index ? i : i - 1]);
                             }
                         }
                     }
