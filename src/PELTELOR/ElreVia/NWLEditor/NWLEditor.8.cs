@@ -661,13 +661,14 @@ namespace PELTELOR.ElreVia.NWLEditor
                     switch (nReset)
                     {
                         case 0: // no reset
-                            if (!flags.Reset && !flags.Rtrig && !flags.Ftrig)   // no action needed
+                            if (!flags.Reset && !flags.Set2 && !flags.Rtrig && !flags.Ftrig)   // no action needed
                                 return;
                             flags.Reset = false;
+                            flags.Set2 = false;
                             flags.Rtrig = false;
                             flags.Ftrig = false;
                             break;
-                        // If Set2 is already on, Reset is added while Set2 stays on; from Reset,
+                        // If Set2 is already on, turning Reset on replaces it; from Reset,
                         // Reset is cleared; from neither, Set2 is set.
                         case 1: // toggle reset
                             flags.Rtrig = false;
@@ -679,8 +680,8 @@ namespace PELTELOR.ElreVia.NWLEditor
                             else
                                 flags.Set2 = true;
                             break;
-                        // Set does not clear Reset, and reset does not clear Set2, so both flags
-                        // can be on at the same time.
+                        // Set2 and Reset share one set flag that the negation tells apart, so
+                        // turning one on turns the other off.
                         case 2: // set
                             if (flags.Set2 && !flags.Rtrig && !flags.Ftrig)   // no action needed
                                 return;
