@@ -37,8 +37,8 @@ namespace PELTELOR.ElreVia.NWLEditor
         /// </summary>
         internal IEnumerable<string[]> GetUpdateParamsMultiSelectionAsArgument(LList<string> arguments, bool bReplaceCell = false)
         {
-            // These three are declared outside the loop, so a cell whose branches set none of them
-            // reuses the previous cell's values.
+            // These three are declared outside the loop and reset for each cell, so a cell whose
+            // branches set none of them keeps the defaults.
             long structureID = -1;
             long id = -1;
             Pos pos = Pos.None;
@@ -63,6 +63,9 @@ namespace PELTELOR.ElreVia.NWLEditor
 
                 // Each cell gets its own copy, so the caller's list is never extended.
                 var newArguments = new LList<string>(arguments);
+                structureID = -1;
+                id = -1;
+                pos = Pos.None;
                 var currentCell = cell;
                 if (currentCell != null)
                 {
