@@ -104,7 +104,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 					}
 				}
 			}
-			if (onlineVarRef.State != PELTELOR.ElreVia.Core.Online.VarRefState.Good)
+			if (onlineVarRef == null || onlineVarRef.State != PELTELOR.ElreVia.Core.Online.VarRefState.Good)
 			{
 				APEnvironment.Engine.MessageService.Information(Strings.NWLErrCouldNotForceInvalid);
 				return;
@@ -230,7 +230,14 @@ namespace PELTELOR.ElreVia.NWLEditor
 			if (index == 0 && parallel.Trees?.Length == 1)
 			{
 				PELTELOR.ElreVia.NWLObject.IBoxTreeTerminator terminator = APEnvironment.CreateBoxTreeTerminator();
-				nwlcursel.ParentParent.SetInputTree(0, terminator);
+				if (nwlcursel.ParentParent != null)
+				{
+					nwlcursel.ParentParent.SetInputTree(0, terminator);
+				}
+				else
+				{
+					nwlcursel.CurrentNetwork.SetTree(nwlcursel.IndexNetworkItem, terminator);
+				}
 				PerformAction(new ReplaceNetworkAction(this, nwlcursel.IndexCurrentNetwork, nwlcursel.CurrentNetwork));
 				Select(PELTELOR.ElreVia.Utilities.PositionHelper.CombinePosition(NWLElementPosition.Combine(terminator.Id, 0L), (short)0), -1);
 				return;
