@@ -91,6 +91,10 @@ namespace PELTELOR.ElreVia.NWLEditor
 			long lNetworkId, lElementType;
 			NWLElementPosition.Split(lId, out lNetworkId, out lElementType);
 			INWLImplementationObject implObjDisplay = GetImplementationObject(false);
+			if (implObjDisplay == null)
+			{
+				return string.Empty;
+			}
 
 			bool isActionObject = typeof(IActionObject).IsAssignableFrom(((IEmbeddedObject)implObjDisplay).OwnerObject.GetType());
 			IPreCompileContext pccontext = Common.GetPrecompileContext(OnlineState.OnlineApplication);
