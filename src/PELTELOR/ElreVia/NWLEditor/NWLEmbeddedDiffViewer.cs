@@ -666,8 +666,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 			int[] leftHeights = _leftNWLViewer.GetNetworkHeights();
 			int[] rightHeights = _rightNWLViewer.GetNetworkHeights();
 
-			_leftNWLViewer.SyncNetworksHeight(leftHeights);
-			_rightNWLViewer.SyncNetworksHeight(rightHeights);
+			_leftNWLViewer.SyncNetworksHeight(rightHeights);
+			_rightNWLViewer.SyncNetworksHeight(leftHeights);
 		}
 
 		public void UpdateContents(bool bOpposeChanges)
