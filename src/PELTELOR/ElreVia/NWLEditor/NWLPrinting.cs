@@ -255,10 +255,11 @@ namespace PELTELOR.ElreVia.NWLEditor
 			// adds a column. Example: content 1700 wide on 800 wide pages gives 1700/800+1 = 3.
 			nHorzPages = (ptRightBottom.X - ptLeftTop.X) / firstPageRect.Width + 1; 
 			// The first page holds firstPageRect.Height and every later page
-			// subsequentPageRect.Height, so the rows are one for the first page, the whole further
-			// pages of the rest, and one more for the remainder. Example: content 2500 high, first
-			// 1000, later 800 gives (2500-1000)/800+2 = 3.
-			nVertPages = (ptRightBottom.Y - ptLeftTop.Y - firstPageRect.Height) / subsequentPageRect.Height + 2;
+			// subsequentPageRect.Height, so the rows are one for the first page plus the further
+			// pages of the rest, rounded up. Example: content 2500 high, first
+			// 1000, later 800 gives ceil((2500-1000)/800)+1 = 3.
+			int nRestHeight = ptRightBottom.Y - ptLeftTop.Y - firstPageRect.Height;
+			nVertPages = nRestHeight <= 0 ? 1 : (nRestHeight + subsequentPageRect.Height - 1) / subsequentPageRect.Height + 1;
 		}
 
 		
@@ -464,6 +465,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			if (_control == null)
 			{
 				_control = new GfxEdControl();
+				_nPage = 0;
 				_editor.UpdateEditorContent(_impl, null, _control, -1, NetworkOperation.None, ctx.ThisPageRect.Width, ctx.ThisPageRect.Width, ctx.Graphics, true, false);
 				_print = new GfxEdPrintNWL(_control);
 				_cells = _control.Cells;
@@ -471,8 +473,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 			}
 			bool bMorePages = PrintPage(ctx, _print, out nConsumedHeight);
 			_nPage++;
-			// Page counting keeps running across jobs, so the page-0 layout in the subclasses runs
-			// only for the first job.
+			// Page counting restarts with each new control, so the page-0 layout in the subclasses
+			// runs once per job.
 			if (!bMorePages && _control != null)
 			{
 				_control.Dispose();
