@@ -24,7 +24,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			if (String.IsNullOrEmpty(stLeft) && !String.IsNullOrEmpty(stRight) ||
 				!String.IsNullOrEmpty(stLeft) && String.IsNullOrEmpty(stRight))
 				return false;
-			if (stLeft == null && stRight == null) return true;
+			if (String.IsNullOrEmpty(stLeft) && String.IsNullOrEmpty(stRight)) return true;
 			if (stLeft == null && stRight != null || stLeft != null && stRight == null) return false;
 			if (stLeft.Trim() != stRight.Trim()) return false;
 			if (stLeft != stRight && !bIgnoreWhitespace) return false;
