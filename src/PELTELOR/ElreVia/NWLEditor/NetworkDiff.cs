@@ -232,7 +232,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 										// output DeletedBefore. Otherwise the preceding output is
 										// marked DeletedAfter, but only when it matches its right
 										// counterpart.
-										if (diffItem.RightItem is IOperand && otherParentCasted.Outputs.List.Length >= indexInParent)
+										if (diffItem.RightItem is IOperand && otherParentCasted.Outputs.List.Length >= indexInParent && otherParentCasted.Outputs.List.Length > 0)
 										{
 											if (indexInParent == 0)
 											{
