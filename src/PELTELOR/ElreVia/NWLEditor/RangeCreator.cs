@@ -429,9 +429,11 @@ namespace PELTELOR.ElreVia.NWLEditor
 			// When every parallel tree holds a selection, they are all carried by the clone and
 			// need no separate visit.
 			bool bSelectedAll = ibtp.Trees.All(HasSelection);
-			ibtCurrent = Create(ibtp);
+			if (bSelectedAll)
+				ibtCurrent = Create(ibtp);
 			if (!bSelectedAll)
 			{
+				_ibtLast = null;
 				foreach (IBoxTree param in ibtp.Trees)
 				{
 					if (HasSelection(param))
@@ -453,7 +455,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 			}
 			else if (ibtCurrent != null)
 				ibtCurrent.SetInputTree(0, null);
-			_ibtLast = ibtCurrent;
+			if (ibtCurrent != null)
+				_ibtLast = ibtCurrent;
 		}
 		#endregion
 	}
