@@ -307,9 +307,10 @@ namespace PELTELOR.ElreVia.NWLEditor
                 return;
             }
             
+            this.CurrHitPlace = HitPosition.NONE;
             foreach (var t in PositionDict) {
                 //Check whether the corresponding resizable rectangle is settable and whether it contains the mouse locations.
-                if ((_resizablePos & t.Key) == t.Key && SmallRect[t.Value.Index].Contains(locate))
+                if ((_resizablePos & t.Key) == t.Key && t.Value.Index >= 0 && SmallRect[t.Value.Index].Contains(locate))
                 {
                     Cursor.Current = t.Value.Cursor;
                     this.CurrHitPlace = t.Value.Hitposition;
