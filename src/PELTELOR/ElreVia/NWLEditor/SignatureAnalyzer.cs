@@ -38,7 +38,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			if ((_sign == null) && (Common.GetOperator(stBoxType) == Operator.NONE))
 			{
 				if (bExcludedFromBuild)
-					_sign = Common.FindSignatureByBoxName(nProjectHandle, objGuid, stBoxType, out _opCallType, out opObjectKind, out _instance, true, true);
+					_sign = Common.FindSignatureByBoxName(nProjectHandle, objGuid, stBoxType, out _opCallType, out opObjectKind, out _instance, true, false);
 			}
 			if (_opCallType == Operator.CALL_METHOD && _instance == Instance.Required)
 			{
@@ -87,7 +87,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 		/// </summary>
 		private void GetDefaultPinNumber(IBoxTreeBox ibtb, IVariable2 ivar, NWLEditor editor)
 		{
-			int i = 0;
+			int i = ibtb.InputParams.Names.Length;
 			int iDefaultNumber = 1;
 			bool isOrWithParams = false;
 
