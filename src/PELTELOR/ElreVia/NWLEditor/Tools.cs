@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using PELTELOR.ElreVia.Core;
 using PELTELOR.ElreVia.Core.LanguageModel;
@@ -149,6 +150,9 @@ namespace PELTELOR.ElreVia.NWLEditor
 
 
 		#region Methods
+
+		[DllImport("user32.dll")]
+		private static extern bool DestroyIcon(IntPtr hIcon);
 
 		public IToolBoxItem[] GetToolBoxItems(NWLEditor editor)
 		{
@@ -385,7 +389,9 @@ namespace PELTELOR.ElreVia.NWLEditor
 							{
 								// A rendered unit image becomes the icon; otherwise the frame
 								// icon, then the generic unit icon, is used.
-								ic = Icon.FromHandle(((Bitmap)subs.RenderedImage).GetHicon());
+								IntPtr hIcon = ((Bitmap)subs.RenderedImage).GetHicon();
+								ic = (Icon)Icon.FromHandle(hIcon).Clone();
+								DestroyIcon(hIcon);
 							}
 							else
 							{
@@ -456,7 +462,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				bResult |= editor.ExecuteCommand(Common.GUID_COMMANDINSERTBRANCH, new string[] {stDropPos});
 			}
 			//pou dragged tool box items
-			else if ((droppedObject as NWLToolBoxItem).Category == NWLToolBoxCategory.POUs)
+			else if (droppedObject is NWLToolBoxItem && (droppedObject as NWLToolBoxItem).Category == NWLToolBoxCategory.POUs)
 			{
 				// "-1" lets the input count follow the unit's own signature instead of a fixed
 				// number.
