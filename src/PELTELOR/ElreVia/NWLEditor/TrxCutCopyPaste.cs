@@ -100,8 +100,9 @@ namespace PELTELOR.ElreVia.NWLEditor
         /// <param name="ibtp">IBoxTreeParallel to visit</param>
         public void Visit(IBoxTreeParallel ibtp)
         {
-            // _nTreeIndex describes the slot inside the enclosing box. Every visit resets it to 0,
-            // so a stale index from a sibling is never reused.
+            // _nTreeIndex describes the slot inside the enclosing box. It is kept for linking the
+            // parallel and reset to 0 for its branches, so a stale index is never reused.
+            int nTreeIndex = _nTreeIndex;
             _nTreeIndex = 0;
             if (_bLeftCutProcessed)
                 return;
@@ -143,7 +144,10 @@ namespace PELTELOR.ElreVia.NWLEditor
 
             if (!_bRightCutProcessed)
             {
-                ConnectToRight(ibtp, _nTreeIndex);
+                ConnectToRight(ibtp, nTreeIndex);
+                // The parallel heads the chain that its input joins, also where it was linked at
+                // a slot above 0.
+                _ibtRightHead = ibtp;
                 if (ibtp.Input != null)
                 {
                     // The right cut is registered only after the parallel is linked into the right
@@ -154,7 +158,8 @@ namespace PELTELOR.ElreVia.NWLEditor
                 }
                 return;
             }
-            ConnectToMiddle(ibtp, _nTreeIndex);
+            ConnectToMiddle(ibtp, nTreeIndex);
+            _ibtMiddleHead = ibtp;
             if (ibtp.Input != null)
                 ibtp.Input.Visit(this);
         }
