@@ -105,7 +105,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 									//create online value
 									nwlOnlineValue = new NWLVarRefOnlineValue(varRef, oVarRef);
 
-									if (Common.IsNegated(op.OutputOperand.Flags))
+									if (op.OutputOperand != null && Common.IsNegated(op.OutputOperand.Flags))
 									{
 										//negiert
 										nwlOnlineValue = new NWLNegatedOnlineValue(nwlOnlineValue);
