@@ -150,7 +150,10 @@ namespace PELTELOR.ElreVia.NWLEditor
 			}
 			// The cached box is moved along with the children, so it stays valid without being
 			// computed again.
-			_rBoundingBox.Offset(x, y);
+			if (!_rBoundingBox.IsEmpty)
+			{
+				_rBoundingBox.Offset(x, y);
+			}
 		}
 		public void MoveWithoutSkipped(int x, int y)
 		{
