@@ -109,12 +109,12 @@ namespace PELTELOR.ElreVia.NWLEditor
 
         internal int AdditionsCount
         {
-            get { return _nAdditionsCount; }
+            get { Calculate(); return _nAdditionsCount; }
         }
 
         internal int DeletionsCount
         {
-            get { return _nDeletionsCount; }
+            get { Calculate(); return _nDeletionsCount; }
         }
 
         internal int ChangesCount
@@ -127,6 +127,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 {
                     return 1;
                 }
+                Calculate();
                 return _nChangesCount;
             }
         }
