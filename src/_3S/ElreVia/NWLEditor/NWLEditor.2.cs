@@ -62,7 +62,7 @@ namespace PELTELOR.ElreVia.NWLEditor {
               operandValue = NWLOptions.UnknownItem;
 
             // to get correct selection and allow proper undo in case of autodeclare
-            if (box != null && ((INWLItem)box.Instance).Id == ((INWLItem)oper).Id && box.BoxType == "???") {
+            if (box != null && box.Instance != null && ((INWLItem)box.Instance).Id == ((INWLItem)oper).Id && box.BoxType == "???") {
               ISignature sig;
               IPreCompileContext preCompileContext = null;
               Common.FindSignature(ObjectGuid, out preCompileContext, true);
