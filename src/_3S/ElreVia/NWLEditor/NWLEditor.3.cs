@@ -629,7 +629,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                 selectionState.Parent.SetInputTree(selectionState.IndexInParent, asgnbox.RValue);
                                 parent = asgnbox.RValue;
                             }
-                            if (_dmView == NWLDisplayMode.LD && selectionState.IndexNetworkItem != -1)
+                            if (_dmView == NWLDisplayMode.LD && selectionState.IndexNetworkItem != -1 && selectionState.IndexNetworkItem < selectionState.CurrentNetwork.NetworkItemCount)
                                 NormalizeBoxTree(selectionState.CurrentNetwork.GetTree(selectionState.IndexNetworkItem));
                             NormalizeNetwork(selectionState.CurrentNetwork);
                             PerformAction(new ReplaceNetworkAction(this, selectionState.IndexCurrentNetwork, selectionState.CurrentNetwork));
