@@ -271,8 +271,11 @@ namespace PELTELOR.ElreVia.NWLEditor
 				)
 			{
 				// A zero-height input brace connector marks an empty line. The click moves focus
-				// to the cell on its right and assumes a focused cell exists before this.
-				lastFocusedCell.Selected = false;
+				// to the cell on its right and deselects the previously focused cell, if any.
+				if (lastFocusedCell != null)
+				{
+					lastFocusedCell.Selected = false;
+				}
 				_gfxEdControl.FocusedCell = ((INeighborCells)clickedCell).RightCell;
 				((INeighborCells)clickedCell).RightCell.Selected = true;
 				((INeighborCells)clickedCell).RightCell.Focus();
@@ -469,7 +472,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 					}
 					else
 					{
-						SymbolInfoChange[] symbolInfo = UpdateSymbols(nwlImplObject, iStart, iEnd, View);
+						SymbolInfoChange[] symbolInfo = UpdateSymbols(nwlImplObject, iStart, Math.Min(iEnd + 1, nwlImplObject.NetworkList.Length), View);
 
 						// symbolInfo[k] belongs to network iStart + k, so each entry redraws only
 						// the network whose symbols changed.
