@@ -200,6 +200,10 @@ namespace PELTELOR.ElreVia.NWLEditor
 		{
 			if (disposing)
 			{
+				if (IsHandleCreated)
+				{
+					DestroyHandle();
+				}
 				if (_gfxEdControl != null)
 				{
 					IList<NWLSTSnippetCell> snippetCells = Common.CollectCells<NWLSTSnippetCell>(_gfxEdControl.Cells);
