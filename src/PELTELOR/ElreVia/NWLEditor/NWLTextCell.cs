@@ -729,6 +729,8 @@ namespace PELTELOR.ElreVia.NWLEditor
                     // test if the after edit notification rejects the changes
                     if (eaAfterEdit.Cancel)
                     {
+                        myControl.AutoScroll = true;
+                        myControl.ResumeLayout();
                         BeginEdit();
                         IsInEditMode = false;
 
