@@ -143,6 +143,8 @@ namespace PELTELOR.ElreVia.NWLEditor
                 // if demux is located below an group-fork, use the type of the output which has been clicked on ...
                 BranchExplorer objExpl = new BranchExplorer(_nwlCurSel.CurrentNetwork);
                 BranchInformation objInfo = Common.GetInputBranchBySource(objExpl.Branches, _nActualSubnetwork);
+                if (objInfo == null)
+                    return;
                 // The visited tree is the one feeding this demux, so the demux takes the type of
                 // its source branch.
                 _nActualSubnetwork = objInfo.Source;
