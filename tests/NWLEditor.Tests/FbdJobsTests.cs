@@ -106,6 +106,15 @@ namespace NWLEditor.Tests
 			network = Network(network.Id);
 			Assert.Contains(Trees(network), t => t is IBoxTreeParallel);
 			Assert.Contains("fbdOut4 := AND((OR(fbdIn6, fbdIn7) OR ???(fbdIn6, )), fbdIn8);", Snippet());
+
+			// On a selected range, the inputs in front of it move into the parallel's input once.
+			network = AddNetwork("fbdOut41 := fbdIn61 AND fbdIn62 AND fbdIn63 AND fbdIn64;");
+			Select(InputPinOf(network, "fbdIn63"));
+			string[] arguments = command.CreateBatchArguments();
+			arguments[arguments.Length - 1] = (InputPinOf(network, "fbdIn63") + ",None ") + (InputPinOf(network, "fbdIn64") + ",None ");
+			command.ExecuteBatch(arguments);
+			string stNetwork = Snippet().Split('\n').Single(l => l.Contains("fbdOut41"));
+			Assert.Single(stNetwork.Split(new[] { "fbdIn62" }, StringSplitOptions.None).Skip(1));
 		}
 
 		[Fact]
@@ -370,6 +379,9 @@ namespace NWLEditor.Tests
 
 			target = Operands(network).First(o => o.Operand.OperandExpr == split.OperandExpr);
 			stTarget = (((INWLItem)target).Id | InputPin) + ",None";
+			// The box output, now connected, is connected once more: nothing changes.
+			Command("network connect").ExecuteBatch(new[] { arguments[0], stSource, string.Empty, stSource + " " + stTarget + " " });
+			Assert.Contains("fbdOut21 := AND(" + split.OperandExpr + ", " + split.OperandExpr + ");", Snippet());
 			Command("network disconnect").ExecuteBatch(new[] { arguments[0], stTarget, string.Empty, stTarget + " " });
 			// The split point with one reader left is taken back into the tree.
 			Assert.Contains("fbdOut21 := AND(???, ???(, ));", Snippet());

@@ -328,6 +328,14 @@ namespace NWLEditor.Tests
 					"xMotor R= AND(OR(xStart, xMotor), NOT xStop);",
 					Rung
 				}, seen);
+
+				// Space on a set coil takes the set away.
+				Focus(editor, CoilId(editor), CoilCode);
+				Run("network set");
+				Focus(editor, CoilId(editor), CoilCode);
+				Raise(Gfx(editor), "OnKeyPress", new KeyPressEventArgs(' '));
+				Host.Pump();
+				Assert.Equal(Rung, Listing(editor, 1));
 			}
 			finally
 			{
