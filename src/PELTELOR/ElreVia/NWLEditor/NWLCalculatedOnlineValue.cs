@@ -76,8 +76,8 @@ namespace PELTELOR.ElreVia.NWLEditor
         public override uint? Value
         {
             get {
-                // An id of -1 never uses the cache for reading, but results are still written
-                // under -1 below.
+                // An id of -1 is never cached: the table skips that key when the results are
+                // added below.
                 if (_lId != -1 && _ovTable.ValueExists(_lId))
                     return _ovTable.GetValue(_lId);
 

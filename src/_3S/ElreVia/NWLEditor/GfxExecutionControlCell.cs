@@ -289,7 +289,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 		        p[2].Y = rcText.Bottom - TriangleSize.Height;
                 e.Graphics.FillPolygon(brush, p);
                 e.Graphics.DrawPolygon(pen, p);
-                // Second triangle with the same orientation, ending 2 triangle widths + 1 before
+                // Second triangle pointing the other way, ending 2 triangle widths + 1 before
                 // the right edge. The text goes between the two triangles, _ySpace below the top.
                 p[0].X = rcText.Right - 2 * TriangleSize.Width - 1;
                 p[0].Y = rcText.Bottom - TriangleSize.Height / 2;
