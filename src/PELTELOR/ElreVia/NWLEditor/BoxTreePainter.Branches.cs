@@ -791,7 +791,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 						((IHasOnlineValue)cell).Online = onlineValue;
 						// The variable is registered with the monitor while still suspended, and
 						// the cell is registered with it so the cell can be updated later.
-						_monitor.AddMoninormeToble(onlineVarRef, cell);
+						_monitor.AddMonitorVariable(onlineVarRef, cell);
 					}
 				}
 			}

@@ -123,7 +123,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 							if (oVarRef != null)
 							{
 								//enqueue
-								_monitor.AddMoninormeToble(oVarRef, ocell);
+								_monitor.AddMonitorVariable(oVarRef, ocell);
 							}
 						}
 					}
@@ -215,7 +215,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 								{
 									connectorOutputMain.Online = value;									
 									
-									_monitor.AddMoninormeToble(oVarRef, connectorOutputMain);
+									_monitor.AddMonitorVariable(oVarRef, connectorOutputMain);
 								}
 							}
 							catch

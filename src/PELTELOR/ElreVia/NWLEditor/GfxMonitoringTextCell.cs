@@ -222,7 +222,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 			}
 			else if (m_onlineVarRef != null)
 			{
-				monitor.AddMoninormeToble(m_onlineVarRef, this);
+				monitor.AddMonitorVariable(m_onlineVarRef, this);
 			}
 		}
 

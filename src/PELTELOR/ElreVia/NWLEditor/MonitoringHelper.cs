@@ -22,7 +22,7 @@ namespace PELTELOR.ElreVia.NWLEditor
         private LList<IOnlineVarRef> _pendingVars = new LList<IOnlineVarRef>();
         /// <summary>
         /// Variables stay here until InvokePending subscribes them; both maps and lists are filled
-        /// together by AddMoninormeToble and AddMonitorEnVariable.
+        /// together by AddMonitorVariable and AddMonitorEnVariable.
         /// </summary>
         private LList<IOnlineVarRef> _pendingEnVars = new LList<IOnlineVarRef>();
 
@@ -107,7 +107,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 
         /// <summary>Registers an online variable reference for the evaluation of the CodeGenerator<br></br>
         /// and a cell that must be invalidated/updated when the online variable changes</summary>
-        internal void AddMoninormeToble(IOnlineVarRef onlineVarRef, GfxCell cell)
+        internal void AddMonitorVariable(IOnlineVarRef onlineVarRef, GfxCell cell)
         {
             Debug.Assert(cell != null);
             // Registering the same var ref again replaces its cell, but it is queued again and

@@ -339,7 +339,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 				NWLVarRefOnlineValue varRef = _online as NWLVarRefOnlineValue;
 				if (varRef != null)
 				{
-					monitor.AddMoninormeToble(varRef.OnlineVarRef, this);
+					monitor.AddMonitorVariable(varRef.OnlineVarRef, this);
 					return;
 				}
 				NWLNegatedOnlineValue negated = _online as NWLNegatedOnlineValue;
@@ -348,7 +348,7 @@ namespace PELTELOR.ElreVia.NWLEditor
 					NWLVarRefOnlineValue varRef2 = negated.OriginalValue as NWLVarRefOnlineValue;
 					if (varRef2 != null)
 					{
-						monitor.AddMoninormeToble(varRef2.OnlineVarRef, this);
+						monitor.AddMonitorVariable(varRef2.OnlineVarRef, this);
 						return;
 					}
 				}
