@@ -320,6 +320,27 @@ namespace NWLEditor.Tests
 		}
 
 		[Fact]
+		public void RepairReachesCallBoxesInBoxInputsAndParallels()
+		{
+			INetwork inBox = AddNetwork("fbdOut21 := fbdIn35 AND tonDelay(IN := fbdIn36);");
+			MakeTON(inBox);
+			// The same call box as the branch of a parallel.
+			NWLNetwork inParallel = new NWLNetwork();
+			inParallel.AppendTree(NWLTextParser.ParseStatement("fbdOut22 := fbdIn37 AND tonDelay(IN := fbdIn38);"));
+			IBoxTreeAssign assign = (IBoxTreeAssign)inParallel.GetTree(0);
+			IBoxTreeBox and = (IBoxTreeBox)assign.RValue;
+			BoxTreeParallel parallel = new BoxTreeParallel { Mode = OperationMode.AND, Input = and.InputItemList[0] };
+			parallel.Append(and.InputItemList[1]);
+			assign.RValue = parallel;
+			Modify(impl => impl.AppendNetwork(inParallel));
+			MakeTON(inParallel);
+			Host.Run("network repair");
+
+			Assert.Contains("fbdOut21 := AND(fbdIn35, tonDelay(IN := fbdIn36).Q);", Snippet());
+			Assert.Contains("fbdOut22 := AND(fbdIn37, (tonDelay(IN := fbdIn38).Q));", Snippet());
+		}
+
+		[Fact]
 		public void ChangeTextRenamesTheSelectedOperand()
 		{
 			INetwork network = AddNetwork("fbdOut19 := fbdIn32 AND fbdIn33;");

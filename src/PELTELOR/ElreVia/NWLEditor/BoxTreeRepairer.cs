@@ -35,6 +35,8 @@ namespace PELTELOR.ElreVia.NWLEditor
 
         public void VisitBox(IBoxTreeBox ibtb)
         {
+            foreach (IBoxTree ibt in ibtb.InputItemList)
+                ibt.Visit(this);
             switch (ibtb.CallType)
             {
                 case Core.LanguageModel.Operator.Call:
@@ -75,6 +77,9 @@ namespace PELTELOR.ElreVia.NWLEditor
 
         public void Visit(IBoxTreeParallel ibtp)
         {
+            ibtp.Input?.Visit(this);
+            foreach (IBoxTree ibt in ibtp.Trees)
+                ibt.Visit(this);
         }
 
         #endregion
