@@ -143,12 +143,12 @@ namespace PELTELOR.ElreVia.NWLEditor
 						case TypeClass.SInt:
 						case TypeClass.Int:
 						case TypeClass.DInt:
+						case TypeClass.LInt:
 							return NWLOnlineValueType.typeSigned;
 						case TypeClass.Byte:
 						case TypeClass.Word:
 						case TypeClass.DWord:
 						case TypeClass.LWord:
-						case TypeClass.LInt:
 						case TypeClass.USInt:
 						case TypeClass.UInt:
 						case TypeClass.UDInt:
