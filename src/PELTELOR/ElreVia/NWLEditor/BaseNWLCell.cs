@@ -19,10 +19,10 @@ namespace PELTELOR.ElreVia.NWLEditor
 
         private CommandFlags _commandFlags;
         /// <summary>
-        /// Returns a copy of the struct, so EnableOperation or DisableOperation on the result
-        /// leaves this cell's flags unchanged.
+        /// Returns the cell's own flags by reference, so EnableOperation or DisableOperation on the
+        /// result changes this cell's flags.
         /// </summary>
-        public CommandFlags CommandFlags { get { return _commandFlags; } }
+        public ref CommandFlags CommandFlags { get { return ref _commandFlags; } }
 
         private GfxCell _cellLeftNeighbor;
         private GfxCell _cellRightNeighbor;

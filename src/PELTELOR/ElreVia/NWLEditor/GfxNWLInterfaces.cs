@@ -23,6 +23,6 @@ namespace PELTELOR.ElreVia.NWLEditor
 	}
 	internal interface HasCommandFlags
 	{
-		CommandFlags CommandFlags{get;}
+		ref CommandFlags CommandFlags{get;}
 	}
 }
