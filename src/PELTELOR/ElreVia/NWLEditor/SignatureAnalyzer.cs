@@ -259,9 +259,9 @@ namespace PELTELOR.ElreVia.NWLEditor
 			if (0 != rgOutputs.Length && rgOutputs[0].OrgName.ToUpperInvariant().Trim() == "ENO")
 				context.SignatureEno = true;
 
-			// The safety editor moves the empty main slot to the first SAFEBOOL output. This
-			// assumes iDefaultOutput was found and is not -1.
-			if (Ad.IsSafetyEditor)
+			// The safety editor moves the empty main slot to the first SAFEBOOL output; a box
+			// without one keeps its slot.
+			if (Ad.IsSafetyEditor && iDefaultOutput != -1)
 			{
 				ibtb.Outputs.RemoveOutputItem(0);
 				ibtb.Outputs.InsertOutputItem(iDefaultOutput, null);
