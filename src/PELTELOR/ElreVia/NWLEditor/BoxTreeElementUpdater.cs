@@ -43,25 +43,21 @@ namespace PELTELOR.ElreVia.NWLEditor
             {
                 NWLTextCell textCell;
 
-                // Only the first matching slot is written: the plain slot wins, then the comment,
-                // address and symbol comment slots, so an operand updates at most one cell per
-                // visit.
+                // Every slot shown for the operand is written: the plain slot, the comment, address
+                // and symbol comment slots.
                 if (_elements.TryGetValue(NWLElementPosition.Combine(iop.Id, 0L), out textCell))
                 {
                     textCell.Text = iop.OperandExpr;
-                    return;
                 }
                 if (_elements.TryGetValue(NWLElementPosition.Combine(iop.Id, 0x700000000000L), out textCell))
                 {
                     textCell.Text = iop.Comment;
-                    return;
                 }
                 if (_elements.TryGetValue(NWLElementPosition.Combine(iop.Id, 0x900000000000L), out textCell))
                 {
                     // IOperand5 supplies its own address and symbol comment text; plain operands
                     // fall back to the base properties.
                     textCell.Text = (op5 != null) ? op5.TheAddress : iop.Address;
-                    return;
                 }
                 if (_elements.TryGetValue(NWLElementPosition.Combine(iop.Id, 0x800000000000L), out textCell))
                 {

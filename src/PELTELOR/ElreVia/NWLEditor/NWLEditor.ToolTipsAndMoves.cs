@@ -586,23 +586,23 @@ namespace PELTELOR.ElreVia.NWLEditor
                                     }
                                 }
                             }
-                            // For operand cells, only the first slot that exists is filled, in
-                            // this order: operand text, comment, address, symbol comment.
+                            // For operand cells, every slot that exists is filled: operand text,
+                            // comment, address, symbol comment.
                             if (id == -1L || id == iILStatement.Operand.Id)
                             {
                                 if (dictionary.TryGetValue(NWLElementPosition.Combine(iILStatement.Operand.Id, 0L), out nWLTextCell))
                                 {
                                     nWLTextCell.Text = iILStatement.Operand.OperandExpr + iILStatement.PostFix;
                                 }
-                                else if (dictionary.TryGetValue(NWLElementPosition.Combine(iILStatement.Operand.Id, 123145302310912L), out nWLTextCell))
+                                if (dictionary.TryGetValue(NWLElementPosition.Combine(iILStatement.Operand.Id, 123145302310912L), out nWLTextCell))
                                 {
                                     nWLTextCell.Text = iILStatement.Operand.Comment;
                                 }
-                                else if (dictionary.TryGetValue(NWLElementPosition.Combine(iILStatement.Operand.Id, 158329674399744L), out nWLTextCell))
+                                if (dictionary.TryGetValue(NWLElementPosition.Combine(iILStatement.Operand.Id, 158329674399744L), out nWLTextCell))
                                 {
                                     nWLTextCell.Text = iILStatement.Operand is IOperand5 ? (iILStatement.Operand as IOperand5).TheAddress : iILStatement.Operand.Address;
                                 }
-                                else if (dictionary.TryGetValue(NWLElementPosition.Combine(iILStatement.Operand.Id, 140737488355328L), out nWLTextCell))
+                                if (dictionary.TryGetValue(NWLElementPosition.Combine(iILStatement.Operand.Id, 140737488355328L), out nWLTextCell))
                                 {
                                     nWLTextCell.Text = iILStatement.Operand is IOperand5 ? (iILStatement.Operand as IOperand5).TheSymbolComment : iILStatement.Operand.SymbolComment;
                                 }
