@@ -220,14 +220,14 @@ namespace PELTELOR.ElreVia.NWLEditor
                 // With an aux cell the prepared value goes into the aux cell and the main text is
                 // emptied; without one, value and prepared value share a single text. The leading
                 // space leaves room for the forced or constant marker.
-                if (monitoringTextCell.AuxMonitoringCell != null)
+                if (monitoringTextCell?.AuxMonitoringCell != null)
                 {
                     valueText = string.Empty;
                     auxValueText = prepared;
                 }
                 else
                 {
-                    valueText = ((onlineVarRef.Forced || monitoringTextCell.Constant) ? " " : "") + display + prepared;
+                    valueText = ((onlineVarRef.Forced || monitoringTextCell?.Constant == true) ? " " : "") + display + prepared;
                     auxValueText = string.Empty;
                 }
 
@@ -235,7 +235,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 // render booleans exactly as TRUE or FALSE for them to get true/false colouring.
                 if (display == "TRUE" || display == "FALSE")
                 {
-                    if (monitoringTextCell.AuxMonitoringCell != null)
+                    if (monitoringTextCell?.AuxMonitoringCell != null)
                     {
                         textCell.Text = valueText;
 
@@ -431,7 +431,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     }
                 }
 
-                if (monitoringTextCell.AuxMonitoringCell != null)
+                if (monitoringTextCell?.AuxMonitoringCell != null)
                 {
                     monitoringTextCell.AuxMonitoringCell.Prepared = onlineVarRef.PreparedValue;
                     monitoringTextCell.AuxMonitoringCell.Text = auxValueText;
@@ -441,7 +441,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                                        onlineVarRef.Forced || monitoringTextCell.Constant,
                                        shortened || preparedShortened);
                 }
-                else
+                else if (monitoringTextCell != null)
                 {
                     UpdateTextCellSize(monitoringTextCell,
                         monitoringTextCell.SizeOriginal,
