@@ -557,10 +557,10 @@ namespace PELTELOR.ElreVia.NWLEditor
                     if (ibtEnd != null && ibti[i].Id == ((INWLItem)ibtEnd).Id)
                     {// inputItem is last element
                         nRightCut = i;
-                        // The end is found on a higher input than the start before any right cut
-                        // was registered. Inputs are visited from high to low, so this means start
-                        // lies to the right of end.
-                        if (_bRightCutProcessed || nLeftCut <= -1 || nLeftCut == nRightCut)
+                        // The end is found on a lower input than the start before any right cut
+                        // was registered. Input 0 is the leftmost, so this means start lies to the
+                        // right of end.
+                        if (_bRightCutProcessed || nLeftCut <= -1 || nLeftCut <= nRightCut)
                             break;
                         _bReverted = true; // left cut was set before, but should be to the right of knot -> reverted
                         break;
