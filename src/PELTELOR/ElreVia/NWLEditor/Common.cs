@@ -713,7 +713,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 vars = APEnvironment.LanguageModelMgr.GetAllVariables(sign);
             }
 
-            vars = vars.Distinct(new VariableComparer()).ToArray();
+            vars = vars?.Distinct(new VariableComparer()).ToArray();
 
             string[] keys = new[] { ATTRIBUTE_PIN_PRESENTATION_ORDER_INPUTS, ATTRIBUTE_PIN_PRESENTATION_ORDER_OUTPUTS };
             if (vars != null && vars.Any(p => p.HasAttribute("pingroup")) == false)
@@ -1200,9 +1200,8 @@ namespace PELTELOR.ElreVia.NWLEditor
                         {
                             // An index of -1 or an index past the end selects the last input. With
                             // no inputs the index stays -1 and the box itself is returned.
-                            // Example: with 3 inputs and nPos 7, input 2 is used. An index equal
-                            // to the length passes this check.
-                            if (nPos == -1 || nPos > ibtb.InputItemList.Length)
+                            // Example: with 3 inputs and nPos 7, input 2 is used.
+                            if (nPos == -1 || nPos >= ibtb.InputItemList.Length)
                             {
                                 nPos = ibtb.InputItemList.Length - 1;
                             }
@@ -1221,7 +1220,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     {
                         // Outputs use the same clamping as inputs: -1 or an index past the end
                         // selects the last output, and having no outputs falls back to the box.
-                        if (nPos == -1 || nPos > ibtb.Outputs.List.Length)
+                        if (nPos == -1 || nPos >= ibtb.Outputs.List.Length)
                         {
                             nPos = ibtb.Outputs.List.Length - 1;
                         }
@@ -1238,7 +1237,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 }
                 else
                 {
-                    if (nPos == -1 || nPos > ibtb.InputItemList.Length)
+                    if (nPos == -1 || nPos >= ibtb.InputItemList.Length)
                     {
                         nPos = ibtb.InputItemList.Length - 1;
                     }
@@ -1259,7 +1258,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 IBoxTreeAssign ibta = ibt as IBoxTreeAssign;
                 // An assign is expected to have at least one output. With an empty list the index
                 // would be -1 here.
-                if (nPos == -1 || nPos > ibta.Outputs.List.Length)
+                if (nPos == -1 || nPos >= ibta.Outputs.List.Length)
                 {
                     nPos = ibta.Outputs.List.Length - 1;
                 }
@@ -1783,7 +1782,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             if (sig != null)
             {
                 IVariable[] aVars = Common.LMM4_GetAllVariables(nProjectHandle, guidObject, sig, false);
-                foreach (IVariable v in aVars)
+                foreach (IVariable v in aVars ?? new IVariable[0])
                 {
                     if (v.HasFlag(varflag) && v.HasAttribute("dataflow"))
                         return true;
@@ -1827,7 +1826,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 for (int i = 0; i < ibtbInput.OutputParams.Names.Length; i++)
                 {
                     string stVarName = ibtbInput.OutputParams.Names[i];
-                    IVariable v = aVars.FirstOrDefault(p => p.OrgName == stVarName);
+                    IVariable v = aVars?.FirstOrDefault(p => p.OrgName == stVarName);
                     if (v != null && v.HasFlag(VarFlag.VAR_OUTPUT) && !(v.HasFlag(VarFlag.VAR_IN_OUT)) && v.HasAttribute("dataflow"))
                     {
                         nIndexInInput = i;
@@ -1863,7 +1862,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     for (int i = 0; i < ibtbToInsert.InputParams.Names.Length; i++)
                     {
                         string stVarName = ibtbToInsert.InputParams.Names[i];
-                        IVariable v = aVars.FirstOrDefault(p => p.OrgName == stVarName);
+                        IVariable v = aVars?.FirstOrDefault(p => p.OrgName == stVarName);
                         if (v != null && v.HasFlag(VarFlag.VAR_INPUT | VarFlag.VAR_IN_OUT) && v.HasAttribute("dataflow"))
                         {
                             nIndexToInsert = i;
@@ -1886,16 +1885,16 @@ namespace PELTELOR.ElreVia.NWLEditor
                 && ibtbInput.OutputParams.Types != null
                 && ibtbInput.OutputParams.Types.Count() > 0)
             {
-                // When nIndexInInput is still -1 here, the index is invalid. The type is normally
-                // set from the main output found just above.
-                if (string.IsNullOrEmpty(type))
+                // The type is normally set from the main output found just above; without one no
+                // input matches.
+                if (string.IsNullOrEmpty(type) && nIndexInInput >= 0)
                     type = ibtbInput.OutputParams.Types[nIndexInInput];
 
                 // find all suitable input parameters
                 LList<int> candidates = new LList<int>();
                 for (int i = 0; i < ibtbToInsert.InputParams.Types.Length; i++)
                 {
-                    if (type.Equals(ibtbToInsert.InputParams.Types[i], StringComparison.InvariantCultureIgnoreCase))
+                    if (type != null && type.Equals(ibtbToInsert.InputParams.Types[i], StringComparison.InvariantCultureIgnoreCase))
                         candidates.Add(i);
                 }
                 // The first input whose type matches, ignoring case, is chosen. If none matches,
