@@ -713,7 +713,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 vars = APEnvironment.LanguageModelMgr.GetAllVariables(sign);
             }
 
-            vars = vars?.Distinct(new VariableComparer()).ToArray();
+            vars = (vars ?? new IVariable2[0]).Distinct(new VariableComparer()).ToArray();
 
             string[] keys = new[] { ATTRIBUTE_PIN_PRESENTATION_ORDER_INPUTS, ATTRIBUTE_PIN_PRESENTATION_ORDER_OUTPUTS };
             if (vars != null && vars.Any(p => p.HasAttribute("pingroup")) == false)
@@ -1782,7 +1782,7 @@ namespace PELTELOR.ElreVia.NWLEditor
             if (sig != null)
             {
                 IVariable[] aVars = Common.LMM4_GetAllVariables(nProjectHandle, guidObject, sig, false);
-                foreach (IVariable v in aVars ?? new IVariable[0])
+                foreach (IVariable v in aVars)
                 {
                     if (v.HasFlag(varflag) && v.HasAttribute("dataflow"))
                         return true;
@@ -1826,7 +1826,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                 for (int i = 0; i < ibtbInput.OutputParams.Names.Length; i++)
                 {
                     string stVarName = ibtbInput.OutputParams.Names[i];
-                    IVariable v = aVars?.FirstOrDefault(p => p.OrgName == stVarName);
+                    IVariable v = aVars.FirstOrDefault(p => p.OrgName == stVarName);
                     if (v != null && v.HasFlag(VarFlag.VAR_OUTPUT) && !(v.HasFlag(VarFlag.VAR_IN_OUT)) && v.HasAttribute("dataflow"))
                     {
                         nIndexInInput = i;
@@ -1862,7 +1862,7 @@ namespace PELTELOR.ElreVia.NWLEditor
                     for (int i = 0; i < ibtbToInsert.InputParams.Names.Length; i++)
                     {
                         string stVarName = ibtbToInsert.InputParams.Names[i];
-                        IVariable v = aVars?.FirstOrDefault(p => p.OrgName == stVarName);
+                        IVariable v = aVars.FirstOrDefault(p => p.OrgName == stVarName);
                         if (v != null && v.HasFlag(VarFlag.VAR_INPUT | VarFlag.VAR_IN_OUT) && v.HasAttribute("dataflow"))
                         {
                             nIndexToInsert = i;
